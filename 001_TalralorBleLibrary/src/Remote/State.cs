@@ -1,0 +1,13 @@
+namespace Talralor.BleLibrary.Remote
+{
+    /// <summary>
+    /// Connection state of a remote peripheral.
+    /// </summary>
+    public enum State
+    {
+        Disconnected,
+        Connecting,
+        Connected,
+        Disconnecting
+    }
+}

@@ -1,0 +1,191 @@
+using System;
+using Android.App;
+using Android.Bluetooth;
+
+using Talralor.DotNETLibrary.Log;
+using Talralor.BleLibrary.Android.Service;
+using Talralor.BleLibrary.Android.Local;
+using Talralor.BleLibrary.Local;
+using Java.Util;
+using Android.Telephony;
+using Talralor.BleLibrary.Device;
+using System.Threading;
+using Talralor.DotNETLibrary.Exceptions;
+using Talralor.BleLibrary.Android.Callback;
+
+namespace Talralor.BleLibrary.Android.Remote
+{
+    /// <summary>
+    /// Write characteristic operation
+    /// </summary>
+    internal sealed class WriteCharacteristicOperation : CharacteristicOperation
+    {
+        /// <summary>
+        /// Characteristic value
+        /// </summary>
+        public byte[] Value { get; private set; }
+
+        /// <summary>Write without response</summary>
+        public bool WithoutResponse { get; }
+
+        /// <summary>
+        /// Log of the remote device
+        /// </summary>
+        private ILog Log
+        {
+            get { return Device.Log; }
+        }
+
+        /// <summary>
+        /// Constructor
+        /// </summary>
+        /// <param name="pRemote">Remote device</param>
+        /// <param name="pCharacteristic">Characteristic</param>
+        /// <param name="pValue">Characteristic value</param>
+        /// <param name="pWithoutResponse">true, if the value is written without response; false otherwise</param>
+        internal WriteCharacteristicOperation(AndroidPeripheral pRemote, Talralor.BleLibrary.Android.Service.AndroidCharacteristic pCharacteristic, byte[] pValue, bool pWithoutResponse) : base(pRemote, pCharacteristic)
+        {
+            // The array is stored by reference, so changes the caller makes before Run executes
+            // are what gets written.
+            Value = pValue;
+            WithoutResponse = pWithoutResponse;
+        }
+
+        /// <summary>
+        /// Write characteristic. This method blocks until remote characteristic received or failed.
+        /// </summary>
+        /// <param name="pAdapter">Current bluetooth adapter</param>
+        /// <param name="pException">Exception, if operation failed</param>
+        /// <param name="pTimeout">Action timeout in Milliseconds</param>
+        /// <returns>Action result</returns>
+        public override BleResult Run(Talralor.BleLibrary.Adapter.IAdapter pAdapter, out Exception pException, int pTimeout, CancellationToken pCancellationToken = default(CancellationToken))
+        {
+            // Every event starts unsignalled, so only callbacks raised during this run can
+            // complete the wait.
+            AutoResetEvent disconnectedEvent = new AutoResetEvent(false);
+            AutoResetEvent bluetoothOffEvent = new AutoResetEvent(false);
+            AutoResetEvent completedEvent = new AutoResetEvent(false);
+
+            EventHandler<ConnectionStateEvent> vLocalProfileConnectionStateChangedEventHandler = (pSender, pArguments) =>
+            {
+                //Watch for profile inactivity
+                if (pArguments.State != ProfileState.Connected)
+                {
+                    disconnectedEvent.Set();
+                }
+            };
+
+            BleResult Result = BleResult.Undefined;
+            EventHandler<CharacteristicWriteEvent> vLocalWriteCharacteristicCompletedHandler = (pSender, pArguments) =>
+            {
+                // The match is by reference to the platform characteristic. Writes to other
+                // characteristics on the same device are ignored.
+                if (pArguments.Characteristic == Target.PlatformCharacteristic)
+                {
+                    if (pArguments.Status != GattStatus.Success)
+                    {
+                        Log.ErrorFormat("Write characteristic failed ({0})", pArguments.Status);
+                    }
+
+                    //Always delegate BLE error code
+                    Result = AndroidPeripheral.ToBleResult(pArguments.Status);
+                    completedEvent.Set();
+                }
+            };
+
+            EventHandler<Talralor.BleLibrary.Local.BluetoothStateChangedEventArgs> vLocalBluetoothStateChangedEventHandler = (sender, e) =>
+            {
+                //Watch for bluetooth state changes (e.g. turning off)
+                if ((e.PrevStatus == Talralor.BleLibrary.Local.BluetoothState.On) && (e.NewStatus != Talralor.BleLibrary.Local.BluetoothState.On))
+                {
+                    bluetoothOffEvent.Set();
+                }
+            };
+
+            pException = null;
+
+            //Register event handler
+            try
+            {
+                // Checked before any handler is attached. The finally block still runs on this
+                // early return, and removing a handler that was never added does nothing.
+                if (Device.IsConnected == false)
+                {
+                    return BleResult.NotConnected;
+                }
+
+                // Handlers are attached before the write is issued, so a fast callback is not
+                // missed.
+                Device.CharacteristicWritten += vLocalWriteCharacteristicCompletedHandler;
+                Device.ConnectionStateChanged += vLocalProfileConnectionStateChangedEventHandler;
+                Device.Central.BluetoothStateChanged += vLocalBluetoothStateChangedEventHandler;
+
+                // The write type is set on the shared platform characteristic before every write.
+                // It stays in place for later operations on the same characteristic until one of
+                // them sets it again.
+                Target.PlatformCharacteristic.WriteType = WithoutResponse ? GattWriteType.NoResponse : GattWriteType.Default;
+
+                CharacteristicWrapper vLocalWriteAction = new CharacteristicWrapper(Target.PlatformCharacteristic, Value);
+                // A false return means the request was never queued, so no callback will follow.
+                if (Device.Gatt.WriteCharacteristic(vLocalWriteAction) == false)
+                {
+                    //Write failed 
+                    return BleResult.IllegalBluetoothStack;
+                }
+
+                // WaitAny reports the lowest signalled index. Because of this order, a completed
+                // write wins over Bluetooth-off, disconnect or cancellation signalled at the same
+                // time.
+                WaitHandle[] vWaitHandles = new WaitHandle[]
+                {
+                    completedEvent,
+                    bluetoothOffEvent,
+                    disconnectedEvent,
+                    pCancellationToken.WaitHandle
+                };
+                int vWaitResult = WaitHandle.WaitAny(vWaitHandles, pTimeout);
+
+                // Cancellation throws OperationCanceledException instead of returning a result.
+                pCancellationToken.ThrowIfCancellationRequested();
+
+                if (vWaitResult == WaitHandle.WaitTimeout)
+                {
+                    return BleResult.Timeout;
+                }
+                else if (vWaitHandles[vWaitResult] == completedEvent)
+                {
+                    return Result;
+                }
+                else if (vWaitHandles[vWaitResult] == bluetoothOffEvent)
+                {
+                    //Disconnect in midst
+                    return BleResult.Disconnected;
+                }
+                else if (vWaitHandles[vWaitResult] == disconnectedEvent)
+                {
+                    //Profile disconnected in the midst of the operation.
+                    return BleResult.ProfileDisconnected;
+                }
+                else // An error happened
+                {
+                    return BleResult.IllegalBluetoothStack;
+                }
+            }
+            finally
+            {
+                //Unregister event handlers on exit
+                Device.CharacteristicWritten -= vLocalWriteCharacteristicCompletedHandler;
+                Device.ConnectionStateChanged -= vLocalProfileConnectionStateChangedEventHandler;
+                Device.Central.BluetoothStateChanged -= vLocalBluetoothStateChangedEventHandler;
+            }
+        }
+
+        /// <summary>
+        /// ToString method
+        /// </summary>
+        public override String ToString()
+        {
+            return String.Format("Write characteristic (Address:{0})", Device.Address);
+        }
+    }
+}

@@ -1,0 +1,413 @@
+using System;
+using System.Threading;
+using Talralor.BleLibrary.BlueGiga.BGAPI.BLE.Responses.ATTClient;
+using Talralor.BleLibrary.BlueGiga.BGAPI.BLE.Responses.Connection;
+
+namespace Talralor.BleLibrary.BlueGiga.BGAPI {
+
+    internal sealed partial class BgApiEventHub {
+        
+
+        /// <summary>
+        /// Subscription for this event is lock-free. Delegates are immutable, so each add builds a
+        /// new combined invocation list from a snapshot and publishes it with a compare-and-swap on
+        /// the backing field. Every other event in this hub repeats the same pattern on its own
+        /// field.
+        /// </summary>
+        internal event ConnectionResponseHandler2 ConnectionEvent1 {
+            add {
+                // The field is read once before the loop. After that, each failed swap hands back
+                // the current value, so later attempts need no fresh read of the field.
+                ConnectionResponseHandler2 expected, current = this.lens;
+                do {
+                    expected = current;
+                    // Combine with a null snapshot returns the new handler by itself, so the first
+                    // subscriber needs no special case. Combining with a null handler returns the
+                    // snapshot unchanged, so the swap then leaves the field as it was.
+                    ConnectionResponseHandler2 updated = (ConnectionResponseHandler2) Delegate.Combine(expected, value);
+                    // The swap succeeds only if the field still holds the snapshot taken for this
+                    // attempt. If another thread added or removed a handler in between, the
+                    // returned value differs, the loop retries with that newer list, and neither
+                    // thread's change is lost.
+                    current = Interlocked.CompareExchange(ref this.lens, updated, expected);
+                } while ((object) current != (object) expected);
+            }
+            // Removal mirrors add. It computes the list without the handler from a snapshot and
+            // retries the swap until no concurrent change has happened in between.
+            remove {
+                ConnectionResponseHandler2 expected, current = this.lens;
+                do {
+                    expected = current;
+                    // Remove takes out only the last occurrence of the handler. A handler
+                    // subscribed twice stays subscribed once. Removing a handler that is not in
+                    // the list returns the snapshot unchanged. Removing the only handler yields
+                    // null, so readers of the field must allow for an empty event.
+                    ConnectionResponseHandler2 updated = (ConnectionResponseHandler2) Delegate.Remove(expected, value);
+                    // The loop test compares object references, not delegate equality. Two
+                    // distinct delegate instances with identical invocation lists compare equal by
+                    // value but are different objects, and only the exact snapshot tells whether
+                    // the swap went through.
+                    current = Interlocked.CompareExchange(ref this.lens, updated, expected);
+                } while ((object) current != (object) expected);
+            }
+        }
+
+        /// <summary>
+        /// Same lock-free add/remove pattern as ConnectionEvent1, applied to its own backing field.
+        /// Each event's list changes on its own, so subscribing to one never delays another.
+        /// </summary>
+        internal event ConnectionResponseHandler3 ConnectionEvent2 {
+            add {
+                ConnectionResponseHandler3 expected, current = this.lent;
+                do {
+                    expected = current;
+                    ConnectionResponseHandler3 updated = (ConnectionResponseHandler3) Delegate.Combine(expected, value);
+                    current = Interlocked.CompareExchange(ref this.lent, updated, expected);
+                } while ((object) current != (object) expected);
+            }
+            remove {
+                ConnectionResponseHandler3 expected, current = this.lent;
+                do {
+                    expected = current;
+                    ConnectionResponseHandler3 updated = (ConnectionResponseHandler3) Delegate.Remove(expected, value);
+                    current = Interlocked.CompareExchange(ref this.lent, updated, expected);
+                } while ((object) current != (object) expected);
+            }
+        }
+
+        /// <summary>
+        /// Same compare-and-swap subscription pattern as above, on this event's own field.
+        /// </summary>
+        internal event ConnectionResponseHandler4 ConnectionEvent3 {
+            add {
+                ConnectionResponseHandler4 expected, current = this.lenu;
+                do {
+                    expected = current;
+                    ConnectionResponseHandler4 updated = (ConnectionResponseHandler4) Delegate.Combine(expected, value);
+                    current = Interlocked.CompareExchange(ref this.lenu, updated, expected);
+                } while ((object) current != (object) expected);
+            }
+            remove {
+                ConnectionResponseHandler4 expected, current = this.lenu;
+                do {
+                    expected = current;
+                    ConnectionResponseHandler4 updated = (ConnectionResponseHandler4) Delegate.Remove(expected, value);
+                    current = Interlocked.CompareExchange(ref this.lenu, updated, expected);
+                } while ((object) current != (object) expected);
+            }
+        }
+
+        /// <summary>
+        /// Same compare-and-swap subscription pattern as above, on this event's own field.
+        /// </summary>
+        internal event ConnectionResponseHandler5 ConnectionEvent4 {
+            add {
+                ConnectionResponseHandler5 expected, current = this.lenv;
+                do {
+                    expected = current;
+                    ConnectionResponseHandler5 updated = (ConnectionResponseHandler5) Delegate.Combine(expected, value);
+                    current = Interlocked.CompareExchange(ref this.lenv, updated, expected);
+                } while ((object) current != (object) expected);
+            }
+            remove {
+                ConnectionResponseHandler5 expected, current = this.lenv;
+                do {
+                    expected = current;
+                    ConnectionResponseHandler5 updated = (ConnectionResponseHandler5) Delegate.Remove(expected, value);
+                    current = Interlocked.CompareExchange(ref this.lenv, updated, expected);
+                } while ((object) current != (object) expected);
+            }
+        }
+
+        /// <summary>
+        /// Same compare-and-swap subscription pattern as above, on this event's own field.
+        /// </summary>
+        internal event ConnectionResponseHandler6 ConnectionEvent5 {
+            add {
+                ConnectionResponseHandler6 expected, current = this.lenw;
+                do {
+                    expected = current;
+                    ConnectionResponseHandler6 updated = (ConnectionResponseHandler6) Delegate.Combine(expected, value);
+                    current = Interlocked.CompareExchange(ref this.lenw, updated, expected);
+                } while ((object) current != (object) expected);
+            }
+            remove {
+                ConnectionResponseHandler6 expected, current = this.lenw;
+                do {
+                    expected = current;
+                    ConnectionResponseHandler6 updated = (ConnectionResponseHandler6) Delegate.Remove(expected, value);
+                    current = Interlocked.CompareExchange(ref this.lenw, updated, expected);
+                } while ((object) current != (object) expected);
+            }
+        }
+
+        /// <summary>
+        /// Same compare-and-swap subscription pattern as above, on this event's own field.
+        /// </summary>
+        internal event ConnectionResponseHandler7 ConnectionEvent6 {
+            add {
+                ConnectionResponseHandler7 expected, current = this.lenx;
+                do {
+                    expected = current;
+                    ConnectionResponseHandler7 updated = (ConnectionResponseHandler7) Delegate.Combine(expected, value);
+                    current = Interlocked.CompareExchange(ref this.lenx, updated, expected);
+                } while ((object) current != (object) expected);
+            }
+            remove {
+                ConnectionResponseHandler7 expected, current = this.lenx;
+                do {
+                    expected = current;
+                    ConnectionResponseHandler7 updated = (ConnectionResponseHandler7) Delegate.Remove(expected, value);
+                    current = Interlocked.CompareExchange(ref this.lenx, updated, expected);
+                } while ((object) current != (object) expected);
+            }
+        }
+
+        /// <summary>
+        /// Same compare-and-swap subscription pattern as above, on this event's own field.
+        /// </summary>
+        internal event ConnectionResponseHandler8 ConnectionEvent7 {
+            add {
+                ConnectionResponseHandler8 expected, current = this.leny;
+                do {
+                    expected = current;
+                    ConnectionResponseHandler8 updated = (ConnectionResponseHandler8) Delegate.Combine(expected, value);
+                    current = Interlocked.CompareExchange(ref this.leny, updated, expected);
+                } while ((object) current != (object) expected);
+            }
+            remove {
+                ConnectionResponseHandler8 expected, current = this.leny;
+                do {
+                    expected = current;
+                    ConnectionResponseHandler8 updated = (ConnectionResponseHandler8) Delegate.Remove(expected, value);
+                    current = Interlocked.CompareExchange(ref this.leny, updated, expected);
+                } while ((object) current != (object) expected);
+            }
+        }
+
+        /// <summary>
+        /// Same compare-and-swap subscription pattern as above, on this event's own field.
+        /// </summary>
+        internal event ConnectionResponseHandler9 ConnectionEvent8 {
+            add {
+                ConnectionResponseHandler9 expected, current = this.lenz;
+                do {
+                    expected = current;
+                    ConnectionResponseHandler9 updated = (ConnectionResponseHandler9) Delegate.Combine(expected, value);
+                    current = Interlocked.CompareExchange(ref this.lenz, updated, expected);
+                } while ((object) current != (object) expected);
+            }
+            remove {
+                ConnectionResponseHandler9 expected, current = this.lenz;
+                do {
+                    expected = current;
+                    ConnectionResponseHandler9 updated = (ConnectionResponseHandler9) Delegate.Remove(expected, value);
+                    current = Interlocked.CompareExchange(ref this.lenz, updated, expected);
+                } while ((object) current != (object) expected);
+            }
+        }
+
+        /// <summary>
+        /// Remote attribute client events use the same lock-free subscription as the connection
+        /// events. A handler added here is visible to any later read of this field, and a read
+        /// taken just before the swap still sees the old list.
+        /// </summary>
+        internal event AttClientResponseHandler1 AttClientEvent1 {
+            add {
+                AttClientResponseHandler1 expected, current = this.leoa;
+                do {
+                    expected = current;
+                    AttClientResponseHandler1 updated = (AttClientResponseHandler1) Delegate.Combine(expected, value);
+                    current = Interlocked.CompareExchange(ref this.leoa, updated, expected);
+                } while ((object) current != (object) expected);
+            }
+            remove {
+                AttClientResponseHandler1 expected, current = this.leoa;
+                do {
+                    expected = current;
+                    AttClientResponseHandler1 updated = (AttClientResponseHandler1) Delegate.Remove(expected, value);
+                    current = Interlocked.CompareExchange(ref this.leoa, updated, expected);
+                } while ((object) current != (object) expected);
+            }
+        }
+
+        /// <summary>
+        /// Same compare-and-swap subscription pattern as above, on this event's own field.
+        /// </summary>
+        internal event AttClientResponseHandler2 AttClientEvent2 {
+            add {
+                AttClientResponseHandler2 expected, current = this.leob;
+                do {
+                    expected = current;
+                    AttClientResponseHandler2 updated = (AttClientResponseHandler2) Delegate.Combine(expected, value);
+                    current = Interlocked.CompareExchange(ref this.leob, updated, expected);
+                } while ((object) current != (object) expected);
+            }
+            remove {
+                AttClientResponseHandler2 expected, current = this.leob;
+                do {
+                    expected = current;
+                    AttClientResponseHandler2 updated = (AttClientResponseHandler2) Delegate.Remove(expected, value);
+                    current = Interlocked.CompareExchange(ref this.leob, updated, expected);
+                } while ((object) current != (object) expected);
+            }
+        }
+
+        /// <summary>
+        /// Same compare-and-swap subscription pattern as above, on this event's own field.
+        /// </summary>
+        internal event AttClientResponseHandler3 AttClientEvent3 {
+            add {
+                AttClientResponseHandler3 expected, current = this.leoc;
+                do {
+                    expected = current;
+                    AttClientResponseHandler3 updated = (AttClientResponseHandler3) Delegate.Combine(expected, value);
+                    current = Interlocked.CompareExchange(ref this.leoc, updated, expected);
+                } while ((object) current != (object) expected);
+            }
+            remove {
+                AttClientResponseHandler3 expected, current = this.leoc;
+                do {
+                    expected = current;
+                    AttClientResponseHandler3 updated = (AttClientResponseHandler3) Delegate.Remove(expected, value);
+                    current = Interlocked.CompareExchange(ref this.leoc, updated, expected);
+                } while ((object) current != (object) expected);
+            }
+        }
+
+        /// <summary>
+        /// Same compare-and-swap subscription pattern as above, on this event's own field.
+        /// </summary>
+        internal event AttClientResponseHandler4 AttClientEvent4 {
+            add {
+                AttClientResponseHandler4 expected, current = this.leod;
+                do {
+                    expected = current;
+                    AttClientResponseHandler4 updated = (AttClientResponseHandler4) Delegate.Combine(expected, value);
+                    current = Interlocked.CompareExchange(ref this.leod, updated, expected);
+                } while ((object) current != (object) expected);
+            }
+            remove {
+                AttClientResponseHandler4 expected, current = this.leod;
+                do {
+                    expected = current;
+                    AttClientResponseHandler4 updated = (AttClientResponseHandler4) Delegate.Remove(expected, value);
+                    current = Interlocked.CompareExchange(ref this.leod, updated, expected);
+                } while ((object) current != (object) expected);
+            }
+        }
+
+        /// <summary>
+        /// Same compare-and-swap subscription pattern as above, on this event's own field.
+        /// </summary>
+        internal event AttClientResponseHandler5 AttClientEvent5 {
+            add {
+                AttClientResponseHandler5 expected, current = this.leoe;
+                do {
+                    expected = current;
+                    AttClientResponseHandler5 updated = (AttClientResponseHandler5) Delegate.Combine(expected, value);
+                    current = Interlocked.CompareExchange(ref this.leoe, updated, expected);
+                } while ((object) current != (object) expected);
+            }
+            remove {
+                AttClientResponseHandler5 expected, current = this.leoe;
+                do {
+                    expected = current;
+                    AttClientResponseHandler5 updated = (AttClientResponseHandler5) Delegate.Remove(expected, value);
+                    current = Interlocked.CompareExchange(ref this.leoe, updated, expected);
+                } while ((object) current != (object) expected);
+            }
+        }
+
+        /// <summary>
+        /// Same compare-and-swap subscription pattern as above, on this event's own field.
+        /// </summary>
+        internal event AttClientResponseHandler6 AttClientEvent6 {
+            add {
+                AttClientResponseHandler6 expected, current = this.leof;
+                do {
+                    expected = current;
+                    AttClientResponseHandler6 updated = (AttClientResponseHandler6) Delegate.Combine(expected, value);
+                    current = Interlocked.CompareExchange(ref this.leof, updated, expected);
+                } while ((object) current != (object) expected);
+            }
+            remove {
+                AttClientResponseHandler6 expected, current = this.leof;
+                do {
+                    expected = current;
+                    AttClientResponseHandler6 updated = (AttClientResponseHandler6) Delegate.Remove(expected, value);
+                    current = Interlocked.CompareExchange(ref this.leof, updated, expected);
+                } while ((object) current != (object) expected);
+            }
+        }
+
+        /// <summary>
+        /// Same compare-and-swap subscription pattern as above, on this event's own field.
+        /// </summary>
+        internal event AttClientResponseHandler7 AttClientEvent7 {
+            add {
+                AttClientResponseHandler7 expected, current = this.leog;
+                do {
+                    expected = current;
+                    AttClientResponseHandler7 updated = (AttClientResponseHandler7) Delegate.Combine(expected, value);
+                    current = Interlocked.CompareExchange(ref this.leog, updated, expected);
+                } while ((object) current != (object) expected);
+            }
+            remove {
+                AttClientResponseHandler7 expected, current = this.leog;
+                do {
+                    expected = current;
+                    AttClientResponseHandler7 updated = (AttClientResponseHandler7) Delegate.Remove(expected, value);
+                    current = Interlocked.CompareExchange(ref this.leog, updated, expected);
+                } while ((object) current != (object) expected);
+            }
+        }
+
+        /// <summary>
+        /// Same compare-and-swap subscription pattern as above. The backing field here is named
+        /// after the event rather than in the short style of the others. Any code that raises this
+        /// event must use that field.
+        /// </summary>
+        internal event AttClientResponseHandler8 AttClientEvent8 {
+            add {
+                AttClientResponseHandler8 expected, current = this.attClientEvent8;
+                do {
+                    expected = current;
+                    AttClientResponseHandler8 updated = (AttClientResponseHandler8) Delegate.Combine(expected, value);
+                    current = Interlocked.CompareExchange(ref this.attClientEvent8, updated, expected);
+                } while ((object) current != (object) expected);
+            }
+            remove {
+                AttClientResponseHandler8 expected, current = this.attClientEvent8;
+                do {
+                    expected = current;
+                    AttClientResponseHandler8 updated = (AttClientResponseHandler8) Delegate.Remove(expected, value);
+                    current = Interlocked.CompareExchange(ref this.attClientEvent8, updated, expected);
+                } while ((object) current != (object) expected);
+            }
+        }
+
+        /// <summary>
+        /// Same compare-and-swap subscription pattern as above. This backing field is also named
+        /// after its event.
+        /// </summary>
+        internal event AttClientResponseHandler9 AttClientEvent9 {
+            add {
+                AttClientResponseHandler9 expected, current = this.attClientEvent9;
+                do {
+                    expected = current;
+                    AttClientResponseHandler9 updated = (AttClientResponseHandler9) Delegate.Combine(expected, value);
+                    current = Interlocked.CompareExchange(ref this.attClientEvent9, updated, expected);
+                } while ((object) current != (object) expected);
+            }
+            remove {
+                AttClientResponseHandler9 expected, current = this.attClientEvent9;
+                do {
+                    expected = current;
+                    AttClientResponseHandler9 updated = (AttClientResponseHandler9) Delegate.Remove(expected, value);
+                    current = Interlocked.CompareExchange(ref this.attClientEvent9, updated, expected);
+                } while ((object) current != (object) expected);
+            }
+        }
+    }
+}

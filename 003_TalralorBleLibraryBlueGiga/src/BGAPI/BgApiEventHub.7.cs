@@ -1,0 +1,162 @@
+using System;
+using System.Threading;
+
+using Talralor.BleLibrary.BlueGiga.BGAPI.BLE.Events.Attributes;
+using Talralor.BleLibrary.BlueGiga.BGAPI.BLE.Events.Connection;
+using Talralor.BleLibrary.BlueGiga.BGAPI.BLE.Events.ATTClient;
+using Talralor.BleLibrary.BlueGiga.BGAPI.BLE.Events.SM;
+
+namespace Talralor.BleLibrary.BlueGiga.BGAPI
+{
+    internal sealed partial class BgApiEventHub
+    {
+        /// <summary>
+        /// Lock-free add: combines the new delegate with a snapshot of the field and publishes it
+        /// only if no other thread changed the field meanwhile, retrying otherwise. This matches
+        /// the pattern the compiler generates for field-like events, so concurrent subscribers are
+        /// never lost.
+        /// </summary>
+        private static void AddHandler<T>(ref T handler, T value) where T : class
+        {
+            T current = handler;
+            T previous;
+            do
+            {
+                previous = current;
+                // Delegate.Combine returns a new invocation list and never mutates the old one, so
+                // a thread that is raising the event keeps a consistent snapshot. Combining with a
+                // null field yields just the new handler; a null value leaves the list unchanged.
+                T combined = (T)(object)Delegate.Combine((Delegate)(object)previous, (Delegate)(object)value);
+                // CompareExchange returns the value it found; if that differs from the snapshot,
+                // another thread won the race and the loop retries with the newer list.
+                current = Interlocked.CompareExchange(ref handler, combined, previous);
+            }
+            while (current != previous);
+        }
+
+        /// <summary>
+        /// Lock-free remove, the mirror of AddHandler. Delegate.Remove drops only the last
+        /// occurrence of the handler, so a handler added twice must be removed twice; removing one
+        /// not present leaves the list unchanged, and removing the only one leaves the field null.
+        /// </summary>
+        private static void RemoveHandler<T>(ref T handler, T value) where T : class
+        {
+            T current = handler;
+            T previous;
+            do
+            {
+                previous = current;
+                T reduced = (T)(object)Delegate.Remove((Delegate)(object)previous, (Delegate)(object)value);
+                current = Interlocked.CompareExchange(ref handler, reduced, previous);
+            }
+            while (current != previous);
+        }
+
+        /// <summary>
+        /// Every event below uses explicit accessors over a private field so subscription goes
+        /// through the atomic helpers; code raising an event should copy the field to a local first
+        /// because it may become null at any time.
+        /// </summary>
+        internal event AttributeEventHandler3 AttributeReceived
+        {
+            add { AddHandler(ref attributeReceivedHandler, value); }
+            remove { RemoveHandler(ref attributeReceivedHandler, value); }
+        }
+
+        internal event ConnectionEventHandler1 ConnectionStatusChanged
+        {
+            add { AddHandler(ref connectionStatusHandler, value); }
+            remove { RemoveHandler(ref connectionStatusHandler, value); }
+        }
+
+        internal event ConnectionEventHandler2 ConnectionDisconnected
+        {
+            add { AddHandler(ref connectionDisconnectedHandler, value); }
+            remove { RemoveHandler(ref connectionDisconnectedHandler, value); }
+        }
+
+        internal event ConnectionEventHandler3 ConnectionParametersChanged
+        {
+            add { AddHandler(ref connectionParametersHandler, value); }
+            remove { RemoveHandler(ref connectionParametersHandler, value); }
+        }
+
+        internal event ConnectionEventHandler4 ConnectionUpdated
+        {
+            add { AddHandler(ref connectionUpdatedHandler, value); }
+            remove { RemoveHandler(ref connectionUpdatedHandler, value); }
+        }
+
+        internal event ConnectionEventHandler5 ConnectionVersionReceived
+        {
+            add { AddHandler(ref connectionVersionHandler, value); }
+            remove { RemoveHandler(ref connectionVersionHandler, value); }
+        }
+
+        internal event AttClientEventHandler1 AttClientFindInfoFound
+        {
+            add { AddHandler(ref attClientFindInfoHandler, value); }
+            remove { RemoveHandler(ref attClientFindInfoHandler, value); }
+        }
+
+        internal event AttClientEventHandler2 AttClientGroupFound
+        {
+            add { AddHandler(ref attClientGroupHandler, value); }
+            remove { RemoveHandler(ref attClientGroupHandler, value); }
+        }
+
+        internal event AttClientEventHandler3 AttClientAttributeFound
+        {
+            add { AddHandler(ref attClientAttributeHandler, value); }
+            remove { RemoveHandler(ref attClientAttributeHandler, value); }
+        }
+
+        internal event AttClientEventHandler4 AttClientAttributeRead
+        {
+            add { AddHandler(ref attClientReadHandler, value); }
+            remove { RemoveHandler(ref attClientReadHandler, value); }
+        }
+
+        internal event AttClientEventHandler5 AttClientAttributeWritten
+        {
+            add { AddHandler(ref attClientWriteHandler, value); }
+            remove { RemoveHandler(ref attClientWriteHandler, value); }
+        }
+
+        internal event AttClientEventHandler6 AttClientProcedureCompleted
+        {
+            add { AddHandler(ref attClientProcedureHandler, value); }
+            remove { RemoveHandler(ref attClientProcedureHandler, value); }
+        }
+
+        internal event AttClientEventHandler7 AttClientIndicationReceived
+        {
+            add { AddHandler(ref attClientIndicationHandler, value); }
+            remove { RemoveHandler(ref attClientIndicationHandler, value); }
+        }
+
+        internal event SmEventHandler1 SmBondingStatusChanged
+        {
+            add { AddHandler(ref smBondingStatusHandler, value); }
+            remove { RemoveHandler(ref smBondingStatusHandler, value); }
+        }
+
+        internal event SmEventHandler2 SmPasskeyRequested
+        {
+            add { AddHandler(ref smPasskeyHandler, value); }
+            remove { RemoveHandler(ref smPasskeyHandler, value); }
+        }
+
+        internal event SmEventHandler3 SmPairingCompleted
+        {
+            add { AddHandler(ref smPairingHandler, value); }
+            remove { RemoveHandler(ref smPairingHandler, value); }
+        }
+
+        internal event SmEventHandler4 SmSecurityRequested
+        {
+            add { AddHandler(ref smSecurityHandler, value); }
+            remove { RemoveHandler(ref smSecurityHandler, value); }
+        }
+    }
+}

@@ -1,0 +1,4 @@
+internal struct HuffmanEntry {
+	public int Symbol;
+	public int CodeLength;
+}

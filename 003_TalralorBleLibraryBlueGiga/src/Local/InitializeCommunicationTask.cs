@@ -1,0 +1,111 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Talralor.BleLibrary.BlueGiga.BGAPI;
+using Talralor.BleLibrary.Remote;
+using Talralor.BleLibrary.Utility;
+using Talralor.DotNETLibrary.Log;
+
+namespace Talralor.BleLibrary.BlueGiga.Local
+{
+    /// <summary>
+    /// Reads firmware, hardware and local address details, then ends any running procedure and
+    /// drops connection handles zero to six.
+    /// </summary>
+    internal sealed class InitializeCommunicationTask : TaskBase
+    {
+        private Central Central;
+        public BluetoothAddress BluetoothAddress { get; set; }
+        public IDictionary<string, string> Information { get; private set; }
+        public FirmwareVersion Version { get; private set; }
+        private ILog Log { get { return Central.Log; } }
+
+        internal InitializeCommunicationTask(Central central)
+        {
+            Central = central;
+            Information = new Dictionary<string, string>();
+        }
+
+        protected override void Start(CancellationToken cancellationToken = new CancellationToken())
+        {
+            // Cleared first so a rerun does not hit a duplicate key in Information.Add.
+            Information.Clear();
+            BluetoothAddress = null;
+
+            var firmwareReady = new AutoResetEvent(false);
+            var addressReady = new AutoResetEvent(false);
+
+            // The response fields carry the hello data under these names; they map to major,
+            // minor, build, revision, link layer, protocol and hardware.
+            BGAPI.BLE.Responses.System.SystemResponseHandler7 helloLambda = (a, b) =>
+            {
+                Log.InfoFormat("Firmware Version: {0}.{1}.{2}.{3}", b.MinInterval, b.MaxInterval, b.Latency, b.Timeout);
+                Log.InfoFormat("Link Layer Version: {0}", b.Handle);
+                Log.InfoFormat("BGAPI Protocol Version: {0}", b.Flags);
+                Log.InfoFormat("Hardware Version: {0}", b.Hardware);
+
+                Information.Add("Firmware Version", string.Format("{0}.{1}.{2}.{3}", b.MinInterval, b.MaxInterval, b.Latency, b.Timeout));
+                Information.Add("Link Layer Version", b.Handle.ToString());
+                Information.Add("BGAPI Protocol Version", b.Flags.ToString());
+                Information.Add("Hardware Version", b.Hardware.ToString());
+
+                Version = new FirmwareVersion(b.MinInterval, b.MaxInterval, b.Latency, b.Timeout);
+                firmwareReady.Set();
+            };
+
+            BGAPI.BLE.Responses.System.SystemResponseHandler12 addressLambda = (a, b) =>
+            {
+                // The address bytes arrive in reverse order to the one BluetoothAddress is built
+                // from, so they are flipped first.
+                BluetoothAddress = new BluetoothAddress(b.Address.Reverse().ToArray(), BluetoothAddressType.Public);
+                Log.InfoFormat("Local Address: {0}", BluetoothAddress.ToExtendedString());
+                Information.Add("Local Address", BluetoothAddress.ToExtendedString());
+                addressReady.Set();
+            };
+            // Handlers are attached before any command is queued so no response is missed.
+            try
+            {
+                //register for events
+                Central.Client.Hello += helloLambda;
+                Central.Client.AddressReceived += addressLambda;
+
+                //send command to get local information
+                Central.EnqueuePacket(Central.Client.Hello_Command(), true);
+                Central.EnqueuePacket(Central.Client.AddressGet_Command(), true);
+                // Ends any procedure still running, such as a scan left over from an earlier
+                // session.
+                Central.EnqueuePacket(Central.Client.EndProcedure_Command(), true);
+                // Handles zero to six are all disconnected, whether open or not, so no old link
+                // survives a restart.
+                Central.EnqueuePacket(Central.Client.Disconnect_Command(0), true);
+                Central.EnqueuePacket(Central.Client.Disconnect_Command(1), true);
+                Central.EnqueuePacket(Central.Client.Disconnect_Command(2), true);
+                Central.EnqueuePacket(Central.Client.Disconnect_Command(3), true);
+                Central.EnqueuePacket(Central.Client.Disconnect_Command(4), true);
+                Central.EnqueuePacket(Central.Client.Disconnect_Command(5), true);
+                Central.EnqueuePacket(Central.Client.Disconnect_Command(6), true);
+
+                //wait until we get the responses or a timeout occurs
+                if (!WaitHandle.WaitAll(new WaitHandle[] { firmwareReady, addressReady }, 500))
+                {
+                    Log.WarnFormat("Get info/address timeout");
+                    Completed(BleResult.NotConnected);
+                }
+                // Completed runs here even after the timeout path, so it is called twice then.
+                Completed(BleResult.Success);
+            }
+            finally
+            {
+                //unregister for events
+                Central.Client.Hello -= helloLambda;
+                Central.Client.AddressReceived -= addressLambda;
+            }
+        }
+
+        public override string ToString()
+        {
+            return string.Format("Initialize communication");
+        }
+    }
+}

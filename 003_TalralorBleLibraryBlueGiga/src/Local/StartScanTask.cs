@@ -1,0 +1,37 @@
+using System.Threading;
+using Talralor.BleLibrary.Utility;
+using Talralor.DotNETLibrary.Log;
+
+namespace Talralor.BleLibrary.BlueGiga.Local
+{
+    internal sealed class StartScanTask : TaskBase
+    {
+        /// <summary>
+        /// Passed as the discover flag so each advertiser is reported once per scan.
+        /// </summary>
+        private const int DISCARD_DUPLICATES = 1;
+        private Central Central;
+        private ILog Log { get { return Central.Log; } }
+
+        internal StartScanTask(Central central)
+        {
+            Central = central;
+        }
+
+        protected override void Start(CancellationToken cancellationToken = new CancellationToken())
+        {
+            // Scan timing comes from BleConfiguration; the discover command is queued before the
+            // mode change.
+            Central.EnqueuePacket(Central.Client.Discover_Command(BleConfiguration.SearchScanInterval, BleConfiguration.SearchScanWindow, DISCARD_DUPLICATES), true);
+            Central.EnqueuePacket(Central.Client.SetMode_Command(1), true);
+
+            // Success is reported once the packets are queued, without waiting for any response.
+            Completed(BleResult.Success);
+        }
+
+        public override string ToString()
+        {
+            return string.Format("Start scan for devices");
+        }
+    }
+}

@@ -1,0 +1,17 @@
+namespace Talralor.BleLibrary.BlueGiga.Remote
+{
+	/// <summary>
+	/// A GATT write task for an indication change, always issued with RemoteMode.Secondary.
+	/// </summary>
+	internal sealed class ChangeIndication : GattWriteTask
+	{
+		internal ChangeIndication(BlueGiga.Local.Central central, Peripheral2 peripheral, ushort characteristicHandle, byte[] value) :
+			base(central, peripheral, characteristicHandle, value, RemoteMode.Secondary)
+		{ }
+
+		public override string ToString()
+		{
+			return $"Change Indication (Connection:0x{this.Peripheral.ConnectionHandle:X2} Handle:0x{this._characteristicHandle:X4} Data:{TextConverter.GetText(this._characteristicHandle)})";
+		}
+	}
+}

@@ -1,0 +1,95 @@
+using Talralor.BleLibrary.BlueGiga.BGAPI.BLE.Events.Connection;
+using Talralor.BleLibrary.BlueGiga.BGAPI.BLE.Responses.Connection;
+using Talralor.BleLibrary.BlueGiga.Local;
+using System.Threading;
+
+namespace Talralor.BleLibrary.BlueGiga.Remote
+{
+    internal sealed class DisconnectTask : GattTaskBase
+    {
+        private byte connectionHandle;
+
+        internal DisconnectTask(Central bleCentral, Peripheral2 bleDevice) : base(bleCentral, bleDevice)
+        {
+        }
+
+        protected override void Start(CancellationToken token = default(CancellationToken))
+        {
+            BleResult result = BleResult.ServerError;
+            var waitHandle = new AutoResetEvent(false);
+
+            // An offline device counts as already disconnected, and no command is sent.
+            if (BleDevice.State == Talralor.BleLibrary.Remote.State.Offline)
+            {
+                Completed(BleResult.Success, null);
+                return;
+            }
+
+            // Captured once so the response and event filters compare against the same handle.
+            connectionHandle = BleDevice.ConnectionHandle;
+
+            var disconnectResponse = new ConnectionResponseHandler1(
+                (s, e) =>
+                {
+                    // Responses for other connections are ignored and do not release the wait.
+                    if (e.connection != connectionHandle)
+                    {
+                        return;
+                    }
+
+                    result = Central.ToBleResult(e.result);
+                    waitHandle.Set();
+                });
+
+            try
+            {
+                CentralManager.BgApi.BLECommandConnectionDisconnectResponse += disconnectResponse;
+                // Subscribed before sending and kept until Cleanup, since the disconnect event
+                // arrives after the response.
+                CentralManager.BgApi.BLEEventConnectionDisconnectedEvent += Bglib_BLEEventConnectionDisconnectedEvent;
+
+                var BGLibPacket = CentralManager.BgApi.BLECommandConnectionDisconnect(connectionHandle);
+
+                CentralManager.EnqueuePacket(BGLibPacket, true);
+
+                if (!waitHandle.WaitOne(500))
+                {
+                    BleDevice.Debug("Disconnect response timeout");
+                    Completed(BleResult.TimeoutError, null);
+                }
+
+                // A successful response does not complete the task; the disconnected event does.
+                if (result != BleResult.Success)
+                {
+                    Completed(result, null);
+                }
+            }
+            finally
+            {
+                CentralManager.BgApi.BLECommandConnectionDisconnectResponse -= disconnectResponse;
+            }
+        }
+
+        private void Bglib_BLEEventConnectionDisconnectedEvent(object sender, ConnectionUpdateEvent e)
+        {
+            if (e.Connection != connectionHandle)
+            {
+                return;
+            }
+
+            CentralManager.BgApi.QueueUserWorkItem(state => Completed(BleResult.Success, null), null);
+        }
+
+        protected override void Cleanup()
+        {
+            CentralManager.BgApi.BLEEventConnectionDisconnectedEvent -= Bglib_BLEEventConnectionDisconnectedEvent;
+
+            base.Cleanup();
+        }
+
+        public override string ToString()
+        {
+            return $"Disconnect (Address:{BleDevice.Address.ToExtendedString()})";
+        }
+    }
+}

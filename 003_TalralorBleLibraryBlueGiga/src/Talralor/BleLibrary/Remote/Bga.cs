@@ -1,0 +1,73 @@
+namespace Talralor.BleLibrary.Remote
+{
+    public class ConnectionParameter : IConnectionParameter
+    {
+        private ushort interval;//Interval
+        private ushort slaveLatency;//Slave latency
+        private ushort supervisionTimeout;//Supervision timeout
+
+        public ushort Interval { get { return interval; } set { interval = value; } }
+        public ushort SlaveLatency { get { return slaveLatency; } set { slaveLatency = value; } }
+        public ushort SupervisionTimeout { get { return supervisionTimeout; } set { supervisionTimeout = value; } }
+
+        /// <summary>
+        /// Values are stored exactly as given, with no range check, and setting them in a different
+        /// order has no effect because no setter reads another field.
+        /// </summary>
+        public ConnectionParameter(ushort interval, ushort slaveLatency, ushort supervisionTimeout)
+        {
+            Interval = interval;
+            SupervisionTimeout = supervisionTimeout;
+            SlaveLatency = slaveLatency;
+        }
+    }
+
+    /// <summary>
+    /// Mode and level are fixed once constructed.
+    /// </summary>
+    public class ConnectionSecurity : IConnectionSecurity
+    {
+        private readonly byte mode; //Mode
+        private readonly byte level; //Level
+
+        public byte Mode
+        {
+            get { return mode; }
+        }
+
+        public byte Level
+        {
+            get { return level; }
+        }
+
+        public string Description
+        {
+            get
+            {
+                // Only the six mode/level pairs tested here get a specific text; any other pair,
+                // such as mode 2 level 3 or mode 0, falls through to "unknown".
+                if (Mode == 1 && Level == 1)
+                    return "No security (no authentication and no encryption)";
+                if (Mode == 1 && Level == 2)
+                    return "Unauthenticated pairing with encryption";
+                if (Mode == 1 && Level == 3)
+                    return "Authenticated pairing with encryption";
+                if (Mode == 1 && Level == 4)
+                    return "Authenticated LE Secure Connections pairing with encryption using a 128-bit strength encryption key";
+                // The same wording can describe a different mode: mode 2 level 1 reads like mode 1
+                // level 2, so the text alone does not identify the pair.
+                if (Mode == 2 && Level == 1)
+                    return "Unauthenticated pairing with encryption";
+                if (Mode == 2 && Level == 2)
+                    return "Authenticated pairing with encryption";
+                return "unknown";
+            }
+        }
+
+        public ConnectionSecurity(byte mode, byte level)
+        {
+            this.mode = mode;
+            this.level = level;
+        }
+    }
+}

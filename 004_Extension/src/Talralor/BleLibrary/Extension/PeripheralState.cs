@@ -1,0 +1,21 @@
+using Talralor.BleLibrary.Remote;
+using Talralor.Tasks;
+
+namespace Talralor.BleLibrary.Extension
+{
+    /// <summary>
+    /// Lifecycle states of a peripheral, from idle through link setup to ready, teardown and
+    /// firmware update.
+    /// </summary>
+    public enum PeripheralState
+    {
+        Idle,
+        EstablishLink,
+        DiscoveringServices,
+        Negotiations,
+        Initialize,
+        Ready,
+        TearDownLink,
+        Update
+    }
+}

@@ -1,0 +1,28 @@
+using Newtonsoft.Json;
+
+namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
+{
+    /// <summary>
+    /// Command carrying only an operation code, asking for device information.
+    /// </summary>
+    public class GapmGetDevInfoCmd : IEncodable
+    {
+        [JsonProperty(Order = 0)]
+        public GapmOperationFlags Operation { get; private set; }
+
+        public GapmGetDevInfoCmd(GapmOperationFlags operation)
+        {
+            Operation = operation;
+        }
+
+        /// <summary>
+        /// Encodes to a single byte.
+        /// </summary>
+        public DataBlock Encode()
+        {
+            DataBlock b = new DataBlock();
+            b.Add((byte)Operation);
+            return b;
+        }
+    }
+}

@@ -1,0 +1,57 @@
+namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
+{
+	/// <summary>
+	/// Two-byte completion event, with Request at byte 0 and Status at byte 1 and no trailing
+	/// padding.
+	/// </summary>
+	public class GlpsCmpEvt: IEncodable
+	{
+		private byte yrvq;
+		private byte yrvr;
+		public byte Request
+		{
+			get
+			{
+				return yrvq;
+			}
+			private set
+			{
+				yrvq = value;
+			}
+		}
+		public byte Status
+		{
+			get
+			{
+				return yrvr;
+			}
+			private set
+			{
+				yrvr = value;
+			}
+		}
+		public GlpsCmpEvt(byte request, byte status)
+		{
+			Request = request;
+			Status = status;
+		}
+		/// <summary>
+		/// Single bytes need no alignment, so the block is exactly two bytes.
+		/// </summary>
+		public DataBlock Encode()
+		{
+			DataBlock dataBlock = new DataBlock();
+			while (dataBlock.Count % 1 != 0)
+			{
+				dataBlock.Add(0);
+			}
+			dataBlock.Add(this.Request);
+			while (dataBlock.Count % 1 != 0)
+			{
+				dataBlock.Add(0);
+			}
+			dataBlock.Add(this.Status);
+			return dataBlock;
+		}
+	}
+}

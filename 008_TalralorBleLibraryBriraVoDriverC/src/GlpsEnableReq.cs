@@ -1,0 +1,38 @@
+namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
+{
+	/// <summary>
+	/// Enable request whose only content is a 2-byte event configuration.
+	/// </summary>
+	public class GlpsEnableReq: IEncodable
+	{
+		private ushort gyty;
+		public ushort EvtCfg
+		{
+			get
+			{
+				return gyty;
+			}
+			private set
+			{
+				gyty = value;
+			}
+		}
+		public GlpsEnableReq(ushort evtCfg)
+		{
+			EvtCfg = evtCfg;
+		}
+		/// <summary>
+		/// Produces exactly 2 bytes, with nothing added after EvtCfg.
+		/// </summary>
+		public DataBlock Encode()
+		{
+			DataBlock dataBlock = new DataBlock();
+			while (dataBlock.Count % 2 != 0)
+			{
+				dataBlock.Add(0);
+			}
+			dataBlock.Add(this.EvtCfg);
+			return dataBlock;
+		}
+	}
+}

@@ -1,0 +1,28 @@
+namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
+{
+	/// <summary>
+	/// Indication whose body is a record-access request aligned to GlpRacpReq.Alignment.
+	/// </summary>
+	public class GlpsRacpReqRcvInd
+	{
+		private GlpRacpReq yhwo;
+		public GlpRacpReq RacpReq
+		{
+			get
+			{
+				return yhwo;
+			}
+			private set
+			{
+				yhwo = value;
+			}
+		}
+		public GlpsRacpReqRcvInd(byte[] data, ref int offset)
+		{
+			// Aligns before delegating, so the request decoder sees the same boundary the sender
+			// used.
+			offset = (offset + GlpRacpReq.Alignment - 1) / GlpRacpReq.Alignment * GlpRacpReq.Alignment;
+			RacpReq = new GlpRacpReq(data, ref offset);
+		}
+	}
+}

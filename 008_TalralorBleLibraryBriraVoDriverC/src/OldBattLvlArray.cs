@@ -1,0 +1,104 @@
+using System;
+using Talralor.DotNETLibrary.DataBlockLib;
+
+namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
+{
+    /// <summary>
+    /// Fixed-size array of 2 bytes with the same rules as the channel map: exactly 2 bytes are
+    /// read, and encoding pads with zeros up to 2 or rejects more than 2.
+    /// </summary>
+    public class OldBattLvlArray : IEncodable
+    {
+        /// <summary>
+        /// The length of the array.
+        /// </summary>
+        public static readonly int ArrayLength = 2;
+
+        /// <summary>
+        /// The alignment of a generated instance.
+        ///
+        /// The alignment corresponds to the maximum alignment of the fields.
+        /// </summary>
+        public static int Alignment
+        {
+            get
+            {
+                int alignment = 1;
+                return alignment;
+            }
+        }
+
+        /// <summary>
+        /// Inner array.
+        /// </summary>
+        private byte[] _arrayInst;
+
+        /// <summary>
+        /// Inner array.
+        /// </summary>
+        public byte[] ArrayInst
+        {
+            get
+            {
+                return _arrayInst;
+            }
+            private set
+            {
+                _arrayInst = value;
+            }
+        }
+
+        /// <summary>
+        /// Construct a new instance.
+        /// </summary>
+        public OldBattLvlArray(byte[] data)
+        {
+            // This stores the caller's array reference without checking it; its length is only
+            // checked in Encode.
+            ArrayInst = data;
+        }
+
+        /// <summary>
+        /// Construct a new instance and fill it with the contents of a byte array.
+        ///
+        /// The offset is relative inside the array and should normally be zero.
+        /// </summary>
+        /// <param name="data">The byte array containing the data.</param>
+        /// <param name="offset">The offset where to start reading the data.</param>
+        public OldBattLvlArray(byte[] data, ref int offset)
+        {
+            offset = ((offset + 1 - 1) / 1) * 1;
+            // This throws before copying when fewer than 2 bytes remain, and offset is then left
+            // unchanged.
+            if (data.Length - offset < ArrayLength)
+            {
+                throw new System.ArgumentOutOfRangeException();
+            }
+            ArrayInst = new byte[ArrayLength];
+            Array.Copy(data, offset, ArrayInst, 0, ArrayLength);
+            offset += ArrayLength;
+        }
+
+        /// <summary>
+        /// Encode this instance into a byte array.
+        ///
+        /// The array is padded to a multiple of the alignment with bytes of value zero.
+        /// </summary>
+        /// <return>The encoded instance.</return>
+        public DataBlock Encode()
+        {
+            DataBlock _result = new DataBlock();
+            if (ArrayInst.Length > ArrayLength)
+            {
+                throw new System.ArgumentOutOfRangeException();
+            }
+            // A one-byte array encodes as that byte followed by a single zero.
+            _result.Add(ArrayInst);
+            for (int i = ArrayInst.Length; (i) < (ArrayLength); (i)++)
+            {
+                _result.Add(0x00);
+            }
+            return _result;
+        }
+    }
+}

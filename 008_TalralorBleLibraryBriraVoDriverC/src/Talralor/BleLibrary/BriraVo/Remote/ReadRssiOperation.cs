@@ -1,0 +1,83 @@
+using Talralor.BleLibrary.BriraVo.Driver;
+using Talralor.BleLibrary.BriraVo.Driver.Ceva;
+using Talralor.BleLibrary.BriraVo.Local;
+using System;
+using System.Threading;
+
+namespace Talralor.BleLibrary.BriraVo.Remote
+{
+    internal sealed class ReadRssiOperation : RemoteOperation
+    {
+        private sbyte rssi;
+        public sbyte Rssi { get { return rssi; } private set { rssi = value; } }
+        private ushort connectionHandle;
+        private ushort ConnectionHandle { get { return connectionHandle; } set { connectionHandle = value; } }
+
+        internal ReadRssiOperation(Central central, OperationContext context)
+            : base(central, context)
+        {
+        }
+
+        private void OnFrameReceived(object sender, FrameReceivedEventArgs e)
+        {
+            if (e.Frame.SourceTask.Type == TaskType.TASK_ID_GAPC ||
+                e.Frame.SourceTask.Type == TaskType.TASK_ID_GATTC)
+            {
+                // Frames from GAPC or GATTC tasks for another connection instance are ignored;
+                // frames from other task types still reach the switch.
+                if (e.Frame.SourceTask.Instance != ConnectionHandle)
+                    return;
+            }
+            switch (e.Frame.Id)
+            {
+                case MessageId.GAPC_DISCONNECT_IND:
+                    var disconnected = e.Frame.ParameterObject as GapcDisconnectInd;
+                    // A payload of the wrong type throws from inside the dongle's event handler.
+                    if (disconnected == null)
+                        throw new Exception(string.Format("Unexpected object type for message {0}", e.Frame.Id));
+                    // A disconnect of some other connection leaves this operation pending.
+                    if (disconnected.Conhdl != ConnectionHandle)
+                        return;
+                    base.Completed(BleResult.Disconnected, null);
+                    break;
+                case MessageId.GAPC_CON_RSSI_IND:
+                    var newReading = e.Frame.ParameterObject as GapcConRssiInd;
+                    if (newReading == null)
+                        throw new Exception(string.Format("Unexpected object type for message {0}", e.Frame.Id));
+                    Rssi = newReading.Rssi;
+                    base.Completed(BleResult.Success, null);
+                    break;
+            }
+        }
+
+        protected override void Start(CancellationToken cancellationToken = default(CancellationToken))
+        {
+            if (!ctdc.IsConnected)
+            {
+                base.Completed(BleResult.InvalidState, null);
+                return;
+            }
+            // Store the handle before subscribing, because the frame filter compares against it as
+            // soon as frames arrive.
+            ConnectionHandle = ctdc.fqpf;
+            // Subscribe before transmitting so that a reply arriving immediately is not missed.
+            ctdc.Dongle.FrameReceived += OnFrameReceived;
+            ctdc.Dongle.TransmitFrame(new Frame((MessageId)3589,
+                                        new TaskId(TaskType.TASK_ID_APP),
+                                        new TaskId(TaskType.TASK_ID_GAPC, (byte)ConnectionHandle),
+                                        new GapcGetInfoCmd(GapcOperation.GAPC_GET_CON_RSSI)));
+        }
+
+        protected override void Cleanup()
+        {
+            // Detach so frames after completion no longer reach this operation.
+            ctdc.Dongle.FrameReceived -= OnFrameReceived;
+            base.Cleanup();
+        }
+
+        public override string ToString()
+        {
+            return $"Read RSSI (Connection:0x{ctdc.fqpf:X2})";
+        }
+    }
+}

@@ -1,0 +1,120 @@
+using System;
+using System.Threading;
+using Talralor.BleLibrary.BriraVo.Driver;
+using Talralor.BleLibrary.BriraVo.Driver.Ceva;
+using Talralor.BleLibrary.BriraVo.Local;
+using Talralor.BleLibrary.Remote;
+
+namespace Talralor.BleLibrary.BriraVo.Remote
+{
+#pragma warning disable 1591
+    /// <summary>
+    /// Sets the packet data length on one open link and finishes on the answering size event, on an
+    /// error status for this operation, or on disconnect.
+    /// </summary>
+    internal sealed class UpdateDataLengthTask : CentralRemoteTask
+    {
+        public ushort ConnectionInterval { get; private set; }
+        public ushort ConnectionLatency { get; private set; }
+        public DataLengthSet DataLength { get; private set; }
+
+        private ushort Connection { get; set; }
+
+        internal UpdateDataLengthTask(Central central, ConnectionTableEntry connection, ushort connectionInterval, ushort connectionLatency) : base(central, connection)
+        {
+            ConnectionInterval = connectionInterval;
+            ConnectionLatency = connectionLatency;
+        }
+
+        protected override void Start(CancellationToken ct = new CancellationToken())
+        {
+            // With no open link nothing is sent and no handler is attached, so the task ends at
+            // once.
+            if (!targetConnection.IsConnected)
+            {
+                Completed(BleResult.CONNECTION_DOES_NOT_EXIST);
+                return;
+            }
+
+            // Captures the link id before subscribing, because the frame filter compares every
+            // incoming frame against it.
+            Connection = targetConnection.LinkId;
+            targetConnection.Dongle.FrameReceived += MessageReceived;
+            // The handler is attached before the command goes out, so an answer that arrives
+            // straight away is still seen.
+            targetConnection.Dongle.TransmitFrame(
+                new Frame(
+                    (MessageId)3627,
+                    new TaskId(TaskType.TASK_ID_APP),
+                    new TaskId(TaskType.TASK_ID_GAPC, (byte)Connection),
+                    new GapcSetLePktSizeCmd(
+                        GapcOperation.GAPC_SET_LE_PKT_SIZE,
+                        (ushort)ConnectionLatency,
+                        (ushort)(8 * (14 + ConnectionLatency)))));
+        }
+
+        private void MessageReceived(object sender, FrameReceivedEventArgs e)
+        {
+            // Only frames from the per-connection tasks carry a link instance. Those from other
+            // links are dropped, and frames from other task types pass through.
+            if (((e.Frame.SourceTask.Type == TaskType.TASK_ID_GAPC) ||
+                 (e.Frame.SourceTask.Type == TaskType.TASK_ID_GATTC)) &&
+                e.Frame.SourceTask.Instance != Connection)
+                return;
+
+            switch (e.Frame.Id)
+            {
+                case MessageId.GAPC_DISCONNECT_IND:
+                {
+                    // A payload of the wrong type for a known message id is thrown as an exception
+                    // rather than ignored.
+                    if(!(e.Frame.ParameterObject is GapcDisconnectInd disconnectInd))
+                        throw new Exception($"Unexpected object type for message {e.Frame.Id}");
+
+                    if (disconnectInd.Conhdl != Connection)
+                        break;
+
+                    Completed(BleResult.DISCONNECTED);
+                    break;
+                }
+                case MessageId.GAPC_CMP_EVT:
+                {
+                    if (!(e.Frame.ParameterObject is GapcCmpEvt cmpEvt))
+                        throw new Exception($"Unexpected object type for message {e.Frame.Id}");
+
+                    // A success status is not the end. The task waits for the size event, so only
+                    // a failure of this operation completes here.
+                    if (cmpEvt.Operation != GapcOperation.GAPC_SET_LE_PKT_SIZE ||
+                        cmpEvt.Status == CevaStatus.CEVA_SUCCESS)
+                        break;
+                    
+                    Completed(Central.ConvertStatus(cmpEvt.Status));
+                    break;
+                }
+                case MessageId.GAPC_LE_PKT_SIZE_IND:
+                {
+                    if (!(e.Frame.ParameterObject is GapcLePktSizeInd packetInd))
+                        throw new Exception($"Unexpected object type for message {e.Frame.Id}");
+                    
+                    // Stores the negotiated sizes that the peer reported before reporting success.
+                    DataLength = new DataLengthSet(
+                        packetInd.MaxRxOctets,
+                        packetInd.MaxTxOctets);
+
+                    Completed();
+                    break;
+                }
+            }
+        }
+
+        protected override void Cleanup()
+        {
+            // Detaches the handler so that frames after completion no longer reach this task.
+            targetConnection.Dongle.FrameReceived -= MessageReceived;
+            base.Cleanup();
+        }
+
+        public override string ToString() => $"Update data length (Connection:{targetConnection.LinkId})";
+    }
+#pragma warning restore 1591
+}

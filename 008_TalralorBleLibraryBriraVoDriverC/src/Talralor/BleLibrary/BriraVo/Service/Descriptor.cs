@@ -1,0 +1,72 @@
+using Talralor.BleLibrary.BriraVo.Remote;
+using Talralor.BleLibrary.Service;
+using System;
+using System.Threading;
+
+namespace Talralor.BleLibrary.BriraVo.Service
+{
+	/// <summary>
+	/// Descriptor of a characteristic, read and written by its own attribute handle over the owner
+	/// peripheral's connection.
+	/// </summary>
+	internal sealed class Descriptor : DescriptorBase<Characteristic, Peripheral>
+	{
+		private ushort hnxj;
+		public override byte[] Value
+		{
+			get
+			{
+				// Values are fetched only through reads; no cached value is kept here.
+				throw new NotSupportedException();
+			}
+		}
+		public ushort Handle
+		{
+			get
+			{
+				return hnxj;
+			}
+			private set
+			{
+				hnxj = value;
+			}
+		}
+		internal Descriptor(Characteristic Characteristic, DescriptorType Type, ushort Handle) : base(Characteristic, Type, "Talralor.BleLibrary.BriraVo.Service.Descriptor")
+		{
+			this.Handle = Handle;
+			SubscribeToEvents();
+		}
+		protected override byte[] ReadDataCore(int Timeout, CancellationToken Token)
+		{
+			if (!OwnerPeripheral.IsConnected)
+			{
+				throw new BleException((BleResult)2);
+			}
+			TaskRead task = new TaskRead(OwnerPeripheral.Connection, OwnerPeripheral, Handle);
+			OwnerPeripheral.Connection.Run(task, Timeout, Token);
+			return task.Data;
+		}
+		protected override void WriteDataCore(byte[] Data, int Timeout, CancellationToken Token)
+		{
+			if (!OwnerPeripheral.IsConnected)
+			{
+				throw new BleException((BleResult)2);
+			}
+			// Descriptor writes are always sent as writes with a response, never as write
+			// commands.
+			TaskWrite task = new TaskWrite(OwnerPeripheral.Connection, OwnerPeripheral, Handle, Data, false);
+			OwnerPeripheral.Connection.Run(task, Timeout, Token);
+		}
+		private void SubscribeToEvents()
+		{
+		}
+		private void UnsubscribeFromEvents()
+		{
+		}
+		public override void Dispose()
+		{
+			UnsubscribeFromEvents();
+			base.Dispose();
+		}
+	}
+}

@@ -1,0 +1,42 @@
+/// <summary>
+/// This is a growable list of ints that only supports appending. The capacity starts at 16 and
+/// doubles when full.
+/// </summary>
+internal class IntList {
+    private int[] items;
+
+    private int count;
+
+    public int Count {
+        get {
+            return count;
+        }
+    }
+
+    public int this[int index] {
+        get {
+            return items[index];
+        }
+    }
+
+    public IntList() {
+        items = new int[16];
+    }
+
+    public int Add(int value) {
+        if (count == items.Length) {
+            int[] grown = new int[count * 2];
+            System.Array.Copy(items, 0, grown, 0, count);
+            items = grown;
+        }
+        items[count] = value;
+        // Returns the index that the value was stored at.
+        return count++;
+    }
+
+    public int[] ToArray() {
+        int[] result = new int[count];
+        System.Array.Copy(items, 0, result, 0, count);
+        return result;
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Talralor.Bluetooth.Adapter
+{
+    /// <summary>
+    ///    Authentication passkey entry event argument
+    /// </summary>
+    public class AuthenticationPasskeyEntryEventArgs:EventArgs
+    {
+    }
+}

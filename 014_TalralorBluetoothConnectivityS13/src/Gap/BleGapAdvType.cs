@@ -1,0 +1,14 @@
+namespace Talralor.Bluetooth.Connectivity.S132v5.Gap
+{
+    /// <summary>
+    /// Numeric values follow declaration order from 0, so inserting or reordering members changes
+    /// what is sent to and read from the stack.
+    /// </summary>
+    public enum BleGapAdvType
+    {
+        BLE_GAP_ADV_TYPE_ADV_IND,
+        BLE_GAP_ADV_TYPE_ADV_DIRECT_IND,
+        BLE_GAP_ADV_TYPE_ADV_SCAN_IND,
+        BLE_GAP_ADV_TYPE_ADV_NONCONN_IND
+    }
+}

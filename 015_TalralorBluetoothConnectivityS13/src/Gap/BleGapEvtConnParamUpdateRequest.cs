@@ -1,0 +1,52 @@
+using System;
+using System.Linq;
+using System.Text;
+using Talralor.Bluetooth.Core.Hci;
+
+namespace Talralor.Bluetooth.Connectivity.S132v7.Gap
+{
+    /// <summary>
+    /// Event containing a connection parameter update request from the peer
+    /// </summary>
+    public class BleGapEvtConnParamUpdateRequest : BleGapEvt
+    {
+        /// <summary>
+        /// Gets the connection parameter
+        /// </summary>
+        public BleGapConnParams ConnectionParameter { get; private set; }
+
+        /// <summary>
+        /// Initializes a new instance of the BleGapEvtConnParamUpdateRequest class
+        /// </summary>
+        /// <param name="eventId">Custom Event ID</param>
+        /// <param name="data">Raw data</param>
+        /// <param name="offset">Current position in data array</param>
+        public BleGapEvtConnParamUpdateRequest(BleEventId eventId, byte[] data, int offset) : base(eventId, data, ref offset)
+        {
+            // The payload layout is the same as the parameter update event, but here the values
+            // were proposed by the peer rather than applied.
+            this.ConnectionParameter = new BleGapConnParams(data, ref offset);
+        }
+
+        /// <summary>
+        /// Provides detailled information about the current object.
+        /// </summary>
+        /// <returns>A <see cref="System.String"/> that represents the content of the current object.</returns>
+        protected override string GetEventInfo()
+        {
+            StringBuilder builder = new StringBuilder();
+
+            // The summary always begins with the handle, so the separator check is always true.
+            builder.AppendFormat("Connection Handle:{0}", this.ConnectionHandle);
+
+            if (builder.Length > 0)
+            {
+                builder.Append(", ");
+            }
+
+            builder.AppendFormat("Connection Parameter:{0}", this.ConnectionParameter);
+
+            return builder.ToString();
+        }
+  }
+}

@@ -1,0 +1,36 @@
+using Talralor.DotNETLibrary.Utility;
+using System.Text;
+
+namespace Talralor.Bluetooth.Hci.Att
+{
+    /// <summary>
+    /// ATT_EXCHANGE_MTU_REQ
+    /// Vol 3 Part F 3.4.2.1
+    /// </summary>
+    public class AttExchangeMtuRequestEvent : AttEvent
+    {
+        /// <summary>
+        /// The client's receive MTU, read little-endian from the two bytes right after the opcode.
+        /// </summary>
+        public ushort ClientRxMtu { get; private set; }
+
+        /// <summary>
+        /// Needs size of at least 3: an opcode plus a 2-byte MTU.
+        /// </summary>
+        internal AttExchangeMtuRequestEvent(BleEventId eventId, ushort connectionHandle, byte[] buffer, int offset, int size)
+            : base(eventId, connectionHandle, buffer, offset, size)
+        {
+            // For example, bytes 0x17 0x00 give 23.
+            ClientRxMtu = BufferAccess.ReadUInt16LittleEndian(buffer, offset+1);
+        }
+
+        protected override string GetEventInfo()
+        {
+            var msg = new StringBuilder();
+            msg.AppendFormat("Connection Handle:{0}", ConnectionHandle);
+            if (msg.Length > 0) msg.Append(", ");
+            msg.AppendFormat("ClientRxMtu:{0}", ClientRxMtu);
+            return msg.ToString();
+        }
+    }
+}

@@ -1,0 +1,42 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Talralor.DotNETLibrary.Utility;
+
+namespace Talralor.Bluetooth.Hci.Att
+{
+   public class AttReadByGroupTypeResponseEvent : AttEvent
+   {
+      public List<AttGroupTypeAttributeData> List
+      {
+         get;
+         private set;
+      }
+
+      internal AttReadByGroupTypeResponseEvent(BleEventId eventId, ushort connectionHandle, byte[] buffer, int index, int length)
+         : base(eventId, connectionHandle, buffer, index, length)
+      {
+         List = new List<AttGroupTypeAttributeData>();
+         byte listLength = buffer[index + 1];
+         if (listLength >= 4)
+         {
+            for (int i = 0; i < (length - 2) / listLength; i++)
+            {
+               List.Add(new AttGroupTypeAttributeData(buffer, index + 2 + i * listLength, listLength));
+            }
+         }
+      }
+
+      protected override string GetEventInfo()
+      {
+         StringBuilder sb = new StringBuilder();
+         sb.AppendFormat("Connection Handle:{0}", ConnectionHandle);
+         foreach (var item in List)
+         {
+            if (sb.Length > 0) sb.Append(", ");
+            sb.AppendFormat("{0}", item);
+         }
+         return sb.ToString();
+      }
+   }
+}

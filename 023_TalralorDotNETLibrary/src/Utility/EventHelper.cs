@@ -1,0 +1,60 @@
+using Talralor.DotNETLibrary.Log;
+using System;
+
+namespace Talralor.DotNETLibrary.Utility
+{
+    public abstract class EventHelper
+    {
+        #region Fields
+
+        public static readonly ILog Log = LogManager.GetLogger(typeof(EventHelper));
+
+        #endregion
+
+        #region Methods
+
+        /// <summary>
+        /// Exceptions from handlers are logged and never reach the caller. If a handler throws, the
+        /// handlers after it in the invocation list are not called.
+        /// </summary>
+        public static void TriggerEvent<T>(EventHandler<T> eventHandler, object source, T args)
+        {
+            if (eventHandler == null)
+            {
+                return;
+            }
+            try
+            {
+                eventHandler(source, args);
+            }
+            catch (Exception e)
+            {
+                // Target is null for static handlers, so the text "unknown" is used instead.
+                object target = eventHandler.Target ?? "unknown";
+                String method = (eventHandler.Method != null && eventHandler.Method.Name != null) ? eventHandler.Method.Name : "unknown";
+                Log.Error(string.Format("Exception in event handler '{0}' in '{1}'", method, target), e);
+            }
+        }
+
+        public static void TriggerEvent(EventHandler eventHandler, object source)
+        {
+            if (eventHandler == null)
+            {
+                return;
+            }
+            try
+            {
+                eventHandler(source, EventArgs.Empty);
+            }
+            catch (Exception e)
+            {
+                object target = eventHandler.Target ?? "unknown";
+                String method = (eventHandler.Method != null && eventHandler.Method.Name != null) ? eventHandler.Method.Name : "unknown";
+                Log.Error(string.Format("Exception in event handler '{0}' in '{1}'", method, target), e);
+            }
+        }
+
+        #endregion
+
+    }
+}

@@ -1,0 +1,10 @@
+namespace Home.Core.Models
+{
+    /// <summary>
+    /// Unknown is -1 so it stays outside the Manual and Automatic range.
+    /// </summary>
+    public enum GeberitDeviceVariant
+    {
+        Unknown = -1, Manual = 0, Automatic = 1
+    }
+}
