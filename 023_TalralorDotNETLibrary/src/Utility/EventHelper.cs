@@ -3,7 +3,7 @@ using System;
 
 namespace Talralor.DotNETLibrary.Utility
 {
-    public abstract class EventHelper
+    public static class EventHelper
     {
         #region Fields
 
@@ -17,7 +17,7 @@ namespace Talralor.DotNETLibrary.Utility
         /// Exceptions from handlers are logged and never reach the caller. If a handler throws, the
         /// handlers after it in the invocation list are not called.
         /// </summary>
-        public static void TriggerEvent<T>(EventHandler<T> eventHandler, object source, T args)
+        public static void TriggerEvent<T>(this EventHandler<T> eventHandler, object source, T args)
         {
             if (eventHandler == null)
             {
@@ -36,7 +36,7 @@ namespace Talralor.DotNETLibrary.Utility
             }
         }
 
-        public static void TriggerEvent(EventHandler eventHandler, object source)
+        public static void TriggerEvent(this EventHandler eventHandler, object source)
         {
             if (eventHandler == null)
             {

@@ -1,4 +1,5 @@
 using System;
+using Talralor.DotNETLibrary.Utility;
 
 namespace Talralor.DotNETLibrary.Communication.SerialConnection.Protocol
 {

@@ -6,6 +6,7 @@ namespace Talralor.DotNETLibrary.Communication.Serial.Protocol.CFC
     public enum HdlcVariant
     {
         None,
+        Disabled = None,
         AsynchronousBalancedMode,
         AsynchronousBalancedModeLegacy
     }

@@ -2,6 +2,7 @@ using System;
 
 using Talralor.DotNETLibrary.Communication.SerialConnection.Driver;
 using Talralor.DotNETLibrary.Log;
+using Talralor.DotNETLibrary.Utility;
 
 using System.Linq;
 
@@ -103,7 +104,7 @@ namespace Talralor.DotNETLibrary.Communication.SerialConnection.Protocol.CFC {
                 // The checksum is the complement of CRC-16 CCITT over the payload only, written
                 // little-endian into the two trailing bytes. The receiver recomputes it the same
                 // way, so both sides must keep the complement and byte order in step.
-                ushort crc = ( ushort )~Crc.Calculate( Crc16.Ccitt, unstuffedData, 0, frame.Data.Length, 0 );
+                ushort crc = ( ushort )~new Crc.Crc16( Crc.Crc16Algorithm.CcitZero ).Calculate( unstuffedData, 0, frame.Data.Length );
                 BufferAccess.WriteUInt16LittleEndian( crc, unstuffedData, frame.Data.Length );
 
                 byte[] encodedData = Cobs.Encode( unstuffedData );
@@ -153,7 +154,7 @@ namespace Talralor.DotNETLibrary.Communication.SerialConnection.Protocol.CFC {
                             // discard short frames
                             if( stuffedFrame.Count( ) > CrcLength ) {
                                 // 16-bit CRC in the end
-                                if( ( ushort )~Crc.Calculate( Crc16.Ccitt, stuffedFrame, 0, stuffedFrame.Length - CrcLength ) != BufferAccess.ReadUInt16LittleEndian( stuffedFrame, stuffedFrame.Length - CrcLength ) ) {
+                                if( ( ushort )~new Crc.Crc16( Crc.Crc16Algorithm.CcitZero ).Calculate( stuffedFrame, 0, stuffedFrame.Length - CrcLength ) != BufferAccess.ReadUInt16LittleEndian( stuffedFrame, stuffedFrame.Length - CrcLength ) ) {
                                     mLog.Warn( "Invalid checksum on incoming frame" );
                                 } else {
                                     // Frames the factory cannot build, or that it returns as null,

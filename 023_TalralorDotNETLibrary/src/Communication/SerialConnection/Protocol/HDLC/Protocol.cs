@@ -1,6 +1,7 @@
 using System;
 using Talralor.DotNETLibrary.Communication.SerialConnection.Driver;
 using Talralor.DotNETLibrary.Log;
+using Talralor.DotNETLibrary.Utility;
 
 namespace Talralor.DotNETLibrary.Communication.SerialConnection.Protocol.HDLC
 {
@@ -107,7 +108,7 @@ namespace Talralor.DotNETLibrary.Communication.SerialConnection.Protocol.HDLC
             }
             // The checksum covers the unescaped data only and is itself escaped like data, because
             // it can take the value of a flag or escape byte.
-            byte crc = Crc.Calculate(Crc8.Maxim, frame.Data, 0, frame.Data.Length);
+            byte crc = new Crc.Crc8(Crc.Crc8Algorithm.Maxim).Calculate(frame.Data, 0, frame.Data.Length);
             switch (crc)
             {
                   case FlagSequence:
@@ -174,7 +175,7 @@ namespace Talralor.DotNETLibrary.Communication.SerialConnection.Protocol.HDLC
                   {
                      Logger.Warn("Discarding frame due to invalid frame size.");
                   }
-                  else if (Crc.Calculate(Crc8.Maxim, _buffer, 0, _count - CrcLength) == _buffer[_count - CrcLength])
+                  else if (new Crc.Crc8(Crc.Crc8Algorithm.Maxim).Calculate(_buffer, 0, _count - CrcLength) == _buffer[_count - CrcLength])
                   {
                      TFrame frame = default(TFrame);
                      try
