@@ -41,6 +41,7 @@ namespace Talralor.Bluetooth.Connectivity.Testing
         /// Set variable attenuator to desired attenuation level.
         /// </summary>
         VariableAttenuator,
+        TxCw = PowerMeterDirect, // the PowerMeter application's name for measuring the carrier with the Power Meter
     }
     #pragma warning restore 1591
 }
