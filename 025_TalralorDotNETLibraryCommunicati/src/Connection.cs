@@ -65,6 +65,17 @@ namespace Talralor.DotNETLibrary.Communication.Serial.Driver.Comport
             }
         }
 
+        /// <summary>
+        /// The connection is known by its port name, as in its logger name and ToString.
+        /// </summary>
+        public string InstanceName
+        {
+            get
+            {
+                return portName;
+            }
+        }
+
         public int Baudrate
         {
             get

@@ -281,6 +281,11 @@ namespace Talralor.DotNETLibrary.Communication.Serial.Driver.Comport
         public string PortName { get { return _portName; } }
 
         /// <summary>
+        /// The connection is known by its port name, as in its logger name and ToString.
+        /// </summary>
+        public string InstanceName { get { return _portName; } }
+
+        /// <summary>
         /// Gets the baudrate.
         /// </summary>
         public int Baudrate { get { return _baudrate; } }

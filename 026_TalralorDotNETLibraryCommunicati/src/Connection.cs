@@ -167,6 +167,17 @@ namespace Talralor.DotNETLibrary.Communication.Serial.Driver.Hid.Net
             }
         }
 
+        /// <summary>
+        /// The connection is known as in ToString: by its name, else by its device ID.
+        /// </summary>
+        public string InstanceName
+        {
+            get
+            {
+                return this.ToString();
+            }
+        }
+
         /// <inheritdoc/>
         public int TransmitTimeout
         {

@@ -11,6 +11,7 @@ namespace Compression
     {
         private string name;
         private LogLevel level;
+        private bool disposed;
 
         public event EventHandler<LogWrittenEventArgs> LogWritten;
 
@@ -326,6 +327,25 @@ namespace Compression
 					LogWritten (this, new LogWrittenEventArgs (new LogEntry (LogLevel.WARN, format, args)));
 				}
 			}
+        }
+
+        public event EventHandler Disposed;
+
+        /// <summary>
+        /// Writes nothing; raises Disposed once, so the LogManager stops tracking this logger.
+        /// </summary>
+        public void Dispose()
+        {
+            if (disposed)
+            {
+                return;
+            }
+            disposed = true;
+
+            if (Disposed != null)
+            {
+                Disposed(this, EventArgs.Empty);
+            }
         }
 
         #endregion

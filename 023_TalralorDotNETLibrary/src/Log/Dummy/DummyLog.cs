@@ -6,8 +6,8 @@ namespace Talralor.DotNETLibrary.Log.Dummy
 
     /// <summary>
     /// Logger that keeps no output of its own: each write at or above the threshold only raises
-    /// LogWritten, and disposing only raises Disposed. The constructors ignore their arguments, so
-    /// Name stays null and Level starts at its default value.
+    /// LogWritten, and disposing only raises Disposed. Name is the given name or type name, and
+    /// Level starts at LogManager.DefaultLevel.
     /// </summary>
     internal sealed class DummyLog : ILog, IDisposable
     {
@@ -27,6 +27,8 @@ namespace Talralor.DotNETLibrary.Log.Dummy
         /// <param name="name">The name of the logger to create.</param>
         public DummyLog(string name)
         {
+            this.name = name;
+            this.level = LogManager.DefaultLevel;
         }
 
         /// <summary>
@@ -35,6 +37,8 @@ namespace Talralor.DotNETLibrary.Log.Dummy
         /// <param name="type">The type whose name to use for the logger.</param>
         public DummyLog(Type type)
         {
+            this.name = type.ToString();
+            this.level = LogManager.DefaultLevel;
         }
 
         /// <summary>
@@ -44,6 +48,8 @@ namespace Talralor.DotNETLibrary.Log.Dummy
         /// <param name="name">The name of the logger to create.</param>
         public DummyLog(Assembly repositoryAssembly, string name)
         {
+            this.name = name;
+            this.level = LogManager.DefaultLevel;
         }
 
         /// <summary>
@@ -53,6 +59,8 @@ namespace Talralor.DotNETLibrary.Log.Dummy
         /// <param name="type">The type whose name to use for the logger.</param>
         public DummyLog(Assembly repositoryAssembly, Type type)
         {
+            this.name = type.ToString();
+            this.level = LogManager.DefaultLevel;
         }
 
         /// <summary>
@@ -62,6 +70,8 @@ namespace Talralor.DotNETLibrary.Log.Dummy
         /// <param name="name">The name of the logger to create.</param>
         public DummyLog(string repository, string name)
         {
+            this.name = name;
+            this.level = LogManager.DefaultLevel;
         }
 
         /// <summary>
@@ -71,6 +81,8 @@ namespace Talralor.DotNETLibrary.Log.Dummy
         /// <param name="type">The type whose name to use for the logger.</param>
         public DummyLog(string repository, Type type)
         {
+            this.name = type.ToString();
+            this.level = LogManager.DefaultLevel;
         }
 
         /// <summary>

@@ -164,6 +164,9 @@ namespace Attenuator.Model {
 				_ = Directory.CreateDirectory(UserDataFolderPath);
 			} catch (Exception) {
 			}
+
+			// load the configuration
+			LoadConfiguration();
 		}
 
 		/// <summary>

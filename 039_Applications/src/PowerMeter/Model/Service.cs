@@ -114,6 +114,8 @@ namespace PowerMeter.Model
             }
             catch (Exception)
             { }
+
+            LoadConfiguration();
         }
 
         /// <summary>

@@ -6,6 +6,13 @@ namespace Applications.Shared.ViewModel
     public static class SharedUtility
     {
         /// <summary>
+        /// USB vendor and product ID of the HID tester: the HID dongle that LinkTest also drives a
+        /// tester through.
+        /// </summary>
+        public const int usbVid = 0x1E77;
+        public const int usbPid = 0x8108;
+
+        /// <summary>
         /// Method to get the display string for CVM. 
         /// </summary>
         /// <param name="interface">The HID COM Port <see cref="IInterface">IInterface</see> interface object where the 

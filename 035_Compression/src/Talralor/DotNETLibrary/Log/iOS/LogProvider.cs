@@ -1,7 +1,5 @@
 using System;
 using Talralor.DotNETLibrary.Log;
-using ObjCRuntime;
-using UIKit;
 
 namespace Talralor.DotNETLibrary.Log.iOS
 {
