@@ -12,7 +12,7 @@ namespace Talralor.Bluetooth.Core
         /// running it again replaces the previous table instead of adding to it. Code that reads
         /// ServiceNames while this runs may see the old table or the new, partly filled one.
         /// </summary>
-        static void PopulateServiceNames()
+        static void InitializeServiceNames()
         {
             // The key is the Uuid itself, so lookups depend on how Uuid defines equality and
             // hashing. A Uuid built one way will only find an entry built another way if Uuid
@@ -94,7 +94,7 @@ namespace Talralor.Bluetooth.Core
         /// fresh dictionary on every call, Add throwing on a duplicate key, and a (UInt16) cast on
         /// each short identifier.
         /// </summary>
-        static void PopulateCharacteristicNames()
+        static void InitializeCharacteristicNames()
         {
             // Services and characteristics are kept in separate dictionaries. The same numeric
             // value may appear in both without a clash, and a lookup has to use the dictionary

@@ -43,7 +43,7 @@ namespace Talralor.Bluetooth.Core
 			}
 		}
 
-		public static string GetText(LinkManagerVersion value)
+		public static string GetText(this LinkManagerVersion value)
 		{
 			switch (value)
 			{
@@ -80,7 +80,7 @@ namespace Talralor.Bluetooth.Core
 		}
 
 
-		public static string GetText(HciVersion value)
+		public static string GetText(this HciVersion value)
 		{
 			switch (value)
 			{

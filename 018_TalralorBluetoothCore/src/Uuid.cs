@@ -82,8 +82,8 @@ namespace Talralor.Bluetooth.Core
 
             // The full base form of a 16-bit SIG UUID is reduced to its four hex digits, so it is
             // stored as 2 bytes. For example, "0000180d-0000-1000-8000-00805f9b34fb" becomes
-            // "180d".
-            Regex bluetoothUuid1Regex = new Regex(@"0000([0-9a-fA-F]{4})-0000-1000-8000-00805f9b34fb");
+            // "180d". Hex digits match in either case, so the upper-case form reduces the same way.
+            Regex bluetoothUuid1Regex = new Regex(@"0000([0-9a-fA-F]{4})-0000-1000-8000-00805f9b34fb", RegexOptions.IgnoreCase);
             Match bluetoothUuid1Match = bluetoothUuid1Regex.Match(uuid);
             if (bluetoothUuid1Match.Success)
             {

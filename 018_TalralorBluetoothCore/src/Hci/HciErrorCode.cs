@@ -82,6 +82,11 @@ namespace Talralor.Bluetooth.Core.Hci
 		Type0SubmapNotDefined = 0x41,
 		UnknownAdvertisingIdentifier = 0x42,
 		LimitReached = 0x43,
-		OperationCancelledbyHost = 0x44
+		OperationCancelledbyHost = 0x44,
+		// Other spellings callers use for the same codes.
+		LocalHostTerminatedConnection = ConnectionTerminatedByLocalHost,
+		UnsupportedRemoteFeature = UnsupportedRemoteFeatureUnsupportedLMPFeature,
+		LlResponseTimeout = LMPResponseTimeoutLLResponseTimeout,
+		ConnectionTerminatedDueToMicFailure = ConnectionTerminatedDueToMICFailure
 	}
 }

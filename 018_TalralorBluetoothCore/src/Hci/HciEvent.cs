@@ -17,6 +17,9 @@ namespace Talralor.Bluetooth.Core.Hci
 		/// All low energy events arrive under this one code and carry their own subevent byte.
 		/// </summary>
 		LeMetaEvent = 0x3e,
-		VendorSpecific = 0xff
+		VendorSpecific = 0xff,
+		// Other spellings callers use for the same codes.
+		CommandComplete = CommandCompleted,
+		LeMeta = LeMetaEvent
 	}
 }

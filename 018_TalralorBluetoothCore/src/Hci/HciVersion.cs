@@ -21,7 +21,11 @@ namespace Talralor.Bluetooth.Core.Hci
 		/// <summary>
 		/// Set to 255 so it stays clear of any future version number.
 		/// </summary>
-		Unknown = 255
+		Unknown = 255,
+		// Other spellings callers use for the same versions.
+		Version4_0 = V4_0,
+		Version4_1 = V4_1,
+		Version4_2 = V4_2
 	}
 
 	public enum LinkManagerVersion

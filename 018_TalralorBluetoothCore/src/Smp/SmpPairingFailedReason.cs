@@ -19,6 +19,9 @@ namespace Talralor.Bluetooth.Core.Smp
 		DHKeyCheckFailed = 0x0b,
 		NumericComparisonFailed = 0x0c,
 		PairingInProgress = 0x0d,
-		CrossTransportKeyDerivationGenerationNotAllowed = 0x0e
+		CrossTransportKeyDerivationGenerationNotAllowed = 0x0e,
+		// Other spellings callers use for the same codes.
+		DhKeyCheckFailed = DHKeyCheckFailed,
+		BrEdrPairingInProgress = PairingInProgress
 	}
 }

@@ -1,0 +1,69 @@
+namespace Talralor.Bluetooth.Core.Gap
+{
+    /// <summary>
+    /// Advertising data (AD) type codes, from the Bluetooth assigned numbers for the generic access
+    /// profile. Same members and values as Talralor.BleLibrary.Utility.AdvertiseInfoType, plus the
+    /// mesh and isochronous broadcast types that AdvertiseInfo names.
+    /// </summary>
+    public enum AdvertiseInfoType
+    {
+        Flags = 0x01,
+        Uuid16PartialList = 0x02,
+        Uuid16CompleteList = 0x03,
+        Uuid32PartialList = 0x04,
+        Uuid32CompleteList = 0x05,
+        Uuid128PartialList = 0x06,
+        Uuid128CompleteList = 0x07,
+        ShortedLocalName = 0x08,
+        LongLocalName = 0x09,
+        TxPowerLevel = 0x0A,
+        ClassOfDevice = 0x0D,
+        SimplePairingHash = 0x0E,
+        SimplePairingRandomizerR192 = 0x0F,
+        DeviceIdOrSecurityManagerTkValue = 0x10,
+        SecurityManagerOutOfBandFlags = 0x11,
+        SlaveConnectionIntervalRange = 0x12,
+        ListOf16BitServiceSolicitationUuids = 0x14,
+        ListOf128BitServiceSolicitationUuids = 0x15,
+        ServiceData16BitUuid = 0x16,
+        PublicTargetAddress = 0x17,
+        RandomTargetAddress = 0x18,
+        Appearance = 0x19,
+        AdvertisingInterval = 0x1A,
+        LeBluetoothDeviceAddress = 0x1B,
+        LeRole = 0x1C,
+        SimplePairingHashC256 = 0x1D,
+        SimplePairingRandomizerR256 = 0x1E,
+        ListOf32BitServiceSolicitationUuids = 0x1F,
+        ServiceData32BitUuid = 0x20,
+        ServiceData128BitUuid = 0x21,
+        LeSecureConnectionsConfirmationValue = 0x22,
+        LeSecureConnectionsRandomValue = 0x23,
+        Uri = 0x24,
+        IndoorPositioning = 0x25,
+        TransportDiscoveryData = 0x26,
+        LeSupportedFeatures = 0x27,
+        ChannelMapUpdateIndication = 0x28,
+        PbAdv = 0x29,
+        MeshMessage = 0x2A,
+        MeshBeacon = 0x2B,
+        BigInfo = 0x2C,
+        BroadcastCode = 0x2D,
+        InformationData3D = 0x3D,
+        ManufacturerSpecificData = 0xFF,
+
+        // Spellings of the same types used by the BLE library back ends (003, 008)
+        UuidMore16 = Uuid16PartialList,
+        UuidComplete16 = Uuid16CompleteList,
+        UuidMore32 = Uuid32PartialList,
+        UuidComplete32 = Uuid32CompleteList,
+        UuidMore128 = Uuid128PartialList,
+        UuidComplete128 = Uuid128CompleteList,
+        UUID_16_bit_Partial = Uuid16PartialList,
+        UUID_16_bit_Complete = Uuid16CompleteList,
+        UUID_32_bit_Partial = Uuid32PartialList,
+        UUID_32_bit_Complete = Uuid32CompleteList,
+        UUID_128_bit_Partial = Uuid128PartialList,
+        UUID_128_bit_Complete = Uuid128CompleteList
+    }
+}
