@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Talralor.BleLibrary.Adapter;
+using ITimer = Talralor.BleLibrary.Adapter.ITimer;
 using Talralor.BleLibrary.Local;
 using Talralor.BleLibrary.Remote;
 using Talralor.DotNETLibrary.Log;

@@ -1,5 +1,4 @@
 using System;
-using Talralor.BleLibrary.Exceptions;
 
 // ReSharper disable CheckNamespace
 namespace Talralor.BleLibrary.Extention

@@ -266,6 +266,16 @@ namespace Talralor.BleLibrary.Extention
             this.Initialize();
         }
 
+        /// <summary>
+        /// Creates a managed peripheral that has no underlying peripheral yet; it is assigned
+        /// later through the Peripheral property.
+        /// </summary>
+        public ManagedPeripheral(Uuid uuid)
+        {
+            this.Uuid = uuid;
+            this.Initialize();
+        }
+
         #endregion
 
         #region Methods

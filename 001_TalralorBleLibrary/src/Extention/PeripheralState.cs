@@ -38,6 +38,13 @@ namespace Talralor.BleLibrary.Extention
     /// <summary>
     /// Indicates that the peripheral handles a custom update.
     /// </summary>
-    Update
+    Update,
+
+    // Spellings of the same states used by other versions of the code
+    ConnectBusyConnecting = EstablishLink,
+    ConnectBusyDiscoveringServices = DiscoveringServices,
+    ConnectBusyInitializing = Initialize,
+    Disconnecting = TearDownLink,
+    Updating = Update
   }
 }

@@ -11,6 +11,15 @@ namespace Talralor.BleLibrary.Local
         TurningOff,
         NotSupported,
         Unknown,
-        Unauthorized // iOS only
+        Unauthorized, // iOS only
+
+        // Spellings of the same states used by other versions of the code
+        Enabled = On,
+        PoweredOn = On,
+        Active = On,
+        Disabled = Off,
+        PoweredOff = Off,
+        Unsupported = NotSupported,
+        Other = Unknown
     }
 }

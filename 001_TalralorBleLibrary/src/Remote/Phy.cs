@@ -9,6 +9,23 @@ namespace Talralor.BleLibrary.Remote
         OneMbps,
         TwoMbps,
         CodedS2,
-        CodedS8
+        CodedS8,
+
+        // Spellings of the same choices used by other versions of the code
+        Le1M = OneMbps,
+        Le1Mbps = OneMbps,
+        Phy1M = OneMbps,
+        Le1MPhyBit = OneMbps,
+        Le2M = TwoMbps,
+        Le2Mbps = TwoMbps,
+        Phy2M = TwoMbps,
+        Le2MPhyBit = TwoMbps,
+        LeCodedS2 = CodedS2,
+        PhyCodedS2 = CodedS2,
+        // Coded without a coding option set is S8.
+        LeCoded = CodedS8,
+        LeCodedS8 = CodedS8,
+        PhyCodedS8 = CodedS8,
+        LeCodedPhyBit = CodedS8
     }
 }

@@ -8,6 +8,16 @@ namespace Talralor.BleLibrary.Service
     {
         Default,
         Command,
-        Request
+        Request,
+
+        // Spellings of the same write types used by other versions of the code
+        Undefined = Default,
+        Automatic = Default,
+        WithoutResponse = Command,
+        NoResponse = Command,
+        Unacknowledged = Command,
+        WithResponse = Request,
+        Response = Request,
+        Acknowledged = Request
     }
 }

@@ -4,8 +4,10 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Linq;
 using Talralor.BleLibrary.Adapter;
+using ITimer = Talralor.BleLibrary.Adapter.ITimer;
 using Talralor.BleLibrary.Local;
 using Talralor.BleLibrary.Remote;
+using Talralor.DotNETLibrary.Log;
 using Talralor.BleLibrary.Utility;
 
 namespace Talralor.BleLibrary.Extension

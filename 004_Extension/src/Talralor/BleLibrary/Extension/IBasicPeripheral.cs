@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using Talralor.BleLibrary.Remote;
-using Talralor.Tasks;
 
 namespace Talralor.BleLibrary.Extension
 {

@@ -1,5 +1,4 @@
 using Talralor.BleLibrary.Remote;
-using Talralor.Tasks;
 
 namespace Talralor.BleLibrary.Extension
 {

@@ -1,6 +1,5 @@
 using System;
 using Talralor.BleLibrary.Remote;
-using Talralor.Tasks;
 
 namespace Talralor.BleLibrary.Extension
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Talralor.BleLibrary.Remote;
-using Talralor.Tasks;
 
 namespace Talralor.BleLibrary.Extension
 {

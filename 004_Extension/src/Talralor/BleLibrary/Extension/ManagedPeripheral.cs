@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Threading;
 using System.Threading.Tasks;
 using Talralor.BleLibrary.Remote;
-using Talralor.BleLibrary.Gatt;
 using Talralor.DotNETLibrary.Log;
 using Talralor.BleLibrary.Local;
 using Talralor.BleLibrary.Utility;
