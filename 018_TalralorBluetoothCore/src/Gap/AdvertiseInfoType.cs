@@ -50,20 +50,6 @@ namespace Talralor.Bluetooth.Core.Gap
         BigInfo = 0x2C,
         BroadcastCode = 0x2D,
         InformationData3D = 0x3D,
-        ManufacturerSpecificData = 0xFF,
-
-        // Spellings of the same types used by the BLE library back ends (003, 008)
-        UuidMore16 = Uuid16PartialList,
-        UuidComplete16 = Uuid16CompleteList,
-        UuidMore32 = Uuid32PartialList,
-        UuidComplete32 = Uuid32CompleteList,
-        UuidMore128 = Uuid128PartialList,
-        UuidComplete128 = Uuid128CompleteList,
-        UUID_16_bit_Partial = Uuid16PartialList,
-        UUID_16_bit_Complete = Uuid16CompleteList,
-        UUID_32_bit_Partial = Uuid32PartialList,
-        UUID_32_bit_Complete = Uuid32CompleteList,
-        UUID_128_bit_Partial = Uuid128PartialList,
-        UUID_128_bit_Complete = Uuid128CompleteList
+        ManufacturerSpecificData = 0xFF
     }
 }
