@@ -154,6 +154,24 @@ namespace Talralor.Bluetooth.Hci
         /// </summary>
         public int MtuSlave { get; set; }
         
+        /// <summary>
+        /// The number of ACL packets sent on this connection that the controller has not yet
+        /// reported as completed.
+        /// </summary>
+        public int NumberOfCompletePackets { get; set; }
+
+        /// <summary>
+        /// The negotiated maximum number of payload octets per link layer packet sent; 27 until
+        /// a data length change is reported.
+        /// </summary>
+        public ushort MaximumTxOctets { get; set; } = 27;
+
+        /// <summary>
+        /// The negotiated maximum number of payload octets per link layer packet received; 27
+        /// until a data length change is reported.
+        /// </summary>
+        public ushort MaximumRxOctets { get; set; } = 27;
+
         public ILog Log
         {
             get { return log; }

@@ -51,6 +51,40 @@ namespace Talralor.Bluetooth.Hci
 				Log.Error(String.Format("Exception in event handler '{0}' in '{1}'", MethodName(e), TargetName(e)), ex);
 			}
 		}
+		/// <summary>
+		/// Passes one event with its arguments to the handlers, as InvokeEvent does for plain
+		/// events.
+		/// </summary>
+		internal static void Dispatch<TEventArgs>(EventHandler<TEventArgs> e, object sender, TEventArgs args, int tooLongWarnThresholdMs)
+		{
+            if (!NonCoreSecurity.GetDefault().CheckCorrect())
+            {
+                Log.Error("The evaluation time of this library has elapsed. Provide a key to unlock full function.");
+                return;
+            }
+
+			if (e == null) return;
+			try
+			{
+				if (tooLongWarnThresholdMs > 0)
+				{
+					var preTime = DateTime.UtcNow;
+					e(sender, args);
+					if ((int)(DateTime.UtcNow - preTime).TotalMilliseconds > tooLongWarnThresholdMs)
+					{
+						Log.Warn(String.Format("Event handler '{0}' in '{1}' takes more than {2}ms", MethodName(e), TargetName(e), tooLongWarnThresholdMs));
+					}
+				}
+				else
+				{
+					e(sender, args);
+				}
+			}
+			catch (Exception ex)
+			{
+				Log.Error(String.Format("Exception in event handler '{0}' in '{1}'", MethodName(e), TargetName(e)), ex);
+			}
+		}
 		private static string MethodName(EventHandler handler) { return handler.Method != null && (handler.Method.Name != null) ? handler.Method.Name : "unknown"; }
 		private static object TargetName(EventHandler handler) { return handler.Target != null ? handler.Target : "unknown"; }
 		private static string MethodName<TEventArgs>(EventHandler<TEventArgs> handler) { return handler.Method != null && (handler.Method.Name != null) ? handler.Method.Name : "unknown"; }

@@ -85,7 +85,7 @@ namespace Talralor.Bluetooth.Hci
         public ILog Log => _log;
 
         /// <summary>
-        /// This is the time limit, in ms, passed to EventDispatcher for each handler dispatch.
+        /// This is the time limit, in ms, passed to EnhancedEventHelper.Dispatch for each handler dispatch.
         /// </summary>
         public int EventDispatchDurationLimit { get; set; } = 250; // in ms
 
@@ -466,7 +466,7 @@ namespace Talralor.Bluetooth.Hci
                 if (peerAddress != null)
                 {
                     data[6] = (byte)peerAddress.Type;
-                    Array.Copy(peerAddress.GetAddress(), 0, data, 7, 6);
+                    Array.Copy(peerAddress.GetAddress(Endianness.LittleEndian), 0, data, 7, 6);
                 }
                 else
                 {
@@ -677,7 +677,7 @@ namespace Talralor.Bluetooth.Hci
             data[4] = 0x00;
             data[5] = (byte)peerAddress.Type;
 
-            var peerAddressArray = peerAddress.GetAddress();
+            var peerAddressArray = peerAddress.GetAddress(Endianness.LittleEndian);
             Array.Copy(peerAddressArray, 0, data, 6, peerAddressArray.Length);
 
             // Set owner address type
@@ -723,7 +723,7 @@ namespace Talralor.Bluetooth.Hci
 
             BufferAccess.WriteUInt16LittleEndian(connectionHandle, data, 0);
 
-            ExecuteCommand(OpCodes.LeReadRemoteFeatures, data);
+            ExecuteAsynchronousCommand(OpCodes.LeReadRemoteFeatures, data);
         }
 
         /// <summary>
@@ -1506,7 +1506,7 @@ namespace Talralor.Bluetooth.Hci
             var data = new byte[7];
 
             data[0] = (byte)address.Type;
-            Array.Copy(address.GetAddress(), 0, data, 1, 6);
+            Array.Copy(address.GetAddress(Endianness.LittleEndian), 0, data, 1, 6);
 
             SendSmpData(connectionHandle, SmpCode.IdentityAddressInformation, data);
         }
@@ -1705,7 +1705,7 @@ namespace Talralor.Bluetooth.Hci
                             BufferAccess.WriteUInt16LittleEndian(e.AttributeHandle, data, position);
                             position += 2;
 
-                            Array.Copy(e.Uuid.GetData(), 0, data, position, uuidLength);
+                            Array.Copy(e.Uuid.GetData(Endianness.LittleEndian), 0, data, position, uuidLength);
                             position += uuidLength;
                         }
 
@@ -2723,13 +2723,13 @@ namespace Talralor.Bluetooth.Hci
                 if (_connectionList.TryGetValue(handle, out var connectionData))
                 {
                     // Add fragment and check if SDU is complete
-                    if (connectionData.AddFragment(transportData, 0, transportData.Length, isStart))
+                    if (connectionData.UpdateBuffer(transportData, 0, transportData.Length, isStart))
                     {
-                        sduData = new byte[connectionData.CurrentSduLength];
-                        Array.Copy(connectionData.CurrentSduBuffer, 0, sduData, 0, connectionData.CurrentSduLength);
+                        sduData = new byte[connectionData.DataBufferValidCount];
+                        Array.Copy(connectionData.DataBuffer, 0, sduData, 0, connectionData.DataBufferValidCount);
 
                         // Reset defragmentation
-                        connectionData.Reset();
+                        connectionData.DataProcessed();
 
                         return true;
                     }
@@ -2818,6 +2818,9 @@ namespace Talralor.Bluetooth.Hci
         /// </summary>
         private void OnTransportPacketReceived(object sender, PacketReceivedEventArgs e)
         {
+            // Controller responses arrive on this thread, so it must not block waiting for one.
+            HciThreadContext.Current().MarkAsHciThread();
+
             switch (e.Packet.PacketType)
             {
                 case HciPacketType.AclDataPacket:
@@ -2885,7 +2888,7 @@ namespace Talralor.Bluetooth.Hci
                                         // within EventDispatchDurationLimit.
                                         _fifoExecution.QueueUserWorkItem(_ =>
                                         {
-                                            EventDispatcher.Dispatch(EventReceived, this, new BleEventReceivedEventArgs(l2capData), EventDispatchDurationLimit);
+                                            EnhancedEventHelper.Dispatch(EventReceived, this, new BleEventReceivedEventArgs(l2capData), EventDispatchDurationLimit);
                                         }, null);
                                     }
                                     else
@@ -3001,7 +3004,7 @@ namespace Talralor.Bluetooth.Hci
 
                             _fifoExecution.QueueUserWorkItem(_ =>
                             {
-                                EventDispatcher.Dispatch(EventReceived, this, new BleEventReceivedEventArgs(ev), EventDispatchDurationLimit);
+                                EnhancedEventHelper.Dispatch(EventReceived, this, new BleEventReceivedEventArgs(ev), EventDispatchDurationLimit);
                             }, null);
                         }
                     }
@@ -3033,7 +3036,7 @@ namespace Talralor.Bluetooth.Hci
 
                     for (var i = 0; i < count; i++)
                     {
-                        var tmp = AdvertisingReportEvent.Parse(data, ref offset, AdvertisingAddressFilter);
+                        var tmp = AdvertisingReportEvent.Decode(data, ref offset, AdvertisingAddressFilter);
 
                         if (tmp != null)
                         {
@@ -3103,7 +3106,7 @@ namespace Talralor.Bluetooth.Hci
 
                     for (var i = 0; i < c; i++)
                     {
-                        var tmp = ExtendedAdvertisingReportEvent.Parse(data, ref position, AdvertisingAddressFilter);
+                        var tmp = ExtendedAdvertisingReportEvent.Read(data, ref position, AdvertisingAddressFilter);
 
                         if (tmp != null)
                         {
@@ -3474,7 +3477,7 @@ namespace Talralor.Bluetooth.Hci
             // in the order they were received.
             _fifoExecution.QueueUserWorkItem(_ =>
             {
-                EventDispatcher.Dispatch(
+                EnhancedEventHelper.Dispatch(
                     EventReceived, this, new BleEventReceivedEventArgs(e), EventDispatchDurationLimit);
             }, null);
         }

@@ -3,7 +3,10 @@ using Talralor.DotNETLibrary.Log;
 using System.Reflection;
 
 namespace Talralor.Bluetooth.Hci {
-	internal static class Utility {
+	/// <summary>
+	/// Named HciUtility so that it does not hide Talralor.Bluetooth.Core.Utility inside this library.
+	/// </summary>
+	internal static class HciUtility {
         /// <summary>
         /// Not synchronised, so two threads calling at once may both log the message.
         /// </summary>

@@ -1,18 +1,18 @@
 namespace Talralor.Bluetooth.Hci {
 
 	/// <summary>
-	/// The two sxuf overloads take the same name but accept either raw bytes or a string.
+	/// The two Unlock overloads take the same name but accept either raw bytes or a string.
 	/// </summary>
-	internal interface yuge {
+	internal interface IKeyImplementation {
 
-		void sxuf(byte[] wyat);
+		void Unlock(byte[] wyat);
 
-		void sxuf(string wyat);
+		void Unlock(string wyat);
 
-		void sxug(string wyat);
+		void SetSerialNumber(string wyat);
 
-		bool sxuh();
+		bool IsSigned();
 
-		void sxui();
+		void VerifySetup();
 	}
 }

@@ -292,7 +292,7 @@ namespace Talralor.Bluetooth.Hci.Usb
 					}
 						break;
 
-					case HciPacketType.AclData:
+					case HciPacketType.AclDataPacket:
 					{
 						int bytesTransferred = 0;
 

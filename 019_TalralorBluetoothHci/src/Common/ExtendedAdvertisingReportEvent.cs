@@ -93,17 +93,17 @@ namespace Talralor.Bluetooth.Hci.Common
             }
 
             // The chain is evaluated in order and the first true test wins.
-            if ((eventType & 0x3) != 0x3)
+            if ((eventType & 0x3) == 0x3)
             {
                 type = AdvertisingReportEventType.ConnectableUndirectedAdvertising;
                 return true;
             }
-            else if ((eventType & 0x3) != 0x2)
+            else if ((eventType & 0x3) == 0x2)
             {
                 type = AdvertisingReportEventType.ScannableUndirectedAdvertising;
                 return true;
             }
-            else if ((eventType & 0x3) != 0x0)
+            else if ((eventType & 0x3) == 0x0)
             {
                 type = AdvertisingReportEventType.NonConnectableUndirectedAdvertising;
                 return true;
@@ -123,7 +123,7 @@ namespace Talralor.Bluetooth.Hci.Common
         {
             AdvertisingReportEventType type;
             var valid = ReadEventType(data, ref offset, out type);
-            var address = AddressReader.Read(data, ref offset);
+            var address = BluetoothAddressCodec.Decode(data, ref offset);
             // Fixed-size fields are skipped but must still be counted; the layout after the
             // address is phy, phy, set id, tx power, rssi, interval (2), direct address (7), data
             // length.

@@ -41,13 +41,13 @@ namespace Talralor.Bluetooth.Hci.Common
             Sign = ((data[offset] & 4) != 0);
         }
 
-        public Talralor.DotNETLibrary.Utility.DataBlock Encode()
+        public DataBlock Encode()
         {
             byte tmpByte = 0x00;
             if (Enc) tmpByte |= 0x01;
             if (Id) tmpByte |= 0x02;
             if (Sign) tmpByte |= 0x04;
-            return new Talralor.DotNETLibrary.Utility.DataBlock() { tmpByte };
+            return new DataBlock() { tmpByte };
         }
 
         public override string ToString()

@@ -1,4 +1,3 @@
-using Talralor.Bluetooth.Core.L2cap;
 using Talralor.Bluetooth.Core.Hci;
 
 namespace Talralor.Bluetooth.Hci.L2cap

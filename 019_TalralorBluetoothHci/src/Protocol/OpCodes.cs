@@ -78,10 +78,10 @@ namespace Talralor.Bluetooth.Hci.Protocol
         public const ushort LeReadBufferSize = (cOgfLiEcontrollerCommands << kOgfShift) | 0x02;
         public const ushort LeReadLocalSupportedFeatures = (cOgfLiEcontrollerCommands << kOgfShift) | 0x03;
         public const ushort LeSetRandomAddress = (cOgfLiEcontrollerCommands << kOgfShift) | 0x05;
-        public const ushort LeSetAdvertisingParametersCommand = (cOgfLiEcontrollerCommands << kOgfShift) | 0x06;
-        public const ushort LeSetAdvertisingDataCommand = (cOgfLiEcontrollerCommands << kOgfShift) | 0x08;
-        public const ushort LeSetScanResponseDataCommand = (cOgfLiEcontrollerCommands << kOgfShift) | 0x09;
-        public const ushort LeSetAdvertisingEnableCommand = (cOgfLiEcontrollerCommands << kOgfShift) | 0x0A;
+        public const ushort LeSetAdvertisingParameters = (cOgfLiEcontrollerCommands << kOgfShift) | 0x06;
+        public const ushort LeSetAdvertisingData = (cOgfLiEcontrollerCommands << kOgfShift) | 0x08;
+        public const ushort LeSetScanResponseData = (cOgfLiEcontrollerCommands << kOgfShift) | 0x09;
+        public const ushort LeSetAdvertisingEnable = (cOgfLiEcontrollerCommands << kOgfShift) | 0x0A;
         public const ushort LeSetScanParameters = (cOgfLiEcontrollerCommands << kOgfShift) | 0x0B;
         public const ushort LeSetScanEnable = (cOgfLiEcontrollerCommands << kOgfShift) | 0x0C;
         public const ushort LeCreateConnection = (cOgfLiEcontrollerCommands << kOgfShift) | 0x0D;
@@ -89,12 +89,12 @@ namespace Talralor.Bluetooth.Hci.Protocol
         public const ushort LeConnectionUpdate = (cOgfLiEcontrollerCommands << kOgfShift) | 0x13;
         public const ushort LeReadRemoteFeatures = (cOgfLiEcontrollerCommands << kOgfShift) | 0x16;
         public const ushort LeEncrypt = (cOgfLiEcontrollerCommands << kOgfShift) | 0x17;
-        public const ushort LeStartEncryptionCommand = (cOgfLiEcontrollerCommands << kOgfShift) | 0x19;
+        public const ushort LeStartEncryption = (cOgfLiEcontrollerCommands << kOgfShift) | 0x19;
         /// <summary>
         /// 0x2000 | 0x1A = 0x201A.
         /// </summary>
-        public const ushort LeLongTermKeyRequestReplyCommand = (cOgfLiEcontrollerCommands << kOgfShift) | 0x1A;
-        public const ushort LeLongTermKeyRequestNegativeReplyCommand = (cOgfLiEcontrollerCommands << kOgfShift) | 0x1B;
+        public const ushort LeLongTermKeyRequestReply = (cOgfLiEcontrollerCommands << kOgfShift) | 0x1A;
+        public const ushort LeLongTermKeyRequestNegativeReply = (cOgfLiEcontrollerCommands << kOgfShift) | 0x1B;
         public const ushort LeReceiverTest = (cOgfLiEcontrollerCommands << kOgfShift) | 0x1D;
         public const ushort LeTransmitterTest = (cOgfLiEcontrollerCommands << kOgfShift) | 0x1E;
         public const ushort LeTestEnd = (cOgfLiEcontrollerCommands << kOgfShift) | 0x1F;
@@ -120,7 +120,7 @@ namespace Talralor.Bluetooth.Hci.Protocol
         /// <summary>
         /// 0x2000 | 0x42 = 0x2042.
         /// </summary>
-        public const ushort LeExtendedScanEnable = (cOgfLiEcontrollerCommands << kOgfShift) | 0x42;
+        public const ushort LeSetExtendedScanEnable = (cOgfLiEcontrollerCommands << kOgfShift) | 0x42;
 
         /// <summary>
         /// Splits an opcode for logging; for example, 0x0C03 becomes "OGF:0x03/OCF:0x003".

@@ -25,7 +25,7 @@ namespace Talralor.Bluetooth.Hci.Smp {
 			// does not change.
 			parameterOffset = parameterOffset + 1;
 			// The parser moves the local offset forward; the new position is not used afterwards.
-			Address = AddressParser.ParseFromArray(parameterData, ref parameterOffset);
+			Address = BluetoothAddressCodec.Decode(parameterData, ref parameterOffset);
 		}
 
 		/// <summary>
