@@ -111,9 +111,7 @@ namespace Talralor.Bluetooth.Adapter
             ReadOnlyCollection<DeviceRecord> deletedDeviceRecords = null;
             lock (RecordList)
             {
-                // The wrapper wraps the same list that the next line clears, so the loop below
-                // runs over an empty view and raises no removed events.
-                deletedDeviceRecords = new ReadOnlyCollection<DeviceRecord>(RecordList);
+                deletedDeviceRecords = new ReadOnlyCollection<DeviceRecord>(new List<DeviceRecord>(RecordList));
                 RecordList.Clear();
                 // Erasing under the lock keeps another thread's Add from writing a file that would
                 // be deleted right after. A failure here is rethrown after the memory list is

@@ -4,9 +4,6 @@ using Talralor.Bluetooth.Core;
 using System;
 using Talralor.Bluetooth.Core.Hci;
 using System.Collections.Generic;
-using Talralor.Bluetooth.Core.Hci.HciEvent;
-using Talralor.Bluetooth.Core.Hci.HciEvent.LeMetaEvent;
-using Talralor.Bluetooth.Core.Att;
 using Talralor.Bluetooth.Core.Gap;
 using Talralor.DotNETLibrary.Log;
 

@@ -28,11 +28,11 @@ namespace Talralor.Bluetooth.Adapter
     /// Storage behind the database. It holds concrete DeviceRecord values, not the IDeviceRecord
     /// interface.
     /// </summary>
-    internal interface IDeviceRecordStorage
+    internal interface IDeviceDatabaseStorageFolder
     {
-        IReadOnlyList<DeviceRecord> GetRecords();
-        void Add(DeviceRecord record);
-        void Remove(DeviceRecord record);
-        void Clear();
+        IReadOnlyList<DeviceRecord> GetAllRecords();
+        void WriteRecord(DeviceRecord record);
+        void EraseRecord(DeviceRecord record);
+        void EraseAllRecords();
     }
 }

@@ -63,17 +63,17 @@ namespace Talralor.Bluetooth.Hci.Adapter
             {
                 // Each delegate is created once and cached in its field, so repeated retries reuse
                 // the same instance instead of allocating a new one each time.
-                Adapter.RetryWhileBusy(SendPublicKeyAction ?? (SendPublicKeyAction = SendPublicKey), true);
+                Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAndTranslate(SendPublicKeyAction ?? (SendPublicKeyAction = SendPublicKey), true);
             }
 
             internal void SendPublicKey()
             {
-                Session.Parent.Connection.AdapterExecutionQueue.SmpPairingPublicKey(Session.Parent.Connection.Handle, LocalPublicKey);
+                Session.Parent.Connection.HostController.SmpPairingPublicKey(Session.Parent.Connection.Handle, LocalPublicKey);
             }
 
             internal void RequestSendPairingRandom()
             {
-                Adapter.RetryWhileBusy(SendPairingRandomAction ?? (SendPairingRandomAction = SendPairingRandom), true);
+                Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAndTranslate(SendPairingRandomAction ?? (SendPairingRandomAction = SendPairingRandom), true);
             }
 
             internal void SendPairingRandom()
@@ -81,7 +81,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 // The random value is stored in the reverse of the order sent, so it is reversed
                 // on every send. Reverse builds a new array, so PairingRandom itself is left
                 // unchanged.
-                Session.Parent.Connection.AdapterExecutionQueue.SmpPairingRandom(Session.Parent.Connection.Handle, PairingRandom.Reverse().ToArray());
+                Session.Parent.Connection.HostController.SmpPairingRandom(Session.Parent.Connection.Handle, PairingRandom.Reverse().ToArray());
             }
 
             internal void InvokeCompletion()
@@ -91,34 +91,34 @@ namespace Talralor.Bluetooth.Hci.Adapter
 
             internal void RequestSendRandomReply()
             {
-                Adapter.RetryWhileBusy(SendRandomReplyAction ?? (SendRandomReplyAction = SendRandomReply), true);
+                Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAndTranslate(SendRandomReplyAction ?? (SendRandomReplyAction = SendRandomReply), true);
             }
 
             internal void SendRandomReply()
             {
                 // This sends the same PairingRandom as SendPairingRandom; only the cached delegate
                 // differs, so the two request paths keep separate retry delegates.
-                Session.Parent.Connection.AdapterExecutionQueue.SmpPairingRandom(Session.Parent.Connection.Handle, PairingRandom.Reverse().ToArray());
+                Session.Parent.Connection.HostController.SmpPairingRandom(Session.Parent.Connection.Handle, PairingRandom.Reverse().ToArray());
             }
 
             internal void RequestGenerateDhKey()
             {
-                Adapter.RetryWhileBusy(GenerateDhKeyAction ?? (GenerateDhKeyAction = GenerateDhKey), true);
+                Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAndTranslate(GenerateDhKeyAction ?? (GenerateDhKeyAction = GenerateDhKey), true);
             }
 
             internal void GenerateDhKey()
             {
-                Session.Parent.Connection.AdapterExecutionQueue.GenerateDHKey(PeerPublicKey);
+                Session.Parent.Connection.HostController.GenerateDHKey(PeerPublicKey);
             }
 
             internal void RequestSendDhKeyCheck()
             {
-                Adapter.RetryWhileBusy(SendDhKeyCheckAction ?? (SendDhKeyCheckAction = SendDhKeyCheck), true);
+                Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAndTranslate(SendDhKeyCheckAction ?? (SendDhKeyCheckAction = SendDhKeyCheck), true);
             }
 
             internal void SendDhKeyCheck()
             {
-                Session.Parent.Connection.AdapterExecutionQueue.SmpPairingDHKeyCheck(Session.Parent.Connection.Handle, DhKeyCheck.Reverse().ToArray());
+                Session.Parent.Connection.HostController.SmpPairingDHKeyCheck(Session.Parent.Connection.Handle, DhKeyCheck.Reverse().ToArray());
             }
 
             internal void HandleEncryptionChanged()
@@ -141,7 +141,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
 
             internal void RequestStartEncryption()
             {
-                Adapter.RetryWhileBusy(StartEncryptionAction ?? (StartEncryptionAction = StartEncryption), true);
+                Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAndTranslate(StartEncryptionAction ?? (StartEncryptionAction = StartEncryption), true);
             }
 
             internal void StartEncryption()
@@ -149,7 +149,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 // The eight-byte and two-byte arguments are all zero, so the key is used with a
                 // zero random value and a zero diversifier. The key is passed reversed, the same
                 // byte order used for every value sent to the queue.
-                Session.Parent.Connection.AdapterExecutionQueue.StartEncryption(Session.Parent.Connection.Handle, new byte[8], new byte[2], EncryptionKey.Reverse().ToArray());
+                Session.Parent.Connection.HostController.StartEncryption(Session.Parent.Connection.Handle, new byte[8], new byte[2], EncryptionKey.Reverse().ToArray());
             }
         }
 
@@ -165,12 +165,12 @@ namespace Talralor.Bluetooth.Hci.Adapter
 
             internal void RequestSendConfirm()
             {
-                Adapter.RetryWhileBusy(SendConfirmAction ?? (SendConfirmAction = SendConfirm), true);
+                Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAndTranslate(SendConfirmAction ?? (SendConfirmAction = SendConfirm), true);
             }
 
             internal void SendConfirm()
             {
-                KeyExchange.Session.Parent.Connection.AdapterExecutionQueue.SmpPairingConfirm(KeyExchange.Session.Parent.Connection.Handle, ConfirmValue.Reverse().ToArray());
+                KeyExchange.Session.Parent.Connection.HostController.SmpPairingConfirm(KeyExchange.Session.Parent.Connection.Handle, ConfirmValue.Reverse().ToArray());
             }
         }
 
@@ -191,22 +191,22 @@ namespace Talralor.Bluetooth.Hci.Adapter
 
             internal void RequestSendConfirm()
             {
-                Adapter.RetryWhileBusy(SendConfirmAction ?? (SendConfirmAction = SendConfirm), true);
+                Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAndTranslate(SendConfirmAction ?? (SendConfirmAction = SendConfirm), true);
             }
 
             internal void SendConfirm()
             {
-                Context.Parent.Connection.AdapterExecutionQueue.SmpPairingConfirm(Context.Parent.Connection.Handle, ConfirmValue.Reverse().ToArray());
+                Context.Parent.Connection.HostController.SmpPairingConfirm(Context.Parent.Connection.Handle, ConfirmValue.Reverse().ToArray());
             }
 
             internal void RequestSendRandom()
             {
-                Adapter.RetryWhileBusy(SendRandomAction ?? (SendRandomAction = SendRandom), true);
+                Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAndTranslate(SendRandomAction ?? (SendRandomAction = SendRandom), true);
             }
 
             internal void SendRandom()
             {
-                Context.Parent.Connection.AdapterExecutionQueue.SmpPairingRandom(Context.Parent.Connection.Handle, RandomValue.Reverse().ToArray());
+                Context.Parent.Connection.HostController.SmpPairingRandom(Context.Parent.Connection.Handle, RandomValue.Reverse().ToArray());
             }
 
             internal void HandleEncryptionChanged()
@@ -228,14 +228,14 @@ namespace Talralor.Bluetooth.Hci.Adapter
 
             internal void RequestStartEncryption()
             {
-                Adapter.RetryWhileBusy(StartEncryptionAction ?? (StartEncryptionAction = StartEncryption), true);
+                Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAndTranslate(StartEncryptionAction ?? (StartEncryptionAction = StartEncryption), true);
             }
 
             internal void StartEncryption()
             {
                 // This uses the same zero random value and zero diversifier as the key exchange
                 // path, with the short-term key reversed into the order the queue expects.
-                Context.Parent.Connection.AdapterExecutionQueue.StartEncryption(Context.Parent.Connection.Handle, new byte[8], new byte[2], ShortTermKey.Reverse().ToArray());
+                Context.Parent.Connection.HostController.StartEncryption(Context.Parent.Connection.Handle, new byte[8], new byte[2], ShortTermKey.Reverse().ToArray());
             }
         }
 
@@ -288,7 +288,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                         return;
                     }
 
-                    Adapter.RetryWhileBusy(NegativeReplyAction ?? (NegativeReplyAction = SendLongTermKeyNegativeReply), true);
+                    Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAndTranslate(NegativeReplyAction ?? (NegativeReplyAction = SendLongTermKeyNegativeReply), true);
                 }
                 finally
                 {
@@ -304,17 +304,17 @@ namespace Talralor.Bluetooth.Hci.Adapter
 
             internal void RequestLongTermKeyReply()
             {
-                Adapter.RetryWhileBusy(LongTermKeyReplyAction ?? (LongTermKeyReplyAction = SendLongTermKeyReply), true);
+                Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAndTranslate(LongTermKeyReplyAction ?? (LongTermKeyReplyAction = SendLongTermKeyReply), true);
             }
 
             internal void SendLongTermKeyReply()
             {
-                Connection.AdapterExecutionQueue.LongTermKeyRequestReply(Connection.Handle, EncryptionKey.EncInfo.LongTermKey.Reverse().ToArray());
+                Connection.HostController.LongTermKeyRequestReply(Connection.Handle, EncryptionKey.EncInfo.LongTermKey.Reverse().ToArray());
             }
 
             internal void SendLongTermKeyNegativeReply()
             {
-                Connection.AdapterExecutionQueue.LongTermKeyRequestNegativeReply(Connection.Handle);
+                Connection.HostController.LongTermKeyRequestNegativeReply(Connection.Handle);
             }
         }
 
@@ -328,6 +328,37 @@ namespace Talralor.Bluetooth.Hci.Adapter
             public AutoResetEvent DisconnectSignal;
             public SmpPairingFailedReason FailureReason;
             public AutoResetEvent FailureSignal;
+
+            internal void OnEventReceived(object sender, BleEventReceivedEventArgs e)
+            {
+                var connectionEvent = e.Event as ConnectionEvent;
+                if (connectionEvent != null && connectionEvent.ConnectionHandle != Connection.Handle)
+                    return;
+
+                // The awaited event is matched on both ID and type; it is stored before its
+                // signal is set.
+                if (e.Event.EventId == EventId && e.Event is TEvent)
+                {
+                    Event = (TEvent)e.Event;
+                    EventSignal.Set();
+                }
+
+                if (e.Event.EventId == BleEventId.Disconnected)
+                {
+                    var disconnectedEvent = e.Event as DisconnectedEvent;
+                    if (disconnectedEvent != null && disconnectedEvent.Status == HciErrorCode.Success)
+                    {
+                        DisconnectReason = disconnectedEvent.Reason;
+                        DisconnectSignal.Set();
+                    }
+                }
+
+                if (e.Event.EventId == BleEventId.SmpPairingFailed && e.Event is SmpPairingFailedEvent)
+                {
+                    FailureReason = ((SmpPairingFailedEvent)e.Event).Reason;
+                    FailureSignal.Set();
+                }
+            }
         }
 
         /// <summary>
@@ -355,7 +386,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 if (connectionEvent != null && connectionEvent.ConnectionHandle != Connection.Handle)
                     return;
 
-                if (e.Event.EventId == BleEventId.DisconnectionComplete)
+                if (e.Event.EventId == BleEventId.Disconnected)
                 {
                     var disconnectedEvent = e.Event as DisconnectedEvent;
                     // A DisconnectionComplete with a non-success status is not treated as a
@@ -390,7 +421,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
 
             internal void SendPairingFailedDefault()
             {
-                Connection.AdapterExecutionQueue.SmpPairingFailed(Connection.Handle, SmpPairingFailedReason.PairingNotSupported);
+                Connection.HostController.SmpPairingFailed(Connection.Handle, SmpPairingFailedReason.PairingNotSupported);
             }
 
             /// <summary>
@@ -399,7 +430,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
             /// </summary>
             internal void SendPairingFailed()
             {
-                Connection.AdapterExecutionQueue.SmpPairingFailed(Connection.Handle, CallbackFailureReason);
+                Connection.HostController.SmpPairingFailed(Connection.Handle, CallbackFailureReason);
             }
         }
 
@@ -419,7 +450,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 if (connectionEvent != null && connectionEvent.ConnectionHandle != Connection.Handle)
                     return;
 
-                if (e.Event.EventId == BleEventId.DisconnectionComplete)
+                if (e.Event.EventId == BleEventId.Disconnected)
                 {
                     var disconnectedEvent = e.Event as DisconnectedEvent;
                     if (disconnectedEvent != null && disconnectedEvent.Status == HciErrorCode.Success)
@@ -444,13 +475,13 @@ namespace Talralor.Bluetooth.Hci.Adapter
 
             internal void SendPairingFailedDefault()
             {
-                Connection.AdapterExecutionQueue.SmpPairingFailed(Connection.Handle, SmpPairingFailedReason.PasskeyEntryFailed);
+                Connection.HostController.SmpPairingFailed(Connection.Handle, SmpPairingFailedReason.PasskeyEntryFailed);
             }
 
             internal void SendPairingFailed()
             {
                 // This sends PasskeyEntryFailed, the same reason as the default.
-                Connection.AdapterExecutionQueue.SmpPairingFailed(Connection.Handle, SmpPairingFailedReason.PasskeyEntryFailed);
+                Connection.HostController.SmpPairingFailed(Connection.Handle, SmpPairingFailedReason.PasskeyEntryFailed);
             }
         }
 
@@ -470,7 +501,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 if (connectionEvent != null && connectionEvent.ConnectionHandle != Connection.Handle)
                     return;
 
-                if (e.Event.EventId == BleEventId.DisconnectionComplete)
+                if (e.Event.EventId == BleEventId.Disconnected)
                 {
                     var disconnectedEvent = e.Event as DisconnectedEvent;
                     if (disconnectedEvent != null && disconnectedEvent.Status == HciErrorCode.Success)
@@ -495,7 +526,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
 
             internal void SendPairingFailedDefault()
             {
-                Connection.AdapterExecutionQueue.SmpPairingFailed(Connection.Handle, SmpPairingFailedReason.NumericComparisonFailed);
+                Connection.HostController.SmpPairingFailed(Connection.Handle, SmpPairingFailedReason.NumericComparisonFailed);
             }
         }
 
@@ -555,7 +586,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                     InformationSignal.Set();
                 }
 
-                if (e.Event.EventId == BleEventId.DisconnectionComplete)
+                if (e.Event.EventId == BleEventId.Disconnected)
                 {
                     var disconnectedEvent = e.Event as DisconnectedEvent;
                     if (disconnectedEvent != null && disconnectedEvent.Status == HciErrorCode.Success)

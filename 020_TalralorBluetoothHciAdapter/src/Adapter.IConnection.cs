@@ -96,7 +96,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
 						if (keyExchange.LocalPublicKeyEvent.Status != HciErrorCode.Success)
 						{
 							this.Connection.Log.Warn(string.Format("Read P256 public key failed with reason '{0}'", keyExchange.LocalPublicKeyEvent.Status));
-							Talralor.Bluetooth.Hci.Adapter.Adapter.Execute(this.P256FailureAction ?? (this.P256FailureAction = this.ReportP256Failure), false);
+							Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAndTranslate(this.P256FailureAction ?? (this.P256FailureAction = this.ReportP256Failure), false);
 							throw new SmpPairingFailedException(SmpPairingFailedReason.UnspecifiedReason);
 						}
 
@@ -132,27 +132,27 @@ namespace Talralor.Bluetooth.Hci.Adapter
 							for (int bit = 0; bit < 20; bit++)
 							{
 								var confirm = new ConfirmState();
-								confirm.KeyState = keyExchange;
+								confirm.KeyExchange = keyExchange;
 								// A fresh random for each round. It overwrites the shared
 								// PairingRandom, so after the loop that field holds the last
 								// round's value, which f5 and f6 use later.
-								SecureRandom.GetBytes(confirm.KeyState.PairingRandom);
+								SecureRandom.GetBytes(confirm.KeyExchange.PairingRandom);
 								byte[] localX = new byte[32];
-								Array.Copy(confirm.KeyState.LocalPublicKey, 0, localX, 0, 32);
+								Array.Copy(confirm.KeyExchange.LocalPublicKey, 0, localX, 0, 32);
 								byte[] peerX = new byte[32];
-								Array.Copy(confirm.KeyState.PeerPublicKey, 0, peerX, 0, 32);
+								Array.Copy(confirm.KeyExchange.PeerPublicKey, 0, peerX, 0, 32);
 								byte r = (passkey & (1u << bit)) != 0 ? (byte)0x81 : (byte)0x80;
 
 								// The stored key bytes are reversed before f4, and the peer's
 								// confirm and random are reversed on receipt, to match the byte
 								// order CryptographicToolbox expects.
-								confirm.ConfirmValue = CryptographicToolbox.Function_f4(localX.Reverse().ToArray(), peerX.Reverse().ToArray(), confirm.KeyState.PairingRandom, r);
-								byte[] peerConfirm = this.Connection.WaitForEvent<SmpPairingConfirmEvent>(confirm.RequestSendConfirm, BleEventId.SmpPairingConfirm, confirm.KeyState.Session.TimeoutSource.Token.WaitHandle, this.AbortToken).ConfirmValue.Reverse().ToArray();
+								confirm.ConfirmValue = CryptographicToolbox.Function_f4(localX.Reverse().ToArray(), peerX.Reverse().ToArray(), confirm.KeyExchange.PairingRandom, r);
+								byte[] peerConfirm = this.Connection.WaitForEvent<SmpPairingConfirmEvent>(confirm.RequestSendConfirm, BleEventId.SmpPairingConfirm, confirm.KeyExchange.Session.TimeoutSource.Token.WaitHandle, this.AbortToken).ConfirmValue.Reverse().ToArray();
 								this.Connection.Log.Info("Pairing confirm received -> send pairing random");
 
 								// The send-random delegate is cached after the first round and
 								// reused for all 20 rounds.
-								peerRandom = this.Connection.WaitForEvent<SmpPairingRandomEvent>(confirm.KeyState.PendingAction ?? (confirm.KeyState.PendingAction = confirm.KeyState.RequestSendPairingRandom), BleEventId.SmpPairingRandom, confirm.KeyState.Session.TimeoutSource.Token.WaitHandle, this.AbortToken).RandomValue.Reverse().ToArray();
+								peerRandom = this.Connection.WaitForEvent<SmpPairingRandomEvent>(confirm.KeyExchange.PendingAction ?? (confirm.KeyExchange.PendingAction = confirm.KeyExchange.RequestSendPairingRandom), BleEventId.SmpPairingRandom, confirm.KeyExchange.Session.TimeoutSource.Token.WaitHandle, this.AbortToken).RandomValue.Reverse().ToArray();
 								this.Connection.Log.Info("Pairing random received -> check confirm value");
 
 								// The peer's confirm is recomputed with the arguments swapped
@@ -161,7 +161,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
 								if (!peerConfirm.SequenceEqual(expectedConfirm))
 								{
 									this.Connection.Log.Warn("Confirm check failed");
-									Talralor.Bluetooth.Hci.Adapter.Adapter.Execute(this.ConfirmFailedAction ?? (this.ConfirmFailedAction = this.ReportConfirmFailure), false);
+									Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAndTranslate(this.ConfirmFailedAction ?? (this.ConfirmFailedAction = this.ReportConfirmFailure), false);
 									throw new SmpPairingFailedException(SmpPairingFailedReason.ConfirmValueFailed);
 								}
 								this.Connection.Log.Info("Confirm check passed");
@@ -188,7 +188,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
 							if (!peerConfirm.SequenceEqual(expectedConfirm))
 							{
 								this.Connection.Log.Warn("Confirm check failed");
-								Talralor.Bluetooth.Hci.Adapter.Adapter.Execute(this.EncryptionAction ?? (this.EncryptionAction = this.ReportLegacyConfirmFailure), false);
+								Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAndTranslate(this.EncryptionAction ?? (this.EncryptionAction = this.ReportLegacyConfirmFailure), false);
 								throw new SmpPairingFailedException(SmpPairingFailedReason.ConfirmValueFailed);
 							}
 							this.Connection.Log.Info("Confirm check passed");
@@ -208,7 +208,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
 						if (generateDHKey.Status != HciErrorCode.Success)
 						{
 							this.Connection.Log.Warn(string.Format("DHKey generation failed with reason '{0}'", generateDHKey.Status));
-							Talralor.Bluetooth.Hci.Adapter.Adapter.Execute(this.DhKeyFailedAction ?? (this.DhKeyFailedAction = this.ReportDhKeyFailure), false);
+							Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAndTranslate(this.DhKeyFailedAction ?? (this.DhKeyFailedAction = this.ReportDhKeyFailure), false);
 							throw new SmpPairingFailedException(SmpPairingFailedReason.UnspecifiedReason);
 						}
 
@@ -229,7 +229,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
 
 						// f5 fills macKey and the encryption key through the ref parameters. Both
 						// are used below, and the encryption key later becomes the long-term key.
-						CryptographicToolbox.Function_f5(dhKey, keyExchange.PairingRandom, peerRandom, A, B, ref macKey, ref keyExchange.EncryptionKey);
+						CryptographicToolbox.Function_f5(dhKey, keyExchange.PairingRandom, peerRandom, A, B, out macKey, out keyExchange.EncryptionKey);
 
 						// IOcap is AuthReq, OOB flag and IO capabilities, in that order.
 						byte[] IOcapA = new byte[3];
@@ -245,7 +245,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
 
 						// send our DHKey check
 						keyExchange.DhKeyCheck = CryptographicToolbox.Function_f6(macKey, keyExchange.PairingRandom, peerRandom, Ra, IOcapA, A, B);
-						byte[] peerDhKeyCheck = this.Connection.WaitForEvent<SmpPairingDHKeyCheckEvent>(keyExchange.RequestSendDhKeyCheck, BleEventId.SmpDhKeyCheck, keyExchange.Session.TimeoutSource.Token.WaitHandle, this.AbortToken).CheckValue.Reverse().ToArray();
+						byte[] peerDhKeyCheck = this.Connection.WaitForEvent<SmpPairingDHKeyCheckEvent>(keyExchange.RequestSendDhKeyCheck, BleEventId.SmpPairingDHKeyCheck, keyExchange.Session.TimeoutSource.Token.WaitHandle, this.AbortToken).CheckValue.Reverse().ToArray();
 						this.Connection.Log.Info(string.Concat("DHKey check received (0x", BinaryString.ToString(peerDhKeyCheck), ")"));
 
 						byte[] IOcapB = new byte[3];
@@ -262,7 +262,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
 						if (!CryptographicToolbox.Function_f6(macKey, peerRandom, keyExchange.PairingRandom, Rb, IOcapB, B, A).SequenceEqual(peerDhKeyCheck))
 						{
 							this.Connection.Log.Warn("DHKey check failed");
-							Talralor.Bluetooth.Hci.Adapter.Adapter.Execute(this.CompleteAction ?? (this.CompleteAction = this.ReportDhKeyCheckFailure), false);
+							Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAndTranslate(this.CompleteAction ?? (this.CompleteAction = this.ReportDhKeyCheckFailure), false);
 							throw new SmpPairingFailedException(SmpPairingFailedReason.DHKeyCheckFailed);
 						}
 
@@ -325,7 +325,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
 								legacy.ConfirmValue = CryptographicToolbox.Function_c1(legacy.Context.LocalParameters.Raw.Reverse().ToArray(), this.Connection.Adapter.LocalAddress, responderParameter.Raw.Reverse().ToArray(), this.Connection.Address, legacy.RandomValue, tk);
 								break;
 							default:
-								Talralor.Bluetooth.Hci.Adapter.Adapter.Execute(this.CancelAction ?? (this.CancelAction = this.ReportUnexpectedMethod), true);
+								Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAndTranslate(this.CancelAction ?? (this.CancelAction = this.ReportUnexpectedMethod), true);
 								throw new SmpPairingFailedException(SmpPairingFailedReason.PairingNotSupported);
 						}
 
@@ -339,7 +339,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
 						if (!peerConfirm.SequenceEqual(expectedConfirm))
 						{
 							this.Connection.Log.Warn("Confirm check failed");
-							Talralor.Bluetooth.Hci.Adapter.Adapter.Execute(this.RetryConfirmFailedAction ?? (this.RetryConfirmFailedAction = this.ReportRetryConfirmFailure), false);
+							Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAndTranslate(this.RetryConfirmFailedAction ?? (this.RetryConfirmFailedAction = this.ReportRetryConfirmFailure), false);
 							throw new SmpPairingFailedException(SmpPairingFailedReason.ConfirmValueFailed);
 						}
 
@@ -380,11 +380,11 @@ namespace Talralor.Bluetooth.Hci.Adapter
 					// The legacy LTK and EDIV are sent only in legacy mode. With LESC both sides
 					// already derive the LTK through f5.
 					if (!lescMode && responderParameter.KdistInitiator.Enc)
-						Talralor.Bluetooth.Hci.Adapter.Adapter.Execute(context.SendEncryptionKeys, true);
+						Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAndTranslate(context.SendEncryptionKeys, true);
 					if (responderParameter.KdistInitiator.Id)
-						Talralor.Bluetooth.Hci.Adapter.Adapter.Execute(context.SendIdentityKeys, true);
+						Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAndTranslate(context.SendIdentityKeys, true);
 					if (responderParameter.KdistInitiator.Sign)
-						Talralor.Bluetooth.Hci.Adapter.Adapter.Execute(context.SendSigningKey, true);
+						Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAndTranslate(context.SendSigningKey, true);
 
 					// add the device to the backup storage
 					this.Connection.Adapter.DeviceDatabase?.Add(this.Connection.Address, context.DistributedKeys.EncKey, keys.EncKey, keys.IdKey);
@@ -407,47 +407,47 @@ namespace Talralor.Bluetooth.Hci.Adapter
 
 			internal void ReadPublicKeyStart()
 			{
-				Talralor.Bluetooth.Hci.Adapter.Adapter.Execute(this.ReadPublicKeyAction ?? (this.ReadPublicKeyAction = this.SendReadPublicKey), true);
+				Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAndTranslate(this.ReadPublicKeyAction ?? (this.ReadPublicKeyAction = this.SendReadPublicKey), true);
 			}
 
 			internal void SendReadPublicKey()
 			{
-				this.Connection.AdapterExecutionQueue.ReadLocalP256PublicKey();
+				this.Connection.HostController.ReadLocalP256PublicKey();
 			}
 
 			internal void ReportP256Failure()
 			{
-				this.Connection.AdapterExecutionQueue.SmpPairingFailed(this.Connection.Handle, SmpPairingFailedReason.UnspecifiedReason);
+				this.Connection.HostController.SmpPairingFailed(this.Connection.Handle, SmpPairingFailedReason.UnspecifiedReason);
 			}
 
 			internal void ReportConfirmFailure()
 			{
-				this.Connection.AdapterExecutionQueue.SmpPairingFailed(this.Connection.Handle, SmpPairingFailedReason.ConfirmValueFailed);
+				this.Connection.HostController.SmpPairingFailed(this.Connection.Handle, SmpPairingFailedReason.ConfirmValueFailed);
 			}
 
 			internal void ReportLegacyConfirmFailure()
 			{
-				this.Connection.AdapterExecutionQueue.SmpPairingFailed(this.Connection.Handle, SmpPairingFailedReason.ConfirmValueFailed);
+				this.Connection.HostController.SmpPairingFailed(this.Connection.Handle, SmpPairingFailedReason.ConfirmValueFailed);
 			}
 
 			internal void ReportDhKeyFailure()
 			{
-				this.Connection.AdapterExecutionQueue.SmpPairingFailed(this.Connection.Handle, SmpPairingFailedReason.UnspecifiedReason);
+				this.Connection.HostController.SmpPairingFailed(this.Connection.Handle, SmpPairingFailedReason.UnspecifiedReason);
 			}
 
 			internal void ReportDhKeyCheckFailure()
 			{
-				this.Connection.AdapterExecutionQueue.SmpPairingFailed(this.Connection.Handle, SmpPairingFailedReason.DHKeyCheckFailed);
+				this.Connection.HostController.SmpPairingFailed(this.Connection.Handle, SmpPairingFailedReason.DHKeyCheckFailed);
 			}
 
 			internal void ReportUnexpectedMethod()
 			{
-				this.Connection.AdapterExecutionQueue.SmpPairingFailed(this.Connection.Handle, SmpPairingFailedReason.PairingNotSupported);
+				this.Connection.HostController.SmpPairingFailed(this.Connection.Handle, SmpPairingFailedReason.PairingNotSupported);
 			}
 
 			internal void ReportRetryConfirmFailure()
 			{
-				this.Connection.AdapterExecutionQueue.SmpPairingFailed(this.Connection.Handle, SmpPairingFailedReason.ConfirmValueFailed);
+				this.Connection.HostController.SmpPairingFailed(this.Connection.Handle, SmpPairingFailedReason.ConfirmValueFailed);
 			}
 		}
 
@@ -466,31 +466,31 @@ namespace Talralor.Bluetooth.Hci.Adapter
 			/// </summary>
 			internal void OnPairingResponse()
 			{
-				Talralor.Bluetooth.Hci.Adapter.Adapter.Execute(this.SendRequestAction ?? (this.SendRequestAction = this.SendPairingRequest), true);
+				Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAndTranslate(this.SendRequestAction ?? (this.SendRequestAction = this.SendPairingRequest), true);
 			}
 
 			internal void SendPairingRequest()
 			{
-				this.Parent.Connection.AdapterExecutionQueue.SmpPairingRequest(this.Parent.Connection.Handle, this.LocalParameters);
+				this.Parent.Connection.HostController.SmpPairingRequest(this.Parent.Connection.Handle, this.LocalParameters);
 			}
 
 			internal void SendEncryptionKeys()
 			{
 				// All key values are reversed before sending, matching the byte-order handling
 				// used for received values.
-				this.Parent.Connection.AdapterExecutionQueue.SmpEncryptionInformation(this.Parent.Connection.Handle, this.DistributedKeys.EncKey.EncInfo.LongTermKey.Reverse().ToArray());
-				this.Parent.Connection.AdapterExecutionQueue.SmpMasterIdentification(this.Parent.Connection.Handle, this.DistributedKeys.EncKey.MasterIdentification.Ediv.Reverse().ToArray(), this.DistributedKeys.EncKey.MasterIdentification.Rand.Reverse().ToArray());
+				this.Parent.Connection.HostController.SmpEncryptionInformation(this.Parent.Connection.Handle, this.DistributedKeys.EncKey.EncInfo.LongTermKey.Reverse().ToArray());
+				this.Parent.Connection.HostController.SmpMasterIdentification(this.Parent.Connection.Handle, this.DistributedKeys.EncKey.MasterIdentification.Ediv.Reverse().ToArray(), this.DistributedKeys.EncKey.MasterIdentification.Rand.Reverse().ToArray());
 			}
 
 			internal void SendIdentityKeys()
 			{
-				this.Parent.Connection.AdapterExecutionQueue.SmpIdentityInformation(this.Parent.Connection.Handle, this.DistributedKeys.IdKey.IdInfo.Data.Reverse().ToArray());
-				this.Parent.Connection.AdapterExecutionQueue.SmpIdentityAddressInformation(this.Parent.Connection.Handle, this.DistributedKeys.IdKey.IdAddrInfo);
+				this.Parent.Connection.HostController.SmpIdentityInformation(this.Parent.Connection.Handle, this.DistributedKeys.IdKey.IdInfo.Data.Reverse().ToArray());
+				this.Parent.Connection.HostController.SmpIdentityAddressInformation(this.Parent.Connection.Handle, this.DistributedKeys.IdKey.IdAddrInfo);
 			}
 
 			internal void SendSigningKey()
 			{
-				this.Parent.Connection.AdapterExecutionQueue.SmpSigningInformation(this.Parent.Connection.Handle, this.DistributedKeys.SignKey.Csrk.Reverse().ToArray());
+				this.Parent.Connection.HostController.SmpSigningInformation(this.Parent.Connection.Handle, this.DistributedKeys.SignKey.Csrk.Reverse().ToArray());
 			}
 		}
 	}

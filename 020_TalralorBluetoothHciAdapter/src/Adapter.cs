@@ -15,6 +15,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
     using Talralor.Bluetooth.Hci.Protocol;
     using Talralor.DotNETLibrary.Log;
     using Talralor.DotNETLibrary.Utility;
+    using ConnectionParameter = Talralor.Bluetooth.Adapter.ConnectionParameter;
 
     public class Adapter : IAdapter, IDisposable
     {
@@ -552,9 +553,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                     Window   = window,
                 };
 
-                // The controller call takes window before interval, the reverse of this method's
-                // parameter order.
-                this.HostController.StartScan(_scanParameters.Active, _scanParameters.Window, _scanParameters.Interval, this.LocalAddress.IsPublic ? (byte)0 : (byte)1, 0 ,filterDuplicates);
+                this.HostController.StartScan(_scanParameters.Interval, _scanParameters.Window, _scanParameters.Active, this.LocalAddress.IsPublic ? (byte)0 : (byte)1, 0 ,filterDuplicates);
 
                 _log.Info("Scan for devices started");
 
@@ -614,7 +613,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
 
                         EventHandler<BleEventReceivedEventArgs> connectedHandler = (s, e) =>
                         {
-                            if(e.Event.EventId == BleEventId.ConnectionComplete)
+                            if(e.Event.EventId == BleEventId.Connected)
                             {
                                 ConnectedEvent connectedEvent = e.Event as ConnectedEvent;
 
@@ -629,7 +628,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                                 }
                             }
                             else 
-                            if (e.Event.EventId == BleEventId.DisconnectionComplete)
+                            if (e.Event.EventId == BleEventId.Disconnected)
                             {
                                 DisconnectedEvent disconnectedEvent = e.Event as DisconnectedEvent;
                                 // A disconnect counts only for the handle this attempt has just
@@ -651,7 +650,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                                     {
                                         switch (e.Event.EventId)
                                         {
-                                            case BleEventId.LEConnectionParameterRequest:
+                                            case BleEventId.RemoteConnectionParameterRequest:
                                                 peripheralPreferredConnectionParameterResponse.Set();
                                                 break;
                                         }

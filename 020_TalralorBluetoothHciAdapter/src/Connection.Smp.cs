@@ -22,15 +22,15 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 // exchange and the encryption change.
                 request.TimeoutSource = new CancellationTokenSource(30000);
                 try {
-                    request.LocalParameter = ptee;
+                    request.LocalParameter = SecurityParameter;
                     SecurityKeys keys = null;
                     request.DistributedKeys = new SecurityKeys();
-                    request.PeerParameter = ptef.AwaitPairingResponse(request.LocalParameter, request.TimeoutSource.Token.WaitHandle, pteg);
+                    request.PeerParameter = Connection.AwaitPairingResponse(request.LocalParameter, request.TimeoutSource.Token.WaitHandle, CancellationToken);
 
                     // IoCaps values above KeyboardDisplay would index past the method tables
                     // below, so they are rejected first.
-                    if (request.LocalParameter.IoCaps > SmpIoCaps.KeyboardDisplay
-                        || request.PeerParameter.IoCaps > SmpIoCaps.KeyboardDisplay) {
+                    if (request.LocalParameter.IoCaps > IoCapabilities.KeyboardDisplay
+                        || request.PeerParameter.IoCaps > IoCapabilities.KeyboardDisplay) {
                         throw new SmpPairingFailedException(SmpPairingFailedReason.AuthenticationRequirements);
                     }
 
@@ -39,7 +39,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                     request.Method = lescPair ?
                         SecureResponderMethods[(int) request.PeerParameter.IoCaps, (int) request.LocalParameter.IoCaps] :
                         LegacyResponderMethods[(int) request.PeerParameter.IoCaps, (int) request.LocalParameter.IoCaps];
-                    ptef.Log.Info(string.Format("Pairing phase 1 completed -> pairing method '{0}' {1}selected", request.Method, lescPair ? "with LESC " : ""));
+                    Connection.Log.Info(string.Format("Pairing phase 1 completed -> pairing method '{0}' {1}selected", request.Method, lescPair ? "with LESC " : ""));
 
                     Action completeSecurityUpdate = null;
                     if (lescPair) {
@@ -49,32 +49,32 @@ namespace Talralor.Bluetooth.Hci.Adapter
                         exchange.Request = request;
                         // The pairing response is sent only after the peer's request has been read
                         // and the method picked.
-                        HciAdapter.ExecOnIncomingEventThread(exchange.Request.SendPairingResponse, true);
+                        HciAdapter.InvokeAndTranslate(exchange.Request.SendPairingResponse, true);
 
                         byte[] remoteRandom = null;
                         exchange.LocalNonce = new byte[16];
                         FillRandom(exchange.LocalNonce);
                         exchange.PasskeyValue = 0;
 
-                        SmpPairingPublicKeyEvent publicKeyEvent = ptef.WaitForEvent<SmpPairingPublicKeyEvent>(
+                        SmpPairingPublicKeyEvent publicKeyEvent = Connection.WaitForEvent<SmpPairingPublicKeyEvent>(
                             CachedCallbacks.Instance.OnIdle,
                             BleEventId.SmpPairingPublicKey,
-                            exchange.Request.TimeoutSource.Token.WaitHandle, pteg);
+                            exchange.Request.TimeoutSource.Token.WaitHandle, CancellationToken);
                         exchange.RemotePublicKey = publicKeyEvent.PublicKey;
-                        ptef.Log.Info(string.Format("Public key received (0x{0})", BinaryString.ToString(publicKeyEvent.PublicKey)));
+                        Connection.Log.Info(string.Format("Public key received (0x{0})", BinaryString.ToString(publicKeyEvent.PublicKey)));
 
                         // The local P256 key is read on demand. On a bad status the peer is told
                         // the pairing failed before the exception is thrown.
                         var pubKeyCompleteEvent =
-                            ptef.WaitForEvent<ReadLocalP256PublicKeyCompleteEvent>(
-                                ptei ?? (ptei = ScheduleP256Read),
+                            Connection.WaitForEvent<ReadLocalP256PublicKeyCompleteEvent>(
+                                Callback2 ?? (Callback2 = ScheduleP256Read),
                                 BleEventId.ReadLocalP256PublicKeyComplete,
-                                exchange.Request.TimeoutSource.Token.WaitHandle, pteg);
+                                exchange.Request.TimeoutSource.Token.WaitHandle, CancellationToken);
                         if (pubKeyCompleteEvent.Status != HciErrorCode.Success) {
-                            ptef.Log.Warn(string.Format("Read P256 public key failed with reason '{0}'", pubKeyCompleteEvent.Status));
+                            Connection.Log.Warn(string.Format("Read P256 public key failed with reason '{0}'", pubKeyCompleteEvent.Status));
                             // Handlers are cached in fields (the ?? assignments) so each one is
                             // allocated only once.
-                            HciAdapter.ExecOnIncomingEventThread(ptej ?? (ptej = FailPublicKey), false);
+                            HciAdapter.InvokeAndTranslate(Callback3 ?? (Callback3 = FailPublicKey), false);
                             throw new SmpPairingFailedException(SmpPairingFailedReason.UnspecifiedReason);
                         }
                         exchange.LocalPublicKey = pubKeyCompleteEvent.PublicKey;
@@ -89,10 +89,10 @@ namespace Talralor.Bluetooth.Hci.Adapter
                             while (stage.Phase < 20) {
                                 ConfirmContext confirm = new ConfirmContext();
                                 confirm.Stage = stage;
-                                byte[] cb = ptef.WaitForEvent<SmpPairingConfirmEvent>(
+                                byte[] cb = Connection.WaitForEvent<SmpPairingConfirmEvent>(
                                     confirm.Stage.RunPairingMethod,
                                     BleEventId.SmpPairingConfirm,
-                                    confirm.Stage.Outer.Request.TimeoutSource.Token.WaitHandle, pteg).ConfirmValue.Reverse().ToArray();
+                                    confirm.Stage.Outer.Request.TimeoutSource.Token.WaitHandle, CancellationToken).ConfirmValue.Reverse().ToArray();
 
                                 // A fresh nonce is drawn every round, after the peer's confirm
                                 // arrives and before the local confirm is built from it; reusing
@@ -110,12 +110,12 @@ namespace Talralor.Bluetooth.Hci.Adapter
                                 // confirm check fails.
                                 confirm.ConfirmValue = CryptographicToolbox.Function_f4(pka.Reverse().ToArray(), n.Reverse().ToArray(), confirm.Stage.Outer.LocalNonce, (confirm.Stage.Outer.PasskeyValue >> confirm.Stage.Phase & 0x01) == 0x01 ? (byte) 0x81 : (byte) 0x80);
 
-                                remoteRandom = ptef.WaitForEvent<SmpPairingRandomEvent>(
+                                remoteRandom = Connection.WaitForEvent<SmpPairingRandomEvent>(
                                     confirm.QueueConfirm,
                                     BleEventId.SmpPairingRandom,
-                                    confirm.Stage.Outer.Request.TimeoutSource.Token.WaitHandle, pteg).RandomValue.Reverse().ToArray();
+                                    confirm.Stage.Outer.Request.TimeoutSource.Token.WaitHandle, CancellationToken).RandomValue.Reverse().ToArray();
 
-                                ptef.Log.Info("Pairing random received -> check confirm value");
+                                Connection.Log.Info("Pairing random received -> check confirm value");
 
                                 // The peer's confirm is recomputed with the key order swapped
                                 // (remote key first, local key second) and the peer's nonce, so it
@@ -123,16 +123,16 @@ namespace Talralor.Bluetooth.Hci.Adapter
                                 byte[] cbCheck = CryptographicToolbox.Function_f4(n.Reverse().ToArray(), pka.Reverse().ToArray(), remoteRandom, (confirm.Stage.Outer.PasskeyValue >> confirm.Stage.Phase & 0x01) == 0x01 ? (byte) 0x81 : (byte) 0x80);
 
                                 if (!cb.SequenceEqual(cbCheck)) {
-                                    ptef.Log.Warn("Confirm check failed");
-                                    HciAdapter.ExecOnIncomingEventThread(ptek ?? (ptek = FailConfirm), false);
+                                    Connection.Log.Warn("Confirm check failed");
+                                    HciAdapter.InvokeAndTranslate(Callback4 ?? (Callback4 = FailConfirm), false);
                                     throw new SmpPairingFailedException(SmpPairingFailedReason.ConfirmValueFailed);
                                 }
-                                ptef.Log.Info("Confirm check passed");
+                                Connection.Log.Info("Confirm check passed");
 
                                 stage.Phase = stage.Phase + 1;
                             }
                             // The local nonce is sent only once all 20 rounds have passed.
-                            HciAdapter.ExecOnIncomingEventThread(exchange.SendRandomAfterRounds, true);
+                            HciAdapter.InvokeAndTranslate(exchange.SendRandomAfterRounds, true);
                         }
                         else {
                             byte z = 0;
@@ -145,13 +145,13 @@ namespace Talralor.Bluetooth.Hci.Adapter
                             // made; it is sent after the local public key, from
                             // ContinueAfterPublicKey.
                             exchange.LocalConfirm = CryptographicToolbox.Function_f4(pka.Reverse().ToArray(), n.Reverse().ToArray(), exchange.LocalNonce, z);
-                            remoteRandom = ptef.WaitForEvent<SmpPairingRandomEvent>(
+                            remoteRandom = Connection.WaitForEvent<SmpPairingRandomEvent>(
                                 exchange.ContinueAfterPublicKey,
                                 BleEventId.SmpPairingRandom,
-                                exchange.Request.TimeoutSource.Token.WaitHandle, pteg).RandomValue.Reverse().ToArray();
-                            ptef.Log.Info("Pairing random received -> send random back");
+                                exchange.Request.TimeoutSource.Token.WaitHandle, CancellationToken).RandomValue.Reverse().ToArray();
+                            Connection.Log.Info("Pairing random received -> send random back");
 
-                            HciAdapter.ExecOnIncomingEventThread(exchange.SendRandomReply, true);
+                            HciAdapter.InvokeAndTranslate(exchange.SendRandomReply, true);
 
                             // Only the numeric-comparison method shows a value, and it shows it
                             // after both nonces are known.
@@ -160,22 +160,22 @@ namespace Talralor.Bluetooth.Hci.Adapter
                                 // taken mod 1000000. For example, 0x075BCD15 (123456789) mod
                                 // 1000000 gives 456789, always six digits or fewer.
                                 uint key = BufferAccess.ReadUInt32BigEndian(CryptographicToolbox.Function_g2(n.Reverse().ToArray(), pka.Reverse().ToArray(), remoteRandom, exchange.LocalNonce), 0) % 1000000;
-                                ptef.ShowPasskeyDisplay(key, exchange.Request.TimeoutSource.Token.WaitHandle, pteg);
+                                Connection.ShowPasskeyDisplay(key, exchange.Request.TimeoutSource.Token.WaitHandle, CancellationToken);
                             }
                         }
 
-                        byte[] remoteAuthenticationTag = ptef.WaitForEvent<SmpPairingDHKeyCheckEvent>(
+                        byte[] remoteAuthenticationTag = Connection.WaitForEvent<SmpPairingDHKeyCheckEvent>(
                             CachedCallbacks.Instance.OnReset,
                             BleEventId.SmpPairingDHKeyCheck,
-                            exchange.Request.TimeoutSource.Token.WaitHandle, pteg).CheckValue.Reverse().ToArray();
-                        ptef.Log.Info(string.Format("DHKey check received (0x{0})", BinaryString.ToString(remoteAuthenticationTag)));
+                            exchange.Request.TimeoutSource.Token.WaitHandle, CancellationToken).CheckValue.Reverse().ToArray();
+                        Connection.Log.Info(string.Format("DHKey check received (0x{0})", BinaryString.ToString(remoteAuthenticationTag)));
 
-                        var dhKeyCompleteEvent = ptef.WaitForEvent<GenerateDHKeyCompleteEvent>(exchange.ScheduleDhKey, BleEventId.GenerateDHKeyComplete,
-                            exchange.Request.TimeoutSource.Token.WaitHandle, pteg);
+                        var dhKeyCompleteEvent = Connection.WaitForEvent<GenerateDHKeyCompleteEvent>(exchange.ScheduleDhKey, BleEventId.GenerateDHKeyComplete,
+                            exchange.Request.TimeoutSource.Token.WaitHandle, CancellationToken);
 
                         if (dhKeyCompleteEvent.Status != HciErrorCode.Success) {
-                            ptef.Log.Warn(string.Format("DHKey generation failed with reason '{0}'", dhKeyCompleteEvent.Status));
-                            HciAdapter.ExecOnIncomingEventThread(ptel ?? (ptel = FailDhKey), false);
+                            Connection.Log.Warn(string.Format("DHKey generation failed with reason '{0}'", dhKeyCompleteEvent.Status));
+                            HciAdapter.InvokeAndTranslate(Callback5 ?? (Callback5 = FailDhKey), false);
                             throw new SmpPairingFailedException(SmpPairingFailedReason.UnspecifiedReason);
                         }
 
@@ -186,18 +186,19 @@ namespace Talralor.Bluetooth.Hci.Adapter
 
                         byte[] a1 = new byte[7];
                         // Each address field is 7 bytes: a type byte (0 public, 1 random) and then
-                        // the 6 address bytes in little-endian order.
-                        a1[0] = ptef.Address.IsPublic ? (byte) 0x00 : (byte) 0x01;
-                        Array.Copy(ptef.Address.GetAddress(Endianness.LittleEndian), 0, a1, 1, 6);
+                        // the 6 address bytes most significant first, the order f5 and f6 take
+                        // (as the initiator side builds them).
+                        a1[0] = Connection.Address.IsPublic ? (byte) 0x00 : (byte) 0x01;
+                        Array.Copy(Connection.Address.GetAddress(Endianness.BigEndian), 0, a1, 1, 6);
                         byte[] a2 = new byte[7];
-                        a2[0] = ptef.Adapter.LocalAddress.IsPublic ? (byte) 0x00 : (byte) 0x01;
-                        Array.Copy(ptef.Adapter.LocalAddress.GetAddress(Endianness.LittleEndian), 0, a2, 1, 6);
+                        a2[0] = Connection.Adapter.LocalAddress.IsPublic ? (byte) 0x00 : (byte) 0x01;
+                        Array.Copy(Connection.Adapter.LocalAddress.GetAddress(Endianness.BigEndian), 0, a2, 1, 6);
 
                         byte[] mackey = null;
                         // MacKey and the long term key both come from f5 over the shared DH key,
                         // both nonces and both addresses. Here a1 is the peer and a2 is the local
                         // side, and the f6 calls below depend on that order.
-                        CryptographicToolbox.Function_f5(dhKey, remoteRandom, exchange.LocalNonce, a1, a2, ref mackey, ref exchange.LongTermKey);
+                        CryptographicToolbox.Function_f5(dhKey, remoteRandom, exchange.LocalNonce, a1, a2, out mackey, out exchange.LongTermKey);
 
                         byte[] payload2 = new byte[3];
                         payload2[0] = exchange.Request.LocalParameter.AuthReq;
@@ -216,11 +217,11 @@ namespace Talralor.Bluetooth.Hci.Adapter
                         // the local check value is sent.
                         byte[] ea = CryptographicToolbox.Function_f6(mackey, remoteRandom, exchange.LocalNonce, r, payload2, a1, a2);
                         if (!ea.SequenceEqual(remoteAuthenticationTag)) {
-                            ptef.Log.Warn("DHKey check failed");
-                            HciAdapter.ExecOnIncomingEventThread(ptem ?? (ptem = FailDhKeyCheck), false);
+                            Connection.Log.Warn("DHKey check failed");
+                            HciAdapter.InvokeAndTranslate(Callback6 ?? (Callback6 = FailDhKeyCheck), false);
                             throw new SmpPairingFailedException(SmpPairingFailedReason.DhKeyCheckFailed);
                         }
-                        ptef.Log.Info("DHKey check passed");
+                        Connection.Log.Info("DHKey check passed");
 
                         byte[] payload1 = new byte[3];
                         payload1[0] = exchange.Request.PeerParameter.AuthReq;
@@ -239,8 +240,8 @@ namespace Talralor.Bluetooth.Hci.Adapter
                         // The local DH key check goes out only after the peer's check has passed.
                         // The wait then blocks until the controller asks for the long term key,
                         // which means the peer started encryption.
-                        ptef.WaitForEvent<LongTermKeyRequestEvent>(exchange.ScheduleDhKeyCheck, BleEventId.LongTermKeyRequest,
-                            exchange.Request.TimeoutSource.Token.WaitHandle, pteg);
+                        Connection.WaitForEvent<LongTermKeyRequestEvent>(exchange.ScheduleDhKeyCheck, BleEventId.LongTermKeyRequest,
+                            exchange.Request.TimeoutSource.Token.WaitHandle, CancellationToken);
 
                         if (exchange.Request.LocalParameter.Bond && exchange.Request.PeerParameter.Bond) {
                             // The LESC long term key itself is recorded as the distributed key,
@@ -249,9 +250,9 @@ namespace Talralor.Bluetooth.Hci.Adapter
                             exchange.Request.DistributedKeys.EncKey = new EncKey(new EncryptionInformation(exchange.LongTermKey, exchange.Request.Method != PairingMethod.Started, true), new MasterIdentification(new byte[2], new byte[8]));
                             // IRK and CSRK are derived from the adapter root keys with fixed
                             // arguments, so every bond gets the same identity and signing keys.
-                            byte[] irk = CryptographicToolbox.Function_d1(((HciAdapter) ptef.Adapter).IrKey, new byte[] { 0x00, 0x01 }, new byte[2]);
-                            exchange.Request.DistributedKeys.IdKey = new IdKey(ptef.Adapter.LocalAddress, new Irk(irk));
-                            byte[] csrk = CryptographicToolbox.Function_d1(((HciAdapter) ptef.Adapter).ErKey, new byte[2], new byte[] { 0x00, 0x01 });
+                            byte[] irk = CryptographicToolbox.Function_d1(((HciAdapter) Connection.Adapter).IrKey, new byte[] { 0x00, 0x01 }, new byte[2]);
+                            exchange.Request.DistributedKeys.IdKey = new IdKey(Connection.Adapter.LocalAddress, new Irk(irk));
+                            byte[] csrk = CryptographicToolbox.Function_d1(((HciAdapter) Connection.Adapter).ErKey, new byte[2], new byte[] { 0x00, 0x01 });
                             exchange.Request.DistributedKeys.SignKey = new SignKey(csrk);
                         }
 
@@ -268,33 +269,33 @@ namespace Talralor.Bluetooth.Hci.Adapter
                         legacy.LocalRandom = new byte[16];
                         FillRandom(legacy.LocalRandom);
 
-                        byte[] remoteSecurityConfirm = ptef.WaitForEvent<SmpPairingConfirmEvent>(
+                        byte[] remoteSecurityConfirm = Connection.WaitForEvent<SmpPairingConfirmEvent>(
                             legacy.ExecuteAuthentication,
                             BleEventId.SmpPairingConfirm,
-                            legacy.Request.TimeoutSource.Token.WaitHandle, pteg).ConfirmValue.Reverse().ToArray();
-                        ptef.Log.Info("Pairing confirm from master received -> send slave pairing confirm");
-                        securityRandomRemote = ptef.WaitForEvent<SmpPairingRandomEvent>(
+                            legacy.Request.TimeoutSource.Token.WaitHandle, CancellationToken).ConfirmValue.Reverse().ToArray();
+                        Connection.Log.Info("Pairing confirm from master received -> send slave pairing confirm");
+                        securityRandomRemote = Connection.WaitForEvent<SmpPairingRandomEvent>(
                             legacy.QueueConfirm,
                             BleEventId.SmpPairingRandom,
-                            legacy.Request.TimeoutSource.Token.WaitHandle, pteg).RandomValue.Reverse().ToArray();
-                        ptef.Log.Info("Pairing random from master received -> send slave pairing random");
+                            legacy.Request.TimeoutSource.Token.WaitHandle, CancellationToken).RandomValue.Reverse().ToArray();
+                        Connection.Log.Info("Pairing random from master received -> send slave pairing random");
 
                         // c1 inputs follow the peer-as-initiator order: local parameters, peer
                         // address, peer parameters, then local address. Reordering them breaks the
                         // check.
                         byte[] localSecurityConfirm = CryptographicToolbox.Function_c1(
                             legacy.Request.LocalParameter.Raw.Reverse().ToArray(),
-                            ptef.Address,
+                            Connection.Address,
                             legacy.Request.PeerParameter.Raw.Reverse().ToArray(),
-                            ptef.Adapter.LocalAddress,
+                            Connection.Adapter.LocalAddress,
                             securityRandomRemote,
                             legacy.TemporaryKey);
 
                         // TemporaryKey must already be set by ExecuteAuthentication, which runs
                         // while the peer confirm is awaited; otherwise c1 gets null.
                         if (!remoteSecurityConfirm.SequenceEqual(localSecurityConfirm)) {
-                            ptef.Log.Warn("Confirm check failed");
-                            HciAdapter.ExecOnIncomingEventThread(pteo ?? (pteo = FailSlaveConfirm), false);
+                            Connection.Log.Warn("Confirm check failed");
+                            HciAdapter.InvokeAndTranslate(Callback7 ?? (Callback7 = FailSlaveConfirm), false);
                             throw new SmpPairingFailedException(SmpPairingFailedReason.ConfirmValueFailed);
                         }
 
@@ -302,8 +303,8 @@ namespace Talralor.Bluetooth.Hci.Adapter
                         // matters.
                         legacy.LongTermKey = CryptographicToolbox.Function_s1(legacy.TemporaryKey, legacy.LocalRandom, securityRandomRemote);
 
-                        ptef.WaitForEvent<LongTermKeyRequestEvent>(legacy.QueueRandom, BleEventId.LongTermKeyRequest,
-                            legacy.Request.TimeoutSource.Token.WaitHandle, pteg);
+                        Connection.WaitForEvent<LongTermKeyRequestEvent>(legacy.QueueRandom, BleEventId.LongTermKeyRequest,
+                            legacy.Request.TimeoutSource.Token.WaitHandle, CancellationToken);
 
                         if (legacy.Request.LocalParameter.Bond && legacy.Request.PeerParameter.Bond) {
                             byte[] ediv = new byte[2];
@@ -311,11 +312,11 @@ namespace Talralor.Bluetooth.Hci.Adapter
                             // For legacy bonds the stored long term key is derived from ErKey and
                             // a random 2-byte EDIV. The same EDIV is sent to the peer so this key
                             // can be derived again later.
-                            byte[] ltk = CryptographicToolbox.Function_d1(((HciAdapter) ptef.Adapter).ErKey, ediv, new byte[2]);
+                            byte[] ltk = CryptographicToolbox.Function_d1(((HciAdapter) Connection.Adapter).ErKey, ediv, new byte[2]);
                             legacy.Request.DistributedKeys.EncKey = new EncKey(new EncryptionInformation(ltk, legacy.Request.Method != PairingMethod.Started, false), new MasterIdentification(ediv));
-                            byte[] irk = CryptographicToolbox.Function_d1(((HciAdapter) ptef.Adapter).IrKey, new byte[] { 0x00, 0x01 }, new byte[2]);
-                            legacy.Request.DistributedKeys.IdKey = new IdKey(ptef.Adapter.LocalAddress, new Irk(irk));
-                            byte[] csrk = CryptographicToolbox.Function_d1(((HciAdapter) ptef.Adapter).ErKey, ediv, new byte[] { 0x00, 0x01 });
+                            byte[] irk = CryptographicToolbox.Function_d1(((HciAdapter) Connection.Adapter).IrKey, new byte[] { 0x00, 0x01 }, new byte[2]);
+                            legacy.Request.DistributedKeys.IdKey = new IdKey(Connection.Adapter.LocalAddress, new Irk(irk));
+                            byte[] csrk = CryptographicToolbox.Function_d1(((HciAdapter) Connection.Adapter).ErKey, ediv, new byte[] { 0x00, 0x01 });
                             legacy.Request.DistributedKeys.SignKey = new SignKey(csrk);
                         }
 
@@ -331,70 +332,70 @@ namespace Talralor.Bluetooth.Hci.Adapter
                         return;
                     }
 
-                    ptef.Log.Info("Initiating pairing key exchange");
+                    Connection.Log.Info("Initiating pairing key exchange");
                     #region send keys to master
                     // LESC never sends an encryption key; its long term key is derived on both
                     // sides.
                     if (!lescPair && request.PeerParameter.KdistInitiator.Enc) {
-                        HciAdapter.ExecOnIncomingEventThread(request.SendEncryptionKeys, true);
+                        HciAdapter.InvokeAndTranslate(request.SendEncryptionKeys, true);
                     }
                     if (request.PeerParameter.KdistInitiator.Id) {
-                        HciAdapter.ExecOnIncomingEventThread(request.SendIdentityKeys, true);
+                        HciAdapter.InvokeAndTranslate(request.SendIdentityKeys, true);
                     }
                     if (request.PeerParameter.KdistInitiator.Sign) {
-                        HciAdapter.ExecOnIncomingEventThread(request.SendSigningKey, true);
+                        HciAdapter.InvokeAndTranslate(request.SendSigningKey, true);
                     }
                     #endregion
 
                     // Waits for the keys the peer distributes, under the same timeout.
-                    keys = ptef.WaitForSecurityKeys(null, request.PeerParameter, request.Method != PairingMethod.Started, lescPair, request.TimeoutSource.Token.WaitHandle, pteg);
+                    keys = Connection.WaitForSecurityKeys(null, request.PeerParameter, request.Method != PairingMethod.Started, lescPair, request.TimeoutSource.Token.WaitHandle, CancellationToken);
 
                     // The device database is optional; with none present the bond is not stored.
-                    ptef.Adapter.DeviceDatabase?.Add(ptef.Address, request.DistributedKeys.EncKey, keys.EncKey, keys.IdKey);
+                    Connection.Adapter.DeviceDatabase?.Add(Connection.Address, request.DistributedKeys.EncKey, keys.EncKey, keys.IdKey);
 
-                    ptef.RaiseAsync(ptef.authenticationStatusHandler, ptef, new AuthenticationStatusEventArgs(keys.IdKey, keys.EncKey, request.DistributedKeys.EncKey));
+                    Connection.RaiseAsync(Connection.authenticationStatusHandler, Connection, new AuthenticationStatusEventArgs(keys.IdKey, keys.EncKey, request.DistributedKeys.EncKey));
                 }
                 finally {
                     // Runs on success and on failure alike. The token source is disposed and
                     // pairingTask is cleared so a new pairing can start.
-                    if (ptef.isDataLengthPending) {
-                        ptef.RaiseAsync(ptef.authenticationPasskeyCompleteHandler, ptef, new AuthenticationPasskeyCompleteEventArgs());
+                    if (Connection.isDataLengthPending) {
+                        Connection.RaiseAsync(Connection.authenticationPasskeyCompleteHandler, Connection, new AuthenticationPasskeyCompleteEventArgs());
                     }
                     request.TimeoutSource?.Dispose();
-                    ptef.pairingTask = null;
+                    Connection.pairingTask = null;
                 }
             }
 
             internal void ScheduleP256Read() {
-                HciAdapter.ExecOnIncomingEventThread(pteh ?? (pteh = ReadLocalP256Key), true);
+                HciAdapter.InvokeAndTranslate(Callback1 ?? (Callback1 = ReadLocalP256Key), true);
             }
 
             internal void ReadLocalP256Key() {
-                ptef.AdapterExecutionQueue.ReadLocalP256PublicKey();
+                Connection.HostController.ReadLocalP256PublicKey();
             }
 
             internal void FailPublicKey() {
-                ptef.AdapterExecutionQueue.SmpPairingFailed(ptef.Handle, SmpPairingFailedReason.UnspecifiedReason);
+                Connection.HostController.SmpPairingFailed(Connection.Handle, SmpPairingFailedReason.UnspecifiedReason);
             }
 
             internal void FailConfirm() {
-                ptef.AdapterExecutionQueue.SmpPairingFailed(ptef.Handle, SmpPairingFailedReason.ConfirmValueFailed);
+                Connection.HostController.SmpPairingFailed(Connection.Handle, SmpPairingFailedReason.ConfirmValueFailed);
             }
 
             internal void FailDhKey() {
-                ptef.AdapterExecutionQueue.SmpPairingFailed(ptef.Handle, SmpPairingFailedReason.UnspecifiedReason);
+                Connection.HostController.SmpPairingFailed(Connection.Handle, SmpPairingFailedReason.UnspecifiedReason);
             }
 
             internal void FailDhKeyCheck() {
-                ptef.AdapterExecutionQueue.SmpPairingFailed(ptef.Handle, SmpPairingFailedReason.DhKeyCheckFailed);
+                Connection.HostController.SmpPairingFailed(Connection.Handle, SmpPairingFailedReason.DhKeyCheckFailed);
             }
 
             internal void FailPasskeyEntry() {
-                ptef.AdapterExecutionQueue.SmpPairingFailed(ptef.Handle, SmpPairingFailedReason.PairingNotSupported);
+                Connection.HostController.SmpPairingFailed(Connection.Handle, SmpPairingFailedReason.PairingNotSupported);
             }
 
             internal void FailSlaveConfirm() {
-                ptef.AdapterExecutionQueue.SmpPairingFailed(ptef.Handle, SmpPairingFailedReason.ConfirmValueFailed);
+                Connection.HostController.SmpPairingFailed(Connection.Handle, SmpPairingFailedReason.ConfirmValueFailed);
             }
 
             /// <summary>
@@ -422,26 +423,26 @@ namespace Talralor.Bluetooth.Hci.Adapter
             public Action CompletionAction;
 
             internal void SendPairingResponse() {
-                Context.ptef.AdapterExecutionQueue.SmpPairingResponse(Context.ptef.Handle, PeerParameter);
+                Context.Connection.HostController.SmpPairingResponse(Context.Connection.Handle, PeerParameter);
             }
 
             internal void SendPairingResponseRetry() {
-                Context.ptef.AdapterExecutionQueue.SmpPairingResponse(Context.ptef.Handle, PeerParameter);
+                Context.Connection.HostController.SmpPairingResponse(Context.Connection.Handle, PeerParameter);
             }
 
             internal void SendEncryptionKeys() {
                 // Keys are reversed into little-endian wire order before they are queued.
-                Context.ptef.AdapterExecutionQueue.SmpEncryptionInformation(Context.ptef.Handle, DistributedKeys.EncKey.EncInfo.LongTermKey.Reverse().ToArray());
-                Context.ptef.AdapterExecutionQueue.SmpMasterIdentification(Context.ptef.Handle, DistributedKeys.EncKey.MasterIdentification.Ediv.Reverse().ToArray(), DistributedKeys.EncKey.MasterIdentification.Rand.Reverse().ToArray());
+                Context.Connection.HostController.SmpEncryptionInformation(Context.Connection.Handle, DistributedKeys.EncKey.EncInfo.LongTermKey.Reverse().ToArray());
+                Context.Connection.HostController.SmpMasterIdentification(Context.Connection.Handle, DistributedKeys.EncKey.MasterIdentification.Ediv.Reverse().ToArray(), DistributedKeys.EncKey.MasterIdentification.Rand.Reverse().ToArray());
             }
 
             internal void SendIdentityKeys() {
-                Context.ptef.AdapterExecutionQueue.SmpIdentityInformation(Context.ptef.Handle, DistributedKeys.IdKey.IdInfo.Data.Reverse().ToArray());
-                Context.ptef.AdapterExecutionQueue.SmpIdentityAddressInformation(Context.ptef.Handle, DistributedKeys.IdKey.IdAddrInfo);
+                Context.Connection.HostController.SmpIdentityInformation(Context.Connection.Handle, DistributedKeys.IdKey.IdInfo.Data.Reverse().ToArray());
+                Context.Connection.HostController.SmpIdentityAddressInformation(Context.Connection.Handle, DistributedKeys.IdKey.IdAddrInfo);
             }
 
             internal void SendSigningKey() {
-                Context.ptef.AdapterExecutionQueue.SmpSigningInformation(Context.ptef.Handle, DistributedKeys.SignKey.Csrk.Reverse().ToArray());
+                Context.Connection.HostController.SmpSigningInformation(Context.Connection.Handle, DistributedKeys.SignKey.Csrk.Reverse().ToArray());
             }
         }
 
@@ -464,19 +465,19 @@ namespace Talralor.Bluetooth.Hci.Adapter
             public Action EncryptionChangeAction;
 
             internal void ScheduleSendPublicKey() {
-                HciAdapter.ExecOnIncomingEventThread(SendPublicKeyAction ?? (SendPublicKeyAction = SendPublicKey), true);
+                HciAdapter.InvokeAndTranslate(SendPublicKeyAction ?? (SendPublicKeyAction = SendPublicKey), true);
             }
 
             internal void SendPublicKey() {
-                Request.Context.ptef.AdapterExecutionQueue.SmpPairingPublicKey(Request.Context.ptef.Handle, LocalPublicKey);
+                Request.Context.Connection.HostController.SmpPairingPublicKey(Request.Context.Connection.Handle, LocalPublicKey);
             }
 
             internal void SendLocalRandom() {
-                Request.Context.ptef.AdapterExecutionQueue.SmpPairingRandom(Request.Context.ptef.Handle, LocalNonce.Reverse().ToArray());
+                Request.Context.Connection.HostController.SmpPairingRandom(Request.Context.Connection.Handle, LocalNonce.Reverse().ToArray());
             }
 
             internal void SendRandomAfterRounds() {
-                Request.Context.ptef.AdapterExecutionQueue.SmpPairingRandom(Request.Context.ptef.Handle, LocalNonce.Reverse().ToArray());
+                Request.Context.Connection.HostController.SmpPairingRandom(Request.Context.Connection.Handle, LocalNonce.Reverse().ToArray());
             }
 
             /// <summary>
@@ -484,47 +485,47 @@ namespace Talralor.Bluetooth.Hci.Adapter
             /// </summary>
             internal void ContinueAfterPublicKey() {
                 OnLocalKeyReady();
-                HciAdapter.ExecOnIncomingEventThread(SendConfirmAction ?? (SendConfirmAction = SendLocalConfirm), true);
+                HciAdapter.InvokeAndTranslate(SendConfirmAction ?? (SendConfirmAction = SendLocalConfirm), true);
             }
 
             internal void SendLocalConfirm() {
-                Request.Context.ptef.AdapterExecutionQueue.SmpPairingConfirm(Request.Context.ptef.Handle, LocalConfirm.Reverse().ToArray());
+                Request.Context.Connection.HostController.SmpPairingConfirm(Request.Context.Connection.Handle, LocalConfirm.Reverse().ToArray());
             }
 
             internal void SendRandomReply() {
-                Request.Context.ptef.AdapterExecutionQueue.SmpPairingRandom(Request.Context.ptef.Handle, LocalNonce.Reverse().ToArray());
+                Request.Context.Connection.HostController.SmpPairingRandom(Request.Context.Connection.Handle, LocalNonce.Reverse().ToArray());
             }
 
             internal void ScheduleDhKey() {
-                HciAdapter.ExecOnIncomingEventThread(GenerateDhKeyAction ?? (GenerateDhKeyAction = RequestDhKey), true);
+                HciAdapter.InvokeAndTranslate(GenerateDhKeyAction ?? (GenerateDhKeyAction = RequestDhKey), true);
             }
 
             internal void RequestDhKey() {
-                Request.Context.ptef.AdapterExecutionQueue.GenerateDHKey(RemotePublicKey);
+                Request.Context.Connection.HostController.GenerateDHKey(RemotePublicKey);
             }
 
             internal void ScheduleDhKeyCheck() {
-                HciAdapter.ExecOnIncomingEventThread(SendDhKeyCheckAction ?? (SendDhKeyCheckAction = SendDhKeyCheck), true);
+                HciAdapter.InvokeAndTranslate(SendDhKeyCheckAction ?? (SendDhKeyCheckAction = SendDhKeyCheck), true);
             }
 
             internal void SendDhKeyCheck() {
-                Request.Context.ptef.AdapterExecutionQueue.SmpPairingDHKeyCheck(Request.Context.ptef.Handle, DhKeyCheck.Reverse().ToArray());
+                Request.Context.Connection.HostController.SmpPairingDHKeyCheck(Request.Context.Connection.Handle, DhKeyCheck.Reverse().ToArray());
             }
 
             internal void ApplyEncryptionChange() {
-                EncryptionChangeEvent encryptionChange = Request.Context.ptef.WaitForEvent<EncryptionChangeEvent>(
+                EncryptionChangeEvent encryptionChange = Request.Context.Connection.WaitForEvent<EncryptionChangeEvent>(
                     EncryptionChangeAction ?? (EncryptionChangeAction = ScheduleEncryptionUpdate),
                     BleEventId.EncryptionChange,
-                    Request.TimeoutSource.Token.WaitHandle, Request.Context.pteg);
+                    Request.TimeoutSource.Token.WaitHandle, Request.Context.CancellationToken);
                 // Security level: 4 if encrypted and authenticated, 2 if encrypted with the
                 // Started method, 1 if not encrypted.
                 ConnectionSecurity security = new ConnectionSecurity(1, encryptionChange.EncryptionEnabled ? Request.Method != PairingMethod.Started ? 4 : 2 : 1);
-                Request.Context.ptef.Log.Info(string.Format("Connection security update (Connection:0x{0:X2} {1})", Request.Context.ptef.Handle, security));
-                Request.Context.ptef.Security = security;
+                Request.Context.Connection.Log.Info(string.Format("Connection security update (Connection:0x{0:X2} {1})", Request.Context.Connection.Handle, security));
+                Request.Context.Connection.Security = security;
             }
 
             internal void ScheduleEncryptionUpdate() {
-                HciAdapter.ExecOnIncomingEventThread(AfterEncryptionAction ?? (AfterEncryptionAction = SendLongTermKeyReply), true);
+                HciAdapter.InvokeAndTranslate(AfterEncryptionAction ?? (AfterEncryptionAction = SendLongTermKeyReply), true);
             }
         }
     }

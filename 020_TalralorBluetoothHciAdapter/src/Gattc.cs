@@ -86,7 +86,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                             errorResponseEvent.Set();
                         }
                     }
-                    else if (e.Event.EventId == BleEventId.DisconnectionComplete)
+                    else if (e.Event.EventId == BleEventId.Disconnected)
                     {
                         DisconnectedEvent disconnectedEvent1 = e.Event as DisconnectedEvent;
                         // A disconnect is reported only when its status is Success. Its reason is
@@ -122,7 +122,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                         readResponseEvent.Reset();
                         readByGroupTypeResponse = null;
 
-                        Adapter.Process(() =>
+                        Adapter.InvokeAndTranslate(() =>
                         {
                             hostController.AttReadByGroupTypeRequest(
                                 connection.Handle,
@@ -201,7 +201,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                                 errorResponseEvent.Set();
                             }
                         }
-                        else if (e.Event.EventId == BleEventId.DisconnectionComplete)
+                        else if (e.Event.EventId == BleEventId.Disconnected)
                         {
                             DisconnectedEvent disconnectedEvent1 = e.Event as DisconnectedEvent;
                             if (disconnectedEvent1 != null && disconnectedEvent1.Status == HciErrorCode.Success)
@@ -231,7 +231,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                             processResponseEvent.Reset();
                             readByTypeResponse = null;
 
-                            Adapter.Process(() =>
+                            Adapter.InvokeAndTranslate(() =>
                             {
                                 hostController.AttReadByTypeRequest(
                                     connection.Handle,
@@ -301,7 +301,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                                         errorResponseEvent.Set();
                                     }
                                 }
-                                else if (e.Event.EventId == BleEventId.DisconnectionComplete)
+                                else if (e.Event.EventId == BleEventId.Disconnected)
                                 {
                                     DisconnectedEvent disconnectedEvent1 = e.Event as DisconnectedEvent;
                                     if (disconnectedEvent1 != null && disconnectedEvent1.Status == HciErrorCode.Success)
@@ -331,7 +331,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                                 // the last characteristic, they end at the service end. A value at
                                 // 0x0012 with the next declaration at 0x0015 gives the range
                                 // 0x0013 to 0x0014.
-                                ushort endingHandle = i + 1 < service.Characteristics.Count ? (ushort) (((GattcCharacteristic) service.Characteristics[i + 1]).HandleDeclaration - 1) : service.EndGroupHandle;
+                                ushort endingHandle = i + 1 < service.Characteristics.Count ? (ushort) (((GattcCharacteristic) service.Characteristics[i + 1]).StartHandle - 1) : service.EndGroupHandle;
                                 // An empty range means the characteristic has no descriptors, so
                                 // no request is sent. The finally block still unsubscribes the
                                 // handler.
@@ -343,7 +343,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                                     responseEvent.Reset();
                                     findInformationResponse = null;
 
-                                    Adapter.Process(() =>
+                                    Adapter.InvokeAndTranslate(() =>
                                     {
                                         hostController.AttFindInformationRequest(connection.Handle, nextStartingHandle, endingHandle);
                                     }, true);
@@ -439,7 +439,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                             errorResponseEvent.Set();
                         }
                     }
-                    else if (e.Event.EventId == BleEventId.DisconnectionComplete)
+                    else if (e.Event.EventId == BleEventId.Disconnected)
                     {
                         DisconnectedEvent disconnectedEvent1 = e.Event as DisconnectedEvent;
                         if (disconnectedEvent1 != null && disconnectedEvent1.Status == HciErrorCode.Success)
@@ -483,7 +483,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                     }
 
                     dataEvent.Reset();
-                    Adapter.Process(() =>
+                    Adapter.InvokeAndTranslate(() =>
                     {
                         hostController.AttReadRequest(Connection.Handle, handle);
                     }, true);
@@ -528,7 +528,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                             }
 
                             dataEvent.Reset();
-                            Adapter.Process(() =>
+                            Adapter.InvokeAndTranslate(() =>
                             {
                                 // The next blob read starts at the number of bytes gathered so
                                 // far. After one full 22-byte chunk, the offset is 22.
@@ -584,7 +584,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                             // AttMtu - 3 value bytes fit. With an MTU of 23, that is 20 bytes. No
                             // response is awaited for this type.
                             if (data.Length > Connection.AttMtu - 3) throw new Exception($"Write Command length of {data.Length} not supported");
-                            Adapter.Process(() =>
+                            Adapter.InvokeAndTranslate(() =>
                             {
                                 hostController.AttWriteCommand(Connection.Handle, handle, data);
                             }, true);
@@ -615,7 +615,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                                         errorResponseEvent.Set();
                                     }
                                 }
-                                else if (e.Event.EventId == BleEventId.DisconnectionComplete)
+                                else if (e.Event.EventId == BleEventId.Disconnected)
                                 {
                                     DisconnectedEvent disconnectedEvent1 = e.Event as DisconnectedEvent;
                                     if (disconnectedEvent1 != null && disconnectedEvent1.Status == HciErrorCode.Success)
@@ -639,7 +639,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                                 // The response event is reset before the request is sent, so a
                                 // response can only count once the request has been issued.
                                 responseEvent.Reset();
-                                Adapter.Process(() =>
+                                Adapter.InvokeAndTranslate(() =>
                                 {
                                     hostController.AttWriteRequest(Connection.Handle, handle, data);
                                 }, true);
@@ -688,7 +688,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                                         errorResponseEvent.Set();
                                     }
                                 }
-                                else if (e.Event.EventId == BleEventId.DisconnectionComplete)
+                                else if (e.Event.EventId == BleEventId.Disconnected)
                                 {
                                     DisconnectedEvent disconnectedEvent1 = e.Event as DisconnectedEvent;
                                     if (disconnectedEvent1 != null && disconnectedEvent1.Status == HciErrorCode.Success)
@@ -729,7 +729,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                                         // The prepare event is reset before each segment is sent
                                         // so each response is matched to its own segment.
                                         prepareResponseEvent.Reset();
-                                        Adapter.Process(() =>
+                                        Adapter.InvokeAndTranslate(() =>
                                         {
                                             hostController.AttPrepareWrite(Connection.Handle, handle, offset, segment);
                                         }, true);
@@ -741,7 +741,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                                     else
                                     {
                                         executeResponseEvent.Reset();
-                                        Adapter.Process(() =>
+                                        Adapter.InvokeAndTranslate(() =>
                                         {
                                             // A flag of 0x01 tells the server to commit all
                                             // prepared segments, not to cancel them.
@@ -806,7 +806,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 Log.Debug($"Confirm indication - Handle:{handle}");
             }
 
-            Adapter.Process(() =>
+            Adapter.InvokeAndTranslate(() =>
             {
                 hostController.AttIndicationConfirmation(Connection.Handle);
             }, true);

@@ -212,7 +212,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
             // discovery sets a real handle.
             this.HandleCccd = 0x0000;
 
-            this.Connection.EventReceived += this.ConnectionEventReceived;
+            this.HostController.EventReceived += this.ConnectionEventReceived;
         }
 
         #endregion
@@ -332,7 +332,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
             }
 
             // check for indication
-            if (args.Event.EventId == BleEventId.AttHandleValueIndicationEventId)
+            if (args.Event.EventId == BleEventId.AttHandleValueIndication)
             {
                 var hviEvent = args.Event as AttHandleValueIndicationEvent;
                 if ((hviEvent != null) && (hviEvent.AttributeHandle == this.HandleValue))
@@ -345,7 +345,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
             }
 
             // check for notification
-            if (args.Event.EventId == BleEventId.AttHandleValueNotificationEventId)
+            if (args.Event.EventId == BleEventId.AttHandleValueNotification)
             {
                 var hvnEvent = args.Event as AttHandleValueNotificationEvent;
                 if ((hvnEvent != null) && (hvnEvent.AttributeHandle == this.HandleValue))
@@ -388,7 +388,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
 
             // Detached outside the lock. A handler invocation already in progress may still run,
             // but it returns early because the flag is set.
-            this.Connection.EventReceived -= this.ConnectionEventReceived;
+            this.HostController.EventReceived -= this.ConnectionEventReceived;
         }
     }
 }

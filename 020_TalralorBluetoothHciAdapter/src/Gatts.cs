@@ -272,7 +272,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
             }
             switch (e.Event.EventId)
             {
-                case BleEventId.AttFindInformationRequestEvent:
+                case BleEventId.AttFindInformationRequest:
                     if (e.Event is AttFindInformationRequestEvent findInformationRequest)
                     {
                         // A starting handle of 0, or an end below the start, is answered with
@@ -315,16 +315,16 @@ namespace Talralor.Bluetooth.Hci.Adapter
                             }
                             else
                             {
-                                HostController.AttErrorResponse(findInformationRequest.ConnectionHandle, AttOpCode.AttFindInformationRequest, findInformationRequest.StartingHandle, AttErrorCode.AttributeNotFound);
+                                HostController.AttErrorResponse(findInformationRequest.ConnectionHandle, AttOpCode.FindInformationRequest, findInformationRequest.StartingHandle, AttErrorCode.AttributeNotFound);
                             }
                         }
                         else
                         {
-                            HostController.AttErrorResponse(findInformationRequest.ConnectionHandle, AttOpCode.AttFindInformationRequest, findInformationRequest.StartingHandle, AttErrorCode.InvalidHandle);
+                            HostController.AttErrorResponse(findInformationRequest.ConnectionHandle, AttOpCode.FindInformationRequest, findInformationRequest.StartingHandle, AttErrorCode.InvalidHandle);
                         }
                     }
                     break;
-                case BleEventId.AttReadByTypeRequestEvent:
+                case BleEventId.AttReadByTypeRequest:
                     if (e.Event is AttReadByTypeRequestEvent readByTypeRequest)
                     {
                         if (readByTypeRequest.StartingHandle != 0 &&
@@ -366,16 +366,16 @@ namespace Talralor.Bluetooth.Hci.Adapter
                             }
                             else
                             {
-                                HostController.AttErrorResponse(readByTypeRequest.ConnectionHandle, AttOpCode.AttReadByTypeRequest, readByTypeRequest.StartingHandle, AttErrorCode.AttributeNotFound);
+                                HostController.AttErrorResponse(readByTypeRequest.ConnectionHandle, AttOpCode.ReadByTypeRequest, readByTypeRequest.StartingHandle, AttErrorCode.AttributeNotFound);
                             }
                         }
                         else
                         {
-                            HostController.AttErrorResponse(readByTypeRequest.ConnectionHandle, AttOpCode.AttReadByTypeRequest, readByTypeRequest.StartingHandle, AttErrorCode.InvalidHandle);
+                            HostController.AttErrorResponse(readByTypeRequest.ConnectionHandle, AttOpCode.ReadByTypeRequest, readByTypeRequest.StartingHandle, AttErrorCode.InvalidHandle);
                         }
                     }
                     break;
-                case BleEventId.AttReadByGroupTypeRequestEvent:
+                case BleEventId.AttReadByGroupTypeRequest:
                     if (e.Event is AttReadByGroupTypeRequestEvent readByGroupTypeRequest)
                     {
                         if (readByGroupTypeRequest.StartingHandle != 0 &&
@@ -431,16 +431,16 @@ namespace Talralor.Bluetooth.Hci.Adapter
                             }
                             else
                             {
-                                HostController.AttErrorResponse(readByGroupTypeRequest.ConnectionHandle, AttOpCode.AttReadByGroupTypeRequest, readByGroupTypeRequest.StartingHandle, AttErrorCode.AttributeNotFound);
+                                HostController.AttErrorResponse(readByGroupTypeRequest.ConnectionHandle, AttOpCode.ReadByGroupTypeRequest, readByGroupTypeRequest.StartingHandle, AttErrorCode.AttributeNotFound);
                             }
                         }
                         else
                         {
-                            HostController.AttErrorResponse(readByGroupTypeRequest.ConnectionHandle, AttOpCode.AttReadByGroupTypeRequest, readByGroupTypeRequest.StartingHandle, AttErrorCode.InvalidHandle);
+                            HostController.AttErrorResponse(readByGroupTypeRequest.ConnectionHandle, AttOpCode.ReadByGroupTypeRequest, readByGroupTypeRequest.StartingHandle, AttErrorCode.InvalidHandle);
                         }
                     }
                     break;
-                case BleEventId.AttReadRequestEvent:
+                case BleEventId.AttReadRequest:
                     if (e.Event is AttReadRequestEvent readRequest)
                     {
                         GattCharacteristic attValue = FindValue(readRequest.Handle);
@@ -462,21 +462,21 @@ namespace Talralor.Bluetooth.Hci.Adapter
                                 }
                                 else
                                 {
-                                    HostController.AttErrorResponse(readRequest.ConnectionHandle, AttOpCode.AttReadRequest, readRequest.Handle, AttErrorCode.InsufficientAuthentication);
+                                    HostController.AttErrorResponse(readRequest.ConnectionHandle, AttOpCode.ReadRequest, readRequest.Handle, AttErrorCode.InsufficientAuthentication);
                                 }
                             }
                             else
                             {
-                                HostController.AttErrorResponse(readRequest.ConnectionHandle, AttOpCode.AttReadRequest, readRequest.Handle, AttErrorCode.ReadNotPermitted);
+                                HostController.AttErrorResponse(readRequest.ConnectionHandle, AttOpCode.ReadRequest, readRequest.Handle, AttErrorCode.ReadNotPermitted);
                             }
                         }
                         else
                         {
-                            HostController.AttErrorResponse(readRequest.ConnectionHandle, AttOpCode.AttReadRequest, readRequest.Handle, AttErrorCode.InvalidHandle);
+                            HostController.AttErrorResponse(readRequest.ConnectionHandle, AttOpCode.ReadRequest, readRequest.Handle, AttErrorCode.InvalidHandle);
                         }
                     }
                     break;
-                case BleEventId.AttReadBlobRequestEvent:
+                case BleEventId.AttReadBlobRequest:
                     if (e.Event is AttReadBlobRequestEvent readBlobRequest)
                     {
                         GattCharacteristic attValue = FindValue(readBlobRequest.Handle);
@@ -506,26 +506,26 @@ namespace Talralor.Bluetooth.Hci.Adapter
                                     }
                                     else
                                     {
-                                        HostController.AttErrorResponse(readBlobRequest.ConnectionHandle, AttOpCode.AttReadBlobRequest, readBlobRequest.Handle, AttErrorCode.InvalidOffset);
+                                        HostController.AttErrorResponse(readBlobRequest.ConnectionHandle, AttOpCode.ReadBlobRequest, readBlobRequest.Handle, AttErrorCode.InvalidOffset);
                                     }
                                 }
                                 else
                                 {
-                                    HostController.AttErrorResponse(readBlobRequest.ConnectionHandle, AttOpCode.AttReadBlobRequest, readBlobRequest.Handle, AttErrorCode.InsufficientAuthentication);
+                                    HostController.AttErrorResponse(readBlobRequest.ConnectionHandle, AttOpCode.ReadBlobRequest, readBlobRequest.Handle, AttErrorCode.InsufficientAuthentication);
                                 }
                             }
                             else
                             {
-                                HostController.AttErrorResponse(readBlobRequest.ConnectionHandle, AttOpCode.AttReadBlobRequest, readBlobRequest.Handle, AttErrorCode.ReadNotPermitted);
+                                HostController.AttErrorResponse(readBlobRequest.ConnectionHandle, AttOpCode.ReadBlobRequest, readBlobRequest.Handle, AttErrorCode.ReadNotPermitted);
                             }
                         }
                         else
                         {
-                            HostController.AttErrorResponse(readBlobRequest.ConnectionHandle, AttOpCode.AttReadBlobRequest, readBlobRequest.Handle, AttErrorCode.InvalidHandle);
+                            HostController.AttErrorResponse(readBlobRequest.ConnectionHandle, AttOpCode.ReadBlobRequest, readBlobRequest.Handle, AttErrorCode.InvalidHandle);
                         }
                     }
                     break;
-                case BleEventId.AttWriteRequestEvent:
+                case BleEventId.AttWriteRequest:
                     if (e.Event is AttWriteRequestEvent attWriteRequest)
                     {
                         GattCharacteristic attValue = FindValue(attWriteRequest.Handle);
@@ -543,22 +543,22 @@ namespace Talralor.Bluetooth.Hci.Adapter
                                 }
                                 else
                                 {
-                                    HostController.AttErrorResponse(attWriteRequest.ConnectionHandle, AttOpCode.AttWriteRequest, attWriteRequest.Handle, AttErrorCode.InsufficientAuthentication);
+                                    HostController.AttErrorResponse(attWriteRequest.ConnectionHandle, AttOpCode.WriteRequest, attWriteRequest.Handle, AttErrorCode.InsufficientAuthentication);
                                 }
                             }
                             else
                             {
-                                HostController.AttErrorResponse(attWriteRequest.ConnectionHandle, AttOpCode.AttWriteRequest, attWriteRequest.Handle, AttErrorCode.WriteNotPermitted);
+                                HostController.AttErrorResponse(attWriteRequest.ConnectionHandle, AttOpCode.WriteRequest, attWriteRequest.Handle, AttErrorCode.WriteNotPermitted);
                             }
                         }
                         else
                         {
-                            HostController.AttErrorResponse(attWriteRequest.ConnectionHandle, AttOpCode.AttWriteRequest, attWriteRequest.Handle, AttErrorCode.InvalidHandle);
+                            HostController.AttErrorResponse(attWriteRequest.ConnectionHandle, AttOpCode.WriteRequest, attWriteRequest.Handle, AttErrorCode.InvalidHandle);
                         }
                     }
                     break;
-                case BleEventId.AttPrepareWriteRequestEvent:
-                case BleEventId.AttExecuteWriteRequestEvent:
+                case BleEventId.AttPrepareWriteRequest:
+                case BleEventId.AttExecuteWriteRequest:
                     if (e.Event is AttEvent exec)
                     {
                         // Queued writes are refused outright, with handle 0 and the request's own
@@ -566,7 +566,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                         HostController.AttErrorResponse(exec.ConnectionHandle, exec.OpCode, 0, AttErrorCode.RequestNotSupported);
                     }
                     break;
-                case BleEventId.AttWriteCommandEvent:
+                case BleEventId.AttWriteCommand:
                     if (e.Event is AttWriteCommandEvent attWriteCommand)
                     {
                         GattCharacteristic attValue = FindValue(attWriteCommand.Handle);

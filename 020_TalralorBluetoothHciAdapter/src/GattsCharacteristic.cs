@@ -184,7 +184,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                         // is checked against the adapter's live list.
                         if (OwnerAdapter.Connections.Contains(connection))
                         {
-                            Adapter.xnvu(delegate() { HostController.AttNotification(connection.Handle, ValueAttribute.Handle, data); }, true);
+                            Adapter.InvokeAndTranslate(delegate() { HostController.AttNotification(connection.Handle, ValueAttribute.Handle, data); }, true);
                         }
                     }
                 }
@@ -199,7 +199,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                                 // Sending is skipped if the link dropped before the callback ran.
                                 if (!connection.IsDisconnected)
                                 {
-                                    Adapter.xnvu(delegate() { HostController.AttIndication(connection.Handle, ValueAttribute.Handle, data); }, true);
+                                    Adapter.InvokeAndTranslate(delegate() { HostController.AttIndication(connection.Handle, ValueAttribute.Handle, data); }, true);
                                 }
                             }, BleEventId.AttHandleValueConfirmation, System.Threading.CancellationToken.None);
                         }
@@ -247,7 +247,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
         private void OnValueWritten(object sender, CharacteristicWrittenEventArgs e)
         {
             ValueAttribute.Value = e.Payload;
-            OwnerAdapter.xnvy(Written, this, new GattsCharacteristicWrittenEventArgs(e.Payload, e.Payload));
+            OwnerAdapter.RaiseEvent(Written, this, new GattsCharacteristicWrittenEventArgs(e.Payload, e.WriteType));
         }
 
         /// <summary>

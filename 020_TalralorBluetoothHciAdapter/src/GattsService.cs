@@ -80,11 +80,11 @@ namespace Talralor.Bluetooth.Hci.Adapter
             }
             if (readPermission == null)
             {
-                readPermission = new ConnectionSecurity(AuthenticationRequirement.No, AuthorizationRequirement.No);
+                readPermission = new ConnectionSecurity(1, 1);
             }
             if (writePermission == null)
             {
-                writePermission = new ConnectionSecurity(AuthenticationRequirement.No, AuthorizationRequirement.No);
+                writePermission = new ConnectionSecurity(1, 1);
             }
             if (maxValueLength == 0)
             {

@@ -142,7 +142,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
 
       IsDisconnected = false;
 
-      security = new ConnectionSecurity(ConnectionSecurity.PairingMethod.Unauthenticated, ConnectionSecurity.BondingType.NoBonding);
+      security = new ConnectionSecurity(1, 1);
       dataLength = new ConnectionDataLength();
       attMtu = 23;
       phys = new ConnectionPhys(Phy.None, Phy.None);
@@ -151,7 +151,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
 
       // Subscribed last, after every field is set, so an event arriving at once never meets a
       // half-built connection.
-      AdapterExecutionQueue.EventReceived += OnEventReceived;
+      HostController.EventReceived += OnEventReceived;
     }
 
     /// <summary>
@@ -191,13 +191,13 @@ namespace Talralor.Bluetooth.Hci.Adapter
       {
         EnsureUsable();
 
-        waiter.UpdateComplete = null;
+        waiter.UpdateEvent = null;
         // Fresh auto-reset signals per call, so a signal left over from an earlier update cannot
         // end this wait.
-        waiter.StatusSignal = new AutoResetEvent(false);
+        waiter.UpdateEventSignal = new AutoResetEvent(false);
         waiter.UpdateResponse = null;
         waiter.UpdateResponseSignal = new AutoResetEvent(false);
-        waiter.DisconnectSignal = new AutoResetEvent(false);
+        waiter.ConnectionCompleteSignal = new AutoResetEvent(false);
         // The waiter is subscribed before the update command is sent and removed in finally, so a
         // fast reply is not missed and no handler outlives the call.
         var eventHandler = new EventHandler<BleEventReceivedEventArgs>(waiter.OnBleEventReceived);
@@ -213,7 +213,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
           // status ends the loop.
           while (true)
           {
-            var waitHandles = new WaitHandle[] { waiter.DisconnectSignal, waiter.UpdateResponseSignal, waiter.StatusSignal, cancellationToken.WaitHandle };
+            var waitHandles = new WaitHandle[] { waiter.ConnectionCompleteSignal, waiter.UpdateResponseSignal, waiter.UpdateEventSignal, cancellationToken.WaitHandle };
             // The timeout restarts on every pass, so a slave fallback can take up to two timeout
             // periods in total before failing.
             var index = WaitHandle.WaitAny(waitHandles, timeout);
@@ -221,22 +221,22 @@ namespace Talralor.Bluetooth.Hci.Adapter
             {
               throw new Exception("Unable to update the connection parameter (timeout)");
             }
-            else if (ReferenceEquals(waitHandles[index], waiter.StatusSignal))
+            else if (ReferenceEquals(waitHandles[index], waiter.UpdateEventSignal))
             {
-              if (waiter.UpdateComplete.Status == HciErrorCode.Success)
+              if (waiter.UpdateEvent.Status == HciErrorCode.Success)
               {
                 break;
               }
-              else if (Role == Role.Slave && waiter.UpdateComplete.Status == HciErrorCode.UnsupportedRemoteFeature)
+              else if (Role == Role.Slave && waiter.UpdateEvent.Status == HciErrorCode.UnsupportedRemoteFeature)
               {
                 // Fallback for the slave role only: the L2CAP request carries the next identifier
                 // and the loop keeps waiting for its response or a later status event.
-                AdapterExecutionQueue.L2capSignalingConnectionParameterUpdateRequest(Handle, requestIdentifier++, (ushort)minInterval, (ushort)maxInterval, (ushort)slaveLatency, (ushort)supervisionTimeout);
+                HostController.L2capSignalingConnectionParameterUpdateRequest(Handle, requestIdentifier++, (ushort)minInterval, (ushort)maxInterval, (ushort)slaveLatency, (ushort)supervisionTimeout);
                 continue;
               }
               else
               {
-                throw new HciStatusException(string.Format("Update of connection parameters failed (Reason:{0})", waiter.UpdateComplete.Status), waiter.UpdateComplete.Status);
+                throw new HciStatusException(string.Format("Update of connection parameters failed (Reason:{0})", waiter.UpdateEvent.Status), waiter.UpdateEvent.Status);
               }
             }
             else if (ReferenceEquals(waitHandles[index], waiter.UpdateResponseSignal))
@@ -252,7 +252,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 throw new HciStatusException("Connection parameter request not accepted", HciErrorCode.UnacceptableConnectionParameters);
               }
             }
-            else if (ReferenceEquals(waitHandles[index], waiter.DisconnectSignal))
+            else if (ReferenceEquals(waitHandles[index], waiter.ConnectionCompleteSignal))
             {
               throw new Exception("Connection lost");
             }

@@ -10,6 +10,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
     using Talralor.Bluetooth.Core.Gap;
     using Talralor.Bluetooth.Core.Hci;
     using Talralor.Bluetooth.Core.Smp;
+    using Talralor.Bluetooth.Hci.Att;
     using Talralor.Bluetooth.Hci.Common;
     using Talralor.Bluetooth.Hci.L2cap;
     using Talralor.DotNETLibrary.Log;
@@ -45,8 +46,8 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 {
                     AttExchangeMtuResponseEvent response;
                     AttErrorResponseEvent error;
-                    DisconnectionCompleteEvent commandStatus;
-                    ConnectionCompleteEvent connectionComplete;
+                    DisconnectedEvent commandStatus;
+                    ConnectedEvent connectionComplete;
 
                     if ((response = e.Event as AttExchangeMtuResponseEvent) != null && response.ConnectionHandle == this.Handle)
                     {
@@ -59,19 +60,18 @@ namespace Talralor.Bluetooth.Hci.Adapter
                         // Att error response event for this connection
                         if ((AttOpCode)error.RequestOpCode == AttOpCode.ExchangeMtuRequest)
                         {
-                            // On an error response to the exchange request the error code is
-                            // stored as the remote MTU, so the minimum below is taken against that
-                            // code and not against a peer buffer size.
-                            remoteAttMtu = error.ErrorCode;
+                            // A server that refuses the exchange keeps the default ATT MTU of
+                            // 23, so the minimum below is taken against that.
+                            remoteAttMtu = 23;
                             attMtuExchanged.Set();
                         }
                     }
-                    else if ((commandStatus = e.Event as DisconnectionCompleteEvent) != null && commandStatus.ConnectionHandle == this.Handle)
+                    else if ((commandStatus = e.Event as DisconnectedEvent) != null && commandStatus.ConnectionHandle == this.Handle)
                     {
                         // Disconnection complete command status event for this connection
                         disconnected.Set();
                     }
-                    else if ((connectionComplete = e.Event as ConnectionCompleteEvent) != null)
+                    else if ((connectionComplete = e.Event as ConnectedEvent) != null)
                     {
                         // Connection request event: Role turned primary / secondary
                         disconnected.Set();
@@ -85,7 +85,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                     ((Adapter)this.Adapter).HostController.EventReceived += eventReceived;
 
                     // Exchange ATT MTU request
-                    Talralor.Bluetooth.Hci.Adapter.Adapter.Execute(() => ((Adapter)this.Adapter).HostController.AttExchangeMtuRequest(this.Handle, (ushort)attMtu), true);
+                    Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAndTranslate(() => ((Adapter)this.Adapter).HostController.AttExchangeMtuRequest(this.Handle, (ushort)attMtu), true);
 
                     // The wait order matters: WaitAny reports the lowest signalled index, so a
                     // disconnect that arrives together with a response wins and the call fails
@@ -189,10 +189,10 @@ namespace Talralor.Bluetooth.Hci.Adapter
 
                 EventHandler<BleEventReceivedEventArgs> eventReceived = (s, e) =>
                 {
-                    LePhyUpdateCompleteEvent completeEvent;
-                    DisconnectionCompleteEvent disconnectionComplete;
+                    PhyUpdateEvent completeEvent;
+                    DisconnectedEvent disconnectionComplete;
 
-                    if ((completeEvent = e.Event as LePhyUpdateCompleteEvent) != null && completeEvent.ConnectionHandle == this.Handle)
+                    if ((completeEvent = e.Event as PhyUpdateEvent) != null && completeEvent.ConnectionHandle == this.Handle)
                     {
                         // Phy update complete event for this connection
                         if (completeEvent.Status == HciErrorCode.Success)
@@ -207,7 +207,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                             throw new HciStatusException("Unable to update Phys", completeEvent.Status);
                         }
                     }
-                    else if ((disconnectionComplete = e.Event as DisconnectionCompleteEvent) != null && disconnectionComplete.ConnectionHandle == this.Handle)
+                    else if ((disconnectionComplete = e.Event as DisconnectedEvent) != null && disconnectionComplete.ConnectionHandle == this.Handle)
                     {
                         // Disconnection complete event for this connection
                         disconnected.Set();
@@ -475,9 +475,8 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 EventHandler<BleEventReceivedEventArgs> eventReceived = (s, f) =>
                 {
                     EncryptionChangeEvent encryptionChangeEvent = f.Event as EncryptionChangeEvent;
-                    EncryptionKeyRefreshCompleteEvent keyRefreshCompleteEvent;
-                    DisconnectionCompleteEvent disconnectionCompleteEvent;
-                    ConnectionCompleteEvent connectionCompleteEvent;
+                    DisconnectedEvent disconnectionCompleteEvent;
+                    ConnectedEvent connectionCompleteEvent;
 
                     if (encryptionChangeEvent != null && encryptionChangeEvent.ConnectionHandle == this.Handle)
                     {
@@ -485,18 +484,18 @@ namespace Talralor.Bluetooth.Hci.Adapter
                         encryptionChanged = encryptionChangeEvent;
                         encryptionChangedEvent.Set();
                     }
-                    else if ((keyRefreshCompleteEvent = f.Event as EncryptionKeyRefreshCompleteEvent) != null && keyRefreshCompleteEvent.ConnectionHandle == this.Handle)
+                    else if (f.Event.EventId == BleEventId.EncryptionKeyRefresh)
                     {
                         // Encryption key refreshed on an already encrypted link
                         keyRefreshedEvent.Set();
                     }
-                    else if ((disconnectionCompleteEvent = f.Event as DisconnectionCompleteEvent) != null && disconnectionCompleteEvent.ConnectionHandle == this.Handle)
+                    else if ((disconnectionCompleteEvent = f.Event as DisconnectedEvent) != null && disconnectionCompleteEvent.ConnectionHandle == this.Handle)
                     {
                         // Disconnection complete event
                         reason = disconnectionCompleteEvent.Reason;
                         disconnected.Set();
                     }
-                    else if ((connectionCompleteEvent = f.Event as ConnectionCompleteEvent) != null)
+                    else if ((connectionCompleteEvent = f.Event as ConnectedEvent) != null)
                     {
                         // Connection complete event
                         reason = connectionCompleteEvent.Status;
@@ -646,29 +645,29 @@ namespace Talralor.Bluetooth.Hci.Adapter
             {
                 this.EnsureUsable();
 
-                L2capLeCreditBasedConnectionResponseEvent leCreditBasedConnectionResponse = null;
+                L2capSignalingLeCreditBasedConnectionResponseEvent leCreditBasedConnectionResponse = null;
 
                 var responseReceivedResetEvent = new AutoResetEvent(false);
                 var connectionLost = new AutoResetEvent(false);
 
                 EventHandler<BleEventReceivedEventArgs> eventReceived = (s, e) =>
                 {
-                    L2capLeCreditBasedConnectionResponseEvent leCreditBasedConnectionResponseEvent;
-                    DisconnectionCompleteEvent disconnectionCompleteEvent;
-                    ConnectionCompleteEvent connectionCompleteEvent;
+                    L2capSignalingLeCreditBasedConnectionResponseEvent leCreditBasedConnectionResponseEvent;
+                    DisconnectedEvent disconnectionCompleteEvent;
+                    ConnectedEvent connectionCompleteEvent;
 
-                    if ((leCreditBasedConnectionResponseEvent = e.Event as L2capLeCreditBasedConnectionResponseEvent) != null && leCreditBasedConnectionResponseEvent.ConnectionHandle == this.Handle)
+                    if ((leCreditBasedConnectionResponseEvent = e.Event as L2capSignalingLeCreditBasedConnectionResponseEvent) != null && leCreditBasedConnectionResponseEvent.ConnectionHandle == this.Handle)
                     {
                         // Le credit based connection response for this connection
                         leCreditBasedConnectionResponse = leCreditBasedConnectionResponseEvent;
                         responseReceivedResetEvent.Set();
                     }
-                    else if ((disconnectionCompleteEvent = e.Event as DisconnectionCompleteEvent) != null && disconnectionCompleteEvent.ConnectionHandle == this.Handle)
+                    else if ((disconnectionCompleteEvent = e.Event as DisconnectedEvent) != null && disconnectionCompleteEvent.ConnectionHandle == this.Handle)
                     {
                         // Disconnection complete event for this connection
                         connectionLost.Set();
                     }
-                    else if ((connectionCompleteEvent = e.Event as ConnectionCompleteEvent) != null)
+                    else if ((connectionCompleteEvent = e.Event as ConnectedEvent) != null)
                     {
                         // Connection complete event: Role turned primary / secondary
                         connectionLost.Set();
@@ -712,7 +711,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                         {
                             // A reject from the peer ends the setup with the peer's result code;
                             // no channel entry is created.
-                            throw new LeCreditBasedConnectionRejectException(leCreditBasedConnectionResponse.Result);
+                            throw new LeCreditBasedConnectionRejectException((Talralor.Bluetooth.Adapter.LeCreditBasedConnectionResponseResult)leCreditBasedConnectionResponse.Result);
                         }
 
                         // The peer's CID is stored against the local one so later close requests
@@ -768,6 +767,33 @@ namespace Talralor.Bluetooth.Hci.Adapter
         }
 
         /// <summary>
+        /// Le credit based connection credits with timeout und cancellation.
+        /// </summary>
+        /// <param name="localCid">Local Cid.</param>
+        /// <param name="credits">Credits.</param>
+        /// <param name="timeout">Timeout [ms].</param>
+        /// <param name="cancellationToken">Cancellation token.</param>
+        public void LeCreditBasedConnectionCredits(ushort localCid, ushort credits, int timeout = 1000, CancellationToken cancellationToken = default(CancellationToken))
+        {
+            lock (this.creditLock)
+            {
+                this.EnsureUsable();
+
+                // An unknown local CID fails here before any credit is sent.
+                this.FindChannel(localCid, true);
+
+                this.Log.Info(string.Format("Send LE credits... (Local CID:{0}, Credits:{1})", localCid, credits));
+
+                // LE Flow Control Credit: the CID is the local (source) CID of the channel that
+                // grants the credits; the peer sends no response.
+                var data = new byte[4];
+                Talralor.DotNETLibrary.Utility.BufferAccess.WriteUInt16LittleEndian(localCid, data, 0);
+                Talralor.DotNETLibrary.Utility.BufferAccess.WriteUInt16LittleEndian(credits, data, 2);
+                ((Adapter)this.Adapter).HostController.SendL2capSignalingData(this.Handle, L2capSignalingCode.LeFlowControlCredit, this.requestIdentifier++, data);
+            }
+        }
+
+        /// <summary>
         /// Le credit based connection credits too low async with timeout und cancellation.
         /// </summary>
         /// <param name="localCid">Local Cid.</param>
@@ -795,29 +821,29 @@ namespace Talralor.Bluetooth.Hci.Adapter
 
                 // An unknown local CID fails here before any request is sent.
                 var leCreditBasedConnection = this.FindChannel(localCid, true);
-                L2capLeCreditBasedDisconnectionResponseEvent disconnectionResponse = null;
+                L2capSignalingDisconnectionResponseEvent disconnectionResponse = null;
 
                 var disconnectionResponseReceivedResetEvent = new AutoResetEvent(false);
                 var connectionLost = new AutoResetEvent(false);
 
                 EventHandler<BleEventReceivedEventArgs> eventReceived = (s, e) =>
                 {
-                    L2capLeCreditBasedDisconnectionResponseEvent disconnectionResponseEvent;
-                    DisconnectionCompleteEvent disconnectionCompleteEvent;
-                    ConnectionCompleteEvent connectionCompleteEvent;
+                    L2capSignalingDisconnectionResponseEvent disconnectionResponseEvent;
+                    DisconnectedEvent disconnectionCompleteEvent;
+                    ConnectedEvent connectionCompleteEvent;
 
-                    if ((disconnectionResponseEvent = e.Event as L2capLeCreditBasedDisconnectionResponseEvent) != null && disconnectionResponseEvent.ConnectionHandle == this.Handle)
+                    if ((disconnectionResponseEvent = e.Event as L2capSignalingDisconnectionResponseEvent) != null && disconnectionResponseEvent.ConnectionHandle == this.Handle)
                     {
                         // Le credit based disconnection response for this connection.
                         disconnectionResponse = disconnectionResponseEvent;
                         disconnectionResponseReceivedResetEvent.Set();
                     }
-                    else if ((disconnectionCompleteEvent = e.Event as DisconnectionCompleteEvent) != null && disconnectionCompleteEvent.ConnectionHandle == this.Handle)
+                    else if ((disconnectionCompleteEvent = e.Event as DisconnectedEvent) != null && disconnectionCompleteEvent.ConnectionHandle == this.Handle)
                     {
                         // Disconnection complete event for this connection
                         connectionLost.Set();
                     }
-                    else if ((connectionCompleteEvent = e.Event as ConnectionCompleteEvent) != null)
+                    else if ((connectionCompleteEvent = e.Event as ConnectedEvent) != null)
                     {
                         // Connection complete event: Role turned primary / secondary
                         connectionLost.Set();
@@ -904,7 +930,8 @@ namespace Talralor.Bluetooth.Hci.Adapter
                     this.Log.Debug(string.Format("Send L2CAP data... (CID:{0} Data:0x{1})", localCid, Talralor.DotNETLibrary.Utility.BinaryString.ToString(txData)));
                 }
 
-                ((Adapter)this.Adapter).HostController.SendL2capData(this.Handle, localCid, txData);
+                // The frame is addressed to the peer's end of the channel.
+                ((Adapter)this.Adapter).HostController.SendL2capData(this.Handle, this.FindChannel(localCid, true).Cid, txData);
             }
         }
 
@@ -941,7 +968,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                     throw new Exception("No LE credit based connection request pending");
                 }
 
-                if (identifier != this.pendingRequest.Identifier)
+                if (identifier != this.pendingRequest.Request.Identifier)
                 {
                     throw new ArgumentException("Identifier not matching the pending request");
                 }
@@ -953,7 +980,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
 
                 ((Adapter)this.Adapter).HostController.L2capSignalingLeCreditBasedConnectionResponse(this.Handle, identifier, localCid, mtu, mps, initialCredits, L2cap.LeCreditBasedConnectionResponseResult.ConnectionSuccessful);
                 // The peer's source CID becomes the remote CID of the new channel.
-                this.AddChannel(localCid, this.pendingRequest.SourceCid);
+                this.AddChannel(localCid, this.pendingRequest.Request.SourceCid);
 
                 // Clearing the pending request frees its CID reservation for AllocateLocalCid.
                 this.pendingRequest = null;
@@ -975,7 +1002,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                     throw new Exception("No LE credit based connection request pending");
                 }
 
-                if (identifier != this.pendingRequest.Identifier)
+                if (identifier != this.pendingRequest.Request.Identifier)
                 {
                     throw new ArgumentException("Identifier not matching the pending request");
                 }
@@ -987,12 +1014,12 @@ namespace Talralor.Bluetooth.Hci.Adapter
 
                 // A reject must carry a failure result; a successful result is only possible
                 // through the accept path.
-                if (result == Talralor.Bluetooth.Adapter.LeCreditBasedConnectionResponseResult.ConnectionSuccessful)
+                if (result == Talralor.Bluetooth.Adapter.LeCreditBasedConnectionResponseResult.Successful)
                 {
-                    throw new ArgumentException(string.Format("Result must not be {0} on a reject", Talralor.Bluetooth.Adapter.LeCreditBasedConnectionResponseResult.ConnectionSuccessful), "result");
+                    throw new ArgumentException(string.Format("Result must not be {0} on a reject", Talralor.Bluetooth.Adapter.LeCreditBasedConnectionResponseResult.Successful), "result");
                 }
 
-                ((Adapter)this.Adapter).HostController.L2capSignalingLeCreditBasedConnectionResponse(this.Handle, identifier, 0, 0, 0, 0, result);
+                ((Adapter)this.Adapter).HostController.L2capSignalingLeCreditBasedConnectionResponse(this.Handle, identifier, 0, 0, 0, 0, (L2cap.LeCreditBasedConnectionResponseResult)result);
             }
         }
 
@@ -1032,24 +1059,24 @@ namespace Talralor.Bluetooth.Hci.Adapter
 
             EventHandler<BleEventReceivedEventArgs> eventReceived = (s, e) =>
             {
-                DisconnectionCompleteEvent disconnectionCompleteEvent;
-                ConnectionCompleteEvent connectionCompleteEvent;
+                DisconnectedEvent disconnectionCompleteEvent;
+                ConnectedEvent connectionCompleteEvent;
 
                 // Matches on the event id only, without the connection handle, so an event of that
                 // id from any connection completes the wait; a different type yields null.
-                if (e.Event.Id == eventId)
+                if (e.Event.EventId == eventId)
                 {
                     // Event received
                     eventResult = e.Event as T;
                     eventReceivedEvent.Set();
                 }
-                else if ((disconnectionCompleteEvent = e.Event as DisconnectionCompleteEvent) != null && disconnectionCompleteEvent.ConnectionHandle == this.Handle)
+                else if ((disconnectionCompleteEvent = e.Event as DisconnectedEvent) != null && disconnectionCompleteEvent.ConnectionHandle == this.Handle)
                 {
                     // Disconnection complete event
                     errorCode = disconnectionCompleteEvent.Reason;
                     connectionLossEvent.Set();
                 }
-                else if ((connectionCompleteEvent = e.Event as ConnectionCompleteEvent) != null)
+                else if ((connectionCompleteEvent = e.Event as ConnectedEvent) != null)
                 {
                     // Connection request event: Role turned primary / secondary
                     errorCode = connectionCompleteEvent.Status;
@@ -1061,7 +1088,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
             {
                 // Subscribes before startRequest runs so a completion raised during the start is
                 // not missed.
-                this.AdapterExecutionQueue.EventReceived += eventReceived;
+                this.HostController.EventReceived += eventReceived;
 
                 if (startRequest != null)
                 {
@@ -1104,7 +1131,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
             }
             finally
             {
-                this.AdapterExecutionQueue.EventReceived -= eventReceived;
+                this.HostController.EventReceived -= eventReceived;
             }
         }
 

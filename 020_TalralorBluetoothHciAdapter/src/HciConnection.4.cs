@@ -12,6 +12,7 @@ using Talralor.Bluetooth.Hci.Common;
 using Talralor.Bluetooth.Hci.L2cap;
 using Talralor.Bluetooth.Hci.Smp;
 using Talralor.DotNETLibrary.Log;
+using ConnectionParameter = Talralor.Bluetooth.Adapter.ConnectionParameter;
 
 namespace Talralor.Bluetooth.Hci.Adapter
 {
@@ -110,7 +111,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
             var dispatcher = new EventDispatcher();
             dispatcher.Connection = this;
 
-            if (e.EventId == BleEventId.ConnectionParameterUpdateComplete)
+            if (e.EventId == BleEventId.ConnectionParameterUpdate)
             {
                 // LE Connection Update Complete event
                 var connectionUpdateEvent = e as ConnectionParameterUpdateEvent;
@@ -127,8 +128,8 @@ namespace Talralor.Bluetooth.Hci.Adapter
 
             if (e.EventId == BleEventId.L2capSignalingConnectionParameterUpdateRequest)
             {
-                dispatcher.ParameterUpdateRequest = e as L2capSignalingConnectionParameterUpdateRequestEvent;
-                if (dispatcher.ParameterUpdateRequest != null)
+                dispatcher.ConnectionParameterUpdateRequest = e as L2capSignalingConnectionParameterUpdateRequestEvent;
+                if (dispatcher.ConnectionParameterUpdateRequest != null)
                 {
                     // L2CAP Signaling - Connection Parameter Update Response
                     AdapterExecutionQueue.QueueUserWorkItem(new WaitCallback(dispatcher.OnConnectionParameterUpdateRequest), null);
@@ -194,7 +195,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 }
             }
 
-            if (e.EventId == BleEventId.DataLengthUpdateComplete)
+            if (e.EventId == BleEventId.DataLengthUpdate)
             {
                 // Event: LE Data Length Update Complete
                 var dataLengthUpdateEvent = e as DataLengthUpdateEvent;
@@ -209,7 +210,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 }
             }
 
-            if (e.EventId == BleEventId.PhyUpdateComplete)
+            if (e.EventId == BleEventId.PhyUpdate)
             {
                 var phyUpdateEvent = e as PhyUpdateEvent;
                 // A failed PHY update keeps the previous Phys.
@@ -301,7 +302,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 }
             }
 
-            if (e.EventId == BleEventId.DisconnectionComplete)
+            if (e.EventId == BleEventId.Disconnected)
             {
                 // LE Connection Closed event
                 var connectionCloseEvent = e as DisconnectedEvent;
@@ -336,10 +337,10 @@ namespace Talralor.Bluetooth.Hci.Adapter
             // The pairing runs on a worker task. The same token cancels both the task start and
             // the waits inside RunPairing.
             var context = new PairingContext();
-            context.Parameter = encParameterReceived;
+            context.SecurityParameter = encParameterReceived;
             context.Connection = this;
-            context.AbortToken = cancellationToken;
-            return Task.Run(new Action(context.RunPairing), context.AbortToken);
+            context.CancellationToken = cancellationToken;
+            return Task.Run(new Action(context.RunPairing), context.CancellationToken);
         }
 
         /// <summary>
@@ -394,7 +395,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
             try
             {
                 // Prepare ble event monitoring
-                AdapterExecutionQueue.EventReceived += bleEventReceivedEventHandler;
+                HostController.EventReceived += bleEventReceivedEventHandler;
 
                 if (action != null)
                 {
@@ -447,7 +448,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
             finally
             {
                 // Stop ble event monitoring
-                AdapterExecutionQueue.EventReceived -= bleEventReceivedEventHandler;
+                HostController.EventReceived -= bleEventReceivedEventHandler;
             }
         }
 
@@ -474,7 +475,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
             try
             {
                 // Prepare ble event monitoring
-                AdapterExecutionQueue.EventReceived += bleEventReceivedEventHandler;
+                HostController.EventReceived += bleEventReceivedEventHandler;
                 // Both the application's accept and reject paths are subscribed before the request
                 // is raised, so a synchronous answer still sets a signal.
                 ConnectionUpdated += responseHandler;
@@ -487,7 +488,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 {
                     // No pairing parameter received registered
                     Log.Warn("Event AuthenticationParameterRequest not registered. Authentication parameter request is rejected.");
-                    Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAsynchronously(new Action(state.SendPairingFailedDefault), false);
+                    Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAndTranslate(new Action(state.SendPairingFailedDefault), false);
 
                     throw new SmpPairingFailedException(SmpPairingFailedReason.PairingNotSupported);
                 }
@@ -534,7 +535,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 if (signals[signalIndex] == state.CallbackFailureSignal)
                 {
                     // Reject authentication request from the peer device
-                    Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAsynchronously(new Action(state.SendPairingFailed), false);
+                    Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAndTranslate(new Action(state.SendPairingFailed), false);
 
                     throw new SmpPairingFailedException(state.CallbackFailureReason);
                 }
@@ -551,7 +552,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                         response.Mitm,
                         response.Lesc,
                         false,
-                        response.Bond,
+                        response.IoCapabilities,
                         false,
                         (byte)Configuration.MinKeySize,
                         (byte)Configuration.MaxKeySize,
@@ -564,7 +565,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
             finally
             {
                 // Stop ble event monitoring
-                AdapterExecutionQueue.EventReceived -= bleEventReceivedEventHandler;
+                HostController.EventReceived -= bleEventReceivedEventHandler;
                 ConnectionUpdated -= responseHandler;
                 PairingFailed -= failureHandler;
             }
@@ -592,7 +593,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
             try
             {
                 // Prepare ble event monitoring
-                AdapterExecutionQueue.EventReceived += bleEventReceivedEventHandler;
+                HostController.EventReceived += bleEventReceivedEventHandler;
                 // The typed passkey arrives through StatusMessage, so that subscription must be in
                 // place before the prompt is raised.
                 StatusMessage += passkeyEntryHandler;
@@ -641,7 +642,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                     {
                         // No passkey has been entered
                         Log.InfoFormat($"No passkey has been entered");
-                        Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAsynchronously(new Action(context.SendPairingFailedDefault), false);
+                        Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAndTranslate(new Action(context.SendPairingFailedDefault), false);
 
                         throw new SmpPairingFailedException(SmpPairingFailedReason.PasskeyEntryFailed);
                     }
@@ -655,7 +656,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
 
                     // Invalid passkey has been entered
                     Log.InfoFormat($"Invalid passkey has been entered");
-                    Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAsynchronously(new Action(context.SendPairingFailed), false);
+                    Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAndTranslate(new Action(context.SendPairingFailed), false);
 
                     throw new SmpPairingFailedException(SmpPairingFailedReason.PasskeyEntryFailed);
                 }
@@ -666,7 +667,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
             {
                 // Stop ble event monitoring
                 StatusMessage -= passkeyEntryHandler;
-                AdapterExecutionQueue.EventReceived -= bleEventReceivedEventHandler;
+                HostController.EventReceived -= bleEventReceivedEventHandler;
             }
         }
 
@@ -692,7 +693,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
             try
             {
                 // Prepare ble event monitoring
-                AdapterExecutionQueue.EventReceived += bleEventReceivedEventHandler;
+                HostController.EventReceived += bleEventReceivedEventHandler;
                 // The user's yes or no arrives through EncryptionChanged, subscribed before the
                 // display is raised.
                 EncryptionChanged += passkeyMatchConfirmHandler;
@@ -740,7 +741,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                     if (!state.Confirmed)
                     {
                         Log.InfoFormat($"Passkey match not confirmed");
-                        Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAsynchronously(new Action(state.SendPairingFailedDefault), false);
+                        Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAndTranslate(new Action(state.SendPairingFailedDefault), false);
 
                         throw new SmpPairingFailedException(SmpPairingFailedReason.NumericComparisonFailed);
                     }
@@ -754,7 +755,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
             {
                 // Stop ble event monitoring
                 EncryptionChanged -= passkeyMatchConfirmHandler;
-                AdapterExecutionQueue.EventReceived -= bleEventReceivedEventHandler;
+                HostController.EventReceived -= bleEventReceivedEventHandler;
             }
         }
 
@@ -787,7 +788,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
             try
             {
                 // Prepare ble event monitoring
-                AdapterExecutionQueue.EventReceived += bleEventReceivedEventHandler;
+                HostController.EventReceived += bleEventReceivedEventHandler;
 
                 if (action != null)
                 {
@@ -902,7 +903,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
             finally
             {
                 // Stop ble event monitoring
-                AdapterExecutionQueue.EventReceived -= bleEventReceivedEventHandler;
+                HostController.EventReceived -= bleEventReceivedEventHandler;
             }
         }
 

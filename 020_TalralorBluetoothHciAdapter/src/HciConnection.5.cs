@@ -17,7 +17,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
     {
         private partial class AuthenticationParameterArgs : EventArgs
         {
-            public IoCapabilities Bond
+            public IoCapabilities IoCapabilities
             {
                 get
                 {
@@ -26,7 +26,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
             }
             public AuthenticationParameterArgs(bool bondValue, bool mitmValue, bool lescValue, IoCapabilities ioCapabilitiesValue)
             {
-                splo = bondValue;
+                bond = bondValue;
                 mitm = mitmValue;
                 lesc = lescValue;
                 ioCapabilities = ioCapabilitiesValue;
@@ -172,7 +172,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 }
                 // A disconnection of this link releases the waiter so a caller blocked on the
                 // update does not wait for the full timeout.
-                if (e.Event.EventId == BleEventId.DisconnectionComplete)
+                if (e.Event.EventId == BleEventId.Disconnected)
                 {
                     ConnectionCompleteSignal.Set();
                 }
@@ -190,7 +190,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                         UpdateResponseSignal.Set();
                     }
                 }
-                if (e.Event.EventId == BleEventId.LeConnectionUpdateComplete)
+                if (e.Event.EventId == BleEventId.ConnectionParameterUpdate)
                 {
                     ConnectionParameterUpdateEvent eventConnectionParameterUpdateEvent = e.Event as ConnectionParameterUpdateEvent;
                     if ((object)eventConnectionParameterUpdateEvent != null)
@@ -227,13 +227,13 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 {
                     return;
                 }
-                if (e.Event.EventId == BleEventId.DisconnectionComplete)
+                if (e.Event.EventId == BleEventId.Disconnected)
                 {
                     ConnectionCompleteSignal.Set();
                 }
                 // Both the id and the runtime type must match before the data length signal is
                 // set; an id paired with another event type is ignored.
-                if (e.Event.EventId == BleEventId.DataLengthUpdateEvent && (object)e.Event is DataLengthUpdateEvent)
+                if (e.Event.EventId == BleEventId.DataLengthUpdate && (object)e.Event is DataLengthUpdateEvent)
                 {
                     DataLengthSignal.Set();
                 }
@@ -274,7 +274,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 {
                     return;
                 }
-                if (e.Event.EventId == BleEventId.DisconnectionComplete)
+                if (e.Event.EventId == BleEventId.Disconnected)
                 {
                     ConnectionCompleteSignal.Set();
                 }
@@ -314,13 +314,13 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 {
                     return;
                 }
-                if (e.Event.EventId == BleEventId.DisconnectionComplete)
+                if (e.Event.EventId == BleEventId.Disconnected)
                 {
                     ConnectionCompleteSignal.Set();
                 }
                 // Only a PhyUpdateEvent with the matching id releases the waiter; other events
                 // with that id are ignored.
-                if (e.Event.EventId == BleEventId.PhyUpdateComplete && (object)e.Event is PhyUpdateEvent)
+                if (e.Event.EventId == BleEventId.PhyUpdate && (object)e.Event is PhyUpdateEvent)
                 {
                     PhyUpdateSignal.Set();
                 }
@@ -378,7 +378,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 }
                 // Only a successful disconnection with a readable reason sets the signal; a failed
                 // disconnection completion leaves the waiter blocked.
-                if (e.Event.EventId == BleEventId.DisconnectionComplete)
+                if (e.Event.EventId == BleEventId.Disconnected)
                 {
                     DisconnectedEvent disconnectedEvent = e.Event as DisconnectedEvent;
                     if ((object)disconnectedEvent != null && disconnectedEvent.Status == HciErrorCode.Success)
@@ -400,7 +400,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 }
                 // Key refresh completion carries no payload here; the signal alone tells the
                 // waiter that an existing encryption key was refreshed.
-                if (e.Event.EventId == BleEventId.EncryptionKeyRefreshComplete)
+                if (e.Event.EventId == BleEventId.EncryptionKeyRefresh)
                 {
                     KeyRefreshSignal.Set();
                 }
@@ -441,7 +441,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 {
                     return;
                 }
-                if (e.Event.EventId == BleEventId.DisconnectionComplete)
+                if (e.Event.EventId == BleEventId.Disconnected)
                 {
                     ConnectionCompleteSignal.Set();
                 }
@@ -497,7 +497,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 {
                     return;
                 }
-                if (e.Event.EventId == BleEventId.DisconnectionComplete)
+                if (e.Event.EventId == BleEventId.Disconnected)
                 {
                     ConnectionCompleteSignal.Set();
                 }
@@ -609,17 +609,17 @@ namespace Talralor.Bluetooth.Hci.Adapter
                     Connection.Log.Info((object)string.Format("Update connection parameter request auto accepted ({0})", request));
                     // With no listener the request is accepted and then applied; the response is
                     // queued before the update so the peer sees the accept first.
-                    Connection.AdapterExecutionQueue.L2capSignalingConnectionParameterUpdateResponse(((ConnectionEvent)ConnectionParameterUpdateRequest).ConnectionHandle, ConnectionParameterUpdateRequest.Identifier, true);
+                    Connection.HostController.L2capSignalingConnectionParameterUpdateResponse(((ConnectionEvent)ConnectionParameterUpdateRequest).ConnectionHandle, ConnectionParameterUpdateRequest.Identifier, true);
                     // The final two arguments are the connection event length range, from 0 up to
                     // the full 16-bit maximum of 65535.
-                    Connection.AdapterExecutionQueue.ConnectionParameterUpdate(((ConnectionEvent)ConnectionParameterUpdateRequest).ConnectionHandle, ConnectionParameterUpdateRequest.MinInterval, ConnectionParameterUpdateRequest.MaxInterval, ConnectionParameterUpdateRequest.SlaveLatency, ConnectionParameterUpdateRequest.SupervisionTimeout, 0, 65535);
+                    Connection.HostController.ConnectionParameterUpdate(((ConnectionEvent)ConnectionParameterUpdateRequest).ConnectionHandle, ConnectionParameterUpdateRequest.MinInterval, ConnectionParameterUpdateRequest.MaxInterval, ConnectionParameterUpdateRequest.SlaveLatency, ConnectionParameterUpdateRequest.SupervisionTimeout, 0, 65535);
                 }
             }
             internal void OnDisconnectionRequest(object state)
             {
                 // The disconnection response goes back with the ids as the peer sent them, and
                 // closing is then reported to listeners whether or not any are registered.
-                Connection.AdapterExecutionQueue.L2capSignalingDisconnectionResponse(((ConnectionEvent)DisconnectionRequest).ConnectionHandle, DisconnectionRequest.Identifier, DisconnectionRequest.DestinationCid, DisconnectionRequest.SourceCid);
+                Connection.HostController.L2capSignalingDisconnectionResponse(((ConnectionEvent)DisconnectionRequest).ConnectionHandle, DisconnectionRequest.Identifier, DisconnectionRequest.DestinationCid, DisconnectionRequest.SourceCid);
                 LeCreditBasedConnectionClosedEventArgs eventArgs = new LeCreditBasedConnectionClosedEventArgs(DisconnectionRequest.Identifier, DisconnectionRequest.DestinationCid);
                 EventHelper.TriggerEvent<LeCreditBasedConnectionClosedEventArgs>(Connection.leCreditBasedConnectionClosedHandler, (object)Connection, eventArgs);
             }
@@ -645,7 +645,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 {
                     // With no listener the request is refused with zeroed channel id, size and
                     // credit fields and a result saying the protocol number is not supported.
-                    Connection.AdapterExecutionQueue.L2capSignalingLeCreditBasedConnectionResponse(((ConnectionEvent)LeCreditConnectionRequest).ConnectionHandle, LeCreditConnectionRequest.Identifier, 0, 0, 0, 0, LeCreditBasedConnectionResponseResult.LePsmNotSupported);
+                    Connection.HostController.L2capSignalingLeCreditBasedConnectionResponse(((ConnectionEvent)LeCreditConnectionRequest).ConnectionHandle, LeCreditConnectionRequest.Identifier, 0, 0, 0, 0, L2cap.LeCreditBasedConnectionResponseResult.ConnectionRefusedLePsmNotSupported);
                 }
             }
             internal void OnLeCreditDataReceived(object state)
@@ -677,7 +677,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                     Connection.Log.Info((object)string.Format("Remote connection parameter update request auto accepted ({0})", parameterRequest));
                     // The auto reply repeats the peer's range and uses 0 to 65535 as the event
                     // length range.
-                    Connection.AdapterExecutionQueue.RemoteConnectionParameterRequestReply(((ConnectionEvent)RemoteConnectionParameterRequest).ConnectionHandle, RemoteConnectionParameterRequest.MinInterval, RemoteConnectionParameterRequest.MaxInterval, RemoteConnectionParameterRequest.SlaveLatency, RemoteConnectionParameterRequest.SupervisionTimeout, 0, 65535);
+                    Connection.HostController.RemoteConnectionParameterRequestReply(((ConnectionEvent)RemoteConnectionParameterRequest).ConnectionHandle, RemoteConnectionParameterRequest.MinInterval, RemoteConnectionParameterRequest.MaxInterval, RemoteConnectionParameterRequest.SlaveLatency, RemoteConnectionParameterRequest.SupervisionTimeout, 0, 65535);
                 }
             }
             /// <summary>

@@ -49,10 +49,10 @@ namespace Talralor.Bluetooth.Hci.Adapter
         {
             internal void SendLongTermKeyReply()
             {
-                var connection = kced.Context.Connection;
+                var connection = Request.Context.Connection;
                 // The key is kept in the opposite byte order to the one the controller command
                 // takes, so it is reversed before sending.
-                connection.AdapterExecutionQueue.LongTermKeyRequestReply(connection.Handle, kcec.Reverse().ToArray());
+                connection.HostController.LongTermKeyRequestReply(connection.Handle, LongTermKey.Reverse().ToArray());
             }
         }
 
@@ -66,13 +66,13 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 if (Phase == 0)
                 {
                     Outer.OnLocalKeyReady();
-                    var request = Outer.kced;
+                    var request = Outer.Request;
                     var connection = request.Context.Connection;
                     switch (request.Method)
                     {
                         case PairingMethod.Started:
                             connection.isDataLengthPending = true;
-                            Outer.PasskeyValue = connection.ReadPasskeyEntry(request.TimeoutSource.Token.WaitHandle, request.Context.CancelToken);
+                            Outer.PasskeyValue = connection.ReadPasskeyEntry(request.TimeoutSource.Token.WaitHandle, request.Context.CancellationToken);
                             return;
 
                         case PairingMethod.Confirmed:
@@ -89,7 +89,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 }
                 // Any phase other than 0 sends the local random value; the delegate is cached in
                 // PendingAction so repeated dispatches reuse one instance.
-                Talralor.Bluetooth.Hci.Adapter.Adapter.Dispatch(Outer.PendingAction ?? (Outer.PendingAction = new Action(Outer.SendLocalRandom)), true);
+                Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAndTranslate(Outer.PendingAction ?? (Outer.PendingAction = new Action(Outer.SendLocalRandom)), true);
             }
         }
 
@@ -103,15 +103,15 @@ namespace Talralor.Bluetooth.Hci.Adapter
             {
                 // The send delegate is created once and cached, so re-queuing reuses the same
                 // Action.
-                Talralor.Bluetooth.Hci.Adapter.Adapter.Dispatch(SendAction ?? (SendAction = new Action(SendPairingConfirm)), true);
+                Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAndTranslate(SendAction ?? (SendAction = new Action(SendPairingConfirm)), true);
             }
 
             internal void SendPairingConfirm()
             {
-                var connection = Stage.Outer.kced.Context.Connection;
+                var connection = Stage.Outer.Request.Context.Connection;
                 // The confirm value is held in the opposite byte order to the one the SMP command
                 // takes, hence the reversal.
-                connection.AdapterExecutionQueue.SmpPairingConfirm(connection.Handle, ConfirmValue.Reverse().ToArray());
+                connection.HostController.SmpPairingConfirm(connection.Handle, ConfirmValue.Reverse().ToArray());
             }
         }
 
@@ -132,7 +132,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 // The pairing response retry is queued before the method-specific work, so it is
                 // dispatched even when the default case throws.
                 var completionAction = Request.CompletionAction ?? (Request.CompletionAction = new Action(Request.SendPairingResponseRetry));
-                Talralor.Bluetooth.Hci.Adapter.Adapter.Dispatch(completionAction, true);
+                Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAndTranslate(completionAction, true);
 
                 var connection = Request.Context.Connection;
                 switch (Request.Method)
@@ -151,7 +151,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                         connection.isDataLengthPending = true;
                         // Blocks until the passkey is entered, the timeout handle signals or the
                         // context is cancelled.
-                        var passkey = connection.ReadPasskeyEntry(Request.TimeoutSource.Token.WaitHandle, Request.Context.CancelToken);
+                        var passkey = connection.ReadPasskeyEntry(Request.TimeoutSource.Token.WaitHandle, Request.Context.CancellationToken);
                         TemporaryKey = new Byte[16];
                         // The passkey occupies the last four bytes of the temporary key in
                         // big-endian order; the first twelve bytes stay zero.
@@ -177,8 +177,8 @@ namespace Talralor.Bluetooth.Hci.Adapter
                     {
                         // The failure action is queued without the flag used elsewhere before the
                         // exception reports the method as unsupported.
-                        var failAction = Request.Context.FailAction ?? (Request.Context.FailAction = new Action(Request.Context.FailPasskeyEntry));
-                        Talralor.Bluetooth.Hci.Adapter.Adapter.Dispatch(failAction, false);
+                        var failAction = Request.Context.Callback8 ?? (Request.Context.Callback8 = new Action(Request.Context.FailPasskeyEntry));
+                        Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAndTranslate(failAction, false);
                         throw new SmpPairingFailedException(SmpPairingFailedReason.PairingNotSupported);
                     }
                 }
@@ -186,18 +186,18 @@ namespace Talralor.Bluetooth.Hci.Adapter
 
             internal void QueueConfirm()
             {
-                Talralor.Bluetooth.Hci.Adapter.Adapter.Dispatch(ConfirmAction ?? (ConfirmAction = new Action(SendConfirm)), true);
+                Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAndTranslate(ConfirmAction ?? (ConfirmAction = new Action(SendConfirm)), true);
             }
 
             internal void SendConfirm()
             {
                 var connection = Request.Context.Connection;
-                connection.AdapterExecutionQueue.SmpPairingConfirm(connection.Handle, ConfirmValue.Reverse().ToArray());
+                connection.HostController.SmpPairingConfirm(connection.Handle, ConfirmValue.Reverse().ToArray());
             }
 
             internal void QueueRandom()
             {
-                Talralor.Bluetooth.Hci.Adapter.Adapter.Dispatch(RandomAction ?? (RandomAction = new Action(SendRandom)), true);
+                Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAndTranslate(RandomAction ?? (RandomAction = new Action(SendRandom)), true);
             }
 
             internal void SendRandom()
@@ -205,7 +205,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 var connection = Request.Context.Connection;
                 // The local random value is reversed to match the byte order the SMP command
                 // takes, as with the confirm value.
-                connection.AdapterExecutionQueue.SmpPairingRandom(connection.Handle, LocalRandom.Reverse().ToArray());
+                connection.HostController.SmpPairingRandom(connection.Handle, LocalRandom.Reverse().ToArray());
             }
 
             internal void ApplySecurityUpdate()
@@ -213,7 +213,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 var connection = Request.Context.Connection;
                 // The cached action sends the LTK reply when run, and the wait ends on the next
                 // EncryptionChange event, the timeout or cancellation.
-                var encryptionChange = connection.WaitForEvent<EncryptionChangeEvent>(EncryptionAction ?? (EncryptionAction = new Action(QueueLtkReply)), BleEventId.EncryptionChange, Request.TimeoutSource.Token.WaitHandle, Request.Context.CancelToken);
+                var encryptionChange = connection.WaitForEvent<EncryptionChangeEvent>(EncryptionAction ?? (EncryptionAction = new Action(QueueLtkReply)), BleEventId.EncryptionChange, Request.TimeoutSource.Token.WaitHandle, Request.Context.CancellationToken);
                 // Level 3 when encrypted with a passkey method, level 2 when encrypted with the
                 // Idle method's zero key, and level 1 when encryption stays off.
                 var security = new ConnectionSecurity(1, encryptionChange.EncryptionEnabled ? (Request.Method != PairingMethod.Idle ? 3 : 2) : 1);
@@ -225,14 +225,14 @@ namespace Talralor.Bluetooth.Hci.Adapter
 
             internal void QueueLtkReply()
             {
-                Talralor.Bluetooth.Hci.Adapter.Adapter.Dispatch(LtkAction ?? (LtkAction = new Action(SendLtkReply)), true);
+                Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAndTranslate(LtkAction ?? (LtkAction = new Action(SendLtkReply)), true);
             }
 
             internal void SendLtkReply()
             {
                 var connection = Request.Context.Connection;
                 // The long-term key is reversed into the byte order the controller reply takes.
-                connection.AdapterExecutionQueue.LongTermKeyRequestReply(connection.Handle, LongTermKey.Reverse().ToArray());
+                connection.HostController.LongTermKeyRequestReply(connection.Handle, LongTermKey.Reverse().ToArray());
             }
         }
 

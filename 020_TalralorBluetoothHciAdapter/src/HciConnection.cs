@@ -1,11 +1,6 @@
 using Talralor.Bluetooth.Adapter;
 using Talralor.Bluetooth.Core;
 using Talralor.Bluetooth.Core.Gap;
-using Talralor.Bluetooth.Hci.Command;
-using Talralor.Bluetooth.Hci.Core;
-using Talralor.Bluetooth.Hci.Event;
-using Talralor.Bluetooth.Hci.Transport;
-using Talralor.Bluetooth.Utility;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
@@ -210,7 +205,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
 		{
 			// Same cast as HostController; used to serialise work through the adapter's shared
 			// queue.
-			get { return ((Adapter)this.Adapter)._FifoExecution; }
+			get { return ((Adapter)this.Adapter).WorkQueue; }
 		}
         #endregion
 

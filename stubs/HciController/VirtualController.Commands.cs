@@ -64,6 +64,7 @@ namespace HciController
         {
             public byte PeerAddressType;
             public byte[] PeerAddress;
+            public byte OwnAddressType;
             public ushort IntervalMin;
             public ushort Latency;
             public ushort SupervisionTimeout;
@@ -116,6 +117,7 @@ namespace HciController
             Sync(0x2034, 36, 0, p => p[2] > 7 || p[3] < 1 || p[3] > 4 ? Status(InvalidParameters) : StartTest(TestMode.Transmitter, p[0], p[3]));
             Sync(0x2041, 37, 5, SetExtendedScanParameters);
             Sync(0x2042, 37, 6, SetExtendedScanEnable);
+            RegisterSecurityCommands();
         }
 
         /// <summary>
@@ -488,6 +490,7 @@ namespace HciController
             {
                 PeerAddressType = (byte)(p[5] & 0x01),
                 PeerAddress = Reverse(Slice(p, 6, 6)),
+                OwnAddressType = p[12],
                 IntervalMin = min,
                 Latency = latency,
                 SupervisionTimeout = timeout
@@ -514,7 +517,9 @@ namespace HciController
             {
                 Interval = request.IntervalMin,
                 Latency = request.Latency,
-                SupervisionTimeout = request.SupervisionTimeout
+                SupervisionTimeout = request.SupervisionTimeout,
+                InitiatorAddressType = (byte)(request.OwnAddressType & 0x01),
+                InitiatorAddress = (request.OwnAddressType & 0x01) == 0 || randomAddress == null ? PublicAddress : randomAddress
             };
             connections.Add(connection.Handle, connection);
             Peripheral.Connection = connection;
@@ -600,7 +605,12 @@ namespace HciController
             {
                 return UnknownConnection;
             }
-            Post(() => SendLeMeta(0x04, Join(new[] { Success }, U16(handle), Peripheral.LeFeatures)));
+            var connection = connections[handle];
+            Post(() =>
+            {
+                SendLeMeta(0x04, Join(new[] { Success }, U16(handle), Peripheral.LeFeatures));
+                RequestPreferredConnectionParameters(connection);
+            });
             return Success;
         }
 

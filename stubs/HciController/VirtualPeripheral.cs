@@ -7,7 +7,7 @@ using System.Collections.Generic;
 
 namespace HciController
 {
-    public sealed class VirtualPeripheral
+    public sealed partial class VirtualPeripheral
     {
         /// <summary>
         /// Random static device address, most significant byte first.
@@ -131,6 +131,19 @@ namespace HciController
         public ushort MaxRxOctets { get; internal set; } = 27;
 
         public ushort MaxRxTime { get; internal set; } = 328;
+
+        /// <summary>
+        /// Whether the link is encrypted.
+        /// </summary>
+        public bool Encrypted { get; internal set; }
+
+        /// <summary>
+        /// The host's address on this link: HCI address type (0 public, 1 random) and the address,
+        /// most significant byte first.
+        /// </summary>
+        public byte InitiatorAddressType { get; internal set; }
+
+        public byte[] InitiatorAddress { get; internal set; }
 
         /// <summary>
         /// ACL packets the host has sent on this connection.
