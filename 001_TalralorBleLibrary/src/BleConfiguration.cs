@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using Android.App;
 
-namespace Talralor.BleLibrary
+namespace Talralor.BleLibrary.Android
 {
     /// <summary>
     /// The configuration of the BleLibrary
@@ -22,7 +22,7 @@ namespace Talralor.BleLibrary
         /// </summary>
         /// <value>The main activity.</value>
         [DebuggerHidden]
-        public static Activity MainActivity { get; set; }
+        public static global::Android.App.Activity MainActivity { get; set; }
 
         /// <summary>
         /// Scanning may be a heavy work-load for the device, so this property allows
@@ -60,5 +60,31 @@ namespace Talralor.BleLibrary
         /// </summary>
         [DebuggerHidden]
         public static bool PowerSaveScan { get; set; }
+
+        /// <summary>
+        /// Determines if the GATT object is kept after a disconnect or a failed connect, so that
+        /// the next connect reconnects it instead of creating a new one.
+        /// </summary>
+        [DebuggerHidden]
+        public static bool ReuseGattInstance { get; set; }
+
+        /// <summary>
+        /// The time in milliseconds waited between two connect attempts.
+        /// </summary>
+        [DebuggerHidden]
+        public static int ReconnectDelay { get; set; } = 500;
+
+        /// <summary>
+        /// Determines if a connect fails at once when the device type is unknown, that is the
+        /// device is not in the platform's cache (not seen by a scan).
+        /// </summary>
+        [DebuggerHidden]
+        public static bool FailConnectOnUnknownType { get; set; }
+
+        /// <summary>
+        /// An event handler that runs longer than this many milliseconds is logged with a warning.
+        /// </summary>
+        [DebuggerHidden]
+        public static int EventDispatchDurationLimit { get; set; } = 250;
     }
 }

@@ -228,6 +228,23 @@ namespace Talralor.BleLibrary
         Unlikely = AttErrorUnlikelyError,
         AttInsufficientEncryption = AttErrorInsufficientEncryption,
         LowEncryptionFailure = AttErrorInsufficientEncryption,
-        UnsupportedGroupType = AttErrorUnsupportedGroupType
+        UnsupportedGroupType = AttErrorUnsupportedGroupType,
+        // Spellings of the BlueGiga back end (003)
+        Aborted = Canceled,
+        InvalidParameter = Failure,
+        OutOfMemory = Failure,
+        LinkLayerResponseTimeout = Timeout,
+        ConnectionParameterUpdateRejected = Failure,
+        CentralConnectionUpdateResponseMissing = NoResponse,
+        // Spellings of the BriraVo back end (008)
+        AttributeInvalid = AttErrorAttributeNotLong,
+        Invalid = AttErrorInvalidAttributeValueLength,
+        AttributeTooLong = AttErrorInsufficientResources,
+        InvalidOperation = Failure,
+        ProtocolError = Failure,
+        InvalidState = NotConnected,
+        // Spellings of the Android back end (002)
+        IllegalBluetoothStack = Failure,
+        UnknownDevice = UnableToConnect
     }
 }

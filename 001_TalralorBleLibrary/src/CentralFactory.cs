@@ -1,8 +1,9 @@
+using Talralor.BleLibrary.Android.Local;
 using Talralor.BleLibrary.Local;
 using Talralor.DotNETLibrary.Log;
 using Newtonsoft.Json;
 
-namespace Talralor.BleLibrary
+namespace Talralor.BleLibrary.Android
 {
     /// <summary>
     /// The central factory is used to fetch the central that is compatible
@@ -30,7 +31,7 @@ namespace Talralor.BleLibrary
                     // of the JSON and logging assemblies are loaded.
                     ShowLoadedAssemblies();
 
-                    _central = new Central();
+                    _central = new AndroidCentral();
                 }
 
                 return _central;

@@ -13,6 +13,27 @@ namespace Talralor.BleLibrary.Remote
         MICFailure,
         ConnectionFailedToBeEstablished,
         BluetoothDisabled,
-        Unknown
+        Unknown,
+
+        // Spellings of the BlueGiga back end (003)
+        TimedOut = ConnectionTimeout,
+        ControlDisconnect = LocalHostTerminatedConnection,
+        RemoteDeviceDisconnect = RemoteUserTerminatedConnection,
+        ResponseTimeout = LLResponseTimeout,
+        UnacceptableConnectionInterval = UnacceptableConnectionParameters,
+        FailedToAuthenticate = MICFailure,
+        FailedToEstablish = ConnectionFailedToBeEstablished,
+        // Spellings of the BriraVo back end (008)
+        LinkLossTimeout = ConnectionTimeout,
+        RequestedByHost = LocalHostTerminatedConnection,
+        RequestedByPeripheral = RemoteUserTerminatedConnection,
+        LinkLayerResponseTimeout = LLResponseTimeout,
+        ConnectionParametersRejected = UnacceptableConnectionParameters,
+        Teardown = MICFailure,
+        ConnectionFailed = ConnectionFailedToBeEstablished,
+        // Spellings of the Android back end (002)
+        UserRequest = LocalHostTerminatedConnection,
+        ConnectionDrop = ConnectionTimeout,
+        LocalModuleShutdown = BluetoothDisabled
     }
 }

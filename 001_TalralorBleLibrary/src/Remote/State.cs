@@ -8,6 +8,9 @@ namespace Talralor.BleLibrary.Remote
         Disconnected,
         Connecting,
         Connected,
-        Disconnecting
+        Disconnecting,
+
+        // Spelling of the BlueGiga back end (003)
+        Offline = Disconnected
     }
 }

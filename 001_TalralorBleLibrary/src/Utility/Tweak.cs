@@ -1,10 +1,11 @@
 using System;
 using Android.Bluetooth;
 using Android.Runtime;
+using Talralor.BleLibrary.Android.Remote;
 using Talralor.BleLibrary.Remote;
 using Talralor.DotNETLibrary.Log;
 
-namespace Talralor.BleLibrary.Utility
+namespace Talralor.BleLibrary.Android.Utility
 {
     /// <summary>
     /// Tweak is meant to house tweaks to address platform bugs
@@ -31,9 +32,9 @@ namespace Talralor.BleLibrary.Utility
         {
             try
             {
-                // The 'as' cast yields null for any IPeripheral that is not a Peripheral. The next
-                // member access then throws, and the catch logs and rethrows it.
-                BluetoothGatt gatt = (peripheral as Peripheral).Device;
+                // The 'as' cast yields null for any IPeripheral that is not an AndroidPeripheral. The
+                // next member access then throws, and the catch logs and rethrows it.
+                BluetoothGatt gatt = (peripheral as AndroidPeripheral).Gatt;
                 IntPtr methodHandle = IntPtr.Zero;
 
                 // The method is reached through JNI by name and signature; "()Z" means it takes no

@@ -54,6 +54,21 @@ namespace Talralor.DotNETLibrary.Utility
             }
         }
 
+        /// <summary>
+        /// Raises the event like TriggerEvent; a handler list that runs longer than
+        /// durationLimitMs (when positive) is logged with a warning.
+        /// </summary>
+        public static void InvokeEventHandler<T>(EventHandler<T> eventHandler, object source, T args, int durationLimitMs)
+        {
+            var start = DateTime.UtcNow;
+            eventHandler.TriggerEvent(source, args);
+            int duration = (int)(DateTime.UtcNow - start).TotalMilliseconds;
+            if (eventHandler != null && durationLimitMs > 0 && duration > durationLimitMs)
+            {
+                Log.Warn(string.Format("Event handler '{0}' in '{1}' takes more than {2}ms", eventHandler.Method.Name, eventHandler.Target ?? "unknown", durationLimitMs));
+            }
+        }
+
         #endregion
 
     }

@@ -184,7 +184,7 @@ namespace Talralor.BleLibrary.Android.Local
             if (this.NativeAdapter == null)
             {
                 var message = "Bluetooth not supported by this device";
-                throw new NotSupportedException(message);
+                throw new Talralor.BleLibrary.NotSupportedException(message);
             }
 
             this.ExecutionQueue = new Talralor.DotNETLibrary.Utility.FifoExecution(System.Threading.ThreadPriority.Normal);
@@ -287,7 +287,7 @@ namespace Talralor.BleLibrary.Android.Local
         {
             // The address is built from the UUID's data with an unknown address type, so no scan
             // result is needed to create the peripheral.
-            return new Talralor.BleLibrary.Android.Remote.AndroidPeripheral(this, uuid, new BluetoothAddress(uuid.Data, BluetoothAddressType.Unknown), name);
+            return new Talralor.BleLibrary.Android.Remote.AndroidPeripheral(this, uuid, new BluetoothAddress(uuid.GetData(Talralor.Bluetooth.Core.Endianness.BigEndian), BluetoothAddressType.Unknown), name);
         }
 
         public IPeripheral CreatePeripheral(PeripheralDiscoveredEventArgs eventArgs)

@@ -12,6 +12,8 @@ using Talralor.BleLibrary.Local;
 using Talralor.BleLibrary.Remote;
 using Talralor.BleLibrary.Service;
 using Talralor.BleLibrary.Utility;
+// The peripheral's state enum; Android.Bluetooth has a State of its own.
+using State = Talralor.BleLibrary.Remote.State;
 
 namespace Talralor.BleLibrary.Android.Remote
 {

@@ -8,11 +8,7 @@ using Talralor.BleLibrary.Android.Service;
 using Talralor.BleLibrary.Android.Local;
 using Talralor.BleLibrary.Local;
 using Java.Util;
-using Android.Telephony;
-using Talralor.BleLibrary.Device;
 using System.Threading;
-using Talralor.DotNETLibrary.Exceptions;
-using Talralor.BleLibrary.Android.Callback;
 
 namespace Talralor.BleLibrary.Android.Remote
 {

@@ -7,9 +7,6 @@ using Talralor.DotNETLibrary.Log;
 using Talralor.BleLibrary.Android.Service;
 using Talralor.BleLibrary.Android.Local;
 using Talralor.BleLibrary.Local;
-using Talralor.BleLibrary.Device;
-using Talralor.DotNETLibrary.Exceptions;
-using Talralor.BleLibrary.Android.Callback;
 
 namespace Talralor.BleLibrary.Android.Remote
 {

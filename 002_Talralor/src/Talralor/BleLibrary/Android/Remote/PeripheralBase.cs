@@ -841,6 +841,13 @@ namespace Talralor.BleLibrary.Android.Remote
 
             this.ReplyAuthenticationDisplayMatch(accept);
         }
+
+        public void AuthenticationPasskeyEntryReply(string passkey)
+        {
+            this.ThrowIfDisposed();
+
+            this.ReplySecurityCode(passkey);
+        }
         #endregion
 
         #region Protected Methods

@@ -10,6 +10,7 @@ using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
+using NotificationReceivedEventArgs = Talralor.BleLibrary.Service.NotificationReceivedEventArgs;
 
 namespace Talralor.BleLibrary.Android.Service
 {
