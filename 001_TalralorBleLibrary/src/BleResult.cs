@@ -245,6 +245,10 @@ namespace Talralor.BleLibrary
         InvalidState = NotConnected,
         // Spellings of the Android back end (002)
         IllegalBluetoothStack = Failure,
-        UnknownDevice = UnableToConnect
+        UnknownDevice = UnableToConnect,
+        // Spellings of the Nordic back end (031)
+        CharacteristicNotify = NotSupported,
+        DeviceBusyException = ConnectionAlreadyEstablished,
+        TaskAborted = Canceled
     }
 }

@@ -34,6 +34,12 @@ namespace Talralor.BleLibrary.Remote
         // Spellings of the Android back end (002)
         UserRequest = LocalHostTerminatedConnection,
         ConnectionDrop = ConnectionTimeout,
-        LocalModuleShutdown = BluetoothDisabled
+        LocalModuleShutdown = BluetoothDisabled,
+        // Spellings of the Nordic back end (031)
+        Timeout = ConnectionTimeout,
+        LocalHost = LocalHostTerminatedConnection,
+        RemoteUser = RemoteUserTerminatedConnection,
+        UnacceptableParameters = UnacceptableConnectionParameters,
+        MichFailure = MICFailure
     }
 }

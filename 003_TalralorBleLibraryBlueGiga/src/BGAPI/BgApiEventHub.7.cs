@@ -35,24 +35,6 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
         }
 
         /// <summary>
-        /// Lock-free remove, the mirror of AddHandler. Delegate.Remove drops only the last
-        /// occurrence of the handler, so a handler added twice must be removed twice; removing one
-        /// not present leaves the list unchanged, and removing the only one leaves the field null.
-        /// </summary>
-        private static void RemoveHandler<T>(ref T handler, T value) where T : class
-        {
-            T current = handler;
-            T previous;
-            do
-            {
-                previous = current;
-                T reduced = (T)(object)Delegate.Remove((Delegate)(object)previous, (Delegate)(object)value);
-                current = Interlocked.CompareExchange(ref handler, reduced, previous);
-            }
-            while (current != previous);
-        }
-
-        /// <summary>
         /// Every event below uses explicit accessors over a private field so subscription goes
         /// through the atomic helpers; code raising an event should copy the field to a local first
         /// because it may become null at any time.

@@ -52,10 +52,10 @@ namespace Talralor.BleLibrary.BlueGiga.Local
 			mBondList = new List<Bond>();
 			// Subscribed before requesting stored bonds, so each stored record reported back goes
 			// through OnBonded and is added.
-			Central.CommandInterface.OnBonded += new SmEventHandler5(OnBonded);
+			Central.BGAPIHostInternal.SmEvent += new SmEventHandler5(OnBonded);
 
 			//get list of already-stored bonds
-			Central.EnqueuePacket(Central.CommandInterface.SmGetBonds(), true);
+			Central.EnqueuePacket(Central.BGAPIHostInternal.BuildEmptyCommand(), true);
 		}
 
 		public void DeleteBond(IBond bond)
@@ -70,7 +70,7 @@ namespace Talralor.BleLibrary.BlueGiga.Local
 				}
 			}
 			// Sent outside the lock; the record is gone from the list before the dongle confirms.
-			Central.EnqueuePacket(Central.CommandInterface.SmDeleteBond(((Bond) bond).Index), true);
+			Central.EnqueuePacket(Central.BGAPIHostInternal.BuildOneByteQueryCommand(((Bond) bond).Index), true);
 			Central.Adapter.TriggerEvent(BondRemoved, this, new BondRemovedEventArgs(bond));
 		}
 
@@ -86,7 +86,7 @@ namespace Talralor.BleLibrary.BlueGiga.Local
 
 		public void Dispose()
 		{
-			Central.CommandInterface.OnBonded -= new SmEventHandler5(OnBonded);
+			Central.BGAPIHostInternal.SmEvent -= new SmEventHandler5(OnBonded);
 		}
 
 		/// <summary>
@@ -111,15 +111,15 @@ namespace Talralor.BleLibrary.BlueGiga.Local
 			lock (mBondList)
 			{
 				// An index already known updates that bond; an unknown index adds a new one.
-				bond = FindBond(eventArgs.SmBonding);
+				bond = FindBond(eventArgs.Bond);
 				if (bond != null)
 				{
-					bond.Update(eventArgs.SmMitM != 0, eventArgs.SmKeysize);
+					bond.Update(eventArgs.Mitm != 0, eventArgs.KeySize);
 					Central.Adapter.TriggerEvent(BondUpdated, this, new BondUpdatedEventArgs(bond));
 					return;
 				}
 
-				bond = new Bond(eventArgs.SmBonding, eventArgs.SmMitM != 0, eventArgs.SmKeysize);
+				bond = new Bond(eventArgs.Bond, eventArgs.Mitm != 0, eventArgs.KeySize);
 				mBondList.Add(bond);
 				Central.Adapter.TriggerEvent(BondAdded, this, new BondAddedEventArgs(bond));
 			}

@@ -147,12 +147,20 @@ namespace Talralor.BleLibrary.BlueGiga.Local
         /// Constructor
         /// </summary>
         public Central(string serial)
+            // 256000 baud, 8N1, with RTS/CTS hardware handshake.
+            : this(new ConnectionNative(serial, 256000, 8, StopBits.One, Parity.None, Handshake.RequestToSend, ThreadPriority.AboveNormal))
+        {
+        }
+
+        /// <summary>
+        /// Constructor over an already created connection to the dongle
+        /// </summary>
+        internal Central(IConnection connection)
         {
             Adapter = new Adapter();
             SystemInformation = new Dictionary<string, string>();
             BootEvent = null;
-            // 256000 baud, 8N1, with RTS/CTS hardware handshake.
-            Connection = new ConnectionNative(serial, 256000, 8, StopBits.One, Parity.None, Handshake.RequestToSend, ThreadPriority.AboveNormal);
+            Connection = connection;
             Initialize();
         }
 
@@ -300,9 +308,9 @@ namespace Talralor.BleLibrary.BlueGiga.Local
             // This is the inverse of the UUID built in RaisePeripheralDiscovered: byte 9 holds the
             // address type and bytes 10 to 15 hold the address. A UUID that was not made that way
             // gives an arbitrary address.
-            BluetoothAddressType type = (BluetoothAddressType)uuid.Data[9];
+            BluetoothAddressType type = (BluetoothAddressType)uuid.GetData(Talralor.Bluetooth.Core.Endianness.BigEndian)[9];
             Byte[] data = new byte[6];
-            Array.Copy(uuid.Data, 10, data, 0, 6);
+            Array.Copy(uuid.GetData(Talralor.Bluetooth.Core.Endianness.BigEndian), 10, data, 0, 6);
             BluetoothAddress address = new BluetoothAddress(data, type);
 
             // 0xff is passed as the bond handle because a peripheral created from a UUID carries
@@ -487,12 +495,12 @@ namespace Talralor.BleLibrary.BlueGiga.Local
             if (uuids != null)
             {
                 bool found = false;
-                AdvertiseInfoUuid128List info128 = list.Find(AdvertiseInfoType.UuidComplete128) as AdvertiseInfoUuid128List;
-                AdvertiseInfoUuid32List info32 = list.Find(AdvertiseInfoType.UuidComplete32) as AdvertiseInfoUuid32List;
-                AdvertiseInfoUuid16List info16 = list.Find(AdvertiseInfoType.UuidComplete16) as AdvertiseInfoUuid16List;
-                AdvertiseInfoUuid128List infoM128 = list.Find(AdvertiseInfoType.UuidMore128) as AdvertiseInfoUuid128List;
-                AdvertiseInfoUuid32List infoM32 = list.Find(AdvertiseInfoType.UuidMore32) as AdvertiseInfoUuid32List;
-                AdvertiseInfoUuid16List infoM16 = list.Find(AdvertiseInfoType.UuidMore16) as AdvertiseInfoUuid16List;
+                AdvertiseInfoUuid128List info128 = list.Find(AdvertiseInfoType.Uuid128CompleteList) as AdvertiseInfoUuid128List;
+                AdvertiseInfoUuid32List info32 = list.Find(AdvertiseInfoType.Uuid32CompleteList) as AdvertiseInfoUuid32List;
+                AdvertiseInfoUuid16List info16 = list.Find(AdvertiseInfoType.Uuid16CompleteList) as AdvertiseInfoUuid16List;
+                AdvertiseInfoUuid128List infoM128 = list.Find(AdvertiseInfoType.Uuid128PartialList) as AdvertiseInfoUuid128List;
+                AdvertiseInfoUuid32List infoM32 = list.Find(AdvertiseInfoType.Uuid32PartialList) as AdvertiseInfoUuid32List;
+                AdvertiseInfoUuid16List infoM16 = list.Find(AdvertiseInfoType.Uuid16PartialList) as AdvertiseInfoUuid16List;
                 foreach (Uuid e in uuids)
                 {
                     if (info128 != null && info128.Contains(e) == true) { found = true; }
@@ -585,7 +593,7 @@ namespace Talralor.BleLibrary.BlueGiga.Local
                             {
                                 return;
                             }
-                            if (e.CommandClass != packet.Data[2])
+                            if (e.ClassId != packet.Data[2])
                             {
                                 return;
                             }
@@ -797,7 +805,7 @@ namespace Talralor.BleLibrary.BlueGiga.Local
 
         private void BootHandler(object sender, BootEvent e)
         {
-            Log.InfoFormat("Dongle Boot (Version:{0}.{1}.{2}.{3} Protocol:{4} LinkLayer:{5} Hw:{6})", e.Major, e.Minor, e.Patch, e.Build, e.SoftwareRevision, e.Capabilities, e.ProtocolVersion);
+            Log.InfoFormat("Dongle Boot (Version:{0}.{1}.{2}.{3} Protocol:{4} LinkLayer:{5} Hw:{6})", e.Major, e.Minor, e.Patch, e.Build, e.Hardware, e.Capabilities, e.ProtocolVersion);
         }
 
         private void ScriptFailureHandler(object sender, TimeoutEvent e)
@@ -807,7 +815,7 @@ namespace Talralor.BleLibrary.BlueGiga.Local
 
         private void ProtocolErrorHandler(object sender, ClockSyncEvent e)
         {
-            Log.ErrorFormat("BGAPI Protocol Error {0}", string.Format("0x{0:X4}", e.Reason));
+            Log.ErrorFormat("BGAPI Protocol Error {0}", string.Format("0x{0:X4}", e.Ticks));
         }
 
         // Called when a message is transmitted
@@ -815,7 +823,7 @@ namespace Talralor.BleLibrary.BlueGiga.Local
         {
             if (Log.Level >= LogLevel.BleTraffic)
             {
-                Log.DebugFormat("BGAPI TX - M:{0} T:{1} L:{2} Class:0x{3:X2} Command:0x{4:X2}{5}", e.MessageType, e.Group, e.PayloadLength, e.CommandClass, e.CommandCode, e.Payload.Length > 0 ? " Payload:" + BinaryString.ToString(e.Payload, 0, e.Payload.Length) : "");
+                Log.DebugFormat("BGAPI TX - M:{0} T:{1} L:{2} Class:0x{3:X2} Command:0x{4:X2}{5}", e.MessageType, e.Group, e.PayloadLength, e.ClassId, e.CommandCode, e.Payload.Length > 0 ? " Payload:" + BinaryString.ToString(e.Payload, 0, e.Payload.Length) : "");
             }
         }
 
@@ -823,7 +831,7 @@ namespace Talralor.BleLibrary.BlueGiga.Local
         {
             if (Log.Level >= LogLevel.BleTraffic)
             {
-                Log.DebugFormat("BGAPI RX - M:{0} T:{1} L:{2} Class:0x{3:X2} Command:0x{4:X2}{5}", e.MessageType, e.Group, e.PayloadLength, e.CommandClass, e.CommandCode, e.Payload.Length > 0 ? " Payload:" + BinaryString.ToString(e.Payload, 0, e.Payload.Length) : "");
+                Log.DebugFormat("BGAPI RX - M:{0} T:{1} L:{2} Class:0x{3:X2} Command:0x{4:X2}{5}", e.MessageType, e.Group, e.PayloadLength, e.ClassId, e.CommandCode, e.Payload.Length > 0 ? " Payload:" + BinaryString.ToString(e.Payload, 0, e.Payload.Length) : "");
             }
         }
 
@@ -842,8 +850,8 @@ namespace Talralor.BleLibrary.BlueGiga.Local
                 {
                     // Boot and system information are set only when initialization succeeds; on
                     // failure they keep their earlier values.
-                    BootEvent = task.Boot;
-                    SystemInformation = task.SystemInformation;
+                    BootEvent = task.Version;
+                    SystemInformation = task.Information;
                     EnhancedEventHelper.Dispatch(SystemInformationUpdated, this, EventArgs.Empty, BleConfiguration.EventDispatchDurationLimit);
                 }
                 else

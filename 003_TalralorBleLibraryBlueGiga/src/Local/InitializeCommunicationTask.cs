@@ -43,12 +43,12 @@ namespace Talralor.BleLibrary.BlueGiga.Local
                 Log.InfoFormat("Firmware Version: {0}.{1}.{2}.{3}", b.MinInterval, b.MaxInterval, b.Latency, b.Timeout);
                 Log.InfoFormat("Link Layer Version: {0}", b.Handle);
                 Log.InfoFormat("BGAPI Protocol Version: {0}", b.Flags);
-                Log.InfoFormat("Hardware Version: {0}", b.Hardware);
+                Log.InfoFormat("Hardware Version: {0}", b.Mode);
 
                 Information.Add("Firmware Version", string.Format("{0}.{1}.{2}.{3}", b.MinInterval, b.MaxInterval, b.Latency, b.Timeout));
                 Information.Add("Link Layer Version", b.Handle.ToString());
                 Information.Add("BGAPI Protocol Version", b.Flags.ToString());
-                Information.Add("Hardware Version", b.Hardware.ToString());
+                Information.Add("Hardware Version", b.Mode.ToString());
 
                 Version = new FirmwareVersion(b.MinInterval, b.MaxInterval, b.Latency, b.Timeout);
                 firmwareReady.Set();
@@ -67,24 +67,24 @@ namespace Talralor.BleLibrary.BlueGiga.Local
             try
             {
                 //register for events
-                Central.Client.Hello += helloLambda;
-                Central.Client.AddressReceived += addressLambda;
+                Central.BGAPIHostInternal.WatchdogFired += helloLambda;
+                Central.BGAPIHostInternal.EndpointStatusChanged += addressLambda;
 
                 //send command to get local information
-                Central.EnqueuePacket(Central.Client.Hello_Command(), true);
-                Central.EnqueuePacket(Central.Client.AddressGet_Command(), true);
+                Central.EnqueuePacket(Central.BGAPIHostInternal.BuildGetInfoCommand(), true);
+                Central.EnqueuePacket(Central.BGAPIHostInternal.BuildAddressGetCommand(), true);
                 // Ends any procedure still running, such as a scan left over from an earlier
                 // session.
-                Central.EnqueuePacket(Central.Client.EndProcedure_Command(), true);
+                Central.EnqueuePacket(Central.BGAPIHostInternal.BuildResetCommand(), true);
                 // Handles zero to six are all disconnected, whether open or not, so no old link
                 // survives a restart.
-                Central.EnqueuePacket(Central.Client.Disconnect_Command(0), true);
-                Central.EnqueuePacket(Central.Client.Disconnect_Command(1), true);
-                Central.EnqueuePacket(Central.Client.Disconnect_Command(2), true);
-                Central.EnqueuePacket(Central.Client.Disconnect_Command(3), true);
-                Central.EnqueuePacket(Central.Client.Disconnect_Command(4), true);
-                Central.EnqueuePacket(Central.Client.Disconnect_Command(5), true);
-                Central.EnqueuePacket(Central.Client.Disconnect_Command(6), true);
+                Central.EnqueuePacket(Central.BGAPIHostInternal.BuildDisconnectCommand(0), true);
+                Central.EnqueuePacket(Central.BGAPIHostInternal.BuildDisconnectCommand(1), true);
+                Central.EnqueuePacket(Central.BGAPIHostInternal.BuildDisconnectCommand(2), true);
+                Central.EnqueuePacket(Central.BGAPIHostInternal.BuildDisconnectCommand(3), true);
+                Central.EnqueuePacket(Central.BGAPIHostInternal.BuildDisconnectCommand(4), true);
+                Central.EnqueuePacket(Central.BGAPIHostInternal.BuildDisconnectCommand(5), true);
+                Central.EnqueuePacket(Central.BGAPIHostInternal.BuildDisconnectCommand(6), true);
 
                 //wait until we get the responses or a timeout occurs
                 if (!WaitHandle.WaitAll(new WaitHandle[] { firmwareReady, addressReady }, 500))
@@ -98,8 +98,8 @@ namespace Talralor.BleLibrary.BlueGiga.Local
             finally
             {
                 //unregister for events
-                Central.Client.Hello -= helloLambda;
-                Central.Client.AddressReceived -= addressLambda;
+                Central.BGAPIHostInternal.WatchdogFired -= helloLambda;
+                Central.BGAPIHostInternal.EndpointStatusChanged -= addressLambda;
             }
         }
 

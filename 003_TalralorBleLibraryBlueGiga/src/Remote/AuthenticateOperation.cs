@@ -98,20 +98,20 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 			// returns.
 			try
 			{
-				CentralManager.WrapperAPI.SmBondClearResponse += bondClearResponse;
-				CentralManager.WrapperAPI.SmPairingStartResponse += pairingStartResponse;
-				CentralManager.WrapperAPI.SmBondedDevicesResponse += bondedDevicesResponse;
-				CentralManager.WrapperAPI.SmPasskeyResponse += passkeyResponse;
-				CentralManager.WrapperAPI.ConnectionEstablished += OnConnectionEstablished;
-				CentralManager.WrapperAPI.ConnectionUpdate += OnConnectionUpdate;
-				CentralManager.WrapperAPI.SmPasskeyRequest += OnPasskeyRequest;
-				CentralManager.WrapperAPI.SmEncryptionChanged += OnEncryptionChanged;
-				CentralManager.WrapperAPI.SmPasskeyDisplay += OnPasskeyDisplay;
+				CentralManager.BGAPIHostInternal.SmResponse4Received += bondClearResponse;
+				CentralManager.BGAPIHostInternal.SmResponse2Received += pairingStartResponse;
+				CentralManager.BGAPIHostInternal.SmResponse3Received += bondedDevicesResponse;
+				CentralManager.BGAPIHostInternal.SmResponse1Received += passkeyResponse;
+				CentralManager.BGAPIHostInternal.ConnectionStatusChanged += OnConnectionEstablished;
+				CentralManager.BGAPIHostInternal.ConnectionVersionReceived += OnConnectionUpdate;
+				CentralManager.BGAPIHostInternal.SmPasskeyRequested += OnPasskeyRequest;
+				CentralManager.BGAPIHostInternal.SmSecurityRequested += OnEncryptionChanged;
+				CentralManager.BGAPIHostInternal.SmPairingCompleted += OnPasskeyDisplay;
 
 				signal.Reset();
 				// Each step waits 500 ms for its response. A timeout or any non-success result
 				// completes the task and skips the remaining steps.
-				var setParametersCommandBytes = CentralManager.WrapperAPI.CreateSetParametersCommand(Mitm ? (byte)0x01 : (byte)0x00, (byte)BleConfiguration.MinKeySize, (byte)IoCapabilities);
+				var setParametersCommandBytes = CentralManager.BGAPIHostInternal.BuildThreeByteCommand(Mitm ? (byte)0x01 : (byte)0x00, (byte)BleConfiguration.MinKeySize, (byte)IoCapabilities);
 				CentralManager.EnqueuePacket(setParametersCommandBytes, true);
 				if (!signal.WaitOne(500))
 				{
@@ -124,7 +124,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				}
 
 				signal.Reset();
-				var setBondableModeCommandBytes = CentralManager.WrapperAPI.CreateSetBondableModeCommand(Bonding ? (byte)0x01 : (byte)0x00);
+				var setBondableModeCommandBytes = CentralManager.BGAPIHostInternal.BuildOneByteCommand(Bonding ? (byte)0x01 : (byte)0x00);
 				CentralManager.EnqueuePacket(setBondableModeCommandBytes, true);
 				if (!signal.WaitOne(500))
 				{
@@ -142,7 +142,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				if (bond != null)
 				{
 					signal.Reset();
-					var replaceBondingCommandBytes = CentralManager.WrapperAPI.CreateReplaceBondingCommand(bond.Index);
+					var replaceBondingCommandBytes = CentralManager.BGAPIHostInternal.BuildOneByteQueryCommand(bond.Index);
 					CentralManager.EnqueuePacket(replaceBondingCommandBytes, true);
 					if (!signal.WaitOne(500))
 					{
@@ -158,7 +158,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				// A successful response here does not complete the task. Completion comes later
 				// from an event handler, or from a connection loss.
 				signal.Reset();
-				var encryptStartCommandBytes = CentralManager.WrapperAPI.CreateEncryptStartCommand(Peripheral.ConnectionHandle, 0x01);
+				var encryptStartCommandBytes = CentralManager.BGAPIHostInternal.BuildTwoByteCommand(Peripheral.ConnectionHandle, 0x01);
 				CentralManager.EnqueuePacket(encryptStartCommandBytes, true);
 				if (!signal.WaitOne(500))
 				{
@@ -172,10 +172,10 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 			}
 			finally
 			{
-				CentralManager.WrapperAPI.SmBondClearResponse -= bondClearResponse;
-				CentralManager.WrapperAPI.SmPairingStartResponse -= pairingStartResponse;
-				CentralManager.WrapperAPI.SmBondedDevicesResponse -= bondedDevicesResponse;
-				CentralManager.WrapperAPI.SmPasskeyResponse -= passkeyResponse;
+				CentralManager.BGAPIHostInternal.SmResponse4Received -= bondClearResponse;
+				CentralManager.BGAPIHostInternal.SmResponse2Received -= pairingStartResponse;
+				CentralManager.BGAPIHostInternal.SmResponse3Received -= bondedDevicesResponse;
+				CentralManager.BGAPIHostInternal.SmResponse1Received -= passkeyResponse;
 			}
 		}
 
@@ -187,7 +187,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 			}
 
 			Log.Info($"Peripheral passkey entry request (Connection:0x{e.Handle:X2})");
-			CentralManager.WrapperAPI.QueueUserWorkItem(PasskeyEntryWorkItem, null);
+			CentralManager.BGAPIDispatcher.QueueUserWorkItem(PasskeyEntryWorkItem, null);
 		}
 
 		private void OnPasskeyDisplay(object sender, BLE.Events.SM.PasskeyDisplayEvent e)
@@ -200,7 +200,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 			Log.Info($"Peripheral passkey display request (Connection:0x{e.Handle:X2})");
 			// Raising the event on a queued work item keeps it off the thread that delivered the
 			// event.
-			CentralManager.WrapperAPI.QueueUserWorkItem((state) =>
+			CentralManager.BGAPIDispatcher.QueueUserWorkItem((state) =>
 			{
 				_authenticated = true;
 				Peripheral.RaisePasskeyDisplay(CreatePasskeyString(e.Passkey));
@@ -216,7 +216,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 
 			_authenticationResultCode = e.Code;
 			Log.Info($"Peripheral bonding failed (Connection: 0x{e.Handle:X2} Result: 0x{e.Code:X4})");
-			CentralManager.WrapperAPI.QueueUserWorkItem((state) =>
+			CentralManager.BGAPIDispatcher.QueueUserWorkItem((state) =>
 			{
 				Completed(BlueGiga.Local.Central.ToBleResult(e.Code), null);
 			}, null);
@@ -224,7 +224,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 
 		private void OnConnectionUpdate(object sender, BLE.Events.Connection.ConnectionUpdateEvent e)
 		{
-			CentralManager.WrapperAPI.QueueUserWorkItem((state) =>
+			CentralManager.BGAPIDispatcher.QueueUserWorkItem((state) =>
 			{
 				// While the handle is still 0xFF, an update for any connection completes the task.
 				if (_connectionHandle != 0xFF && e.Connection != _connectionHandle)
@@ -242,7 +242,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				return;
 			}
 
-			CentralManager.WrapperAPI.QueueUserWorkItem((state) =>
+			CentralManager.BGAPIDispatcher.QueueUserWorkItem((state) =>
 			{
 				// The task succeeds only when bit 0x02 of the flags is set. Without it the event
 				// is ignored and the task keeps waiting.
@@ -278,11 +278,11 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 		/// </summary>
 		protected override void Cleanup()
 		{
-			CentralManager.WrapperAPI.ConnectionEstablished -= OnConnectionEstablished;
-			CentralManager.WrapperAPI.ConnectionUpdate -= OnConnectionUpdate;
-			CentralManager.WrapperAPI.SmPasskeyRequest -= OnPasskeyRequest;
-			CentralManager.WrapperAPI.SmEncryptionChanged -= OnEncryptionChanged;
-			CentralManager.WrapperAPI.SmPasskeyDisplay -= OnPasskeyDisplay;
+			CentralManager.BGAPIHostInternal.ConnectionStatusChanged -= OnConnectionEstablished;
+			CentralManager.BGAPIHostInternal.ConnectionVersionReceived -= OnConnectionUpdate;
+			CentralManager.BGAPIHostInternal.SmPasskeyRequested -= OnPasskeyRequest;
+			CentralManager.BGAPIHostInternal.SmSecurityRequested -= OnEncryptionChanged;
+			CentralManager.BGAPIHostInternal.SmPairingCompleted -= OnPasskeyDisplay;
 			base.Cleanup();
 		}
 

@@ -12,7 +12,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 
 		public override string ToString()
 		{
-			return $"Change Notification (Connection:0x{this.Peripheral.ConnectionHandle:X2} Handle:0x{this._characteristicHandle:X4} Data:{TextConverter.GetText(this._characteristicHandle)})";
+			return $"Change Notification (Connection:0x{this.Peripheral.ConnectionHandle:X2} Handle:0x{this.HandleValue:X4} Data:{TextConverter.GetText(this.WriteValue)})";
 		}
 	}
 }

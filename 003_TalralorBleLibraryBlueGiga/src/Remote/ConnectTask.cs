@@ -31,16 +31,16 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
             var connectResponseCallback = new GapResponseHandler4(
                 (s, e) =>
                 {
-                    result = Central.ToBleResult(e.result);
+                    result = Central.ToBleResult(e.Interval);
 
-                    if (e.result != 0)
+                    if (e.Interval != 0)
                     {
-                        BleDevice.WarnFormat("Connect failed with result 0x{0:X4}", e.result);
+                        Log.WarnFormat("Connect failed with result 0x{0:X4}", e.Interval);
                     }
 
                     if (result == BleResult.Success)
                     {
-                        ConnectionHandle = e.connection_handle;
+                        ConnectionHandle = e.Status;
                     }
 
                     waitHandle.Set();
@@ -50,21 +50,21 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
             {
                 // Handlers are attached before the command is queued so a fast response or event
                 // cannot be missed.
-                CentralManager.BgApi.BLECommandGAPConnectDirectResponse += connectResponseCallback;
-                CentralManager.BgApi.BLEEventConnectionStatus += Bglib_BLEEventConnectionStatus;
-                CentralManager.BgApi.BLEEventConnectionDisconnectedEvent += Bglib_BLEEventConnectionDisconnectedEvent;
+                CentralManager.BGAPIHostInternal.GapResponse4Received += connectResponseCallback;
+                CentralManager.BGAPIHostInternal.ConnectionStatusChanged += Bglib_BLEEventConnectionStatus;
+                CentralManager.BGAPIHostInternal.ConnectionVersionReceived += Bglib_BLEEventConnectionDisconnectedEvent;
 
                 // Version as major*10+minor, so 1.4 gives 14; older versions skip the scan
                 // parameter command.
-                if (CentralManager.BgApi.MajorVersion * 10 + CentralManager.BgApi.MinorVersion >= 14)
+                if (CentralManager.BootEvent.Major * 10 + CentralManager.BootEvent.Minor >= 14)
                 {
-                    var BleCommandGAPSetScanParameters = CentralManager.BgApi.BLECommandGAPSetScanParameters(BleConfiguration.ConnectScanInterval, BleConfiguration.ConnectScanWindow);
+                    var BleCommandGAPSetScanParameters = CentralManager.BGAPIHostInternal.BuildUshortPairCommand(BleConfiguration.ConnectScanInterval, BleConfiguration.ConnectScanWindow);
                     CentralManager.EnqueuePacket(BleCommandGAPSetScanParameters, true);
                 }
 
                 // The address bytes are reversed before sending; address type is 1 for random, 0
                 // otherwise.
-                var BGLibPacket = CentralManager.BgApi.BLECommandGAPConnectDirect(BleDevice.Address.Address.Reverse().ToArray(), BleDevice.Address.IsRandom ? (byte)1 : (byte)0, BleConfiguration.ConnectMinInterval, BleConfiguration.ConnectMaxInterval, BleConfiguration.ConnectSupervisionTimeout, BleConfiguration.ConnectSlaveLatency);
+                var BGLibPacket = CentralManager.BGAPIHostInternal.BuildConnectionSetupCommand(Peripheral.Address.Address.Reverse().ToArray(), Peripheral.Address.IsRandom ? (byte)1 : (byte)0, BleConfiguration.ConnectMinInterval, BleConfiguration.ConnectMaxInterval, BleConfiguration.ConnectSupervisionTimeout, BleConfiguration.ConnectSlaveLatency);
 
                 CentralManager.EnqueuePacket(BGLibPacket, true);
 
@@ -80,7 +80,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
             {
                 // Only the response handler is removed here; the event handlers stay attached
                 // until Cleanup because success is reported asynchronously.
-                CentralManager.BgApi.BLECommandGAPConnectDirectResponse -= connectResponseCallback;
+                CentralManager.BGAPIHostInternal.GapResponse4Received -= connectResponseCallback;
             }
 
             // On success the task stays pending until a matching status event or disconnect
@@ -98,7 +98,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
                 return;
             }
 
-            CentralManager.BgApi.QueueUserWorkItem(state => Completed(BleResult.Aborted, null), null);
+            CentralManager.BGAPIDispatcher.QueueUserWorkItem(state => Completed(BleResult.Aborted, null), null);
         }
 
         private void Bglib_BLEEventConnectionStatus(object sender, ConnectionEstablishedEvent e)
@@ -108,14 +108,14 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
                 return;
             }
 
-            CentralManager.BgApi.QueueUserWorkItem(state =>
+            CentralManager.BGAPIDispatcher.QueueUserWorkItem(state =>
             {
                 // Only status events with bit 0x01 set complete the task; others leave it waiting.
                 if (Flag(e.Flags, 1))
                 {
                     // Interval is in 1.25 ms units and timeout in 10 ms units, so 24 logs as 30ms
                     // and 100 as 1000ms; ParameterSet keeps the raw units.
-                    BleDevice.Debug($"Connected (Connection:0x{e.Handle:X2} Flags:{Peripheral2.FormatFlags(e.Flags)} Interval:{1.25f * e.Interval}ms Latency:{e.Latency} Timeout:{10 * e.Timeout}ms Bond Handle:0x{e.Bonding:X2})");
+                    Log.Debug($"Connected (Connection:0x{e.Handle:X2} Flags:{Peripheral2.FormatFlags(e.Flags)} Interval:{1.25f * e.Interval}ms Latency:{e.Latency} Timeout:{10 * e.Timeout}ms Bond Handle:0x{e.Bonding:X2})");
                     ParameterSet = new Talralor.BleLibrary.Remote.ParameterSet((int)e.Interval, (int)e.Latency, (int)e.Timeout);
                     Completed(BleResult.Success, null);
                 }
@@ -135,7 +135,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
                     break;
 
                 default:
-                    var bgPacket = CentralManager.BgApi.BLECommandGAPEndProcedure();
+                    var bgPacket = CentralManager.BGAPIHostInternal.BuildResetCommand();
 
                     CentralManager.EnqueuePacket(bgPacket, true);
                     break;
@@ -144,15 +144,15 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 
         protected override void Cleanup()
         {
-            CentralManager.BgApi.BLEEventConnectionStatus -= Bglib_BLEEventConnectionStatus;
-            CentralManager.BgApi.BLEEventConnectionDisconnectedEvent -= Bglib_BLEEventConnectionDisconnectedEvent;
+            CentralManager.BGAPIHostInternal.ConnectionStatusChanged -= Bglib_BLEEventConnectionStatus;
+            CentralManager.BGAPIHostInternal.ConnectionVersionReceived -= Bglib_BLEEventConnectionDisconnectedEvent;
 
             base.Cleanup();
         }
 
         public override string ToString()
         {
-            return $"Connect (Address:{BleDevice.Address.ToExtendedString()})";
+            return $"Connect (Address:{Peripheral.Address.ToExtendedString()})";
         }
 
         /// <summary>

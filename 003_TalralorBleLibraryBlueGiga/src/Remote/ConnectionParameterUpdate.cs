@@ -23,15 +23,15 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
         protected override void Start(CancellationToken cancellationToken = default(CancellationToken))
         {
             AutoResetEvent responseReceived = new AutoResetEvent(false);
-            if (!CentralManager.IsConnected)
+            if (!Peripheral.IsConnected)
             {
                 base.Completed(BleResult.ConnectionDisconnected, null);
                 return;
             }
-            ConnectionHandle = CentralManager.ConnectionHandle;
+            ConnectionHandle = Peripheral.ConnectionHandle;
             // Subscribed before the command is sent so a status event arriving quickly is not
             // missed; Cleanup removes it.
-            CentralManager.Protocol.ConnectionStatus += OnConnectionStatus;
+            CentralManager.BGAPIHostInternal.ConnectionStatusChanged += OnConnectionStatus;
             ConnectionResponseHandler3 onUpdateResponse = (object sender, ChannelMapResponse response) =>
             {
                 // Replies for other connections on the same dongle are ignored so they cannot
@@ -45,16 +45,16 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 
             try
             {
-                CentralManager.Protocol.ConnectionUpdateResponse += onUpdateResponse;
+                CentralManager.BGAPIHostInternal.ConnectionEvent2 += onUpdateResponse;
                 // Interval is sent as both minimum and maximum, so only that exact interval is
                 // acceptable.
-                CentralManager.EnqueuePacket(CentralManager.Protocol.ConnectionUpdate(ConnectionHandle, (ushort)Parameters.Interval, (ushort)Parameters.Interval, (ushort)Parameters.SlaveLatency, (ushort)Parameters.SupervisionTimeout), true);
+                CentralManager.EnqueuePacket(CentralManager.BGAPIHostInternal.BuildConnectionUpdateCommand(ConnectionHandle, (ushort)Parameters.Interval, (ushort)Parameters.Interval, (ushort)Parameters.SlaveLatency, (ushort)Parameters.SupervisionTimeout), true);
                 // The 500 ms wait covers only the dongle's reply to the command; success or
                 // rejection arrives later through OnConnectionStatus, so a reply here does not
                 // complete the task.
                 if (!responseReceived.WaitOne(500))
                 {
-                    CentralManager.InfoFormat("Connection update response timeout");
+                    CentralManager.Log.InfoFormat("Connection update response timeout");
                     base.Completed(BleResult.CentralConnectionUpdateResponseMissing, null);
                 }
             }
@@ -62,7 +62,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
             {
                 // The response handler is removed even when enqueueing throws, so later replies
                 // cannot reach a finished task.
-                CentralManager.Protocol.ConnectionUpdateResponse -= onUpdateResponse;
+                CentralManager.BGAPIHostInternal.ConnectionEvent2 -= onUpdateResponse;
             }
         }
 
@@ -80,13 +80,13 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 
         protected override void Cleanup()
         {
-            CentralManager.Protocol.ConnectionStatus -= OnConnectionStatus;
+            CentralManager.BGAPIHostInternal.ConnectionStatusChanged -= OnConnectionStatus;
             base.Cleanup();
         }
 
         public override String ToString()
         {
-            return string.Format("Update connection parameters (Connection:0x{0:X2} {1})", CentralManager.ConnectionHandle, Parameters);
+            return string.Format("Update connection parameters (Connection:0x{0:X2} {1})", Peripheral.ConnectionHandle, Parameters);
         }
     }
 }

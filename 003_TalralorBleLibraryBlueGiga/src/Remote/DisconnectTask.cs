@@ -19,42 +19,42 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
             var waitHandle = new AutoResetEvent(false);
 
             // An offline device counts as already disconnected, and no command is sent.
-            if (BleDevice.State == Talralor.BleLibrary.Remote.State.Offline)
+            if (Peripheral.State == Talralor.BleLibrary.Remote.State.Offline)
             {
                 Completed(BleResult.Success, null);
                 return;
             }
 
             // Captured once so the response and event filters compare against the same handle.
-            connectionHandle = BleDevice.ConnectionHandle;
+            connectionHandle = Peripheral.ConnectionHandle;
 
             var disconnectResponse = new ConnectionResponseHandler1(
                 (s, e) =>
                 {
                     // Responses for other connections are ignored and do not release the wait.
-                    if (e.connection != connectionHandle)
+                    if (e.Connection != connectionHandle)
                     {
                         return;
                     }
 
-                    result = Central.ToBleResult(e.result);
+                    result = Central.ToBleResult(e.Result);
                     waitHandle.Set();
                 });
 
             try
             {
-                CentralManager.BgApi.BLECommandConnectionDisconnectResponse += disconnectResponse;
+                CentralManager.BGAPIHostInternal.ConnectionResponse1Received += disconnectResponse;
                 // Subscribed before sending and kept until Cleanup, since the disconnect event
                 // arrives after the response.
-                CentralManager.BgApi.BLEEventConnectionDisconnectedEvent += Bglib_BLEEventConnectionDisconnectedEvent;
+                CentralManager.BGAPIHostInternal.ConnectionVersionReceived += Bglib_BLEEventConnectionDisconnectedEvent;
 
-                var BGLibPacket = CentralManager.BgApi.BLECommandConnectionDisconnect(connectionHandle);
+                var BGLibPacket = CentralManager.BGAPIHostInternal.BuildDisconnectCommand(connectionHandle);
 
                 CentralManager.EnqueuePacket(BGLibPacket, true);
 
                 if (!waitHandle.WaitOne(500))
                 {
-                    BleDevice.Debug("Disconnect response timeout");
+                    Log.Debug("Disconnect response timeout");
                     Completed(BleResult.TimeoutError, null);
                 }
 
@@ -66,7 +66,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
             }
             finally
             {
-                CentralManager.BgApi.BLECommandConnectionDisconnectResponse -= disconnectResponse;
+                CentralManager.BGAPIHostInternal.ConnectionResponse1Received -= disconnectResponse;
             }
         }
 
@@ -77,19 +77,19 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
                 return;
             }
 
-            CentralManager.BgApi.QueueUserWorkItem(state => Completed(BleResult.Success, null), null);
+            CentralManager.BGAPIDispatcher.QueueUserWorkItem(state => Completed(BleResult.Success, null), null);
         }
 
         protected override void Cleanup()
         {
-            CentralManager.BgApi.BLEEventConnectionDisconnectedEvent -= Bglib_BLEEventConnectionDisconnectedEvent;
+            CentralManager.BGAPIHostInternal.ConnectionVersionReceived -= Bglib_BLEEventConnectionDisconnectedEvent;
 
             base.Cleanup();
         }
 
         public override string ToString()
         {
-            return $"Disconnect (Address:{BleDevice.Address.ToExtendedString()})";
+            return $"Disconnect (Address:{Peripheral.Address.ToExtendedString()})";
         }
     }
 }

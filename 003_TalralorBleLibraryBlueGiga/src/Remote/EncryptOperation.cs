@@ -37,11 +37,11 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
       BleResult registeredResult = BleResult.GeneralError;
       AutoResetEvent responseWaitHandle = new AutoResetEvent(false);
       // Ensure connected
-      if (!CentralManager.IsConnected) { Completed(BleResult.NotConnected, null); return; }
-      mConnection = CentralManager.ConnectionHandle;
+      if (!Peripheral.IsConnected) { Completed(BleResult.NotConnected, null); return; }
+      mConnection = Peripheral.ConnectionHandle;
       SmResponseHandler1 encryptStartCommandResponse = delegate (object s, PasskeyResponse e)
       {
-        if (e.Connection != CentralManager.ConnectionHandle) { return; }
+        if (e.Handle != Peripheral.ConnectionHandle) { return; }
         registeredResult = Central.ToBleResult(e.Passkey);
         if (e.Passkey != 0)
         {
@@ -51,12 +51,12 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
       };
       try
       {
-        CentralManager.BgApi.SmEncryptStartResponse += encryptStartCommandResponse;
-        CentralManager.BgApi.ConnectionStatus += StatusReceived;
-        CentralManager.BgApi.ConnectionDisconnected += Disconnected;
+        CentralManager.BGAPIHostInternal.SmResponse1Received += encryptStartCommandResponse;
+        CentralManager.BGAPIHostInternal.ConnectionStatusChanged += StatusReceived;
+        CentralManager.BGAPIHostInternal.ConnectionVersionReceived += Disconnected;
 
         // Send encrypt start command
-        byte[] command = CentralManager.BgApi.SmEncryptStart(CentralManager.ConnectionHandle, 1);
+        byte[] command = CentralManager.BGAPIHostInternal.BuildTwoByteCommand(Peripheral.ConnectionHandle, 1);
         CentralManager.EnqueuePacket(command, true);
         // A timeout sets the result rather than completing directly, so Completed is called once
         // on this path.
@@ -71,7 +71,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
       }
       finally
       {
-        CentralManager.BgApi.SmEncryptStartResponse -= encryptStartCommandResponse;
+        CentralManager.BGAPIHostInternal.SmResponse1Received -= encryptStartCommandResponse;
       }
     }
 
@@ -79,11 +79,11 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
     {
       if (registeredResult == BleResult.Success)
       {
-        CentralManager.Info(string.Format("Encrypted (Connection:0x{0:X2})", mConnection));
+        CentralManager.Log.Info(string.Format("Encrypted (Connection:0x{0:X2})", mConnection));
       }
       else
       {
-        CentralManager.Error
+        CentralManager.Log.Error
         (
           string.Format
           (
@@ -98,14 +98,14 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 
     protected override void Cleanup()
     {
-      CentralManager.BgApi.ConnectionStatus -= StatusReceived;
-      CentralManager.BgApi.ConnectionDisconnected -= Disconnected;
+      CentralManager.BGAPIHostInternal.ConnectionStatusChanged -= StatusReceived;
+      CentralManager.BGAPIHostInternal.ConnectionVersionReceived -= Disconnected;
       base.Cleanup();
     }
 
     public override string ToString()
     {
-      return "Encrypt (Address:" + CentralManager.Address.ToExtendedString() + ")";
+      return "Encrypt (Address:" + Peripheral.Address.ToExtendedString() + ")";
     }
 
     /// <summary>
@@ -116,7 +116,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
     {
       // Ensure correct connection
       if (args.Handle != mConnection) { return; }
-      CentralManager.BgApi.QueueUserWorkItem(delegate
+      CentralManager.BGAPIDispatcher.QueueUserWorkItem(delegate
       {
         // Encrypted
         if (IsFlagSet(args.Flags, 0x02))
@@ -132,7 +132,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
     private void Disconnected(object sender, ConnectionUpdateEvent args)
     {
       // Active abort on premature disconnection.
-      CentralManager.BgApi.QueueUserWorkItem(delegate
+      CentralManager.BGAPIDispatcher.QueueUserWorkItem(delegate
       {
         if (mConnection != 255 && args.Connection != mConnection) { return; }
         Completed(BleResult.Disconnected, null);

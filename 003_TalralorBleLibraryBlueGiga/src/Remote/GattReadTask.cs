@@ -72,11 +72,11 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 					// The value and completion handlers are attached before the request is queued,
 					// so a fast reply cannot arrive before anyone is listening; Cleanup detaches
 					// them, while the response handler is removed in the finally below.
-					base.CentralManager.BleApi.AttClientReadLongResponseReceived += onReadLongResponse;
-					base.CentralManager.BleApi.AttClientProcedureCompletedReceived += this.BglibOnBleEventAttClientProcedureCompleted;
-					base.CentralManager.BleApi.AttClientAttributeValueReceived += this.BglibOnBleEventAttClientAttributeValue;
-					base.CentralManager.BleApi.ConnectionDisconnectedReceived += this.BglibOnBleEventConnectionDisconnected;
-					base.CentralManager.EnqueuePacket(base.CentralManager.BleApi.AttClientReadLong(this.ConnectionHandle, this.HandleValue), true);
+					base.CentralManager.BGAPIHostInternal.AttClientEvent9 += onReadLongResponse;
+					base.CentralManager.BGAPIHostInternal.AttClientGroupFound += this.BglibOnBleEventAttClientProcedureCompleted;
+					base.CentralManager.BGAPIHostInternal.AttClientProcedureCompleted += this.BglibOnBleEventAttClientAttributeValue;
+					base.CentralManager.BGAPIHostInternal.ConnectionVersionReceived += this.BglibOnBleEventConnectionDisconnected;
+					base.CentralManager.EnqueuePacket(base.CentralManager.BGAPIHostInternal.BuildHandleQueryCommand(this.ConnectionHandle, this.HandleValue), true);
 					// A timeout reports TimeoutError, but result stays Failure, so Completed is
 					// then called a second time with Failure.
 					if (!responseReceived.WaitOne(500))
@@ -94,7 +94,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				}
 				finally
 				{
-					base.CentralManager.BleApi.AttClientReadLongResponseReceived -= onReadLongResponse;
+					base.CentralManager.BGAPIHostInternal.AttClientEvent9 -= onReadLongResponse;
 				}
 			}
 			else
@@ -115,11 +115,11 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				};
 				try
 				{
-					base.CentralManager.BleApi.AttClientReadByHandleResponseReceived += onReadByHandleResponse;
-					base.CentralManager.BleApi.AttClientProcedureCompletedReceived += this.BglibOnBleEventAttClientProcedureCompleted;
-					base.CentralManager.BleApi.AttClientAttributeValueReceived += this.BglibOnBleEventAttClientAttributeValue;
-					base.CentralManager.BleApi.ConnectionDisconnectedReceived += this.BglibOnBleEventConnectionDisconnected;
-					base.CentralManager.EnqueuePacket(base.CentralManager.BleApi.AttClientReadByHandle(this.ConnectionHandle, this.HandleValue), true);
+					base.CentralManager.BGAPIHostInternal.AttClientEvent5 += onReadByHandleResponse;
+					base.CentralManager.BGAPIHostInternal.AttClientGroupFound += this.BglibOnBleEventAttClientProcedureCompleted;
+					base.CentralManager.BGAPIHostInternal.AttClientProcedureCompleted += this.BglibOnBleEventAttClientAttributeValue;
+					base.CentralManager.BGAPIHostInternal.ConnectionVersionReceived += this.BglibOnBleEventConnectionDisconnected;
+					base.CentralManager.EnqueuePacket(base.CentralManager.BGAPIHostInternal.BuildHandleValueCommand(this.ConnectionHandle, this.HandleValue), true);
 					if (!responseReceived.WaitOne(500))
 					{
 						base.Log.DebugFormat("Read by handle response timeout", new object[0]);
@@ -132,16 +132,16 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				}
 				finally
 				{
-					base.CentralManager.BleApi.AttClientReadByHandleResponseReceived -= onReadByHandleResponse;
+					base.CentralManager.BGAPIHostInternal.AttClientEvent5 -= onReadByHandleResponse;
 				}
 			}
 		}
 
 		protected override void Cleanup()
 		{
-			base.CentralManager.BleApi.AttClientProcedureCompletedReceived -= this.BglibOnBleEventAttClientProcedureCompleted;
-			base.CentralManager.BleApi.AttClientAttributeValueReceived -= this.BglibOnBleEventAttClientAttributeValue;
-			base.CentralManager.BleApi.ConnectionDisconnectedReceived -= this.BglibOnBleEventConnectionDisconnected;
+			base.CentralManager.BGAPIHostInternal.AttClientGroupFound -= this.BglibOnBleEventAttClientProcedureCompleted;
+			base.CentralManager.BGAPIHostInternal.AttClientProcedureCompleted -= this.BglibOnBleEventAttClientAttributeValue;
+			base.CentralManager.BGAPIHostInternal.ConnectionVersionReceived -= this.BglibOnBleEventConnectionDisconnected;
 			base.Cleanup();
 		}
 
@@ -154,12 +154,12 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 		{
 			// Both the connection and the characteristic handle must match, because other tasks on
 			// the same connection raise the same event.
-			if (e.Connection != this.ConnectionHandle || e.ChrHandle != this.HandleValue)
+			if (e.Connection != this.ConnectionHandle || e.End != this.HandleValue)
 			{
 				return;
 			}
-			base.Log.Debug(string.Format("BglibOnBleEventAttClientProcedureCompleted (Connection:0x{0:X2} Handle:0x{1:X4}", e.Connection, e.ChrHandle));
-			base.CentralManager.BleApi.QueueUserWorkItem(delegate(object state)
+			base.Log.Debug(string.Format("BglibOnBleEventAttClientProcedureCompleted (Connection:0x{0:X2} Handle:0x{1:X4}", e.Connection, e.End));
+			base.CentralManager.BGAPIDispatcher.QueueUserWorkItem(delegate(object state)
 			{
 				// The Start field of this event is passed as the status code here, as the shown
 				// code does.
@@ -180,7 +180,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				e.Flags,
 				TextConverter.GetText(e.Value)
 			}));
-			base.CentralManager.BleApi.QueueUserWorkItem(delegate(object state)
+			base.CentralManager.BGAPIDispatcher.QueueUserWorkItem(delegate(object state)
 			{
 				// In long-read mode each value event carries one piece; pieces are appended, e.g.
 				// 22 bytes then 10 bytes give a 32-byte ReadValue, and completion waits for the
@@ -206,7 +206,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 
 		private void BglibOnBleEventConnectionDisconnected(object sender, ConnectionUpdateEvent e)
 		{
-			base.CentralManager.BleApi.QueueUserWorkItem(delegate(object state)
+			base.CentralManager.BGAPIDispatcher.QueueUserWorkItem(delegate(object state)
 			{
 				// A handle of 255 means no connection handle was captured, so any disconnect ends
 				// the task; otherwise only this connection's disconnect does.

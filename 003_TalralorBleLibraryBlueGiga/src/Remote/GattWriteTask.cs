@@ -67,8 +67,8 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				// gives 18-byte segments, so a 40-byte value goes out at offsets 0, 18 and 36.
 				this.PrepareWriteSegmentLength = base.Peripheral.MaxWriteLength - 2;
 			}
-			base.CentralManager.BleApi.ConnectionDisconnectedReceived += this.BglibOnBleEventConnectionDisconnected;
-			base.CentralManager.BleApi.AttClientProcedureCompletedReceived += this.BglibOnBleEventAttClientProcedureCompleted;
+			base.CentralManager.BGAPIHostInternal.ConnectionVersionReceived += this.BglibOnBleEventConnectionDisconnected;
+			base.CentralManager.BGAPIHostInternal.AttClientGroupFound += this.BglibOnBleEventAttClientProcedureCompleted;
 			// BglibStart runs again for every prepared segment, while these two handlers stay
 			// attached until Cleanup.
 			this.BglibStart();
@@ -98,8 +98,8 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				};
 				try
 				{
-					base.CentralManager.BleApi.AttClientWriteCommandResponseReceived += onWriteHandleResponse;
-					base.CentralManager.EnqueuePacket(base.CentralManager.BleApi.AttClientWriteCommand(this.ConnectionHandle, this.HandleValue, this.WriteValue), true);
+					base.CentralManager.BGAPIHostInternal.AttClientEvent7 += onWriteHandleResponse;
+					base.CentralManager.EnqueuePacket(base.CentralManager.BGAPIHostInternal.BuildNotifyWithDataCommand(this.ConnectionHandle, this.HandleValue, this.WriteValue), true);
 					if (!responseReceived.WaitOne(500))
 					{
 						base.Log.InfoFormat("Write handle response timeout", new object[0]);
@@ -111,7 +111,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				}
 				finally
 				{
-					base.CentralManager.BleApi.AttClientWriteCommandResponseReceived -= onWriteHandleResponse;
+					base.CentralManager.BGAPIHostInternal.AttClientEvent7 -= onWriteHandleResponse;
 				}
 				break;
 			}
@@ -132,8 +132,8 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				};
 				try
 				{
-					base.CentralManager.BleApi.AttClientAttributeWriteResponseReceived += onWriteHandleResponse2;
-					base.CentralManager.EnqueuePacket(base.CentralManager.BleApi.AttClientAttributeWrite(this.ConnectionHandle, this.HandleValue, this.WriteValue), true);
+					base.CentralManager.BGAPIHostInternal.AttClientEvent6 += onWriteHandleResponse2;
+					base.CentralManager.EnqueuePacket(base.CentralManager.BGAPIHostInternal.BuildWriteWithDataCommand(this.ConnectionHandle, this.HandleValue, this.WriteValue), true);
 					if (!responseReceived.WaitOne(500))
 					{
 						base.Log.DebugFormat("Write handle response timeout", new object[0]);
@@ -147,7 +147,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				}
 				finally
 				{
-					base.CentralManager.BleApi.AttClientAttributeWriteResponseReceived -= onWriteHandleResponse2;
+					base.CentralManager.BGAPIHostInternal.AttClientEvent6 -= onWriteHandleResponse2;
 				}
 				break;
 			}
@@ -177,8 +177,8 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 						int num = Math.Min(this.PrepareWriteSegmentLength, this.WriteValue.Length - this.PrepareWriteHandleOffset);
 						byte[] array = new byte[num];
 						Array.Copy(this.WriteValue, (int)this.PrepareWriteHandleOffset, array, 0, num);
-						base.CentralManager.BleApi.AttClientPrepareWriteResponseReceived += onPrepareWriteHandleResponse;
-						base.CentralManager.EnqueuePacket(base.CentralManager.BleApi.AttClientPrepareWrite(this.ConnectionHandle, this.HandleValue, this.PrepareWriteHandleOffset, array), true);
+						base.CentralManager.BGAPIHostInternal.AttClientResponse1Received += onPrepareWriteHandleResponse;
+						base.CentralManager.EnqueuePacket(base.CentralManager.BGAPIHostInternal.BuildHandleRangeWithDataCommand(this.ConnectionHandle, this.HandleValue, this.PrepareWriteHandleOffset, array), true);
 						if (!responseReceived.WaitOne(500))
 						{
 							base.Log.DebugFormat("Write prepare response timeout", new object[0]);
@@ -194,7 +194,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 					}
 					finally
 					{
-						base.CentralManager.BleApi.AttClientPrepareWriteResponseReceived -= onPrepareWriteHandleResponse;
+						base.CentralManager.BGAPIHostInternal.AttClientResponse1Received -= onPrepareWriteHandleResponse;
 					}
 				}
 				else
@@ -215,9 +215,9 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 					};
 					try
 					{
-						base.CentralManager.BleApi.AttClientExecuteWriteResponseReceived += onExecuteWriteHandleResponse;
+						base.CentralManager.BGAPIHostInternal.AttClientResponse2Received += onExecuteWriteHandleResponse;
 						// The flag value 1 is passed with the execute write request.
-						base.CentralManager.EnqueuePacket(base.CentralManager.BleApi.AttClientExecuteWrite(this.ConnectionHandle, 1), true);
+						base.CentralManager.EnqueuePacket(base.CentralManager.BGAPIHostInternal.BuildBytePairCommand(this.ConnectionHandle, 1), true);
 						if (!responseReceived.WaitOne(500))
 						{
 							base.Log.DebugFormat("Execute write response timeout", new object[0]);
@@ -230,7 +230,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 					}
 					finally
 					{
-						base.CentralManager.BleApi.AttClientExecuteWriteResponseReceived -= onExecuteWriteHandleResponse;
+						base.CentralManager.BGAPIHostInternal.AttClientResponse2Received -= onExecuteWriteHandleResponse;
 					}
 				}
 				break;
@@ -241,8 +241,8 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 
 		protected override void Cleanup()
 		{
-			base.CentralManager.BleApi.AttClientProcedureCompletedReceived -= this.BglibOnBleEventAttClientProcedureCompleted;
-			base.CentralManager.BleApi.ConnectionDisconnectedReceived -= this.BglibOnBleEventConnectionDisconnected;
+			base.CentralManager.BGAPIHostInternal.AttClientGroupFound -= this.BglibOnBleEventAttClientProcedureCompleted;
+			base.CentralManager.BGAPIHostInternal.ConnectionVersionReceived -= this.BglibOnBleEventConnectionDisconnected;
 			base.Cleanup();
 		}
 
@@ -281,15 +281,15 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 			{
 				return;
 			}
-			base.Log.Debug(string.Format("BglibOnBleEventAttClientProcedureCompleted (Connection:0x{0:X2} Handle:0x{1:X4})", e.Connection, e.ChrHandle));
-			base.CentralManager.BleApi.QueueUserWorkItem(delegate(object state)
+			base.Log.Debug(string.Format("BglibOnBleEventAttClientProcedureCompleted (Connection:0x{0:X2} Handle:0x{1:X4})", e.Connection, e.End));
+			base.CentralManager.BGAPIDispatcher.QueueUserWorkItem(delegate(object state)
 			{
 				if (this.UseQueuedWrite)
 				{
 					// While segments are still being prepared, completion events for other handles
 					// are ignored; once the execute step has started, any event on this connection
 					// is taken as its completion.
-					if (e.ChrHandle != this.HandleValue && !this.ExecuteWrite)
+					if (e.End != this.HandleValue && !this.ExecuteWrite)
 					{
 						return;
 					}
@@ -307,7 +307,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 					}
 					this.Completed(Central.ToBleResult(e.Start), null);
 				}
-				else if (e.ChrHandle == this.HandleValue)
+				else if (e.End == this.HandleValue)
 				{
 					this.Completed(Central.ToBleResult(e.Start), null);
 				}
@@ -316,7 +316,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 
 		private void BglibOnBleEventConnectionDisconnected(object sender, ConnectionUpdateEvent e)
 		{
-			base.CentralManager.BleApi.QueueUserWorkItem(delegate(object state)
+			base.CentralManager.BGAPIDispatcher.QueueUserWorkItem(delegate(object state)
 			{
 				if (this.ConnectionHandle != 255 && e.Connection != this.ConnectionHandle)
 				{

@@ -217,7 +217,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 					uint value;
 					// Non-numeric passkeys are ignored without a response.
 					if (uint.TryParse(passkey, out value)) {
-						Adapter.EnqueuePacket(Adapter.Client.SmPasskeyEntry(ConnectionHandle, value), true);
+						Adapter.EnqueuePacket(Adapter.BGAPIHostInternal.BuildUintValueCommand(ConnectionHandle, value), true);
 					}
 				}
 
@@ -247,13 +247,13 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				}
                 private void SubscribeConnectionEvents()
 				{
-                    Adapter.Client.ConnectionStatus += new ConnectionEventHandler1(HandleConnectionStatus);
-                    Adapter.Client.ConnectionDisconnected += new ConnectionEventHandler5(HandleDisconnected);
+                    Adapter.BGAPIHostInternal.ConnectionStatusChanged += new ConnectionEventHandler1(HandleConnectionStatus);
+                    Adapter.BGAPIHostInternal.ConnectionVersionReceived += new ConnectionEventHandler5(HandleDisconnected);
                 }
                 private void UnsubscribeConnectionEvents()
 				{
-					Adapter.Client.ConnectionStatus -= new ConnectionEventHandler1(HandleConnectionStatus);
-					Adapter.Client.ConnectionDisconnected -= new ConnectionEventHandler5(HandleDisconnected);
+					Adapter.BGAPIHostInternal.ConnectionStatusChanged -= new ConnectionEventHandler1(HandleConnectionStatus);
+					Adapter.BGAPIHostInternal.ConnectionVersionReceived -= new ConnectionEventHandler5(HandleDisconnected);
                 }
 
 			#endregion
@@ -445,7 +445,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				private void HandleConnectionStatus(object sender, ConnectionEstablishedEvent args)
 				{
 					// Process the connection status in another thread
-					Adapter.Client.QueueUserWorkItem((context) =>
+					Adapter.BGAPIDispatcher.QueueUserWorkItem((context) =>
                     {
 						// The event arrives for every connection on the adapter, so only the one
 						// whose handle matches this peripheral is applied; before a connect
@@ -482,7 +482,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 					if (args.Connection != ConnectionHandle) { return; }
 
 					// Process the disconnection in another thread
-					Adapter.Client.QueueUserWorkItem((context) =>
+					Adapter.BGAPIDispatcher.QueueUserWorkItem((context) =>
 					{
 						// The disconnect reason code is carried in the Interval field of this
 						// event.

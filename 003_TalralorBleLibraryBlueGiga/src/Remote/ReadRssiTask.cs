@@ -26,27 +26,27 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				Owner = this,
 				ResponseEvent = new AutoResetEvent(false)
 			};
-			if (!CentralManager.IsConnected)
+			if (!Peripheral.IsConnected)
 			{
 				Completed(BleResult.NotConnected, null);
 				return;
 			}
 
 			// Replies are matched against the handle the request was sent for.
-			ConnectionHandle = CentralManager.ConnectionHandle;
+			ConnectionHandle = Peripheral.ConnectionHandle;
 
 			var handler = new ConnectionResponseHandler2(state.OnRssiResponse);
 			try
 			{
 				// Subscribe before sending the request so a reply that arrives quickly is not
 				// missed.
-				CentralManager.BgApi.ConnectionRssiResponse += handler;
-				CentralManager.EnqueuePacket(CentralManager.BgApi.BuildConnectionGetRssi(ConnectionHandle), true);
+				CentralManager.BGAPIHostInternal.ConnectionEvent1 += handler;
+				CentralManager.EnqueuePacket(CentralManager.BGAPIHostInternal.BuildGetRssiCommand(ConnectionHandle), true);
 
 				// On timeout, Rssi keeps the last value read.
 				if (!state.ResponseEvent.WaitOne(500))
 				{
-					CentralManager.WarnFormat("Read RSSI response timeout");
+					CentralManager.Log.WarnFormat("Read RSSI response timeout");
 					Completed(BleResult.Timeout, null);
 					return;
 				}
@@ -56,12 +56,12 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 			{
 				// Removed on every path, so a reply arriving after a timeout no longer updates
 				// Rssi.
-				CentralManager.BgApi.ConnectionRssiResponse -= handler;
+				CentralManager.BGAPIHostInternal.ConnectionEvent1 -= handler;
 			}
 		}
 		public override String ToString()
 		{
-			return String.Format("Read RSSI (Connection:{0})", CentralManager.ConnectionHandle);
+			return String.Format("Read RSSI (Connection:{0})", Peripheral.ConnectionHandle);
 		}
 
 		private sealed class RssiWaitState
@@ -78,7 +78,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 					return;
 				}
 
-				Owner.CentralManager.DebugFormat("Peripheral RSSI (Connection:0x{0:X2} RSSI:{1})", response.Connection, response.Rssi);
+				Owner.CentralManager.Log.DebugFormat("Peripheral RSSI (Connection:0x{0:X2} RSSI:{1})", response.Connection, response.Rssi);
 				Owner.Rssi = response.Rssi;
 				ResponseEvent.Set();
 			}

@@ -66,8 +66,8 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
       AutoResetEvent responseWaitHandle = new AutoResetEvent(false);
 
       // Ensure connected
-      if (!CentralManager.IsConnected) { Completed(BleResult.NotConnected, null); return; }
-      mConnection = CentralManager.ConnectionHandle;
+      if (!Peripheral.IsConnected) { Completed(BleResult.NotConnected, null); return; }
+      mConnection = Peripheral.ConnectionHandle;
       // Reports only whether the adapter accepted the command; the discovered services arrive
       // later through ServiceFound.
       AttClientResponseHandler2 findAllServicesCommandCompleted =
@@ -79,7 +79,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
             registeredResult = Central.ToBleResult(e.Result);
             if (registeredResult != BleResult.Success)
             {
-              CentralManager.Info(string.Format("Discover services failed (Result:{0})", registeredResult));
+              CentralManager.Log.Info(string.Format("Discover services failed (Result:{0})", registeredResult));
             }
             responseWaitHandle.Set();
           }
@@ -89,25 +89,25 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
       mSearchState = DiscoveryPhase.Idle;
       try
       {
-        CentralManager.BgApi.AttClientReadByGroupTypeResponse +=
+        CentralManager.BGAPIHostInternal.AttClientEvent2 +=
           findAllServicesCommandCompleted;
         // These handlers are attached before the command is queued so no early event for this
         // connection is missed.
-        CentralManager.BgApi.AttClientGroupFound += ServiceFound;
-        CentralManager.BgApi.AttClientAttributeValue += CharacteristicFound;
-        CentralManager.BgApi.AttClientFindInformationFound += DescriptorFound;
-        CentralManager.BgApi.AttClientProcedureCompleted += ProcedureCompleted;
-        CentralManager.BgApi.ConnectionDisconnected += Disconnected;
-        CentralManager.Debug("Service discovery...");
+        CentralManager.BGAPIHostInternal.AttClientAttributeFound += ServiceFound;
+        CentralManager.BGAPIHostInternal.AttClientProcedureCompleted += CharacteristicFound;
+        CentralManager.BGAPIHostInternal.AttClientAttributeWritten += DescriptorFound;
+        CentralManager.BGAPIHostInternal.AttClientGroupFound += ProcedureCompleted;
+        CentralManager.BGAPIHostInternal.ConnectionVersionReceived += Disconnected;
+        CentralManager.Log.Debug("Service discovery...");
         // Queries the whole handle range 0x0001 to 0xFFFF for group type 0x2800, sent
         // little-endian as 00 28.
-        CentralManager.EnqueuePacket(CentralManager.BgApi.AttClientReadByGroupType(mConnection, 1, 0xFFFF,
+        CentralManager.EnqueuePacket(CentralManager.BGAPIHostInternal.BuildReadByGroupTypeCommand(mConnection, 1, 0xFFFF,
           new byte[] { 0x00, 0x28 }), true);
         // A timeout completes the task but execution still falls through; registeredResult is
         // still GeneralError then, so Completed is reached a second time.
         if (!responseWaitHandle.WaitOne(500))
         {
-          CentralManager.Warn("Service discovery response timeout");
+          CentralManager.Log.Warn("Service discovery response timeout");
           Completed(BleResult.Timeout, null);
         }
         if (registeredResult != BleResult.Success)
@@ -119,18 +119,18 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
       {
         // Only the one-shot response handler is removed here; the event handlers are removed in
         // Cleanup.
-        CentralManager.BgApi.AttClientReadByGroupTypeResponse -=
+        CentralManager.BGAPIHostInternal.AttClientEvent2 -=
           findAllServicesCommandCompleted;
       }
     }
 
     protected override void Cleanup()
     {
-      CentralManager.BgApi.AttClientGroupFound -= ServiceFound;
-      CentralManager.BgApi.AttClientAttributeValue -= CharacteristicFound;
-      CentralManager.BgApi.AttClientFindInformationFound -= DescriptorFound;
-      CentralManager.BgApi.AttClientProcedureCompleted -= ProcedureCompleted;
-      CentralManager.BgApi.ConnectionDisconnected -= Disconnected;
+      CentralManager.BGAPIHostInternal.AttClientAttributeFound -= ServiceFound;
+      CentralManager.BGAPIHostInternal.AttClientProcedureCompleted -= CharacteristicFound;
+      CentralManager.BGAPIHostInternal.AttClientAttributeWritten -= DescriptorFound;
+      CentralManager.BGAPIHostInternal.AttClientGroupFound -= ProcedureCompleted;
+      CentralManager.BGAPIHostInternal.ConnectionVersionReceived -= Disconnected;
       base.Cleanup();
     }
 
@@ -149,7 +149,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
       // Uuid.
       Array.Reverse(args.Value);
       Uuid uuid = new Uuid(args.Value);
-      CentralManager.Debug
+      CentralManager.Log.Debug
       (
         string.Format
         (
@@ -181,7 +181,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
           Array.Copy(data, 2 + 1, uuidBytes, 0, uuidBytes.Length);
           Array.Reverse(uuidBytes);
           Uuid uuid = new Uuid(uuidBytes);
-          CentralManager.Debug
+          CentralManager.Log.Debug
           (
             string.Format
             (
@@ -191,7 +191,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
           );
           // Characteristics are attached to the service currently being walked, so
           // mCurrentServiceIndex must not move until this procedure completes.
-          Services[mCurrentServiceIndex].AddCharacteristic(new BlueGigaCharacteristic(CentralManager, properties, charHandle, uuid));
+          Services[mCurrentServiceIndex].AddCharacteristic(new BlueGigaCharacteristic(Peripheral, properties, charHandle, uuid));
         }
       }
     }
@@ -205,7 +205,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
       if (args.Connection != mConnection) { return; }
       Array.Reverse(args.Value);
       Uuid uuid = new Uuid(args.Value);
-      CentralManager.Debug
+      CentralManager.Log.Debug
       (
         string.Format
         (
@@ -274,24 +274,24 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
       if (args.Connection != mConnection) { return; }
       // Advancing the phase queues new commands and waits on their responses, so it runs off the
       // event thread.
-      CentralManager.BgApi.QueueUserWorkItem(delegate
+      CentralManager.BGAPIDispatcher.QueueUserWorkItem(delegate
       {
         BleResult bleResult = Central.ToBleResult(args.Start);
         if (mSearchState == DiscoveryPhase.Idle)
         {
           if (bleResult == BleResult.Success)
           {
-            CentralManager.Debug(string.Format("Service discovery successful (Connection:0x{0:X2} Services discovered:{1})", args.Connection, Services.Count));
+            CentralManager.Log.Debug(string.Format("Service discovery successful (Connection:0x{0:X2} Services discovered:{1})", args.Connection, Services.Count));
           }
           else
           {
-            CentralManager.Warn(string.Format("Service discovery failed (Connection:0x{0:X2} Result:0x{1:X4})", args.Connection, args.Start));
+            CentralManager.Log.Warn(string.Format("Service discovery failed (Connection:0x{0:X2} Result:0x{1:X4})", args.Connection, args.Start));
           }
           // A service query that completes with no services still counts as success, and the later
           // phases are skipped.
           if (bleResult != BleResult.Success) { Completed(bleResult, null); return; }
           if (Services.Count == 0) { Completed(BleResult.Success, null); return; }
-          CentralManager.Debug("Characteristic discovery...");
+          CentralManager.Log.Debug("Characteristic discovery...");
           mSearchState = DiscoveryPhase.CharacteristicPhase;
           mCurrentServiceIndex = 0;
           FindCharacteristics();
@@ -306,9 +306,9 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
             // the same list from the start.
             if (mCurrentServiceIndex + 1 >= Services.Count)
             {
-              CentralManager.Debug(string.Format("Characteristic discovery successful (Connection:0x{0:X2})", args.Connection));
+              CentralManager.Log.Debug(string.Format("Characteristic discovery successful (Connection:0x{0:X2})", args.Connection));
 
-              CentralManager.Info("Descriptor discovery...");
+              CentralManager.Log.Info("Descriptor discovery...");
               mSearchState = DiscoveryPhase.DescriptorPhase;
               mCurrentServiceIndex = 0;
               FindDescriptors();
@@ -321,12 +321,12 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
           }
           else
           {
-            CentralManager.Warn
+            CentralManager.Log.Warn
             (
               string.Format
               (
                 "Characteristic discovery failed (Connection:0x{0:X2} Handle:0x{1:X4} Result:0x{2:X4})",
-                args.Connection, args.ConnectionHandle, args.Start
+                args.Connection, args.End, args.Start
               )
             );
             Completed(bleResult, null);
@@ -336,12 +336,12 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
         {
           if (bleResult != BleResult.Success)
           {
-            CentralManager.Warn
+            CentralManager.Log.Warn
             (
               string.Format
               (
                 "Descriptor discovery failed (Connection:0x{0:X2} Handle:0x{1:X4} Result:0x{2:X4})",
-                args.Connection, args.ConnectionHandle, args.Start
+                args.Connection, args.End, args.Start
               )
             );
             Completed(bleResult, null);
@@ -349,7 +349,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
           }
           if (mCurrentServiceIndex + 1 >= Services.Count)
           {
-            CentralManager.Debug(string.Format("Descriptor discovery successful (Connection:0x{0:X2})", args.Connection));
+            CentralManager.Log.Debug(string.Format("Descriptor discovery successful (Connection:0x{0:X2})", args.Connection));
             Completed(BleResult.Success, null);
           }
           else
@@ -360,7 +360,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
         }
         else
         {
-          CentralManager.Error("Unexpected state in service discovery");
+          CentralManager.Log.Error("Unexpected state in service discovery");
           Completed(BleResult.GeneralError, null);
         }
       }, null);
@@ -386,16 +386,16 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
             }
             else
             {
-              CentralManager.Warn(string.Format("Characteristic discovery failed (Result:{0})", registeredResult));
+              CentralManager.Log.Warn(string.Format("Characteristic discovery failed (Result:{0})", registeredResult));
             }
             responseWaitHandle.Set();
           }
         );
       try
       {
-        CentralManager.BgApi.AttClientReadByTypeResponse +=
+        CentralManager.BGAPIHostInternal.AttClientEvent3 +=
           findInformationCommandCompleted;
-        CentralManager.Debug
+        CentralManager.Log.Debug
         (
           string.Format
           (
@@ -404,12 +404,12 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
             Services[mCurrentServiceIndex].ServiceEndHandle
           )
         );
-        CentralManager.EnqueuePacket(CentralManager.BgApi.AttClientReadByType(mConnection,
+        CentralManager.EnqueuePacket(CentralManager.BGAPIHostInternal.BuildReadByTypeCommand(mConnection,
           Services[mCurrentServiceIndex].ServiceStartHandle, Services[mCurrentServiceIndex].ServiceEndHandle,
           new byte[] { 0x03, 0x28 }), true);
         if (!responseWaitHandle.WaitOne(500))
         {
-          CentralManager.Warn("Characteristic discovery response timeout");
+          CentralManager.Log.Warn("Characteristic discovery response timeout");
           Completed(BleResult.Timeout, null);
         }
         if (registeredResult != BleResult.Success)
@@ -419,7 +419,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
       }
       finally
       {
-        CentralManager.BgApi.AttClientReadByTypeResponse -=
+        CentralManager.BGAPIHostInternal.AttClientEvent3 -=
           findInformationCommandCompleted;
       }
     }
@@ -444,20 +444,20 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
             }
             else
             {
-              CentralManager.Warn(string.Format("Descriptor discovery failed (Result:{0})", registeredResult));
+              CentralManager.Log.Warn(string.Format("Descriptor discovery failed (Result:{0})", registeredResult));
             }
             responseWaitHandle.Set();
           }
         );
       try
       {
-        CentralManager.BgApi.AttClientFindInformationResponse +=
+        CentralManager.BGAPIHostInternal.AttClientEvent4 +=
           findDescriptorsCommandCompleted;
-        CentralManager.EnqueuePacket(CentralManager.BgApi.AttClientFindInformation(mConnection,
+        CentralManager.EnqueuePacket(CentralManager.BGAPIHostInternal.BuildFindInformationCommand(mConnection,
           Services[mCurrentServiceIndex].ServiceStartHandle, Services[mCurrentServiceIndex].ServiceEndHandle), true);
         if (!responseWaitHandle.WaitOne(500))
         {
-          CentralManager.Warn("Descriptor discovery response timeout");
+          CentralManager.Log.Warn("Descriptor discovery response timeout");
           Completed(BleResult.Timeout, null);
         }
         if (registeredResult != BleResult.Success)
@@ -468,7 +468,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
       }
       finally
       {
-        CentralManager.BgApi.AttClientFindInformationResponse -=
+        CentralManager.BGAPIHostInternal.AttClientEvent4 -=
           findDescriptorsCommandCompleted;
       }
     }
@@ -479,7 +479,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
     /// </summary>
     private void Disconnected(object sender, ConnectionUpdateEvent args)
     {
-      CentralManager.BgApi.QueueUserWorkItem(delegate
+      CentralManager.BGAPIDispatcher.QueueUserWorkItem(delegate
       {
         // If this search is connection specific and the connection ended, actively abort
         if (mConnection != 255 && args.Connection != mConnection) { return; }
@@ -489,7 +489,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 
     public override string ToString()
     {
-      return string.Format("Discover Services (Connection:0x{0:X2})", CentralManager.ConnectionHandle);
+      return string.Format("Discover Services (Connection:0x{0:X2})", Peripheral.ConnectionHandle);
     }
   }
 }
