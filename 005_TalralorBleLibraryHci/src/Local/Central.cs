@@ -126,7 +126,7 @@ namespace Talralor.BleLibrary.Hci.Local
         {
             if (!connectionLost)
             {
-                EventDispatcher.nxty<FatalErrorEventArgs>(FatalError, this, new FatalErrorEventArgs("Connection to the adapter lost"), BleConfiguration.EventDispatchDurationLimit);
+                EnhancedEventHelper.Dispatch<FatalErrorEventArgs>(FatalError, this, new FatalErrorEventArgs("Connection to the adapter lost"), BleConfiguration.EventDispatchDurationLimit);
                 connectionLost = true;
             }
         }
@@ -169,7 +169,7 @@ namespace Talralor.BleLibrary.Hci.Local
         {
             SystemInformation = new Dictionary<string, string>();
             scanning = false;
-            // The executor must exist before the first Enqueue, because every task and every
+            // The executor must exist before the first discovery callback, because every
             // discovery callback runs on it in FIFO order.
             Executor = new FifoExecution(ThreadPriority.Normal);
 
@@ -207,7 +207,7 @@ namespace Talralor.BleLibrary.Hci.Local
             // Initialization runs as a queued task, so Address and SystemInformation are filled in
             // only later, when OnTaskCompleted sees a successful result. Until then Address stays
             // null and SystemInformation stays empty.
-            TaskController.Enqueue(new InitializeTask(this), Executor, default(CancellationToken));
+            TaskController.Enqueue(new InitializeTask(this), int.MaxValue, default(CancellationToken));
         }
 
         private static ITransport CreateTransport(IInterface serialInterface, int baudRate, Parity parity, Handshake handshake)
@@ -237,7 +237,7 @@ namespace Talralor.BleLibrary.Hci.Local
             scanUuids = uuids;
             scanFilterDuplicates = filterDuplicates;
 
-            TaskController.Enqueue(new StartScanTask(this, interval, window, active, uuids, filterDuplicates), Executor, default(CancellationToken));
+            TaskController.Enqueue(new StartScanTask(this, interval, window, active, uuids, filterDuplicates), int.MaxValue, default(CancellationToken));
         }
         #endregion
 
@@ -378,7 +378,7 @@ namespace Talralor.BleLibrary.Hci.Local
         public void StartScan()
         {
             // The state guard is checked before the disposal check and before the lock is taken.
-            StateGuard.qdpk().xcxm();
+            StateGuard.GetInstance().EnsureNonUIThread();
             ThrowIfDisposed();
             lock (this)
             {
@@ -394,7 +394,7 @@ namespace Talralor.BleLibrary.Hci.Local
         /// <param name="uuids"> A list of service Uuids in 128 bit format and upper case hex characters. </param>
         public void StartScan(string[] uuids)
         {
-            StateGuard.qdpk().xcxm();
+            StateGuard.GetInstance().EnsureNonUIThread();
             ThrowIfDisposed();
             lock (this)
             {
@@ -418,7 +418,7 @@ namespace Talralor.BleLibrary.Hci.Local
         /// <inheritdoc cref="StartScan(String[])" />
         public void StartScan(Uuid[] uuids)
         {
-            StateGuard.qdpk().xcxm();
+            StateGuard.GetInstance().EnsureNonUIThread();
             ThrowIfDisposed();
             lock (this)
             {
@@ -438,7 +438,7 @@ namespace Talralor.BleLibrary.Hci.Local
                 scanning = false;
                 // Stopping is queued behind any pending start, so a start and a stop issued in
                 // that order run in that order on the adapter.
-                TaskController.Enqueue(new StopScanTask(this), Executor, default(CancellationToken));
+                TaskController.Enqueue(new StopScanTask(this), int.MaxValue, default(CancellationToken));
             }
         }
 
@@ -469,9 +469,10 @@ namespace Talralor.BleLibrary.Hci.Local
             // This reverses the UUID layout built in OnDeviceDiscovered. Data[9] holds the address
             // type and Data[10] to Data[15] hold the six address bytes. A UUID that was not built
             // that way yields whatever address those bytes happen to contain.
-            BluetoothAddressType addressType = (BluetoothAddressType)uuid.Data[9];
+            byte[] data = uuid.GetData(Talralor.Bluetooth.Core.Endianness.BigEndian);
+            BluetoothAddressType addressType = (BluetoothAddressType)data[9];
             byte[] addressBytes = new byte[6];
-            Array.Copy(uuid.Data, 10, addressBytes, 0, 6);
+            Array.Copy(data, 10, addressBytes, 0, 6);
 
             return new RemoteDevice(this, uuid, new BluetoothAddress(addressBytes, addressType), name);
         }
@@ -492,6 +493,16 @@ namespace Talralor.BleLibrary.Hci.Local
 
 
         #region Utility methods
+        /// <summary>
+        /// Runs a peripheral's task on the central's task controller and waits for it; a result
+        /// other than Success is thrown as a BleException.
+        /// </summary>
+        internal void Run(ITask task, int timeout, CancellationToken cancellationToken)
+        {
+            ThrowIfDisposed();
+            TaskController.Run(task, timeout, cancellationToken);
+        }
+
         /// <summary>
         /// This is a no-op unless a scan is currently requested. It reuses the parameters from the
         /// last StartScanInternal call.
@@ -566,7 +577,7 @@ namespace Talralor.BleLibrary.Hci.Local
                     return;
                 }
 
-                peerAddress = AddressConverter.myyv(e.PeerAddress);
+                peerAddress = AddressConverter.Convert(e.PeerAddress);
                 // The peripheral UUID packs the address type into the byte before the last six and
                 // the six address bytes into the tail, in the order given by Address[0..5]. For
                 // example, type 1 and address bytes 11 22 33 44 55 66 give
@@ -576,7 +587,7 @@ namespace Talralor.BleLibrary.Hci.Local
                             (byte)peerAddress.Type, peerAddress.Address[0], peerAddress.Address[1], peerAddress.Address[2],
                             peerAddress.Address[3], peerAddress.Address[4], peerAddress.Address[5]));
 
-                EventDispatcher.nxty<PeripheralDiscoveredEventArgs>(PeripheralDiscovered, this, new PeripheralDiscoveredEventArgs(peripheralUuid, peerAddress, (int)e.Rssi, advertiseInfos, e.IsConnectable), BleConfiguration.EventDispatchDurationLimit);
+                EnhancedEventHelper.Dispatch<PeripheralDiscoveredEventArgs>(PeripheralDiscovered, this, new PeripheralDiscoveredEventArgs(peripheralUuid, peerAddress, (int)e.Rssi, advertiseInfos, e.IsConnectable), BleConfiguration.EventDispatchDurationLimit);
             }, null);
         }
 
@@ -596,7 +607,7 @@ namespace Talralor.BleLibrary.Hci.Local
                 if (e.Result == BleResult.Success)
                 {
                     Address = initializeTask.Address;
-                    foreach (KeyValuePair<string, string> keyValuePair in initializeTask.SystemInformation)
+                    foreach (KeyValuePair<string, string> keyValuePair in initializeTask.Parameters)
                     {
                         // Keys that are already present keep their first value, so a repeated
                         // initialization does not throw on a duplicate key.
@@ -605,13 +616,13 @@ namespace Talralor.BleLibrary.Hci.Local
                             SystemInformation.Add(keyValuePair.Key, keyValuePair.Value);
                         }
                     }
-                    EventDispatcher.nxty<EventArgs>(SystemInformationUpdated, this, EventArgs.Empty, BleConfiguration.EventDispatchDurationLimit);
+                    EnhancedEventHelper.Dispatch<EventArgs>(SystemInformationUpdated, this, EventArgs.Empty, BleConfiguration.EventDispatchDurationLimit);
                 }
                 else
                 {
                     // A failed initialization is reported as fatal because Address and
                     // SystemInformation then stay unset.
-                    EventDispatcher.nxty<FatalErrorEventArgs>(FatalError, this, new FatalErrorEventArgs("Failed to initialize dongle"), BleConfiguration.EventDispatchDurationLimit);
+                    EnhancedEventHelper.Dispatch<FatalErrorEventArgs>(FatalError, this, new FatalErrorEventArgs("Failed to initialize dongle"), BleConfiguration.EventDispatchDurationLimit);
                 }
             }
         }

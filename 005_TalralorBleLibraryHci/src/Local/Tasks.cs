@@ -35,7 +35,7 @@ namespace Talralor.BleLibrary.Hci.Local
         /// </summary>
         public IDictionary<string, string> Parameters { get; private set; }
 
-        private ILog log { get { return Dotnetlibrary.Log; } }
+        private ILog log { get { return Central.Log; } }
         private Central Central { get { return central; } set { central = value; } }
 
         /// <summary>
@@ -198,7 +198,7 @@ namespace Talralor.BleLibrary.Hci.Local
             return convertedUuids;
         }
 
-        private ILog log { get { return Dotnetlibrary.Log; } }
+        private ILog log { get { return Central.Log; } }
         private Central Central { get { return central; } set { central = value; } }
 
         /// <summary>
@@ -263,7 +263,7 @@ namespace Talralor.BleLibrary.Hci.Local
         /// </summary>
         private Central central;
 
-        private ILog log { get { return Dotnetlibrary.Log; } }
+        private ILog log { get { return Central.Log; } }
         private Central Central { get { return central; } set { central = value; } }
 
         /// <summary>

@@ -7,6 +7,7 @@ using Talralor.BleLibrary.Hci.Local;
 using Talralor.BleLibrary.Hci;
 using Talralor.BleLibrary.Utility;
 using Talralor.DotNETLibrary.Log;
+using IAdapter = Talralor.BleLibrary.Adapter.IAdapter;
 
 namespace Talralor.BleLibrary.Hci.Remote
 {
@@ -41,7 +42,7 @@ namespace Talralor.BleLibrary.Hci.Remote
                 // The connection handle returned here is kept on the task; any exception from the
                 // adapter, including cancellation or timeout, is reported as BleResult.Exception
                 // with the exception handed back.
-                Connection = Central.HostAdapter.Connect(AddressConverter.Convert(Central.Address),
+                Connection = Central.HostAdapter.Connect(AddressConverter.Convert(RemoteDevice.Address),
                                                         BleConfiguration.ConnectScanInterval,
                                                         BleConfiguration.ConnectScanWindow,
                                                         BleConfiguration.ConnectMinInterval,
@@ -72,8 +73,7 @@ namespace Talralor.BleLibrary.Hci.Remote
 
         public override string ToString()
         {
-            // The log text uses the central's address, not the remote device.
-            return $"Connect (Address:{Central.Address.ToExtendedString()})";
+            return $"Connect (Address:{RemoteDevice.Address.ToExtendedString()})";
         }
 
     }

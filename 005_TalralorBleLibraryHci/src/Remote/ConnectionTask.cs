@@ -5,6 +5,7 @@ using Talralor.Bluetooth.Adapter;
 using Talralor.Bluetooth.Core.Gatt;
 using System;
 using System.Threading;
+using IAdapter = Talralor.BleLibrary.Adapter.IAdapter;
 
 namespace Talralor.BleLibrary.Hci.Remote
 {
@@ -27,10 +28,10 @@ namespace Talralor.BleLibrary.Hci.Remote
             RemoteDevice = remoteDevice;
             // The connection is taken when the task is built, so a later reconnect does not change
             // which link the task uses.
-            Connection = Central._connection;
+            Connection = RemoteDevice.Connection;
 
             // A task cannot be built without a live link; the constructor throws NotConnected.
-            if (!Central.IsConnected || Central == null || Central.IsDisconnected)
+            if (!RemoteDevice.IsConnected || Connection == null || RemoteDevice.IsDisconnected)
                 throw new BleException(BleResult.NotConnected);
         }
 

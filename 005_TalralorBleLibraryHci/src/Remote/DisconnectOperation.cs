@@ -2,6 +2,7 @@ using Talralor.BleLibrary.Adapter;
 using Talralor.Bluetooth.Core.Hci;
 using Talralor.BleLibrary.Hci.Local;
 using System;
+using IAdapter = Talralor.BleLibrary.Adapter.IAdapter;
 
 namespace Talralor.BleLibrary.Hci.Remote
 {
@@ -20,7 +21,7 @@ namespace Talralor.BleLibrary.Hci.Remote
             try
             {
                 // Already disconnected
-                if (device.State == Talralor.BleLibrary.Remote.State.Disconnected)
+                if (RemoteDevice.State == Talralor.BleLibrary.Remote.State.Disconnected)
                 {
                     // A device that is already disconnected counts as success, so running this
                     // task again still reports OK.
@@ -28,7 +29,7 @@ namespace Talralor.BleLibrary.Hci.Remote
                 }
 
                 // Run command
-                device.HostAdapter.Disconnect(device, HciErrorCode.RemoteUserTerminatedConnection, cancellationToken);
+                Central.HostAdapter.Disconnect(Connection, HciErrorCode.RemoteUserTerminatedConnection, cancellationToken);
 
                 return BleResult.BLE_RESULT_OK;
             }
@@ -43,7 +44,7 @@ namespace Talralor.BleLibrary.Hci.Remote
 
         public override string ToString()
         {
-            return string.Format("Disconnect (Connection:0x{0:X2})", device.Handle);
+            return string.Format("Disconnect (Connection:0x{0:X2})", Connection.Handle);
         }
     }
 }

@@ -6,6 +6,7 @@ using Talralor.BleLibrary.Hci.Service;
 using Talralor.BleLibrary.Service;
 using Talralor.Bluetooth.Adapter;
 using Talralor.Bluetooth.Hci.Adapter;
+using IAdapter = Talralor.BleLibrary.Adapter.IAdapter;
 
 namespace Talralor.BleLibrary.Hci.Remote
 {
@@ -27,13 +28,13 @@ namespace Talralor.BleLibrary.Hci.Remote
             try
             {
                 // Check connection
-                if (device.IsDisconnected)
+                if (Connection.IsDisconnected)
                 {
                     return BleResult.BLE_RESULT_NOT_CONNECTED;
                 }
 
                 // Discover Services
-                IGattcServiceTable gattcServices = device.Gattc.ServiceDiscovery(cancellationToken);
+                IGattcServiceTable gattcServices = Connection.Gattc.ServiceDiscovery(cancellationToken);
 
                 // Services is replaced only after discovery returns. If discovery throws, Services
                 // keeps its earlier value, which is null before the first success.
@@ -51,7 +52,7 @@ namespace Talralor.BleLibrary.Hci.Remote
                             GattcCharacteristic blec = bleCharacteristic as GattcCharacteristic;
                             if (blec != null)
                             {
-                                HciCharacteristic gattCharacteristic = new HciCharacteristic(device, blec);
+                                HciCharacteristic gattCharacteristic = new HciCharacteristic(RemoteDevice, blec);
 
                                 // HandleCccd
                                 if (blec.HandleCccd != 0)
@@ -84,7 +85,7 @@ namespace Talralor.BleLibrary.Hci.Remote
 
         public override string ToString()
         {
-            return string.Format("Discover Services (Connection:{0})", device.Handle);
+            return string.Format("Discover Services (Connection:{0})", Connection.Handle);
         }
 
     }

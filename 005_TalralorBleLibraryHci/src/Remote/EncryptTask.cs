@@ -5,6 +5,7 @@ using Talralor.Bluetooth.Adapter;
 using Talralor.DotNETLibrary.Log;
 using System;
 using System.Threading;
+using IAdapter = Talralor.BleLibrary.Adapter.IAdapter;
 
 namespace Talralor.BleLibrary.Hci.Remote
 {
@@ -34,7 +35,7 @@ namespace Talralor.BleLibrary.Hci.Remote
             {
                 // Checked first so a dropped link returns NotConnected instead of reaching the
                 // encrypt call.
-                if (Connection.IsConnected == false)
+                if (Connection.IsDisconnected)
                     return BleResult.NotConnected;//No connection now
 
                 Talralor.Bluetooth.Core.Smp.EncKey encKey;

@@ -2,6 +2,7 @@ using Talralor.BleLibrary.Adapter;
 using Talralor.BleLibrary.Hci.Local;
 using Talralor.Bluetooth.Adapter;
 using System;
+using IAdapter = Talralor.BleLibrary.Adapter.IAdapter;
 
 namespace Talralor.BleLibrary.Hci.Remote
 {
@@ -25,12 +26,12 @@ namespace Talralor.BleLibrary.Hci.Remote
             exception = null;
             try
             {
-                if (device.IsDisconnected)
+                if (Connection.IsDisconnected)
                 {
                     return BleResult.BLE_RESULT_NOT_CONNECTED;
                 }
 
-                Rssi = device.ReadRssi(1000, cancellationToken);
+                Rssi = Connection.ReadRssi(1000, cancellationToken);
 
                 return BleResult.BLE_RESULT_OK;
             }
@@ -47,7 +48,7 @@ namespace Talralor.BleLibrary.Hci.Remote
 
         public override string ToString()
         {
-            return string.Format("Read RSSI (Connection:0x{0:X2})", device.Handle);
+            return string.Format("Read RSSI (Connection:0x{0:X2})", Connection.Handle);
         }
     }
 }

@@ -2,8 +2,10 @@ using Talralor.BleLibrary.Adapter;
 using Talralor.BleLibrary.Hci.Local;
 using Talralor.BleLibrary.Remote;
 using Talralor.BleLibrary.Utility;
+using Talralor.Bluetooth.Adapter;
 using System;
 using System.Threading;
+using IAdapter = Talralor.BleLibrary.Adapter.IAdapter;
 
 namespace Talralor.BleLibrary.Hci.Remote
 {

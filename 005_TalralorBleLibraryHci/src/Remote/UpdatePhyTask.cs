@@ -3,8 +3,10 @@ using Talralor.BleLibrary.Hci.Local;
 using Talralor.BleLibrary.Remote;
 using Talralor.BleLibrary.Utility;
 using Talralor.Bluetooth.Core.Gap;
+using Talralor.Bluetooth.Adapter;
 using System;
 using System.Threading;
+using IAdapter = Talralor.BleLibrary.Adapter.IAdapter;
 
 namespace Talralor.BleLibrary.Hci.Remote
 {
@@ -69,8 +71,6 @@ namespace Talralor.BleLibrary.Hci.Remote
         {
             switch (phy)
             {
-                case BleLibrary.Remote.Phy.Any:
-                    return Talralor.Bluetooth.Core.Gap.Phy.Any;
                 case BleLibrary.Remote.Phy.Phy1M:
                     return Talralor.Bluetooth.Core.Gap.Phy.Phy1M;
                 case BleLibrary.Remote.Phy.PhyCodedS2:

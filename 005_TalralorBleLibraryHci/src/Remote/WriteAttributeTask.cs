@@ -6,6 +6,7 @@ using Talralor.Bluetooth.Core.Gatt;
 using System;
 using System.Text;
 using System.Threading;
+using IAdapter = Talralor.BleLibrary.Adapter.IAdapter;
 
 namespace Talralor.BleLibrary.Hci.Remote
 {

@@ -27,7 +27,7 @@ namespace Talralor.BleLibrary.Hci.Service
         /// </summary>
         public override byte[] Value
         {
-            get { throw new NotSupportedException(); }
+            get { throw new System.NotSupportedException(); }
         }
 
         public ushort HandleValue
@@ -41,7 +41,7 @@ namespace Talralor.BleLibrary.Hci.Service
         }
 
         internal HciCharacteristic(RemoteDevice peripheral, GattcCharacteristic gattcCharacteristic)
-            : base(peripheral, AddressConverter.ToBle(gattcCharacteristic.Uuid), AddressConverter.ToBle(gattcCharacteristic.Properties), CharacteristicPermissions.Read | CharacteristicPermissions.Write, "Talralor.BleLibrary.Hci.Service.Characteristic")
+            : base(peripheral, AddressConverter.ToBle(gattcCharacteristic.Uuid), AddressConverter.ToBle(gattcCharacteristic.Properties), CharacteristicPermissions.Readable | CharacteristicPermissions.Writeable, "Talralor.BleLibrary.Hci.Service.Characteristic")
         {
             m_GattcCharacteristic = gattcCharacteristic;
             // Subscribed from construction on, so notifications arrive even before the
@@ -55,7 +55,7 @@ namespace Talralor.BleLibrary.Hci.Service
 
             ReadAttributeTask task = new ReadAttributeTask(Device.Adapter, Device, HandleValue);
             Device.Adapter.Run(task, timeOut, cancellationToken);
-            return task.Value;
+            return task.ReadData;
         }
 
         protected override void WriteValue(byte[] value, WriteType writeType, int timeOut, CancellationToken cancellationToken)
@@ -65,7 +65,7 @@ namespace Talralor.BleLibrary.Hci.Service
             GattWriteType writeTypeGattc;
             // A command gets no response from the peripheral, so it is chosen only when the caller
             // asked for a write without response, whatever the length.
-            if (writeType == WriteType.WithoutResponse) writeTypeGattc = GattWriteType.Command;
+            if (writeType == WriteType.WithoutResponse) writeTypeGattc = GattWriteType.WriteCommand;
             else if (value.Length > Peripheral.MaxWriteLength) writeTypeGattc = GattWriteType.Long; //Note that writes are guaranteed and will be verified by ATT protocol
             else writeTypeGattc = GattWriteType.Request; //Note that writes are guaranteed and will be verified by ATT protocol
             WriteAttributeTask task = new WriteAttributeTask(Device.Adapter, Device, HandleValue, value, writeTypeGattc);
@@ -77,22 +77,22 @@ namespace Talralor.BleLibrary.Hci.Service
             // A zero CCCD handle means the characteristic has no configuration descriptor, so
             // there is nothing to write.
             if(CccdHandle == 0) throw new BleException(BleResult.NotSupported);
-            if((Property & (CharacteristicProperty.Notify | CharacteristicProperty.NotifyEncryptionRequired)) == 0) throw new BleException(BleResult.NotSupported);         
+            if((Property & (CharacteristicProperties.Notify | CharacteristicProperties.NotifyEncryptionRequired)) == 0) throw new BleException(BleResult.NotSupported);         
             if(!Peripheral.IsConnected) throw new BleException(BleResult.NotConnected);
             // Client Characteristic Configuration value, little-endian: bit 0 enables
             // notifications, two zero bytes disable both notifications and indications.
-            SetNotificationTask task = new SetNotificationTask(Device.Adapter, Device, CccdHandle, value ? new byte[] { 0x01, 0x00 } : new byte[2]);
+            WriteAttributeTask task = new WriteAttributeTask(Device.Adapter, Device, CccdHandle, value ? new byte[] { 0x01, 0x00 } : new byte[2], GattWriteType.WriteRequest);
             Device.Adapter.Run(task, timeOut, cancellationToken);
         }
 
         protected override void SetIndicationState(bool value, int timeOut, CancellationToken cancellationToken) 
         {
             if (CccdHandle == 0) throw new BleException(BleResult.NotSupported);
-            if((Property & (CharacteristicProperty.Indicate | CharacteristicProperty.IndicateEncryptionRequired)) == 0) throw new BleException(BleResult.NotSupported);
+            if((Property & (CharacteristicProperties.Indicate | CharacteristicProperties.IndicateEncryptionRequired)) == 0) throw new BleException(BleResult.NotSupported);
             if(!Peripheral.IsConnected) throw new BleException(BleResult.NotConnected);
             // Bit 1 of the configuration value enables indications; writing it replaces any
             // notification bit set before.
-            SetIndicationTask task = new SetIndicationTask(Device.Adapter, Device, CccdHandle, value ? new byte[] { 0x02, 0x00 } : new byte[2]);
+            WriteAttributeTask task = new WriteAttributeTask(Device.Adapter, Device, CccdHandle, value ? new byte[] { 0x02, 0x00 } : new byte[2], GattWriteType.WriteRequest);
             Device.Adapter.Run(task, timeOut, cancellationToken);            
         }
 

@@ -19,7 +19,7 @@ namespace Talralor.BleLibrary.Hci.Service
         /// </summary>
         public override byte[] Value
         {
-            get { throw new NotSupportedException(); }
+            get { throw new System.NotSupportedException(); }
         }
 
         internal ushort Handle
@@ -41,7 +41,7 @@ namespace Talralor.BleLibrary.Hci.Service
 
             ReadAttributeTask task = new ReadAttributeTask(Peripheral.Adapter, Peripheral, Handle);
             Peripheral.Adapter.Run(task, timeOut, cancellationToken);
-            return task.Value;
+            return task.ReadData;
         }
 
         protected override void WriteValue(byte[] value, int timeOut, CancellationToken cancellationToken)
