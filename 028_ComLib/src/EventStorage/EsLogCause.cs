@@ -2,7 +2,7 @@ namespace ComLib.EventStorage
 {
     /// <summary>
     /// Each value records why a log entry was written. The numbering runs without gaps from 0x00 to
-    /// 0x0D, and new causes go at the end.
+    /// 0x0E, and new causes go at the end.
     /// </summary>
     public enum EsLogCause
     {
@@ -20,5 +20,6 @@ namespace ComLib.EventStorage
         Watchdog = 0x0B,
         FilterChanged = 0x0C,
         DoorChanged = 0x0D,
+        EmergencyStop = 0x0E,
     }
 }

@@ -83,7 +83,7 @@ namespace ComLib.Mock
             }
         }
 
-        public IList<DataPointDefinition.IDataPointDefinition> DataPointDefinitionList { get; set; }
+        public IList<IDataPointDefinition> DataPointDefinitionList { get; set; }
         public IList<DataPoint.IDataPoint> DataMemory;
 
         IList<DataPointAddress> EnabledNotifications;
@@ -94,7 +94,7 @@ namespace ComLib.Mock
         {
             this.isUnlocked = false;
             connectionState = ComLib.ConnectionState.Idle;
-            DataPointDefinitionList = new List<DataPointDefinition.IDataPointDefinition>();
+            DataPointDefinitionList = new List<IDataPointDefinition>();
             EventStorageList = new List<EventStorage.IEventStorage>();
             DataMemory = new List<IDataPoint>();
             DataPointChangeRegistrationDirectory = new Dictionary<DataPointAddress, Action<IDataPoint>>();
@@ -846,7 +846,7 @@ namespace ComLib.Mock
             this.SetParameterChangedIfNotificationEnabled(dataPoint);
         }
 
-        private IDataPoint CreateDataPoint(DataPointDefinition.IDataPointDefinition definition, byte? instance, byte[] data)
+        private IDataPoint CreateDataPoint(IDataPointDefinition definition, byte? instance, byte[] data)
         {
             try
             {

@@ -27,7 +27,7 @@ namespace ComLib.Mock
         /// order a scan reveals them in. Odd-numbered NURS and BOB devices get access code
         /// "123456".
         /// </summary>
-        public MockBleProductManager(int gamCount, int nursCount, int bobCount)
+        public MockBleProductManager(int gamCount, int nursCount = 0, int bobCount = 0)
         {
             BleProductList = new List<IBleProduct>();
             preparedBleProductList = new List<IBleProduct>();

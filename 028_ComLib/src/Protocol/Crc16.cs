@@ -1,3 +1,5 @@
+using Talralor.DotNETLibrary.Crc;
+
 namespace ComLib.Protocol
 {
 	public class Crc16
