@@ -19,11 +19,11 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
         {
             var block = new DataBlock();
             while(block.Count % 1 != 0)
-                block.Add(0);
+                block.Add((byte)0);
             block.Add(CharCode);
             // Pads to an even offset so the ushort lands at offset 2, giving a four-byte block.
             while(block.Count % 2 != 0)
-                block.Add(0);
+                block.Add((byte)0);
             block.Add(CfgVal);
             return block;
         }

@@ -18,12 +18,12 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
         {
             var block = new DataBlock();
             while(block.Count % 1 != 0)
-                block.Add(0);
+                block.Add((byte)0);
             block.Add(ConType);
             // Pads after the one-byte type to the content's alignment, so the content starts on
             // the boundary its widest member needs.
             while(block.Count % (BpsContent.Alignment) != 0)
-                block.Add(0);
+                block.Add((byte)0);
             block.Add(Bps.Encode());
             return block;
         }

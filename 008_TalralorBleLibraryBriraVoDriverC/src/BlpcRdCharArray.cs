@@ -36,7 +36,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             block.Add(ArrayInst);
             // Pads with zeros up to 24; a 20-byte array gets 4 trailing zeros.
             for (int i = ArrayInst.Length; i < ArrayLength; i++)
-                block.Add(0);
+                block.Add((byte)0);
             return block;
         }
     }

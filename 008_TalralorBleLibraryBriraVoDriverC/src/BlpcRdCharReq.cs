@@ -15,7 +15,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
         {
             var block = new DataBlock();
             while(block.Count % 1 != 0)
-                block.Add(0);
+                block.Add((byte)0);
             block.Add(CharCode);
             return block;
         }

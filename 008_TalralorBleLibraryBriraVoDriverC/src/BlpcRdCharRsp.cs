@@ -21,13 +21,13 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
         {
             var block = new DataBlock();
             while(block.Count % 1 != 0)
-                block.Add(0);
+                block.Add((byte)0);
             block.Add(ResultLength);
             while(block.Count % 1 != 0)
-                block.Add(0);
+                block.Add((byte)0);
             block.Add(DataLength);
             while(block.Count % (BlpcRdCharArray.Alignment) != 0)
-                block.Add(0);
+                block.Add((byte)0);
             // Data must be non-null, and its array must be no longer than 24 bytes or encoding
             // throws.
             block.Add(Data.Encode());

@@ -20,10 +20,10 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             var block = new DataBlock();
             // Block is empty here, so no padding is added and the ushort starts at offset 0.
             while(block.Count % 2 != 0)
-                block.Add(0);
+                block.Add((byte)0);
             block.Add(Features);
             while(block.Count % 1 != 0)
-                block.Add(0);
+                block.Add((byte)0);
             block.Add(PrflCfg);
             return block;
         }

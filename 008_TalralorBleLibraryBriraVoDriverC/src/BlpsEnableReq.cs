@@ -22,15 +22,15 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
         {
             var block = new DataBlock();
             while(block.Count % 1 != 0)
-                block.Add(0);
+                block.Add((byte)0);
             block.Add(Conidx);
             // The pad byte after the index is what puts the first ushort at offset 2.
             while(block.Count % 2 != 0)
-                block.Add(0);
+                block.Add((byte)0);
             block.Add(BpMeasIndEn);
             // Offset is already 4 here, so no padding is added before the second ushort.
             while(block.Count % 2 != 0)
-                block.Add(0);
+                block.Add((byte)0);
             block.Add(IntermCpNtfEn);
             return block;
         }

@@ -22,13 +22,13 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
         {
             var block = new DataBlock();
             while(block.Count % 1 != 0)
-                block.Add(0);
+                block.Add((byte)0);
             block.Add(Conidx);
             while(block.Count % 1 != 0)
-                block.Add(0);
+                block.Add((byte)0);
             block.Add(FlagIntermCp);
             while(block.Count % (ByteArray.Alignment) != 0)
-                block.Add(0);
+                block.Add((byte)0);
             // MeasVal is written as-is with no length prefix, so the receiver must infer its
             // length from the total message size.
             block.Add(MeasVal.Encode());

@@ -42,18 +42,18 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
         {
             var block = new DataBlock();
             while(block.Count % (PrfSvc.Alignment) != 0)
-                block.Add(0);
+                block.Add((byte)0);
             block.Add(Svc.Encode());
             while(block.Count % (Chars3Array.Alignment) != 0)
-                block.Add(0);
+                block.Add((byte)0);
             block.Add(Chars.Encode());
             while(block.Count % (Descs2Array.Alignment) != 0)
-                block.Add(0);
+                block.Add((byte)0);
             block.Add(Descs.Encode());
             // Trailing pad rounds the total length up to a multiple of Alignment, so a following
             // member or array element starts aligned.
             while(block.Count % Alignment != 0)
-                block.Add(0);
+                block.Add((byte)0);
             return block;
         }
     }

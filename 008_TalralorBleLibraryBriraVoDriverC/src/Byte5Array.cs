@@ -33,7 +33,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
                 throw new ArgumentOutOfRangeException();
             block.Add(ArrayInst);
             for (int i = ArrayInst.Length; i < ArrayLength; i++)
-                block.Add(0);
+                block.Add((byte)0);
             return block;
         }
     }

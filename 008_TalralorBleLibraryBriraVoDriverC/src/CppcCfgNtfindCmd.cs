@@ -22,14 +22,14 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
         {
             var block = new DataBlock();
             while(block.Count % 1 != 0)
-                block.Add(0);
+                block.Add((byte)0);
             block.Add(Operation);
             while(block.Count % 1 != 0)
-                block.Add(0);
+                block.Add((byte)0);
             block.Add(DescCode);
             // Two one-byte fields already leave an even offset, so no padding is added here.
             while(block.Count % 2 != 0)
-                block.Add(0);
+                block.Add((byte)0);
             block.Add(NtfindCfg);
             return block;
         }

@@ -39,17 +39,17 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // Every count is a multiple of 1, so these byte-field loops never add padding; they
             // only mark the field boundaries.
             while (data.Count % 1 != 0) {
-                data.Add(0);
+                data.Add((byte)0);
             }
             data.Add(this.Value);
             while (data.Count % 1 != 0) {
-                data.Add(0);
+                data.Add((byte)0);
             }
             data.Add(this.Length);
             // Pads after the two header bytes so the data starts where the receiver, which aligns
             // the same way, expects it.
             while (data.Count % ByteArray.Alignment != 0) {
-                data.Add(0);
+                data.Add((byte)0);
             }
             // Length is sent exactly as given and is never checked against the size of Data.
             data.Add(this.Data.Encode());

@@ -31,12 +31,12 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // encoded Ias content.
             var data = new DataBlock();
             while (data.Count % 1 != 0) {
-                data.Add(0);
+                data.Add((byte)0);
             }
             data.Add(this.ConType);
             // Must match the alignment that FindlEnableRsp uses when reading IasContent.
             while (data.Count % IasContent.Alignment != 0) {
-                data.Add(0);
+                data.Add((byte)0);
             }
             data.Add(this.Ias.Encode());
             return data;

@@ -24,7 +24,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // A single-byte message; the alignment loop never adds anything.
             var data = new DataBlock();
             while (data.Count % 1 != 0) {
-                data.Add(0);
+                data.Add((byte)0);
             }
             data.Add(this.AlertLvl);
             return data;

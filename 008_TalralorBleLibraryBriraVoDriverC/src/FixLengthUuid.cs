@@ -67,7 +67,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // Pads a shorter array with trailing zeros so the output is always 16 bytes; a 2-byte
             // input gets 14 zeros.
             for (int i = this.ArrayInst.Length; i < ArrayLength; i++) {
-                data.Add(0);
+                data.Add((byte)0);
             }
             return data;
         }

@@ -39,17 +39,17 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             var data = new DataBlock();
 
             while (data.Count % BdAddr.Alignment != 0) {
-                data.Add(0);
+                data.Add((byte)0);
             }
             data.Add(this.Addr.Encode());
             while (data.Count % 1 != 0) {
-                data.Add(0);
+                data.Add((byte)0);
             }
             data.Add(this.AddrType);
             // Trailing padding rounds the struct up to its alignment, so elements line up when
             // several are placed back to back.
             while (data.Count % Alignment != 0) {
-                data.Add(0);
+                data.Add((byte)0);
             }
             return data;
         }

@@ -50,14 +50,14 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // pattern stays uniform.
             while (res.Count % 2 != 0)
             {
-                res.Add(0);
+                res.Add((byte)0);
             }
 
             res.Add(this.Length);
 
             while (res.Count % GapDevNameArray.Alignment != 0)
             {
-                res.Add(0);
+                res.Add((byte)0);
             }
 
             res.Add(this.Value.Encode());
@@ -66,7 +66,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // for example a 5-byte name gives 2+5+1 = 8 bytes.
             while (res.Count % Alignment != 0)
             {
-                res.Add(0);
+                res.Add((byte)0);
             }
 
             return res;

@@ -40,11 +40,11 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             var data = new DataBlock();
             data.Add((byte)(this.Info));
             while (data.Count % 1 != 0) {
-                data.Add(0);
+                data.Add((byte)0);
             }
             data.Add(this.LtkPresent);
             while (data.Count % Alignment != 0) {
-                data.Add(0);
+                data.Add((byte)0);
             }
             return data;
         }

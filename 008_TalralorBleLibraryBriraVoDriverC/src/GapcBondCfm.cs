@@ -38,11 +38,11 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             var data = new DataBlock();
             data.Add((byte)(this.Request));
             while (data.Count % 1 != 0) {
-                data.Add(0);
+                data.Add((byte)0);
             }
             data.Add(this.Accept);
             while (data.Count % GapcBondCfmData.Alignment != 0) {
-                data.Add(0);
+                data.Add((byte)0);
             }
             // Only the member chosen by the constructor is encoded, so its size decides the
             // message length.

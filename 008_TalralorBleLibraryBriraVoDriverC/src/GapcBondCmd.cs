@@ -30,7 +30,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             var data = new DataBlock();
             data.Add((byte)(this.Operation));
             while (data.Count % GapcPairing.Alignment != 0) {
-                data.Add(0);
+                data.Add((byte)0);
             }
             data.Add(this.Pairing.Encode());
             return data;

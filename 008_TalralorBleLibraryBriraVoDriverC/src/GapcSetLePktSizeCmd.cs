@@ -29,14 +29,14 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // this always adds one zero byte.
             while (res.Count % 2 != 0)
             {
-                res.Add(0);
+                res.Add((byte)0);
             }
 
             res.Add(this.TxOctets);
 
             while (res.Count % 2 != 0)
             {
-                res.Add(0);
+                res.Add((byte)0);
             }
 
             // The layout is 6 bytes in total: opcode, pad, TxOctets at offset 2, TxTime at offset

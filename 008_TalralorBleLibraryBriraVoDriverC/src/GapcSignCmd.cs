@@ -27,7 +27,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 
             while (res.Count % 2 != 0)
             {
-                res.Add(0);
+                res.Add((byte)0);
             }
 
             res.Add(this.ByteLen);
@@ -36,7 +36,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // ByteArray.Alignment.
             while (res.Count % ByteArray.Alignment != 0)
             {
-                res.Add(0);
+                res.Add((byte)0);
             }
 
             // ByteLen is written as passed and is never checked against the length of Msg.

@@ -84,7 +84,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // loop.
             while (res.Count % 1 != 0)
             {
-                res.Add(0);
+                res.Add((byte)0);
             }
 
             // AdvDataLen is written as passed and is not checked against the real size of AdvData.
@@ -92,21 +92,21 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 
             while (res.Count % AdvDataArray.Alignment != 0)
             {
-                res.Add(0);
+                res.Add((byte)0);
             }
 
             res.Add(this.AdvData.Encode());
 
             while (res.Count % 1 != 0)
             {
-                res.Add(0);
+                res.Add((byte)0);
             }
 
             res.Add(this.ScanRspDataLen);
 
             while (res.Count % ScanRspDataArray.Alignment != 0)
             {
-                res.Add(0);
+                res.Add((byte)0);
             }
 
             res.Add(this.ScanRspData.Encode());
@@ -114,7 +114,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // Pads before the peer address to GapBdaddr.Alignment.
             while (res.Count % GapBdaddr.Alignment != 0)
             {
-                res.Add(0);
+                res.Add((byte)0);
             }
 
             res.Add(this.PeerAddr.Encode());
@@ -122,7 +122,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // Trailing pad so the total size is a multiple of Alignment.
             while (res.Count % Alignment != 0)
             {
-                res.Add(0);
+                res.Add((byte)0);
             }
 
             return res;

@@ -85,7 +85,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // unchanged with no padding.
             for (int i = content.Count; i < 69; i++)
             {
-                res.Add(0);
+                res.Add((byte)0);
             }
 
             return res;

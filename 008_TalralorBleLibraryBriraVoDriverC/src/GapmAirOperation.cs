@@ -52,7 +52,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // The two leading bytes leave the count at 2, so this loop adds nothing.
             while (res.Count % 2 != 0)
             {
-                res.Add(0);
+                res.Add((byte)0);
             }
 
             res.Add(this.State);
@@ -60,7 +60,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // The total is 4 bytes, which is already 2-aligned.
             while (res.Count % Alignment != 0)
             {
-                res.Add(0);
+                res.Add((byte)0);
             }
 
             return res;

@@ -44,21 +44,21 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // The block is empty, so this adds nothing; the address starts at 0.
             while (res.Count % BdAddr.Alignment != 0)
             {
-                res.Add(0);
+                res.Add((byte)0);
             }
 
             res.Add(this.Addr.Encode());
 
             while (res.Count % 1 != 0)
             {
-                res.Add(0);
+                res.Add((byte)0);
             }
 
             res.Add(this.AddrType);
 
             while (res.Count % 1 != 0)
             {
-                res.Add(0);
+                res.Add((byte)0);
             }
 
             // Padding is a real field that gets written; together with AddrType it brings a 6-byte
@@ -68,7 +68,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // This pad only adds a byte if BdAddr encodes to an odd length other than 6.
             while (res.Count % 2 != 0)
             {
-                res.Add(0);
+                res.Add((byte)0);
             }
 
             // The six 16-bit parameters follow back to back; once the offset is even, the pad
@@ -77,35 +77,35 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 
             while (res.Count % 2 != 0)
             {
-                res.Add(0);
+                res.Add((byte)0);
             }
 
             res.Add(this.ConIntvMax);
 
             while (res.Count % 2 != 0)
             {
-                res.Add(0);
+                res.Add((byte)0);
             }
 
             res.Add(this.ConLatency);
 
             while (res.Count % 2 != 0)
             {
-                res.Add(0);
+                res.Add((byte)0);
             }
 
             res.Add(this.SupervTo);
 
             while (res.Count % 2 != 0)
             {
-                res.Add(0);
+                res.Add((byte)0);
             }
 
             res.Add(this.CeLenMin);
 
             while (res.Count % 2 != 0)
             {
-                res.Add(0);
+                res.Add((byte)0);
             }
 
             res.Add(this.CeLenMax);

@@ -36,20 +36,20 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // Pads to even so the 16-bit LePsm lands on a 2-byte boundary.
             while ((b.Count % 2) != 0)
             {
-                b.Add(0);
+                b.Add((byte)0);
             }
 
             b.Add(LePsm);
             while ((b.Count % 2) != 0)
             {
-                b.Add(0);
+                b.Add((byte)0);
             }
 
             b.Add(AppTask);
             // Modulo 1 is always zero, so this never pads; a byte field needs no alignment.
             while ((b.Count % 1) != 0)
             {
-                b.Add(0);
+                b.Add((byte)0);
             }
 
             b.Add(SecLvl);

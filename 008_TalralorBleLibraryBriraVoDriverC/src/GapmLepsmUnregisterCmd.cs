@@ -28,7 +28,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             b.Add((byte)Operation);
             while ((b.Count % 2) != 0)
             {
-                b.Add(0);
+                b.Add((byte)0);
             }
 
             b.Add(LePsm);

@@ -1,6 +1,5 @@
 using System;
 using Newtonsoft.Json;
-using Talralor.DotNETLibrary.TypeExtension;
 using Talralor.DotNETLibrary;
 
 namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
@@ -50,7 +49,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             b.Add(ArrayInst);
             for (int i = ArrayInst.Length; i < ArrayLength; i++)
             {
-                b.Add(0);
+                b.Add((byte)0);
             }
             return b;
         }

@@ -43,26 +43,26 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // Modulo 1 never pads; SecLvl follows the operation byte directly.
             while ((b.Count % 1) != 0)
             {
-                b.Add(0);
+                b.Add((byte)0);
             }
 
             b.Add(SecLvl);
             // SecLvl leaves the count at 2, already even, so no pad is added before PrfTaskId.
             while ((b.Count % 2) != 0)
             {
-                b.Add(0);
+                b.Add((byte)0);
             }
 
             b.Add(PrfTaskId);
             while ((b.Count % 2) != 0)
             {
-                b.Add(0);
+                b.Add((byte)0);
             }
 
             b.Add(AppTask);
             while ((b.Count % 2) != 0)
             {
-                b.Add(0);
+                b.Add((byte)0);
             }
 
             b.Add(StartHdl);
@@ -70,7 +70,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // boundary.
             while ((b.Count % ParamArray.Alignment) != 0)
             {
-                b.Add(0);
+                b.Add((byte)0);
             }
 
             b.Add(Param.Encode());

@@ -1,7 +1,6 @@
 using System;
 using Newtonsoft.Json;
 using Talralor.DotNETLibrary;
-using Talralor.DotNETLibrary.TypeExtension;
 
 namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 {

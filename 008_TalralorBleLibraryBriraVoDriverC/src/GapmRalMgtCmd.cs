@@ -32,14 +32,14 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             b.Add((byte)Operation);
             while ((b.Count % 1) != 0)
             {
-                b.Add(0);
+                b.Add((byte)0);
             }
 
             // Nb is written as given and is not checked against the number of entries in Devices.
             b.Add(Nb);
             while ((b.Count % GapRalDevInfoArray.Alignment) != 0)
             {
-                b.Add(0);
+                b.Add((byte)0);
             }
 
             b.Add(Devices.Encode());

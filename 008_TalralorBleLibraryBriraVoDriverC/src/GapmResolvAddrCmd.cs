@@ -35,21 +35,21 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             b.Add((byte)Operation);
             while ((b.Count % 1) != 0)
             {
-                b.Add(0);
+                b.Add((byte)0);
             }
 
             // NbKey is written as given and is not checked against the number of keys in Irk.
             b.Add(NbKey);
             while ((b.Count % BdAddr.Alignment) != 0)
             {
-                b.Add(0);
+                b.Add((byte)0);
             }
 
             b.Add(Addr.Encode());
             // The address length decides whether padding is needed before the key array.
             while ((b.Count % GapSecKeyArray.Alignment) != 0)
             {
-                b.Add(0);
+                b.Add((byte)0);
             }
 
             b.Add(Irk.Encode());

@@ -27,7 +27,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             b.Add((byte)Operation);
             while ((b.Count % LeChnlMap.Alignment) != 0)
             {
-                b.Add(0);
+                b.Add((byte)0);
             }
 
             b.Add(Chmap.Encode());

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Talralor.BleLibrary.BriraVo.Common;
 
 namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 {
@@ -42,10 +41,10 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             DataBlock bytes = new DataBlock();
 
             bytes.Add((byte)Operation);
-            while (bytes.Count % 1 != 0) { bytes.Add(0x0); }
+            while (bytes.Count % 1 != 0) { bytes.Add((byte)0x0); }
 
             bytes.Add(Execute);
-            while (bytes.Count % 2 != 0) { bytes.Add(0x0); }
+            while (bytes.Count % 2 != 0) { bytes.Add((byte)0x0); }
 
             bytes.Add(SeqNum);
 
@@ -128,19 +127,19 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
         {
             DataBlock bytes = new DataBlock();
 
-            while (bytes.Count % 2 != 0) { bytes.Add(0x0); }
+            while (bytes.Count % 2 != 0) { bytes.Add((byte)0x0); }
             bytes.Add(StartHdl);
-            while (bytes.Count % 2 != 0) { bytes.Add(0x0); }
+            while (bytes.Count % 2 != 0) { bytes.Add((byte)0x0); }
             bytes.Add(EndHdl);
-            while (bytes.Count % 1 != 0) { bytes.Add(0x0); }
+            while (bytes.Count % 1 != 0) { bytes.Add((byte)0x0); }
             bytes.Add(UuidLen);
 
-            while (bytes.Count % ByteArray.Alignment != 0) { bytes.Add(0x0); }
+            while (bytes.Count % ByteArray.Alignment != 0) { bytes.Add((byte)0x0); }
             bytes.Add(Uuid.Encode());
 
             // Pads the whole structure to its own alignment, so whatever follows it in a buffer
             // starts aligned.
-            while (bytes.Count % Alignment != 0) { bytes.Add(0x0); }
+            while (bytes.Count % Alignment != 0) { bytes.Add((byte)0x0); }
 
             return bytes;
         }
@@ -173,14 +172,14 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
         {
             DataBlock bytes = new DataBlock();
 
-            while (bytes.Count % 2 != 0) { bytes.Add(0x0); }
+            while (bytes.Count % 2 != 0) { bytes.Add((byte)0x0); }
             bytes.Add(Handle);
-            while (bytes.Count % 2 != 0) { bytes.Add(0x0); }
+            while (bytes.Count % 2 != 0) { bytes.Add((byte)0x0); }
             bytes.Add(Length);
             // Status is written as one byte, so its enum values must fit in 0-255.
             bytes.Add((byte)Status);
 
-            while (bytes.Count % ByteArray.Alignment != 0) { bytes.Add(0x0); }
+            while (bytes.Count % ByteArray.Alignment != 0) { bytes.Add((byte)0x0); }
             bytes.Add(Value.Encode());
 
             return bytes;
@@ -232,11 +231,11 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             DataBlock bytes = new DataBlock();
 
             bytes.Add((byte)Operation);
-            while (bytes.Count % 1 != 0) { bytes.Add(0x0); }
+            while (bytes.Count % 1 != 0) { bytes.Add((byte)0x0); }
             bytes.Add(Nb);
-            while (bytes.Count % 2 != 0) { bytes.Add(0x0); }
+            while (bytes.Count % 2 != 0) { bytes.Add((byte)0x0); }
             bytes.Add(SeqNum);
-            while (bytes.Count % GattcReadReq.Alignment != 0) { bytes.Add(0x0); }
+            while (bytes.Count % GattcReadReq.Alignment != 0) { bytes.Add((byte)0x0); }
             bytes.Add(Req.Encode());
 
             return bytes;
@@ -308,14 +307,14 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
         {
             DataBlock bytes = new DataBlock();
 
-            while (bytes.Count % 2 != 0) { bytes.Add(0x0); }
+            while (bytes.Count % 2 != 0) { bytes.Add((byte)0x0); }
             bytes.Add(Handle);
-            while (bytes.Count % 2 != 0) { bytes.Add(0x0); }
+            while (bytes.Count % 2 != 0) { bytes.Add((byte)0x0); }
             bytes.Add(Len);
 
             // 4 bytes is already a multiple of 2, so this adds nothing for the current fields. It
             // keeps the block aligned if fields are added.
-            while (bytes.Count % Alignment != 0) { bytes.Add(0x0); }
+            while (bytes.Count % Alignment != 0) { bytes.Add((byte)0x0); }
 
             return bytes;
         }
@@ -500,7 +499,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             bytes.Add(data);
             for (int i = data.Count; i < 0; i++)
             {
-                bytes.Add(0x0);
+                bytes.Add((byte)0x0);
             }
 
             return bytes;
@@ -563,16 +562,16 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
         {
             DataBlock bytes = new DataBlock();
 
-            while (bytes.Count % 2 != 0) { bytes.Add(0x0); }
+            while (bytes.Count % 2 != 0) { bytes.Add((byte)0x0); }
             bytes.Add(Handle);
-            while (bytes.Count % 2 != 0) { bytes.Add(0x0); }
+            while (bytes.Count % 2 != 0) { bytes.Add((byte)0x0); }
             bytes.Add(Offset);
-            while (bytes.Count % 2 != 0) { bytes.Add(0x0); }
+            while (bytes.Count % 2 != 0) { bytes.Add((byte)0x0); }
             bytes.Add(Length);
 
             // Pads to the structure alignment so an element after it starts aligned. With 6 bytes,
             // nothing is added.
-            while (bytes.Count % Alignment != 0) { bytes.Add(0x0); }
+            while (bytes.Count % Alignment != 0) { bytes.Add((byte)0x0); }
 
             return bytes;
         }
@@ -613,13 +612,13 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             DataBlock bytes = new DataBlock();
 
             bytes.Add((byte)Operation);
-            while (bytes.Count % 2 != 0) { bytes.Add(0x0); }
+            while (bytes.Count % 2 != 0) { bytes.Add((byte)0x0); }
 
             bytes.Add(SeqNum);
-            while (bytes.Count % 2 != 0) { bytes.Add(0x0); }
+            while (bytes.Count % 2 != 0) { bytes.Add((byte)0x0); }
 
             bytes.Add(StartHdl);
-            while (bytes.Count % 2 != 0) { bytes.Add(0x0); }
+            while (bytes.Count % 2 != 0) { bytes.Add((byte)0x0); }
 
             bytes.Add(EndHdl);
 
@@ -673,12 +672,12 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             DataBlock bytes = new DataBlock();
 
             bytes.Add((byte)AttType);
-            while (bytes.Count % 1 != 0) { bytes.Add(0x0); }
+            while (bytes.Count % 1 != 0) { bytes.Add((byte)0x0); }
             bytes.Add(UuidLen);
-            while (bytes.Count % VariableLengthUuid.Alignment != 0) { bytes.Add(0x0); }
+            while (bytes.Count % VariableLengthUuid.Alignment != 0) { bytes.Add((byte)0x0); }
             bytes.Add(Uuid.Encode());
 
-            while (bytes.Count % Alignment != 0) { bytes.Add(0x0); }
+            while (bytes.Count % Alignment != 0) { bytes.Add((byte)0x0); }
 
             return bytes;
         }
@@ -725,14 +724,14 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             DataBlock bytes = new DataBlock();
 
             bytes.Add((byte)AttType);
-            while (bytes.Count % 1 != 0) { bytes.Add(0x0); }
+            while (bytes.Count % 1 != 0) { bytes.Add((byte)0x0); }
 
             bytes.Add(Prop);
-            while (bytes.Count % 2 != 0) { bytes.Add(0x0); }
+            while (bytes.Count % 2 != 0) { bytes.Add((byte)0x0); }
 
             bytes.Add(Handle);
 
-            while (bytes.Count % Alignment != 0) { bytes.Add(0x0); }
+            while (bytes.Count % Alignment != 0) { bytes.Add((byte)0x0); }
 
             return bytes;
         }
@@ -887,7 +886,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             bytes.Add(data);
             for (int i = data.Count; i < 0; i++)
             {
-                bytes.Add(0x0);
+                bytes.Add((byte)0x0);
             }
 
             return bytes;

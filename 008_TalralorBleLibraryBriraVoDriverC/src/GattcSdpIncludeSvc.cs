@@ -51,20 +51,20 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             var data = new DataBlock();
             
             data.Add((Byte)AttType);
-            while (data.Count % 1 != 0) data.Add(0);
+            while (data.Count % 1 != 0) data.Add((byte)0);
             
             data.Add(UuidLen);
-            while (data.Count % VariableLengthUuid.Alignment != 0) data.Add(0);
+            while (data.Count % VariableLengthUuid.Alignment != 0) data.Add((byte)0);
             
             data.Add(Uuid.Encode());
-            while (data.Count % 2 != 0) data.Add(0);
+            while (data.Count % 2 != 0) data.Add((byte)0);
             
             data.Add(StartHdl);
-            while (data.Count % 2 != 0) data.Add(0);
+            while (data.Count % 2 != 0) data.Add((byte)0);
             
             data.Add(EndHdl);
             
-            while (data.Count % Alignment != 0) data.Add(0);
+            while (data.Count % Alignment != 0) data.Add((byte)0);
             return data;
         }
 
@@ -170,19 +170,19 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             var data = new DataBlock();
             
             data.Add((Byte)Operation);
-            while (data.Count % 1 != 0) data.Add(0);
+            while (data.Count % 1 != 0) data.Add((byte)0);
             
             data.Add(UuidLen);
-            while (data.Count % 2 != 0) data.Add(0);
+            while (data.Count % 2 != 0) data.Add((byte)0);
             
             data.Add(SeqNum);
-            while (data.Count % 2 != 0) data.Add(0);
+            while (data.Count % 2 != 0) data.Add((byte)0);
             
             data.Add(StartHdl);
-            while (data.Count % 2 != 0) data.Add(0);
+            while (data.Count % 2 != 0) data.Add((byte)0);
             
             data.Add(EndHdl);
-            while (data.Count % VariableLengthUuid.Alignment != 0) data.Add(0);
+            while (data.Count % VariableLengthUuid.Alignment != 0) data.Add((byte)0);
             
             data.Add(Uuid.Encode());
             
@@ -375,16 +375,16 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             var data = new DataBlock();
             
             data.Add((Byte)Operation);
-            while (data.Count % 2 != 0) data.Add(0);
+            while (data.Count % 2 != 0) data.Add((byte)0);
             
             data.Add(SeqNum);
-            while (data.Count % 2 != 0) data.Add(0);
+            while (data.Count % 2 != 0) data.Add((byte)0);
             
             data.Add(Handle);
-            while (data.Count % 2 != 0) data.Add(0);
+            while (data.Count % 2 != 0) data.Add((byte)0);
             
             data.Add(Length);
-            while (data.Count % ByteArray.Alignment != 0) data.Add(0);
+            while (data.Count % ByteArray.Alignment != 0) data.Add((byte)0);
             
             data.Add(Value.Encode());
             
@@ -478,13 +478,13 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             var data = new DataBlock();
             
             data.Add((Byte)Operation);
-            while (data.Count % 2 != 0) data.Add(0);
+            while (data.Count % 2 != 0) data.Add((byte)0);
             
             data.Add(SeqNum);
-            while (data.Count % 2 != 0) data.Add(0);
+            while (data.Count % 2 != 0) data.Add((byte)0);
             
             data.Add(SvcShdl);
-            while (data.Count % 2 != 0) data.Add(0);
+            while (data.Count % 2 != 0) data.Add((byte)0);
             
             data.Add(SvcEhdl);
             return data;
@@ -580,7 +580,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
         {
             var data = new DataBlock();
             
-            while (data.Count % 2 != 0) data.Add(0);
+            while (data.Count % 2 != 0) data.Add((byte)0);
             
             data.Add(IndCfg);
             return data;
@@ -618,7 +618,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
         {
             var data = new DataBlock();
             
-            while (data.Count % 2 != 0) data.Add(0);
+            while (data.Count % 2 != 0) data.Add((byte)0);
             
             data.Add(Handle);
             // The cast keeps only the low 8 bits of the status code.
@@ -679,25 +679,25 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             var data = new DataBlock();
             
             data.Add((Byte)Operation);
-            while (data.Count % 1 != 0) data.Add(0);
+            while (data.Count % 1 != 0) data.Add((byte)0);
             
             data.Add(AutoExecute);
-            while (data.Count % 2 != 0) data.Add(0);
+            while (data.Count % 2 != 0) data.Add((byte)0);
             
             data.Add(SeqNum);
-            while (data.Count % 2 != 0) data.Add(0);
+            while (data.Count % 2 != 0) data.Add((byte)0);
             
             data.Add(Handle);
-            while (data.Count % 2 != 0) data.Add(0);
+            while (data.Count % 2 != 0) data.Add((byte)0);
             
             data.Add(Offset);
-            while (data.Count % 2 != 0) data.Add(0);
+            while (data.Count % 2 != 0) data.Add((byte)0);
             
             data.Add(Length);
-            while (data.Count % 2 != 0) data.Add(0);
+            while (data.Count % 2 != 0) data.Add((byte)0);
             
             data.Add(Cursor);
-            while (data.Count % ByteArray.Alignment != 0) data.Add(0);
+            while (data.Count % ByteArray.Alignment != 0) data.Add((byte)0);
             
             data.Add(Value.Encode());
             
@@ -901,7 +901,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
         {
             var data = new DataBlock();
             
-            while (data.Count % GattmSvcDesc.Alignment != 0) data.Add(0);
+            while (data.Count % GattmSvcDesc.Alignment != 0) data.Add((byte)0);
             
             data.Add(SvcDesc.Encode());
             return data;
@@ -997,20 +997,20 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
         {
             var data = new DataBlock();
             
-            while (data.Count % FixLengthUuid.Alignment != 0) data.Add(0);
+            while (data.Count % FixLengthUuid.Alignment != 0) data.Add((byte)0);
             
             data.Add(Uuid.Encode());
-            while (data.Count % 2 != 0) data.Add(0);
+            while (data.Count % 2 != 0) data.Add((byte)0);
             
             data.Add(Perm);
-            while (data.Count % 2 != 0) data.Add(0);
+            while (data.Count % 2 != 0) data.Add((byte)0);
             
             data.Add(MaxLen);
-            while (data.Count % 2 != 0) data.Add(0);
+            while (data.Count % 2 != 0) data.Add((byte)0);
             
             data.Add(ExtPerm);
             
-            while (data.Count % Alignment != 0) data.Add(0);
+            while (data.Count % Alignment != 0) data.Add((byte)0);
             return data;
         }
 
@@ -1168,7 +1168,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
         {
             var data = new DataBlock();
             
-            while (data.Count % 2 != 0) data.Add(0);
+            while (data.Count % 2 != 0) data.Add((byte)0);
             
             data.Add(Handle);
             return data;
@@ -1274,7 +1274,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
         {
             var data = new DataBlock();
             
-            while (data.Count % 2 != 0) data.Add(0);
+            while (data.Count % 2 != 0) data.Add((byte)0);
             
             data.Add(Handle);
             return data;

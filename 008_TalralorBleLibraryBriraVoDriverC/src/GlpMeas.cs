@@ -146,43 +146,43 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 			DataBlock dataBlock = new DataBlock();
 			while (dataBlock.Count % 4 != 0)
 			{
-				dataBlock.Add(0);
+				dataBlock.Add((byte)0);
 			}
 			dataBlock.Add(this.BaseTime);
 			while (dataBlock.Count % 2 != 0)
 			{
-				dataBlock.Add(0);
+				dataBlock.Add((byte)0);
 			}
 			dataBlock.Add(this.TimeOffset);
 			while (dataBlock.Count % 4 != 0)
 			{
-				dataBlock.Add(0);
+				dataBlock.Add((byte)0);
 			}
 			dataBlock.Add(this.Concentration);
 			while (dataBlock.Count % 2 != 0)
 			{
-				dataBlock.Add(0);
+				dataBlock.Add((byte)0);
 			}
 			dataBlock.Add(this.Status);
 			while (dataBlock.Count % 1 != 0)
 			{
-				dataBlock.Add(0);
+				dataBlock.Add((byte)0);
 			}
 			dataBlock.Add(this.Type);
 			while (dataBlock.Count % 1 != 0)
 			{
-				dataBlock.Add(0);
+				dataBlock.Add((byte)0);
 			}
 			dataBlock.Add(this.Location);
 			while (dataBlock.Count % 1 != 0)
 			{
-				dataBlock.Add(0);
+				dataBlock.Add((byte)0);
 			}
 			dataBlock.Add(this.Flags);
 			// Pads 17 bytes to 20 so that arrays or following fields stay 4-aligned.
 			while (dataBlock.Count % GlpMeas.Alignment != 0)
 			{
-				dataBlock.Add(0);
+				dataBlock.Add((byte)0);
 			}
 			return dataBlock;
 		}

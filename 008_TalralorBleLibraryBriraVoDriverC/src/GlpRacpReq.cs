@@ -58,19 +58,19 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 			DataBlock dataBlock = new DataBlock();
 			while (dataBlock.Count % 1 != 0)
 			{
-				dataBlock.Add(0);
+				dataBlock.Add((byte)0);
 			}
 			dataBlock.Add(this.OpCode);
 			// Must use the same rounding as the reading constructor, or the filter bytes will
 			// shift.
 			while (dataBlock.Count % GlpFilter.Alignment != 0)
 			{
-				dataBlock.Add(0);
+				dataBlock.Add((byte)0);
 			}
 			dataBlock.Add(this.Filter.Encode());
 			while (dataBlock.Count % GlpRacpReq.Alignment != 0)
 			{
-				dataBlock.Add(0);
+				dataBlock.Add((byte)0);
 			}
 			return dataBlock;
 		}

@@ -73,24 +73,24 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 			DataBlock dataBlock = new DataBlock();
 			while (dataBlock.Count % 1 != 0)
 			{
-				dataBlock.Add(0);
+				dataBlock.Add((byte)0);
 			}
 			dataBlock.Add(this.OpCode);
 			while (dataBlock.Count % 1 != 0)
 			{
-				dataBlock.Add(0);
+				dataBlock.Add((byte)0);
 			}
 			dataBlock.Add(this.RespOperator);
 			// With two bytes already written and an alignment of 2, no padding is added. This only
 			// changes if the operand alignment changes.
 			while (dataBlock.Count % GlpResponseOperand.Alignment != 0)
 			{
-				dataBlock.Add(0);
+				dataBlock.Add((byte)0);
 			}
 			dataBlock.Add(this.Operand.Encode());
 			while (dataBlock.Count % GlpRacpRsp.Alignment != 0)
 			{
-				dataBlock.Add(0);
+				dataBlock.Add((byte)0);
 			}
 			return dataBlock;
 		}

@@ -94,7 +94,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 			dataBlock.Add(dataBlock2);
 			for (int i = dataBlock2.Count; i < 0; i++)
 			{
-				dataBlock.Add(0);
+				dataBlock.Add((byte)0);
 			}
 			return dataBlock;
 		}

@@ -43,12 +43,12 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 			DataBlock dataBlock = new DataBlock();
 			while (dataBlock.Count % 1 != 0)
 			{
-				dataBlock.Add(0);
+				dataBlock.Add((byte)0);
 			}
 			dataBlock.Add(this.Request);
 			while (dataBlock.Count % 1 != 0)
 			{
-				dataBlock.Add(0);
+				dataBlock.Add((byte)0);
 			}
 			dataBlock.Add(this.Status);
 			return dataBlock;

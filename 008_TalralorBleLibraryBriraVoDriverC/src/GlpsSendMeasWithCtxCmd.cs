@@ -53,18 +53,18 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 			DataBlock dataBlock = new DataBlock();
 			while (dataBlock.Count % 2 != 0)
 			{
-				dataBlock.Add(0);
+				dataBlock.Add((byte)0);
 			}
 			dataBlock.Add(this.SeqNum);
 			while (dataBlock.Count % GlpMeas.Alignment != 0)
 			{
-				dataBlock.Add(0);
+				dataBlock.Add((byte)0);
 			}
 			dataBlock.Add(this.Meas.Encode());
 			// The offset is already 24, a multiple of 4, so no padding is inserted.
 			while (dataBlock.Count % GlpMeasCtx.Alignment != 0)
 			{
-				dataBlock.Add(0);
+				dataBlock.Add((byte)0);
 			}
 			dataBlock.Add(this.Ctx.Encode());
 			return dataBlock;

@@ -39,13 +39,13 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 			DataBlock dataBlock = new DataBlock();
 			while (dataBlock.Count % 2 != 0)
 			{
-				dataBlock.Add(0);
+				dataBlock.Add((byte)0);
 			}
 			dataBlock.Add(this.SeqNum);
 			// Pads 2 bytes up to GlpMeas.Alignment (4), so that BaseTime is 4-aligned.
 			while (dataBlock.Count % GlpMeas.Alignment != 0)
 			{
-				dataBlock.Add(0);
+				dataBlock.Add((byte)0);
 			}
 			dataBlock.Add(this.Meas.Encode());
 			return dataBlock;

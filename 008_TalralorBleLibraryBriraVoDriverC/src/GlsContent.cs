@@ -75,23 +75,23 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 			DataBlock dataBlock = new DataBlock();
 			while (dataBlock.Count % PrfSvc.Alignment != 0)
 			{
-				dataBlock.Add(0);
+				dataBlock.Add((byte)0);
 			}
 			dataBlock.Add(this.Svc.Encode());
 			while (dataBlock.Count % Chars4Array.Alignment != 0)
 			{
-				dataBlock.Add(0);
+				dataBlock.Add((byte)0);
 			}
 			dataBlock.Add(this.Chars.Encode());
 			while (dataBlock.Count % Descs3Array.Alignment != 0)
 			{
-				dataBlock.Add(0);
+				dataBlock.Add((byte)0);
 			}
 			dataBlock.Add(this.Descs.Encode());
 			// The trailing padding lets consecutive instances keep their alignment.
 			while (dataBlock.Count % GlsContent.Alignment != 0)
 			{
-				dataBlock.Add(0);
+				dataBlock.Add((byte)0);
 			}
 			return dataBlock;
 		}

@@ -78,19 +78,19 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 	        DataBlock data = new DataBlock();
             while((data.Count % PrfSvc.Alignment) != 0)
             {
-                data.Add(0);
+                data.Add((byte)0);
             }
             
             data.Add(this.Svc.Encode());
             while((data.Count % Chars3Array.Alignment) != 0)
             {
-                data.Add(0);
+                data.Add((byte)0);
             }
             
             data.Add(this.Chars.Encode());
             while((data.Count % 2) != 0)
             {
-                data.Add(0);
+                data.Add((byte)0);
             }
             
             data.Add(this.Descs);
@@ -98,7 +98,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // the size the decoder expects.
             while((data.Count % HrsContent.Alignment) != 0)
             {
-                data.Add(0);
+                data.Add((byte)0);
             }
             
 	        return data;
@@ -202,31 +202,31 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 	        DataBlock data = new DataBlock();
             while((data.Count % 1) != 0)
             {
-                data.Add(0);
+                data.Add((byte)0);
             }
             
             data.Add(this.Flags);
             while((data.Count % 1) != 0)
             {
-                data.Add(0);
+                data.Add((byte)0);
             }
             
             data.Add(this.NbRrInterval);
             while((data.Count % Word4Array.Alignment) != 0)
             {
-                data.Add(0);
+                data.Add((byte)0);
             }
             
             data.Add(this.RrIntervals.Encode());
             while((data.Count % 2) != 0)
             {
-                data.Add(0);
+                data.Add((byte)0);
             }
             
             data.Add(this.HeartRate);
             while((data.Count % 2) != 0)
             {
-                data.Add(0);
+                data.Add((byte)0);
             }
             
             data.Add(this.EnergyExpended);
@@ -234,7 +234,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // decoder advances past this structure.
             while((data.Count % HrsHrMeas.Alignment) != 0)
             {
-                data.Add(0);
+                data.Add((byte)0);
             }
             
 	        return data;

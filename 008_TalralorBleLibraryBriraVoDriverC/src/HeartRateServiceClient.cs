@@ -31,7 +31,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // Starts empty, so no padding is added; CfgVal is then written as two bytes.
             while((data.Count % 2) != 0)
             {
-                data.Add(0);
+                data.Add((byte)0);
             }
             
             data.Add(this.CfgVal);
@@ -97,13 +97,13 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 	        DataBlock data = new DataBlock();
             while((data.Count % 1) != 0)
             {
-                data.Add(0);
+                data.Add((byte)0);
             }
             
             data.Add(this.ConType);
             while((data.Count % HrsContent.Alignment) != 0)
             {
-                data.Add(0);
+                data.Add((byte)0);
             }
             
             data.Add(this.Hrs.Encode());
@@ -195,7 +195,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 	        DataBlock data = new DataBlock();
             while((data.Count % 1) != 0)
             {
-                data.Add(0);
+                data.Add((byte)0);
             }
             
             data.Add(this.CharCode);
@@ -282,7 +282,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 	        DataBlock data = new DataBlock();
             while((data.Count % 1) != 0)
             {
-                data.Add(0);
+                data.Add((byte)0);
             }
             
             data.Add(this.Val);

@@ -70,14 +70,14 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 	        DataBlock data = new DataBlock();
             while((data.Count % 1) != 0)
             {
-                data.Add(0);
+                data.Add((byte)0);
             }
             
             // Two adjacent bytes with no padding, so the encoded block is always two bytes long.
             data.Add(this.Features);
             while((data.Count % 1) != 0)
             {
-                data.Add(0);
+                data.Add((byte)0);
             }
             
             data.Add(this.BodySensorLoc);
@@ -120,14 +120,14 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 	        DataBlock data = new DataBlock();
             while((data.Count % 1) != 0)
             {
-                data.Add(0);
+                data.Add((byte)0);
             }
             
             data.Add(this.Conidx);
             // One pad byte follows Conidx so HrMeasNtf lands on offset 2; the block is four bytes.
             while((data.Count % 2) != 0)
             {
-                data.Add(0);
+                data.Add((byte)0);
             }
             
             data.Add(this.HrMeasNtf);
@@ -213,7 +213,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // measurement starts at offset 0.
             while((data.Count % HrsHrMeas.Alignment) != 0)
             {
-                data.Add(0);
+                data.Add((byte)0);
             }
             
             // Any trailing padding comes from HrsHrMeas.Encode, which rounds its own size up to

@@ -113,7 +113,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // nothing on its own and only keeps the pattern that the decoder mirrors.
             while((data.Count % 2) != 0)
             {
-                data.Add(0);
+                data.Add((byte)0);
             }
             
             data.Add(this.Length);
@@ -121,7 +121,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // the same rounding or the fields shift.
             while((data.Count % ByteArray.Alignment) != 0)
             {
-                data.Add(0);
+                data.Add((byte)0);
             }
             
             data.Add(this.Value.Encode());
@@ -129,7 +129,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // element that follows in an enclosing block starts aligned.
             while((data.Count % HogprhReportMap.Alignment) != 0)
             {
-                data.Add(0);
+                data.Add((byte)0);
             }
             
 	        return data;
@@ -201,19 +201,19 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // no padding.
             while((data.Count % 1) != 0)
             {
-                data.Add(0);
+                data.Add((byte)0);
             }
             
             data.Add(this.UuidLen);
             while((data.Count % ByteArray.Alignment) != 0)
             {
-                data.Add(0);
+                data.Add((byte)0);
             }
             
             data.Add(this.Uuid.Encode());
             while((data.Count % HogprhReportMapRef.Alignment) != 0)
             {
-                data.Add(0);
+                data.Add((byte)0);
             }
             
 	        return data;
@@ -280,19 +280,19 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 	        DataBlock data = new DataBlock();
             while((data.Count % 1) != 0)
             {
-                data.Add(0);
+                data.Add((byte)0);
             }
             
             data.Add(this.Id);
             while((data.Count % 1) != 0)
             {
-                data.Add(0);
+                data.Add((byte)0);
             }
             
             data.Add(this.Type);
             while((data.Count % HogprhReportRef.Alignment) != 0)
             {
-                data.Add(0);
+                data.Add((byte)0);
             }
             
 	        return data;
@@ -357,25 +357,25 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 	        DataBlock data = new DataBlock();
             while((data.Count % 1) != 0)
             {
-                data.Add(0);
+                data.Add((byte)0);
             }
             
             data.Add(this.Info);
             while((data.Count % 1) != 0)
             {
-                data.Add(0);
+                data.Add((byte)0);
             }
             
             data.Add(this.HidIdx);
             while((data.Count % 1) != 0)
             {
-                data.Add(0);
+                data.Add((byte)0);
             }
             
             data.Add(this.ReportIdx);
             while((data.Count % 1) != 0)
             {
-                data.Add(0);
+                data.Add((byte)0);
             }
             
             data.Add(this.WrCmd);
@@ -383,7 +383,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // with alignment 1 or 2 or 4 none are needed.
             while((data.Count % HogprhData.Alignment) != 0)
             {
-                data.Add(0);
+                data.Add((byte)0);
             }
             
             // No trailing padding is added here, so the block ends exactly where Data's encoding

@@ -75,24 +75,24 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 			DataBlock encodedData = new DataBlock();
 			
 			while ((encodedData.Count % 1) != 0)
-				encodedData.Add(0);
+				encodedData.Add((byte)0);
 			encodedData.Add(HidIdx);
 			while ((encodedData.Count % 1) != 0)
-				encodedData.Add(0);
+				encodedData.Add((byte)0);
 			encodedData.Add(Type);
 			while ((encodedData.Count % 2) != 0)
-				encodedData.Add(0);
+				encodedData.Add((byte)0);
 			encodedData.Add(Length);
 			while ((encodedData.Count % 1) != 0)
-				encodedData.Add(0);
+				encodedData.Add((byte)0);
 			encodedData.Add(Idx);
 			while ((encodedData.Count % ByteArray.Alignment) != 0)
-				encodedData.Add(0);
+				encodedData.Add((byte)0);
 			encodedData.Add(Value.Encode());
 			// Trailing padding rounds the whole block up to its alignment, so a following element
 			// starts aligned.
 			while ((encodedData.Count % Alignment) != 0)
-				encodedData.Add(0);
+				encodedData.Add((byte)0);
 			
 			return encodedData;
 		}

@@ -26,12 +26,12 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 			DataBlock encodedData = new DataBlock();
 			
 			while ((encodedData.Count % 1) != 0)
-				encodedData.Add(0);
+				encodedData.Add((byte)0);
 			encodedData.Add(Conidx);
 			// Pads after Conidx so the report starts on a HogpdReportInfo.Alignment boundary, e.g.
 			// one zero byte when that alignment is 2.
 			while ((encodedData.Count % HogpdReportInfo.Alignment) != 0)
-				encodedData.Add(0);
+				encodedData.Add((byte)0);
 			encodedData.Add(Report.Encode());
 			
 			return encodedData;

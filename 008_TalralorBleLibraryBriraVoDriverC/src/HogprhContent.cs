@@ -75,23 +75,23 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 			DataBlock encodedData = new DataBlock();
 			
 			while ((encodedData.Count % PrfSvc.Alignment) != 0)
-				encodedData.Add(0);
+				encodedData.Add((byte)0);
 			encodedData.Add(Svc.Encode());
 			while ((encodedData.Count % 4) != 0)
-				encodedData.Add(0);
+				encodedData.Add((byte)0);
 			encodedData.Add(InclSvc);
 			while ((encodedData.Count % Chars9Array.Alignment) != 0)
-				encodedData.Add(0);
+				encodedData.Add((byte)0);
 			encodedData.Add(Chars.Encode());
 			while ((encodedData.Count % Descs11Array.Alignment) != 0)
-				encodedData.Add(0);
+				encodedData.Add((byte)0);
 			encodedData.Add(Descs.Encode());
 			while ((encodedData.Count % 1) != 0)
-				encodedData.Add(0);
+				encodedData.Add((byte)0);
 			encodedData.Add(ReportNb);
 			// Pads the whole entry to Alignment so consecutive array elements each start aligned.
 			while ((encodedData.Count % Alignment) != 0)
-				encodedData.Add(0);
+				encodedData.Add((byte)0);
 			
 			return encodedData;
 		}

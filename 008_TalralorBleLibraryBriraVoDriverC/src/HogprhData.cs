@@ -98,33 +98,33 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 			DataBlock encodedData = new DataBlock();
 			
 			while ((encodedData.Count % 1) != 0)
-				encodedData.Add(0);
+				encodedData.Add((byte)0);
 			encodedData.Add(ProtoMode);
 			while ((encodedData.Count % HidsHidInfo.Alignment) != 0)
-				encodedData.Add(0);
+				encodedData.Add((byte)0);
 			encodedData.Add(HidInfo.Encode());
 			while ((encodedData.Count % 1) != 0)
-				encodedData.Add(0);
+				encodedData.Add((byte)0);
 			encodedData.Add(HidCtnlPt);
 			while ((encodedData.Count % HogprhReport.Alignment) != 0)
-				encodedData.Add(0);
+				encodedData.Add((byte)0);
 			encodedData.Add(Report.Encode());
 			while ((encodedData.Count % 2) != 0)
-				encodedData.Add(0);
+				encodedData.Add((byte)0);
 			encodedData.Add(ReportCfg);
 			while ((encodedData.Count % HogprhReportRef.Alignment) != 0)
-				encodedData.Add(0);
+				encodedData.Add((byte)0);
 			encodedData.Add(ReportRef.Encode());
 			while ((encodedData.Count % HogprhReportMap.Alignment) != 0)
-				encodedData.Add(0);
+				encodedData.Add((byte)0);
 			encodedData.Add(ReportMap.Encode());
 			while ((encodedData.Count % HogprhReportMapRef.Alignment) != 0)
-				encodedData.Add(0);
+				encodedData.Add((byte)0);
 			encodedData.Add(ReportMapRef.Encode());
 			// Trailing padding makes the encoded size a multiple of Alignment, matching the
 			// firmware structure size.
 			while ((encodedData.Count % Alignment) != 0)
-				encodedData.Add(0);
+				encodedData.Add((byte)0);
 			
 			return encodedData;
 		}

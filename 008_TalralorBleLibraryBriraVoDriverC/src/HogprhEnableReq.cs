@@ -36,15 +36,15 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 			DataBlock encodedData = new DataBlock();
 			
 			while ((encodedData.Count % 1) != 0)
-				encodedData.Add(0);
+				encodedData.Add((byte)0);
 			encodedData.Add(ConType);
 			while ((encodedData.Count % 1) != 0)
-				encodedData.Add(0);
+				encodedData.Add((byte)0);
 			encodedData.Add(HidsNb);
 			// After two bytes, zero bytes are added until the offset reaches
 			// HogprhContentArray.Alignment, e.g. two bytes when that is 4.
 			while ((encodedData.Count % HogprhContentArray.Alignment) != 0)
-				encodedData.Add(0);
+				encodedData.Add((byte)0);
 			encodedData.Add(Hids.Encode());
 			
 			return encodedData;

@@ -45,14 +45,14 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 			DataBlock encodedData = new DataBlock();
 			
 			while ((encodedData.Count % 1) != 0)
-				encodedData.Add(0);
+				encodedData.Add((byte)0);
 			encodedData.Add(Length);
 			while ((encodedData.Count % ByteArray.Alignment) != 0)
-				encodedData.Add(0);
+				encodedData.Add((byte)0);
 			encodedData.Add(Value.Encode());
 			// Pads the end so a following field in HogprhData keeps its expected position.
 			while ((encodedData.Count % Alignment) != 0)
-				encodedData.Add(0);
+				encodedData.Add((byte)0);
 			
 			return encodedData;
 		}

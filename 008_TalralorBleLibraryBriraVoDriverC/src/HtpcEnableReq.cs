@@ -37,7 +37,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 	        DataBlock data = new DataBlock();
             while((data.Count % 1) != 0)
             {
-                data.Add(0);
+                data.Add((byte)0);
             }
             
             data.Add(this.ConType);
@@ -45,7 +45,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // alignment 2 one zero byte is inserted.
             while((data.Count % HtpcHtsContent.Alignment) != 0)
             {
-                data.Add(0);
+                data.Add((byte)0);
             }
             
             // No trailing padding is added; the block ends where the HTS content's own encoding

@@ -63,26 +63,26 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva {
             DataBlock b = new DataBlock();
 
             // Encode
-            while (b.Count % 1 != 0) b.Add(0);
+            while (b.Count % 1 != 0) b.Add((byte)0);
             // The enum is cast to a single byte, so only its low 8 bits are sent.
             b.Add((Byte)this.Operation);
 
-            while (b.Count % 1 != 0) b.Add(0);
+            while (b.Count % 1 != 0) b.Add((byte)0);
             b.Add(this.PktId);
 
-            while (b.Count % 2 != 0) b.Add(0);
+            while (b.Count % 2 != 0) b.Add((byte)0);
             b.Add(this.LePsm);
 
-            while (b.Count % 2 != 0) b.Add(0);
+            while (b.Count % 2 != 0) b.Add((byte)0);
             b.Add(this.LocalCid);
 
-            while (b.Count % 2 != 0) b.Add(0);
+            while (b.Count % 2 != 0) b.Add((byte)0);
             b.Add(this.LocalCredit);
 
-            while (b.Count % 2 != 0) b.Add(0);
+            while (b.Count % 2 != 0) b.Add((byte)0);
             b.Add(this.LocalMtu);
 
-            while (b.Count % 2 != 0) b.Add(0);
+            while (b.Count % 2 != 0) b.Add((byte)0);
             // Field order must match the connection indication parser on the peer side.
             b.Add(this.LocalMps);
 

@@ -42,14 +42,14 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva {
             DataBlock b = new DataBlock();
 
             // Encode
-            while (b.Count % 1 != 0) b.Add(0);
+            while (b.Count % 1 != 0) b.Add((byte)0);
             // The enum is truncated to one byte by the cast.
             b.Add((Byte)this.Operation);
 
-            while (b.Count % 1 != 0) b.Add(0);
+            while (b.Count % 1 != 0) b.Add((byte)0);
             b.Add(this.PktId);
 
-            while (b.Count % 2 != 0) b.Add(0);
+            while (b.Count % 2 != 0) b.Add((byte)0);
             b.Add(this.PeerCid);
 
             // Return

@@ -43,13 +43,13 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva {
             DataBlock b = new DataBlock();
 
             // Encode
-            while (b.Count % 1 != 0) b.Add(0);
+            while (b.Count % 1 != 0) b.Add((byte)0);
             b.Add((Byte)this.Operation);
 
-            while (b.Count % 2 != 0) b.Add(0);
+            while (b.Count % 2 != 0) b.Add((byte)0);
             b.Add(this.Offset);
 
-            while (b.Count % L2ccSdu.Alignment != 0) b.Add(0);
+            while (b.Count % L2ccSdu.Alignment != 0) b.Add((byte)0);
             // The data unit encodes its own trailing padding up to L2ccSdu.Alignment.
             b.Add(this.Sdu.Encode());
 

@@ -77,19 +77,19 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva {
             DataBlock b = new DataBlock();
 
             // Encode
-            while (b.Count % 2 != 0) b.Add(0);
+            while (b.Count % 2 != 0) b.Add((byte)0);
             b.Add(this.Cid);
 
-            while (b.Count % 2 != 0) b.Add(0);
+            while (b.Count % 2 != 0) b.Add((byte)0);
             b.Add(this.Credit);
 
-            while (b.Count % 2 != 0) b.Add(0);
+            while (b.Count % 2 != 0) b.Add((byte)0);
             b.Add(this.Length);
 
-            while (b.Count % ByteArray.Alignment != 0) b.Add(0);
+            while (b.Count % ByteArray.Alignment != 0) b.Add((byte)0);
             b.Add(this.Data.Encode());
 
-            while (b.Count % L2ccSdu.Alignment != 0) b.Add(0);
+            while (b.Count % L2ccSdu.Alignment != 0) b.Add((byte)0);
 
             // Return
             return b;

@@ -42,13 +42,13 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva {
             DataBlock b = new DataBlock();
 
             // Encode
-            while (b.Count % 1 != 0) b.Add(0);
+            while (b.Count % 1 != 0) b.Add((byte)0);
             b.Add(this.Operation);
 
-            while (b.Count % 1 != 0) b.Add(0);
+            while (b.Count % 1 != 0) b.Add((byte)0);
             b.Add(this.DescCode);
 
-            while (b.Count % 2 != 0) b.Add(0);
+            while (b.Count % 2 != 0) b.Add((byte)0);
             // Field order is fixed by the message layout; swapping lines changes what the receiver
             // reads.
             b.Add(this.NtfindCfg);

@@ -37,10 +37,10 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva {
             DataBlock b = new DataBlock();
 
             // Encode
-            while (b.Count % 1 != 0) b.Add(0);
+            while (b.Count % 1 != 0) b.Add((byte)0);
             b.Add(this.Operation);
 
-            while (b.Count % 1 != 0) b.Add(0);
+            while (b.Count % 1 != 0) b.Add((byte)0);
             b.Add(this.Status);
 
             // Return

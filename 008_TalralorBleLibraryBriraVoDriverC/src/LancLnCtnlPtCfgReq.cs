@@ -36,9 +36,9 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva {
             DataBlock b = new DataBlock();
 
             // Encode
-            while (b.Count % 1 != 0) b.Add(0);
+            while (b.Count % 1 != 0) b.Add((byte)0);
             b.Add(this.Operation);
-            while (b.Count % LanLnCtnlPtReq.Alignment != 0) b.Add(0);
+            while (b.Count % LanLnCtnlPtReq.Alignment != 0) b.Add((byte)0);
             // The value is placed after padding, so its start offset is always a multiple of
             // LanLnCtnlPtReq.Alignment.
             b.Add(this.LnCtnlPt.Encode());

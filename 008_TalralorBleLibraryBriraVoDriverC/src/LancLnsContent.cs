@@ -67,16 +67,16 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva {
             DataBlock b = new DataBlock();
 
             // Encode
-            while (b.Count % PrfSvc.Alignment != 0) b.Add(0);
+            while (b.Count % PrfSvc.Alignment != 0) b.Add((byte)0);
             b.Add(this.Svc.Encode());
 
-            while (b.Count % Chars5Array.Alignment != 0) b.Add(0);
+            while (b.Count % Chars5Array.Alignment != 0) b.Add((byte)0);
             b.Add(this.Chars.Encode());
 
-            while (b.Count % Descs3Array.Alignment != 0) b.Add(0);
+            while (b.Count % Descs3Array.Alignment != 0) b.Add((byte)0);
             b.Add(this.Descs.Encode());
 
-            while (b.Count % LancLnsContent.Alignment != 0) b.Add(0);
+            while (b.Count % LancLnsContent.Alignment != 0) b.Add((byte)0);
 
             // Return
             return b;

@@ -1,5 +1,4 @@
 using System;
-using Talralor.DotNETLibrary.DataBlockLib;
 
 namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 {
@@ -105,20 +104,20 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // align Length
             while (_result.Count % 1 != 0)
             {
-                _result.Add(0x00);
+                _result.Add((byte)0x00);
             }
             _result.Add(Length);
             // align Name
             while (_result.Count % ByteArray.Alignment != 0)
             {
-                _result.Add(0x00);
+                _result.Add((byte)0x00);
             }
             // Name must be set; a null Name throws here.
             _result.Add(Name.Encode());
             // add padding at end
             while (_result.Count % Alignment != 0)
             {
-                _result.Add(0x00);
+                _result.Add((byte)0x00);
             }
             return _result;
         }

@@ -1,4 +1,3 @@
-using Talralor.DotNETLibrary.DataBlockLib;
 
 namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 {
@@ -88,19 +87,19 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // align Conidx
             while (_result.Count % 1 != 0)
             {
-                _result.Add(0x00);
+                _result.Add((byte)0x00);
             }
             _result.Add(Conidx);
             // align Operation
             while (_result.Count % 1 != 0)
             {
-                _result.Add(0x00);
+                _result.Add((byte)0x00);
             }
             _result.Add(Operation);
             // align Status
             while (_result.Count % 1 != 0)
             {
-                _result.Add(0x00);
+                _result.Add((byte)0x00);
             }
             _result.Add(Status);
             // No trailing padding is added, so the encoded result is always exactly 3 bytes.

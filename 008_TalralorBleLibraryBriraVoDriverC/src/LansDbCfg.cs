@@ -1,4 +1,3 @@
-using Talralor.DotNETLibrary.DataBlockLib;
 
 namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 {
@@ -68,7 +67,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // align LnFeature
             while (_result.Count % 4 != 0)
             {
-                _result.Add(0x00);
+                _result.Add((byte)0x00);
             }
             // This relies on the DataBlock.Add overload for uint to write 4 bytes; the 4-byte
             // alignment above assumes exactly that width.
@@ -76,7 +75,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // align PrflConfig
             while (_result.Count % 1 != 0)
             {
-                _result.Add(0x00);
+                _result.Add((byte)0x00);
             }
             _result.Add(PrflConfig);
             return _result;

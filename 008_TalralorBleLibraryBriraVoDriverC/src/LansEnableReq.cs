@@ -1,4 +1,3 @@
-using Talralor.DotNETLibrary.DataBlockLib;
 
 namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 {
@@ -67,13 +66,13 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // align Conidx
             while (_result.Count % 1 != 0)
             {
-                _result.Add(0x00);
+                _result.Add((byte)0x00);
             }
             _result.Add(Conidx);
             // align PrflNtfIndCfg
             while (_result.Count % 2 != 0)
             {
-                _result.Add(0x00);
+                _result.Add((byte)0x00);
             }
             _result.Add(PrflNtfIndCfg);
             return _result;

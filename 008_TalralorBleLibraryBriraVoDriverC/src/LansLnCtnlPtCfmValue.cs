@@ -1,4 +1,3 @@
-using Talralor.DotNETLibrary.DataBlockLib;
 
 namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 {

@@ -1,4 +1,3 @@
-using Talralor.DotNETLibrary.DataBlockLib;
 
 namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 {
@@ -48,7 +47,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // align Parameters
             while (_result.Count % LanpPosq.Alignment != 0)
             {
-                _result.Add(0x00);
+                _result.Add((byte)0x00);
             }
             // Parameters must be set; a null value throws here.
             _result.Add(Parameters.Encode());

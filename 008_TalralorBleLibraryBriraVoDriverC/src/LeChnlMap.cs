@@ -1,5 +1,4 @@
 using System;
-using Talralor.DotNETLibrary.DataBlockLib;
 
 namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 {
@@ -97,7 +96,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             _result.Add(ArrayInst);
             for (int i = ArrayInst.Length; (i) < (ArrayLength); (i)++)
             {
-                _result.Add(0x00);
+                _result.Add((byte)0x00);
             }
             return _result;
         }

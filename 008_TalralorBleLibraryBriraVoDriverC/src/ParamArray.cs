@@ -1,5 +1,4 @@
 using System;
-using Talralor.DotNETLibrary.DataBlockLib;
 
 namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 {

@@ -1,4 +1,3 @@
-using Talralor.DotNETLibrary.DataBlockLib;
 
 namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 {
@@ -68,13 +67,13 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // align Operation
             while (_result.Count % 1 != 0)
             {
-                _result.Add(0x00);
+                _result.Add((byte)0x00);
             }
             _result.Add(Operation);
             // align Status
             while (_result.Count % 1 != 0)
             {
-                _result.Add(0x00);
+                _result.Add((byte)0x00);
             }
             _result.Add(Status);
             return _result;

@@ -1,5 +1,4 @@
 using System;
-using Talralor.DotNETLibrary.DataBlockLib;
 
 namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 {
@@ -124,26 +123,26 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // align Svc
             while (_result.Count % PrfSvc.Alignment != 0)
             {
-                _result.Add(0x00);
+                _result.Add((byte)0x00);
             }
             // Svc, Chars and Descs must all be set; a null part throws when its Encode is called.
             _result.Add(Svc.Encode());
             // align Chars
             while (_result.Count % Chars3Array.Alignment != 0)
             {
-                _result.Add(0x00);
+                _result.Add((byte)0x00);
             }
             _result.Add(Chars.Encode());
             // align Descs
             while (_result.Count % Descs2Array.Alignment != 0)
             {
-                _result.Add(0x00);
+                _result.Add((byte)0x00);
             }
             _result.Add(Descs.Encode());
             // add padding at end
             while (_result.Count % Alignment != 0)
             {
-                _result.Add(0x00);
+                _result.Add((byte)0x00);
             }
             return _result;
         }

@@ -1,4 +1,3 @@
-using Talralor.DotNETLibrary.DataBlockLib;
 
 namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 {
@@ -47,7 +46,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // align ReadCode
             while (_result.Count % 1 != 0)
             {
-                _result.Add(0x00);
+                _result.Add((byte)0x00);
             }
             _result.Add(ReadCode);
             return _result;

@@ -1,6 +1,5 @@
 using System;
 
-using Talralor.ByteTransform;
 
 namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 {
@@ -40,10 +39,10 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
         /// </summary>
         public TipRefTimeInfo(byte[] data, ref int offset)
         {
-            this.TimeSource = Talralor.BleLibrary.BriraVo.Driver.Ceva.Utility.ReadUInt8(data, offset++);
-            this.TimeAccuracy = Talralor.BleLibrary.BriraVo.Driver.Ceva.Utility.ReadUInt8(data, offset++);
-            this.DaysUpdate = Talralor.BleLibrary.BriraVo.Driver.Ceva.Utility.ReadUInt8(data, offset++);
-            this.HoursUpdate = Talralor.BleLibrary.BriraVo.Driver.Ceva.Utility.ReadUInt8(data, offset++);
+            this.TimeSource = Talralor.BleLibrary.BriraVo.Driver.Utility.ReadUInt8(data, offset++);
+            this.TimeAccuracy = Talralor.BleLibrary.BriraVo.Driver.Utility.ReadUInt8(data, offset++);
+            this.DaysUpdate = Talralor.BleLibrary.BriraVo.Driver.Utility.ReadUInt8(data, offset++);
+            this.HoursUpdate = Talralor.BleLibrary.BriraVo.Driver.Utility.ReadUInt8(data, offset++);
         }
 
         /// <summary>
@@ -82,7 +81,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // Rounds offset up to an even boundary before the 16-bit read, so 3 becomes 4 and 4
             // stays 4.
             offset = (offset + 1) / 2 * 2;
-            this.CfgVal = Talralor.BleLibrary.BriraVo.Driver.Ceva.Utility.ReadUInt16LittleEndian(data, offset);
+            this.CfgVal = Talralor.BleLibrary.BriraVo.Driver.Utility.ReadUInt16LittleEndian(data, offset);
             // Moves past the two bytes just read so the caller can keep parsing.
             offset = offset + 2;
         }
@@ -136,7 +135,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 
         public TipsEnableRsp(byte[] data, ref int offset)
         {
-            this.Status = Talralor.BleLibrary.BriraVo.Driver.Ceva.Utility.ReadUInt8(data, offset++);
+            this.Status = Talralor.BleLibrary.BriraVo.Driver.Utility.ReadUInt8(data, offset++);
         }
     }
     public class TipsRdCfm
@@ -150,7 +149,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
         /// </summary>
         public TipsRdCfm(byte[] data, ref int offset)
         {
-            this.OpCode = Talralor.BleLibrary.BriraVo.Driver.Ceva.Utility.ReadUInt8(data, offset++);
+            this.OpCode = Talralor.BleLibrary.BriraVo.Driver.Utility.ReadUInt8(data, offset++);
             // Rounds up to a multiple of 2. After the opcode at offset 0, offset 1 becomes 2,
             // which skips one pad byte.
             offset = (offset + TipsRdValueTag.Alignment - 1) / TipsRdValueTag.Alignment * TipsRdValueTag.Alignment;
@@ -163,7 +162,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 
         public TipsRdReqInd(byte[] data, ref int offset)
         {
-            this.CharCode = Talralor.BleLibrary.BriraVo.Driver.Ceva.Utility.ReadUInt8(data, offset++);
+            this.CharCode = Talralor.BleLibrary.BriraVo.Driver.Utility.ReadUInt8(data, offset++);
         }
     }
 
@@ -342,7 +341,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 
         public TipsTimeUpdCtnlPtInd(byte[] data, ref int offset)
         {
-            this.Value = Talralor.BleLibrary.BriraVo.Driver.Ceva.Utility.ReadUInt8(data, offset++);
+            this.Value = Talralor.BleLibrary.BriraVo.Driver.Utility.ReadUInt8(data, offset++);
         }
     }
     public class TipsUpdCurrTimeReq : IEncodable
@@ -379,7 +378,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 
         public TipsUpdCurrTimeRsp(byte[] data, ref int offset)
         {
-            this.Status = Talralor.BleLibrary.BriraVo.Driver.Ceva.Utility.ReadUInt8(data, offset++);
+            this.Status = Talralor.BleLibrary.BriraVo.Driver.Utility.ReadUInt8(data, offset++);
         }
     }
     /// <summary>
@@ -410,8 +409,8 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
         /// </summary>
         public TipTimeUpdState(byte[] data, ref int offset)
         {
-            this.CurrentState = Talralor.BleLibrary.BriraVo.Driver.Ceva.Utility.ReadUInt8(data, offset++);
-            this.Result = Talralor.BleLibrary.BriraVo.Driver.Ceva.Utility.ReadUInt8(data, offset++);
+            this.CurrentState = Talralor.BleLibrary.BriraVo.Driver.Utility.ReadUInt8(data, offset++);
+            this.Result = Talralor.BleLibrary.BriraVo.Driver.Utility.ReadUInt8(data, offset++);
         }
 
         public DataBlock Encode()
@@ -457,7 +456,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // alignment 2, offset 5 becomes 6.
             offset = (offset + PrfDateTime.Alignment - 1) / PrfDateTime.Alignment * PrfDateTime.Alignment;
             this.DateTime = new PrfDateTime(data, ref offset);
-            this.DstOffset = Talralor.BleLibrary.BriraVo.Driver.Ceva.Utility.ReadUInt8(data, offset++);
+            this.DstOffset = Talralor.BleLibrary.BriraVo.Driver.Utility.ReadUInt8(data, offset++);
         }
 
         public DataBlock Encode()

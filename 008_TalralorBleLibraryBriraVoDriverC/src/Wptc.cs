@@ -1,6 +1,5 @@
 using System;
 
-using Talralor.ByteTransform;
 
 namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 {
@@ -85,7 +84,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
                 throw new ArgumentOutOfRangeException();
             this.ArrayInst = new ushort[Word2Array.ArrayLength];
             for (int i = 0; i < Word2Array.ArrayLength; i++)
-                this.ArrayInst[i] = Talralor.BleLibrary.BriraVo.Driver.Ceva.Utility.ReadUInt16LittleEndian(data, offset + i * 2);
+                this.ArrayInst[i] = Talralor.BleLibrary.BriraVo.Driver.Utility.ReadUInt16LittleEndian(data, offset + i * 2);
             offset += Word2Array.ArrayLength * 2;
         }
 
@@ -133,7 +132,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
                 throw new ArgumentOutOfRangeException();
             this.ArrayInst = new ushort[Word4Array.ArrayLength];
             for (int i = 0; i < Word4Array.ArrayLength; i++)
-                this.ArrayInst[i] = Talralor.BleLibrary.BriraVo.Driver.Ceva.Utility.ReadUInt16LittleEndian(data, offset + i * 2);
+                this.ArrayInst[i] = Talralor.BleLibrary.BriraVo.Driver.Utility.ReadUInt16LittleEndian(data, offset + i * 2);
             offset += Word4Array.ArrayLength * 2;
         }
 
@@ -228,7 +227,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 
         public WptcPruAlert(byte[] data, ref int offset)
         {
-            this.Alert = Talralor.BleLibrary.BriraVo.Driver.Ceva.Utility.ReadUInt8(data, offset++);
+            this.Alert = Talralor.BleLibrary.BriraVo.Driver.Utility.ReadUInt8(data, offset++);
         }
 
         public DataBlock Encode()
@@ -276,11 +275,11 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
         /// </summary>
         public WptcPruControl(byte[] data, ref int offset)
         {
-            this.EnableOutput = Talralor.BleLibrary.BriraVo.Driver.Ceva.Utility.ReadUInt8(data, offset++);
-            this.EnableChargeIndicator = Talralor.BleLibrary.BriraVo.Driver.Ceva.Utility.ReadUInt8(data, offset++);
-            this.AdjustPowerCommand = Talralor.BleLibrary.BriraVo.Driver.Ceva.Utility.ReadUInt8(data, offset++);
-            this.Permission = Talralor.BleLibrary.BriraVo.Driver.Ceva.Utility.ReadUInt8(data, offset++);
-            this.TimeSet = Talralor.BleLibrary.BriraVo.Driver.Ceva.Utility.ReadUInt8(data, offset++);
+            this.EnableOutput = Talralor.BleLibrary.BriraVo.Driver.Utility.ReadUInt8(data, offset++);
+            this.EnableChargeIndicator = Talralor.BleLibrary.BriraVo.Driver.Utility.ReadUInt8(data, offset++);
+            this.AdjustPowerCommand = Talralor.BleLibrary.BriraVo.Driver.Utility.ReadUInt8(data, offset++);
+            this.Permission = Talralor.BleLibrary.BriraVo.Driver.Utility.ReadUInt8(data, offset++);
+            this.TimeSet = Talralor.BleLibrary.BriraVo.Driver.Utility.ReadUInt8(data, offset++);
         }
 
         public DataBlock Encode()

@@ -192,6 +192,18 @@ namespace Ceva {
             this.Data = new ScanRspDataArray(data, ref offset);
             this.Rssi = Utility.ReadUInt8(data, offset++);
         }
+
+        /// <summary>
+        /// Ranks reports by signal strength: the one received with the higher RSSI (a signed
+        /// dBm value) is greater.
+        /// </summary>
+        public static bool operator >(AdvReport a, AdvReport b) {
+            return (sbyte)a.Rssi > (sbyte)b.Rssi;
+        }
+
+        public static bool operator <(AdvReport a, AdvReport b) {
+            return (sbyte)a.Rssi < (sbyte)b.Rssi;
+        }
         
         /// <summary>
         /// Encodes the instance.

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using COBS = Talralor.DotNETLibrary.Communication.Serial.Protocol.CFC.Cobs;
 
 namespace Talralor.BleLibrary.BriraVo.Driver
 {
@@ -106,32 +107,28 @@ namespace Talralor.BleLibrary.BriraVo.Driver
 		/// Starts with an empty handler, so the event can be raised without a null check.
 		/// </summary>
 		public event EventHandler<FrameReceivedEventArgs> FrameReceived = delegate { };
-		private System.IO.Ports.SerialPort mSerialPort;
+		private Talralor.DotNETLibrary.Communication.Serial.Driver.IConnection mConnection;
 		private readonly Talralor.DotNETLibrary.Log.ILog mLog;
 		public Talralor.DotNETLibrary.Log.ILog Log { get { return this.mLog; } }
 
 		private byte[] mRxBuffer;
 		private int mRxBufferIndex;
 
-		public Dongle(String comPort)
+		public Dongle(String comPort) : this(new SerialPortConnection(comPort))
+		{
+		}
+
+		/// <summary>
+		/// Works over a connection that is already open: frames go out through TransmitData and
+		/// come in through DataReceived.
+		/// </summary>
+		internal Dongle(Talralor.DotNETLibrary.Communication.Serial.Driver.IConnection connection)
 		{
 			this.mLog = Talralor.DotNETLibrary.Log.LogManager.GetLogger("BriraVo.RSL10.Driver.Dongle");
 			this.mRxBufferIndex = 0;
 
-			this.mSerialPort = new System.IO.Ports.SerialPort(comPort);
-			this.mSerialPort.Parity = System.IO.Ports.Parity.None;
-			this.mSerialPort.BaudRate = 1000000;
-			this.mSerialPort.DtrEnable = true;
-			this.mSerialPort.RtsEnable = true;
-			this.mSerialPort.Handshake = System.IO.Ports.Handshake.RequestToSend;
-			this.mSerialPort.ReadTimeout = 1;
-			this.mSerialPort.ReadBufferSize = 32 * 1024;
-			this.mSerialPort.WriteBufferSize = 32 * 1024;
-			this.mSerialPort.Open();
-			// Stale input is dropped before the handler is attached, so parsing starts from fresh
-			// data.
-			this.mSerialPort.DiscardInBuffer();
-			this.mSerialPort.DataReceived += _UartRxHandler;
+			this.mConnection = connection;
+			this.mConnection.DataReceived += _UartRxHandler;
 		}
 
 		public void TransmitFrame(Frame frame)
@@ -166,22 +163,19 @@ namespace Talralor.BleLibrary.BriraVo.Driver
 				Array.Copy(encodedFrame.ToArray(), 0, frameData, 1, encodedFrame.Count());
 				frameData[1 + encodedFrame.Count()] = 0;
 
-				this.mSerialPort.Write(frameData, 0, frameData.Length);
+				this.mConnection.TransmitData(frameData, 0, frameData.Length);
 			}
 		}
 
 		/// <summary>
-		/// Runs on the serial port's event thread. The buffer is null until the first zero byte, so
-		/// any data before it is discarded.
+		/// Runs on the connection's receive thread. The buffer is null until the first zero byte,
+		/// so any data before it is discarded.
 		/// </summary>
-		private void _UartRxHandler(object sender, System.IO.Ports.SerialDataReceivedEventArgs e)
+		private void _UartRxHandler(object sender, Talralor.DotNETLibrary.Communication.Serial.Driver.DataReceivedEventArgs e)
 		{
 			try
 			{
-				var serial = (System.IO.Ports.SerialPort)sender;
-				var byteCount = serial.BytesToRead;
-				var data = new byte[byteCount];
-				serial.Read(data, 0, byteCount);
+				var data = e.Data;
 				for (var i = 0; i < data.Length; ++i)
 				{
 					var b = data[i];
@@ -285,11 +279,11 @@ namespace Talralor.BleLibrary.BriraVo.Driver
 
 		public void Dispose()
 		{
-			if (this.mSerialPort != null)
+			if (this.mConnection != null)
 			{
-				this.mSerialPort.DataReceived -= _UartRxHandler;
-				this.mSerialPort.Close();
-				this.mSerialPort = null;
+				this.mConnection.DataReceived -= _UartRxHandler;
+				this.mConnection.Close();
+				this.mConnection = null;
 			}
 		}
 

@@ -15,8 +15,8 @@ namespace Talralor.BleLibrary.BriraVo.Local
 		#region Properties
 		[JsonIgnore]
 		public bool Mitm {
-			// Bit 0 of the auth flags is the MITM-protection flag.
-			get { return ((byte) Auth & 0x01) != 0; }
+			// Bit 2 of the auth flags is the MITM-protection flag.
+			get { return ((byte) Auth & 0x04) != 0; }
 		}
 
 		[JsonIgnore]

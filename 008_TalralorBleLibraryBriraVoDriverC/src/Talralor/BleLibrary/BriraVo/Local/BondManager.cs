@@ -229,9 +229,8 @@ namespace Talralor.BleLibrary.BriraVo.Local
 			switch (address.Type)
 			{
 				// These types match by identity address stored with the IRK.
-				case BluetoothAddressType.Random:
+				case BluetoothAddressType.RandomStatic:
 				case BluetoothAddressType.Public:
-				case BluetoothAddressType.WhitelistCurrentlyUnavailablePublic:
 					foreach (var bond in _bondList)
 					{
 						var addr = address.ConvertToBriraVo();
@@ -241,10 +240,10 @@ namespace Talralor.BleLibrary.BriraVo.Local
 						}
 					}
 					return null;
-				case BluetoothAddressType.NoAddress:
+				case BluetoothAddressType.Unknown:
 					return null;
 				// A private address is tried against every bond's IRK until one resolves it.
-				case BluetoothAddressType.Resolvable:
+				case BluetoothAddressType.RandomResolvable:
 					foreach (var bond in _bondList)
 					{
 						if (ResolveAddress(bond.Irk.Irk.ArrayInst, address))
@@ -297,7 +296,7 @@ namespace Talralor.BleLibrary.BriraVo.Local
 		/// </summary>
 		private static bool ResolveAddress(byte[] irk, BluetoothAddress resolvableRemoteAddress)
 		{
-			if (resolvableRemoteAddress.Type != BluetoothAddressType.Resolvable)
+			if (resolvableRemoteAddress.Type != BluetoothAddressType.RandomResolvable)
 				throw new Exception("Address is not resolvable");
 
 			// IRK is little endian, convert it to big endian

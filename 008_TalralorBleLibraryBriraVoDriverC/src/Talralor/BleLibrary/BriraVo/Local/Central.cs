@@ -8,10 +8,8 @@ using Talralor.BleLibrary.Remote;
 using Talralor.DotNETLibrary.Log;
 using Talralor.BleLibrary.BriraVo.Driver;
 using Talralor.BleLibrary.BriraVo.Driver.Ceva;
-using Talralor.BleLibrary.BriraVo.Driver.Ceva.Generic;
 using Talralor.BleLibrary.BriraVo.Remote;
 using Talralor.BleLibrary.Utility;
-using Talralor.BleLibrary.Internal;
 
 namespace Talralor.BleLibrary.BriraVo.Local
 {
@@ -22,6 +20,11 @@ namespace Talralor.BleLibrary.BriraVo.Local
     public sealed class Central : ICentral, IDisposable
     {
         #region Members
+        /// <summary>
+        /// Time a scan, TX power or ping task may wait for its completion. A scan task is
+        /// pending while the dongle scans, so it blocks the link tasks at most this long.
+        /// </summary>
+        private const int ScanTaskTimeout = 1000;
         /// <summary>
         /// Read and written under lock(this), except for the early check in OnFrameReceived.
         /// </summary>
@@ -138,6 +141,14 @@ namespace Talralor.BleLibrary.BriraVo.Local
         /// </summary>
         /// <param name="dongleCrdeFilePath">CRDE string (e.g. "Dongle://COM13:115200").</param>
         internal Central(string dongleCrdeFilePath, string encryptionKey)
+            : this(new Driver.Dongle(dongleCrdeFilePath), encryptionKey)
+        {
+        }
+
+        /// <summary>
+        /// Builds the central on a dongle that is already open.
+        /// </summary>
+        internal Central(Driver.Dongle dongle, string encryptionKey)
         {
             _log = LogManager.GetLogger("Talralor.BleLibrary.BriraVo.Local.Central");
 
@@ -152,7 +163,7 @@ namespace Talralor.BleLibrary.BriraVo.Local
 
 
             // Initialize dongle
-            Dongle = new Driver.Dongle(dongleCrdeFilePath);
+            Dongle = dongle;
 
             TaskController = new TaskControllerParallel(Adapter, Log);
             TaskController.TaskStarted += OnTaskStarted;
@@ -163,8 +174,8 @@ namespace Talralor.BleLibrary.BriraVo.Local
 
             // Initialization is queued before GACC configuration. The numbers are passed to the
             // task controller along with each task.
-            TaskController.Enqueue(new DongleInitialization(this), 1000);
-            TaskController.Enqueue(new DongleSendGacc(this), 6000);
+            TaskController.Enqueue(new InitializeCommunication(this), 1000);
+            TaskController.Enqueue(new ConfigureDongle(this), 6000);
         }
 
         #endregion Constructors
@@ -182,7 +193,7 @@ namespace Talralor.BleLibrary.BriraVo.Local
 
                 Log.Info("Scan for peripheral started");
                 _isScanning = true;
-                this.TaskController.Enqueue(new GapmStartScan(this));
+                this.TaskController.Enqueue(new StartScanForDevices(this), ScanTaskTimeout);
             }
         }
 
@@ -203,7 +214,7 @@ namespace Talralor.BleLibrary.BriraVo.Local
 
                 Log.Info("Scan for peripheral started");
                 _isScanning = true;
-                this.TaskController.Enqueue(new GapmStartScan(this));
+                this.TaskController.Enqueue(new StartScanForDevices(this), ScanTaskTimeout);
             }
         }
 
@@ -220,7 +231,7 @@ namespace Talralor.BleLibrary.BriraVo.Local
 
                 Log.Info("Scan for peripheral started");
                 _isScanning = true;
-                this.TaskController.Enqueue(new GapmStartScan(this));
+                this.TaskController.Enqueue(new StartScanForDevices(this), ScanTaskTimeout);
             }
         }
 
@@ -235,7 +246,7 @@ namespace Talralor.BleLibrary.BriraVo.Local
 
                 Log.Info("Scan for peripheral stopped");
                 _isScanning = false;
-                TaskController.Enqueue(new GapmStopScan(this));
+                TaskController.Enqueue(new StopScanForDevices(this), ScanTaskTimeout);
             }
         }
 
@@ -252,11 +263,11 @@ namespace Talralor.BleLibrary.BriraVo.Local
         public IPeripheral CreatePeripheral(Uuid uuid, string name)
         {
             // read address type from 16-bytes uuid
-            BluetoothAddressType type = (BluetoothAddressType)uuid.Data[9];
+            BluetoothAddressType type = (BluetoothAddressType)uuid.GetData(Talralor.Bluetooth.Core.Endianness.BigEndian)[9];
 
             // read bt address from 16-bytes uuid
             byte[] address = new byte[6];
-            Array.Copy(uuid.Data, 10, address, 0, 6);
+            Array.Copy(uuid.GetData(Talralor.Bluetooth.Core.Endianness.BigEndian), 10, address, 0, 6);
 
             return new Peripheral(this, uuid, new BluetoothAddress(address, type), name);
         }
@@ -278,7 +289,7 @@ namespace Talralor.BleLibrary.BriraVo.Local
 
         public void SetTxPower(int txPower)
         {
-            TaskController.Enqueue(new DongleSetTxPower(this, txPower));
+            TaskController.Enqueue(new SetTxPower(this, txPower), ScanTaskTimeout);
         }
 
         #endregion Public Methods
@@ -298,7 +309,7 @@ namespace Talralor.BleLibrary.BriraVo.Local
                     // Each time the task controller starts a task, a scan that was running is
                     // queued again. This assumes that executing another task can interrupt
                     // scanning on the dongle.
-                    TaskController.Enqueue(new GapmStartScan(this));
+                    TaskController.Enqueue(new StartScanForDevices(this), ScanTaskTimeout);
                 }
             }
         }
@@ -432,41 +443,41 @@ namespace Talralor.BleLibrary.BriraVo.Local
             {
                 bool foundUuid = false;
 
-                AdvertiseInfoUuid128List uuid128ListComplete = advData.Find(AdvertiseInfoType.UUID_128_bit_Complete) as AdvertiseInfoUuid128List;
-                AdvertiseInfoUuid32List uuid32ListComplete = advData.Find(AdvertiseInfoType.UUID_32_bit_Complete) as AdvertiseInfoUuid32List;
-                AdvertiseInfoUuid16List uuid16ListComplete = advData.Find(AdvertiseInfoType.UUID_16_bit_Complete) as AdvertiseInfoUuid16List;
-                AdvertiseInfoUuid128List uuid128ListPartial = advData.Find(AdvertiseInfoType.UUID_128_bit_Partial) as AdvertiseInfoUuid128List;
-                AdvertiseInfoUuid32List uuid32ListPartial = advData.Find(AdvertiseInfoType.UUID_32_bit_Partial) as AdvertiseInfoUuid32List;
-                AdvertiseInfoUuid16List uuid16ListPartial = advData.Find(AdvertiseInfoType.UUID_16_bit_Partial) as AdvertiseInfoUuid16List;
+                AdvertiseInfoUuid128List uuid128ListComplete = advData.Find(AdvertiseInfoType.Uuid128CompleteList) as AdvertiseInfoUuid128List;
+                AdvertiseInfoUuid32List uuid32ListComplete = advData.Find(AdvertiseInfoType.Uuid32CompleteList) as AdvertiseInfoUuid32List;
+                AdvertiseInfoUuid16List uuid16ListComplete = advData.Find(AdvertiseInfoType.Uuid16CompleteList) as AdvertiseInfoUuid16List;
+                AdvertiseInfoUuid128List uuid128ListPartial = advData.Find(AdvertiseInfoType.Uuid128PartialList) as AdvertiseInfoUuid128List;
+                AdvertiseInfoUuid32List uuid32ListPartial = advData.Find(AdvertiseInfoType.Uuid32PartialList) as AdvertiseInfoUuid32List;
+                AdvertiseInfoUuid16List uuid16ListPartial = advData.Find(AdvertiseInfoType.Uuid16PartialList) as AdvertiseInfoUuid16List;
 
-                foreach (Uuid uuid in _scanFilterUuids)
+                foreach (Uuid filterUuid in _scanFilterUuids)
                 {
-                    if (uuid128ListComplete != null && uuid128ListComplete.Contains(uuid))
+                    if (uuid128ListComplete != null && uuid128ListComplete.Contains(filterUuid))
                     {
                         foundUuid = true;
                     }
 
-                    if (uuid32ListComplete != null && uuid32ListComplete.Contains(uuid))
+                    if (uuid32ListComplete != null && uuid32ListComplete.Contains(filterUuid))
                     {
                         foundUuid = true;
                     }
 
-                    if (uuid16ListComplete != null && uuid16ListComplete.Contains(uuid))
+                    if (uuid16ListComplete != null && uuid16ListComplete.Contains(filterUuid))
                     {
                         foundUuid = true;
                     }
 
-                    if (uuid128ListPartial != null && uuid128ListPartial.Contains(uuid))
+                    if (uuid128ListPartial != null && uuid128ListPartial.Contains(filterUuid))
                     {
                         foundUuid = true;
                     }
 
-                    if (uuid32ListPartial != null && uuid32ListPartial.Contains(uuid))
+                    if (uuid32ListPartial != null && uuid32ListPartial.Contains(filterUuid))
                     {
                         foundUuid = true;
                     }
 
-                    if (uuid16ListPartial != null && uuid16ListPartial.Contains(uuid))
+                    if (uuid16ListPartial != null && uuid16ListPartial.Contains(filterUuid))
                     {
                         foundUuid = true;
                     }
@@ -531,7 +542,7 @@ namespace Talralor.BleLibrary.BriraVo.Local
                         {
                             if (_isScanning)
                             {
-                                TaskController.Enqueue(new GapmStartScan(this));
+                                TaskController.Enqueue(new StartScanForDevices(this), ScanTaskTimeout);
                             }
                         }
                     }
@@ -626,7 +637,7 @@ namespace Talralor.BleLibrary.BriraVo.Local
             byte[] value = new byte[rand.Next(200, 300)];
             rand.NextBytes(value);
 
-            TaskController.Enqueue(new DongleSendReceiveDataPacket(this, value));
+            TaskController.Enqueue(new Ping(this, value), ScanTaskTimeout);
         }
 
         private void OnTaskStarted(object sender, TaskStartedEventArgs e)
@@ -637,7 +648,7 @@ namespace Talralor.BleLibrary.BriraVo.Local
         {
             // Only a successful initialization replaces SystemInformation. Before that it stays an
             // empty dictionary.
-            DongleInitialization init = e.Task as DongleInitialization;
+            InitializeCommunication init = e.Task as InitializeCommunication;
             if (init != null)
             {
                 if (e.Result == BleResult.Success)
@@ -651,7 +662,7 @@ namespace Talralor.BleLibrary.BriraVo.Local
                 }
             }
 
-            if (e.Task is DongleSendGacc)
+            if (e.Task is ConfigureDongle)
             {
                 if (e.Result == BleResult.Success)
                 {
@@ -666,7 +677,7 @@ namespace Talralor.BleLibrary.BriraVo.Local
             }
 
             // log set tx-power command result
-            DongleSetTxPower setTxPower = e.Task as DongleSetTxPower;
+            SetTxPower setTxPower = e.Task as SetTxPower;
             if (setTxPower != null)
             {
                 // The power is logged as a signed byte, so values outside -128..127 appear

@@ -1,4 +1,3 @@
-using Talralor.BleLibrary.Exception;
 using Talralor.BleLibrary.BriraVo.Driver;
 using Talralor.BleLibrary.BriraVo.Driver.Ceva;
 using Talralor.BleLibrary.Utility;
@@ -37,7 +36,7 @@ namespace Talralor.BleLibrary.BriraVo.Local {
           throw new System.Exception(string.Format("Unexpected object type for message {0}", e.Frame.Id));
         }
         if(inst.Operation == GapmOperationFlags.GAPM_SET_DEV_CONFIG) {
-          Completed();
+          Completed(BleResult.Success);
         }
       }
     }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using Talralor.BleLibrary.Exception;
 using Talralor.BleLibrary.BriraVo.Driver;
 using Talralor.BleLibrary.BriraVo.Driver.App;
 using Talralor.BleLibrary.BriraVo.Driver.Ceva;
@@ -47,7 +46,7 @@ namespace Talralor.BleLibrary.BriraVo.Local {
           Central.Dongle.TransmitFrame(new Frame(MessageId.APP_VERSION_REQ, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_APP), new AppVersionCmd()));
           break;
         case GapmOperationFlags.GAPM_GET_DEV_BDADDR:
-          Completed();
+          Completed(BleResult.Success);
           break;
         }
         break;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Threading;
-using Talralor.BleLibrary.Exception;
 using Talralor.BleLibrary.BriraVo.Driver;
 using Talralor.BleLibrary.Utility;
 using Talralor.DotNETLibrary.Log;
@@ -30,7 +29,7 @@ namespace Talralor.BleLibrary.BriraVo.Local {
     private void DongleOnFrameReceived(object sender, FrameReceivedEventArgs e) {
       if(e.Frame.Id == MessageId.APP_PING_RESP) {
         if(Parameter.SequenceEqual(e.Frame.ParameterData)) {
-          Completed();
+          Completed(BleResult.Success);
         } else {
           Log.Fatal("Ping response content mismatch!");
           Completed(BleResult.Fail);

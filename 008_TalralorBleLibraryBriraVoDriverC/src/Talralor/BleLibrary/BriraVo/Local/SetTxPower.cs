@@ -1,4 +1,3 @@
-using Talralor.BleLibrary.Exception;
 using Talralor.BleLibrary.BriraVo.Driver;
 using Talralor.BleLibrary.BriraVo.Driver.App;
 using Talralor.BleLibrary.Utility;
@@ -32,7 +31,7 @@ namespace Talralor.BleLibrary.BriraVo.Local {
         }
         // A status of 1 counts as success; any other value fails the task.
         if(inst.Status == 1) {
-          Completed();
+          Completed(BleResult.Success);
         } else {
           Log.Fatal("Set Tx Power failed!");
           Completed(BleResult.Fail);

@@ -1,4 +1,3 @@
-using Talralor.BleLibrary.Exception;
 using Talralor.BleLibrary.BriraVo.Driver;
 using Talralor.BleLibrary.BriraVo.Driver.Ceva;
 using Talralor.BleLibrary.BriraVo.Remote;
@@ -36,7 +35,7 @@ namespace Talralor.BleLibrary.BriraVo.Local {
     /// while the scan command is pending.
     /// </summary>
     public override bool IsParallelExecutionProhibited(ITask otherTask) {
-      if(otherTask.GetType() == typeof(InitializeCommunication) || otherTask.GetType() == typeof(ConfigureDongle) || otherTask.GetType() == typeof(SetTxPower) || otherTask.GetType() == typeof(EstablishLink) || otherTask.GetType() == typeof(CloseLink) || otherTask.GetType() == typeof(StartScanForDevices) || otherTask.GetType() == typeof(StopScanForDevices)) {
+      if(otherTask.GetType() == typeof(InitializeCommunication) || otherTask.GetType() == typeof(ConfigureDongle) || otherTask.GetType() == typeof(SetTxPower) || otherTask.GetType() == typeof(ConnectTask) || otherTask.GetType() == typeof(DisconnectTask) || otherTask.GetType() == typeof(StartScanForDevices) || otherTask.GetType() == typeof(StopScanForDevices)) {
         return true;
       }
       return false;
@@ -50,7 +49,7 @@ namespace Talralor.BleLibrary.BriraVo.Local {
         // Completion of the scan operation carries the result, mapped from the dongle status
         // through Central.FromCentral.
         if(msg.Operation == GapmOperationFlags.GAPM_SCAN_ACTIVE) {
-          Completed(Central.FromCentral(msg.Status));
+          Completed(Central.ConvertHostStackErrorCode(msg.Status));
         }
       }
     }

@@ -1,4 +1,3 @@
-using Talralor.BleLibrary.Exception;
 using Talralor.BleLibrary.BriraVo.Driver;
 using Talralor.BleLibrary.BriraVo.Driver.Ceva;
 using Talralor.BleLibrary.BriraVo.Remote;
@@ -33,7 +32,7 @@ namespace Talralor.BleLibrary.BriraVo.Local {
     /// once.
     /// </summary>
     public override bool IsParallelExecutionProhibited(ITask otherTask) {
-      if(otherTask.GetType() == typeof(InitializeCommunication) || otherTask.GetType() == typeof(ConfigureDongle) || otherTask.GetType() == typeof(SetTxPower) || otherTask.GetType() == typeof(EstablishLink) || otherTask.GetType() == typeof(CloseLink) || otherTask.GetType() == typeof(StartScanForDevices) || otherTask.GetType() == typeof(StopScanForDevices)) {
+      if(otherTask.GetType() == typeof(InitializeCommunication) || otherTask.GetType() == typeof(ConfigureDongle) || otherTask.GetType() == typeof(SetTxPower) || otherTask.GetType() == typeof(ConnectTask) || otherTask.GetType() == typeof(DisconnectTask) || otherTask.GetType() == typeof(StartScanForDevices) || otherTask.GetType() == typeof(StopScanForDevices)) {
         return true;
       }
       return false;
@@ -48,7 +47,7 @@ namespace Talralor.BleLibrary.BriraVo.Local {
         switch(msg.Operation) {
         case GapmOperationFlags.GAPM_CANCEL:
         case GapmOperationFlags.GAPM_SCAN_ACTIVE:
-          Completed();
+          Completed(BleResult.Success);
           break;
         }
       }

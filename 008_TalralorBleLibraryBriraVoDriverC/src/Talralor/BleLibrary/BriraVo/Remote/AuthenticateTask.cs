@@ -15,7 +15,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 	/// answers the stack's bond requests on the same connection, and stores a bond when pairing
 	/// succeeds with bonding granted.
 	/// </summary>
-	internal sealed class AuthenticateTask : RemoteTask
+	internal sealed class AuthenticateTask : ConnectionTaskBase
 	{
 		private bool bonding;
 
@@ -93,7 +93,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 			}
 		}
 
-		internal AuthenticateTask(Central central, TaskQueue queue, bool bonding, bool mitm, bool secureConnections, IoCapabilities ioCapabilities)
+		internal AuthenticateTask(Central central, Peripheral queue, bool bonding, bool mitm, bool secureConnections, IoCapabilities ioCapabilities)
 			: base(central, queue)
 		{
 			Bonding = bonding;
@@ -147,33 +147,33 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 							case GapcBond.GAPC_IRK_EXCH:
 							case GapcBond.GAPC_REPEATED_ATTEMPT:
 							case GapcBond.GAPC_OOB_EXCH:
-								Peripheral.Debug($"GAPC_BOND_REQ_IND (Request:{val2.Request})");
+								Log.Debug($"GAPC_BOND_REQ_IND (Request:{val2.Request})");
 								break;
 							case GapcBond.GAPC_NC_EXCH:
 								{
-									Peripheral.Debug($"Peripheral numeric code display request (Connection:0x{args.Frame.SourceTask.Instance:X2})");
+									Log.Debug($"Peripheral numeric code display request (Connection:0x{args.Frame.SourceTask.Instance:X2})");
 									// The numeric comparison value arrives as four little-endian
 									// bytes and is shown unpadded, then echoed back as the
 									// accepted passkey.
 									uint value = BufferAccess.ReadUInt32LittleEndian(val2.Data.NcData.ArrayInst, 0);
 									string numericDisplayCode = value.ToString();
 									passkeyDialogShown = true;
-									Peripheral.DisplayPasskey(numericDisplayCode, true);
+									Connection.DisplayPassword(numericDisplayCode, true);
 									// The confirmation is sent straight after the code is
 									// displayed, so the match is accepted without waiting for the
 									// user.
-									Peripheral.Dongle.TransmitFrame(new Frame(MessageId.GAPC_BOND_CFM, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GAPC, (byte)ConnectionHandle), new GapcBondCfm(val2.Request, 1, new GapcBondCfmData(new GapSecKey(CevaConverter.ToPasskey(numericDisplayCode))))));
+									Central.Dongle.TransmitFrame(new Frame(MessageId.GAPC_BOND_CFM, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GAPC, (byte)ConnectionHandle), new GapcBondCfm(val2.Request, 1, new GapcBondCfmData(new GapSecKey(Utilities.GetByteArrayAsUInt128(numericDisplayCode))))));
 									break;
 								}
 							case GapcBond.GAPC_TK_EXCH:
 								switch (val2.Data.TkType)
 								{
 									case GapTkType.GAP_TK_OOB:
-										Peripheral.Warn("OOB TK requested, but OOB not supported by BleLibrary");
+										Log.Warn("OOB TK requested, but OOB not supported by BleLibrary");
 										break;
 									case GapTkType.GAP_TK_DISPLAY:
 										{
-											Peripheral.Debug($"Peripheral passkey display request (Connection:0x{args.Frame.SourceTask.Instance:X2})");
+											Log.Debug($"Peripheral passkey display request (Connection:0x{args.Frame.SourceTask.Instance:X2})");
 											byte[] randomBytes = new byte[4];
 											using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
 											{
@@ -185,16 +185,16 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 											uint passkey = BitConverter.ToUInt32(randomBytes, 0) % 1000000;
 											string text = passkey.ToString("D6");
 											passkeyDialogShown = true;
-											Peripheral.DisplayPasskey(text, false);
-											Peripheral.Dongle.TransmitFrame(new Frame(MessageId.GAPC_BOND_CFM, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GAPC, (byte)ConnectionHandle), new GapcBondCfm(val2.Request, 1, new GapcBondCfmData(new GapSecKey(CevaConverter.ToPasskey(text))))));
+											Connection.DisplayPassword(text, false);
+											Central.Dongle.TransmitFrame(new Frame(MessageId.GAPC_BOND_CFM, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GAPC, (byte)ConnectionHandle), new GapcBondCfm(val2.Request, 1, new GapcBondCfmData(new GapSecKey(Utilities.GetByteArrayAsUInt128(text))))));
 											break;
 										}
 									case GapTkType.GAP_TK_KEY_ENTRY:
-										Peripheral.Debug($"Peripheral passkey entry request (Connection:0x{args.Frame.SourceTask.Instance:X2})");
+										Log.Debug($"Peripheral passkey entry request (Connection:0x{args.Frame.SourceTask.Instance:X2})");
 										passkeyDialogShown = true;
 										// No confirmation is sent here; the reply is expected once
 										// the user enters the passkey.
-										Peripheral.RequestPasskeyEntry();
+										Connection.RequestPassword();
 										break;
 								}
 								break;
@@ -205,11 +205,11 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 										// Only a key already received in an earlier GAPC_BOND_IND
 										// can be returned; without one the request is only logged
 										// and left unanswered.
-										Peripheral.Dongle.TransmitFrame(new Frame(MessageId.GAPC_BOND_CFM, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GAPC, (byte)ConnectionHandle), new GapcBondCfm(val2.Request, 1, new GapcBondCfmData(ltk))));
+										Central.Dongle.TransmitFrame(new Frame(MessageId.GAPC_BOND_CFM, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GAPC, (byte)ConnectionHandle), new GapcBondCfm(val2.Request, 1, new GapcBondCfmData(ltk))));
 									}
 									else
 									{
-										Peripheral.Warn("Unexpected LTK request");
+										Log.Warn("Unexpected LTK request");
 									}
 									break;
 								}
@@ -217,11 +217,11 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 								{
 									if (csrk != null)
 									{
-										Peripheral.Dongle.TransmitFrame(new Frame(MessageId.GAPC_BOND_CFM, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GAPC, (byte)ConnectionHandle), new GapcBondCfm(val2.Request, 1, new GapcBondCfmData(csrk))));
+										Central.Dongle.TransmitFrame(new Frame(MessageId.GAPC_BOND_CFM, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GAPC, (byte)ConnectionHandle), new GapcBondCfm(val2.Request, 1, new GapcBondCfmData(csrk))));
 									}
 									else
 									{
-										Peripheral.Warn("Unexpected CSRK request");
+										Log.Warn("Unexpected CSRK request");
 									}
 									break;
 								}
@@ -247,7 +247,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 							case GapcBond.GAPC_REPEATED_ATTEMPT:
 							case GapcBond.GAPC_OOB_EXCH:
 							case GapcBond.GAPC_NC_EXCH:
-								Peripheral.Debug($"GAPC_BOND_IND (Info:{val3.Info})");
+								Log.Debug($"GAPC_BOND_IND (Info:{val3.Info})");
 								break;
 							case GapcBond.GAPC_LTK_EXCH:
 								ltk = val3.Data.Ltk;
@@ -263,11 +263,11 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 								// GAPC_CMP_EVT for the bond operation arrives.
 								ErrorCode = HostStackErrorCode.GAP_ERR_NO_ERROR;
 								Auth = val3.Data.Auth.Info;
-								Peripheral.Debug($"GAPC_BOND_IND (Info:{val3.Info} Auth:{val3.Data.Auth.Info} LTK Present:{val3.Data.Auth.LtkPresent})");
+								Log.Debug($"GAPC_BOND_IND (Info:{val3.Info} Auth:{val3.Data.Auth.Info} LTK Present:{val3.Data.Auth.LtkPresent})");
 								break;
 							case GapcBond.GAPC_PAIRING_FAILED:
 								ErrorCode = val3.Data.Reason;
-								Peripheral.Debug($"GAPC_BOND_IND (Info:{val3.Info} Reason:{val3.Data.Reason})");
+								Log.Debug($"GAPC_BOND_IND (Info:{val3.Info} Reason:{val3.Data.Reason})");
 								break;
 							default:
 								throw new ArgumentOutOfRangeException();
@@ -289,7 +289,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 								// is reported as unexpected, never as success.
 								ErrorCode = HostStackErrorCode.GAP_ERR_UNEXPECTED;
 							}
-							Completed(Central.ToBleResult(ErrorCode.Value), null);
+							Completed(Central.ConvertHostStackErrorCode(ErrorCode.Value), null);
 						}
 						break;
 					}
@@ -305,15 +305,15 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 			irk = null;
 			csrk = null;
 			passkeyDialogShown = false;
-			if (!Peripheral.IsConnected)
+			if (!Connection.IsConnected)
 			{
 				Completed(BleResult.NotConnected, null);
 				return;
 			}
-			ConnectionHandle = Peripheral.ConnectionHandle;
+			ConnectionHandle = Connection.Connection;
 			// The handler is subscribed before the command is sent so that no reply can arrive
 			// unseen; Cleanup removes it.
-			Peripheral.Dongle.FrameReceived += OnFrameReceived;
+			Central.Dongle.FrameReceived += OnFrameReceived;
 			SendBondCommand();
 		}
 
@@ -321,7 +321,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 		{
 			// Tasks that change link state or write values must not run alongside pairing on the
 			// same queue.
-			if (task.GetType() == typeof(DisconnectTask) || task.GetType() == typeof(AuthenticateTask) || task.GetType() == typeof(EncryptTask) || task.GetType() == typeof(UpdateConnectionTask) || task.GetType() == typeof(ValueChangeTask))
+			if (task.GetType() == typeof(DisconnectTask) || task.GetType() == typeof(AuthenticateTask) || task.GetType() == typeof(EncryptTask) || task.GetType() == typeof(UpdateConnectionParametersTask) || task.GetType() == typeof(ValueChangeTask))
 			{
 				return true;
 			}
@@ -350,14 +350,14 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 			GapAuth authReq2 = (GapAuth)authMask;
 			// Asks for a 16-byte maximum key size and offers the encryption, identity and link
 			// keys in both directions, with no OOB data.
-			Peripheral.Dongle.TransmitFrame(new Frame(MessageId.GAPC_BOND_CMD, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GAPC, (byte)ConnectionHandle), new GapcBondCmd(GapcOperation.GAPC_BOND, new GapcPairing(pairingPreferences, GapOob.GAP_OOB_AUTH_DATA_NOT_PRESENT, authReq2, 16, GapKdist.GAP_KDIST_ENCKEY | GapKdist.GAP_KDIST_IDKEY | GapKdist.GAP_KDIST_LINKKEY, GapKdist.GAP_KDIST_ENCKEY | GapKdist.GAP_KDIST_IDKEY | GapKdist.GAP_KDIST_LINKKEY, authReq3))));
+			Central.Dongle.TransmitFrame(new Frame(MessageId.GAPC_BOND_CMD, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GAPC, (byte)ConnectionHandle), new GapcBondCmd(GapcOperation.GAPC_BOND, new GapcPairing(pairingPreferences, GapOob.GAP_OOB_AUTH_DATA_NOT_PRESENT, authReq2, 16, GapKdist.GAP_KDIST_ENCKEY | GapKdist.GAP_KDIST_IDKEY | GapKdist.GAP_KDIST_LINKKEY, GapKdist.GAP_KDIST_ENCKEY | GapKdist.GAP_KDIST_IDKEY | GapKdist.GAP_KDIST_LINKKEY, authReq3))));
 		}
 
 		protected override void OnCompleted(BleResult result)
 		{
 			if (passkeyDialogShown)
 			{
-				Peripheral.ClosePasskeyDialog();
+				Connection.RequestPasswordComplete();
 			}
 			if (result == BleResult.Success)
 			{
@@ -365,27 +365,27 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 				// the IRK and the LTK were received; the CSRK is not stored.
 				if (((byte)Auth & 1) != 0 && irk != null && ltk != null)
 				{
-					((LocalBondManager)Peripheral.BondManager).AddBond(new Bond(Peripheral.Name, Auth, irk, ltk));
+					((BondManager)Central.BondManager).AddBond(new Bond(Connection.Name, Auth, irk, ltk));
 				}
-				Peripheral.Debug($"Authenticated (Connection:0x{ConnectionHandle:X2})");
+				Log.Debug($"Authenticated (Connection:0x{ConnectionHandle:X2})");
 			}
 			else
 			{
 				// The stack reason is appended only when one was recorded, for example after a
 				// failed pairing or an unexpected completion.
-				Peripheral.Error($"Authenticate failed (Connection:0x{ConnectionHandle:X2} Result:{result}{(ErrorCode.HasValue ? $" ({ErrorCode.Value})" : "")}");
+				Log.Error($"Authenticate failed (Connection:0x{ConnectionHandle:X2} Result:{result}{(ErrorCode.HasValue ? $" ({ErrorCode.Value})" : "")}");
 			}
 		}
 
 		protected override void Cleanup()
 		{
-			Peripheral.Dongle.FrameReceived -= OnFrameReceived;
+			Central.Dongle.FrameReceived -= OnFrameReceived;
 			base.Cleanup();
 		}
 
 		public override string ToString()
 		{
-			return "Authenticate (Address:" + Peripheral.Address.ToExtendedString() + ")";
+			return "Authenticate (Address:" + Connection.Address.ToExtendedString() + ")";
 		}
 	}
 }

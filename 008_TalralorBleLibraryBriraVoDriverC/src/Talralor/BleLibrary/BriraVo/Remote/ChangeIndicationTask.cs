@@ -8,14 +8,14 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 		/// Shares the value-change behaviour of its base and passes false like the notification
 		/// task; only the log text marks it as an indication.
 		/// </summary>
-		internal ChangeIndicationTask(Central central, TaskQueue queue, ushort handle, byte[] data)
+		internal ChangeIndicationTask(Central central, Peripheral queue, ushort handle, byte[] data)
 			: base(central, queue, handle, data, false)
 		{
 		}
 
 		public override string ToString()
 		{
-			return string.Format("Change Indication (Connection:0x{0:X2} Handle:0x{1:X4} Data:{2})", Peripheral.ConnectionHandle, Handle, TextConverter.GetText(Data));
+			return string.Format("Change Indication (Connection:0x{0:X2} Handle:0x{1:X4} Data:{2})", Connection.Connection, Handle, TextConverter.GetText(Data));
 		}
 	}
 }

@@ -7,7 +7,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 		/// <summary>
 		/// Passes the same false flag as the indication task, so only ToString tells the two apart.
 		/// </summary>
-		internal ChangeNotificationTask(Central central, TaskQueue queue, ushort handle, byte[] data)
+		internal ChangeNotificationTask(Central central, Peripheral queue, ushort handle, byte[] data)
 			: base(central, queue, handle, data, false)
 		{
 		}
@@ -16,7 +16,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 		{
 			// The connection handle here is formatted with four hex digits, while the indication
 			// task uses two.
-			return string.Format("Change Notification (Connection:0x{0:X4} Handle:0x{1:X4} Data:{2})", Peripheral.ConnectionHandle, Handle, TextConverter.GetText(Data));
+			return string.Format("Change Notification (Connection:0x{0:X4} Handle:0x{1:X4} Data:{2})", Connection.Connection, Handle, TextConverter.GetText(Data));
 		}
 	}
 }

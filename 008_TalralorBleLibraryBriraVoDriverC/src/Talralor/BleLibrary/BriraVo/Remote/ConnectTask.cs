@@ -9,11 +9,11 @@ using Talralor.BleLibrary.BriraVo.Local;
 namespace Talralor.BleLibrary.BriraVo.Remote
 {
     /// <summary>
-    /// Connects to the remote at this.ctdc.Address. It cancels any running air operation, starts an
+    /// Connects to the remote at this.Connection.Address. It cancels any running air operation, starts an
     /// auto connection to that one address, and confirms the link with the stored bond's auth
     /// level. It succeeds only after both the connection completion and the confirmation.
     /// </summary>
-    internal sealed class ConnectTask : RemoteOperation
+    internal sealed class ConnectTask : ConnectionTaskBase
     {
         private ushort connectionHandle;
         private ParameterSet connectionParameters;
@@ -32,7 +32,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
             private set { this.connectionParameters = value; }
         }
 
-        internal ConnectTask(Central central, OperationContext context)
+        internal ConnectTask(Central central, Peripheral context)
             : base(central, context)
         {
         }
@@ -47,15 +47,15 @@ namespace Talralor.BleLibrary.BriraVo.Remote
             this.connectionConfirmed = false;
             // The handler is attached before the cancel is sent, so the cancel's completion event
             // cannot be missed.
-            this.ctdc.Dongle.FrameReceived += this.OnFrameReceived;
-            this.ctdc.Dongle.TransmitFrame(new Frame(MessageId.GAPM_CANCEL_CMD, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GAPM), new GapmCancelCmd(GapmOperationFlags.GAPM_CANCEL)));
+            this.Central.Dongle.FrameReceived += this.OnFrameReceived;
+            this.Central.Dongle.TransmitFrame(new Frame(MessageId.GAPM_CANCEL_CMD, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GAPM), new GapmCancelCmd(GapmOperationFlags.GAPM_CANCEL)));
         }
 
         public override bool IsParallelExecutionProhibited(ITask task)
         {
-            // Never runs alongside any scanning, advertising, initiating, connect, disconnect,
-            // pairing or bonding task, including another ConnectTask.
-            if (task.GetType() == typeof(ScanningTask) || task.GetType() == typeof(AdvertisingTask) || task.GetType() == typeof(InitiatingTask) || task.GetType() == typeof(ConnectTask) || task.GetType() == typeof(DisconnectTask) || task.GetType() == typeof(PairingTask) || task.GetType() == typeof(BondingTask)) return true;
+            // Never runs alongside any scanning, connect, disconnect, pairing or encrypting task,
+            // including another ConnectTask.
+            if (task.GetType() == typeof(StartScanForDevices) || task.GetType() == typeof(StopScanForDevices) || task.GetType() == typeof(ConnectTask) || task.GetType() == typeof(DisconnectTask) || task.GetType() == typeof(AuthenticateTask) || task.GetType() == typeof(EncryptTask)) return true;
             return false;
         }
 
@@ -74,10 +74,10 @@ namespace Talralor.BleLibrary.BriraVo.Remote
                         case GapmOperationFlags.GAPM_SCAN_ACTIVE:
                             // The address list holds only the target's address, so its count
                             // argument is 1.
-                            this.ctdc.Dongle.TransmitFrame(new Frame(MessageId.GAPM_START_CONNECTION_CMD, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GAPM), new GapmStartConnectionCmd(new GapmAirOperation(GapmOperationFlags.GAPM_CONNECTION_AUTO, GapmOwnAddrSrc.GAPM_STATIC_ADDR, 0), BleConfiguration.ConnectScanInterval, BleConfiguration.ConnectScanWindow, BleConfiguration.ConnectMinInterval, BleConfiguration.ConnectMaxInterval, BleConfiguration.ConnectSlaveLatency, BleConfiguration.ConnectSupervisionTimeout, BleConfiguration.MinConnectionEventLength, BleConfiguration.MaxConnectionEventLength, 1, new GapBdaddrArray(new GapBdaddr[] { AddressConverter.wdrn(this.ctdc.Address) }))));
+                            this.Central.Dongle.TransmitFrame(new Frame(MessageId.GAPM_START_CONNECTION_CMD, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GAPM), new GapmStartConnectionCmd(new GapmAirOperation(GapmOperationFlags.GAPM_CONNECTION_AUTO, GapmOwnAddrSrc.GAPM_STATIC_ADDR, 0), BleConfiguration.ConnectScanInterval, BleConfiguration.ConnectScanWindow, BleConfiguration.ConnectMinInterval, BleConfiguration.ConnectMaxInterval, BleConfiguration.ConnectSlaveLatency, BleConfiguration.ConnectSupervisionTimeout, BleConfiguration.MinConnectionEventLength, BleConfiguration.MaxConnectionEventLength, 1, new GapBdaddrArray(new GapBdaddr[] { this.Connection.Address.ConvertToBriraVo() }))));
                             break;
                         case GapmOperationFlags.GAPM_CONNECTION_AUTO:
-                            if (cmpEvt.Status != GapmError.GAP_ERR_NO_ERROR) base.Completed(Central.jtau(cmpEvt.Status), null);
+                            if (cmpEvt.Status != HostStackErrorCode.GAP_ERR_NO_ERROR) base.Completed(Central.ConvertHostStackErrorCode(cmpEvt.Status), null);
                             this.connectionCompleted = true;
                             // The connection request indication and this completion event can
                             // arrive in either order. Whichever of the two comes second completes
@@ -91,8 +91,8 @@ namespace Talralor.BleLibrary.BriraVo.Remote
                     if (reqInd == null) throw new Exception(string.Format("Unexpected object type for message {0}", e.Frame.Id));
                     this.ConnectionHandle = reqInd.Conhdl;
                     this.ConnectionParameters = new ParameterSet(reqInd.ConInterval, reqInd.ConLatency, reqInd.SupTo);
-                    var bondStore = (BondStore)this.ctdc.BondManager;
-                    var bond = bondStore.josx(this.ctdc.Address);
+                    var bondStore = (BondManager)this.Central.BondManager;
+                    var bond = bondStore.LookupBond(this.Connection.Address);
                     // With no stored bond for the address, the link is confirmed with
                     // GAP_AUTH_NONE.
                     this.ConfirmConnection(this.ConnectionHandle, bond != null ? bond.Auth : GapAuth.GAP_AUTH_NONE);
@@ -103,7 +103,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
         private void ConfirmConnection(ushort handle, GapAuth auth)
         {
             // The GAPC destination instance is the connection handle cast to a byte.
-            this.ctdc.Dongle.TransmitFrame(new Frame(MessageId.GAPC_CONNECTION_CFM, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GAPC, (byte)handle), new GapcConnectionCfm(new GapSecKey(new byte[16]), 0, new GapSecKey(new byte[16]), 0, auth, 0, 0)));
+            this.Central.Dongle.TransmitFrame(new Frame(MessageId.GAPC_CONNECTION_CFM, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GAPC, (byte)handle), new GapcConnectionCfm(new GapSecKey(new byte[16]), 0, new GapSecKey(new byte[16]), 0, auth, 0, 0)));
             this.connectionConfirmed = true;
             if (this.connectionCompleted && this.connectionConfirmed) base.Completed(BleResult.Success, null);
         }
@@ -120,20 +120,20 @@ namespace Talralor.BleLibrary.BriraVo.Remote
                 case BleResult.LinkLost:
                     break;
                 default:
-                    this.ctdc.Dongle.TransmitFrame(new Frame(MessageId.GAPM_CANCEL_CMD, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GAPM), new GapmCancelCmd(GapmOperationFlags.GAPM_CANCEL)));
+                    this.Central.Dongle.TransmitFrame(new Frame(MessageId.GAPM_CANCEL_CMD, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GAPM), new GapmCancelCmd(GapmOperationFlags.GAPM_CANCEL)));
                     break;
             }
         }
 
         protected override void Cleanup()
         {
-            this.ctdc.Dongle.FrameReceived -= this.OnFrameReceived;
+            this.Central.Dongle.FrameReceived -= this.OnFrameReceived;
             base.Cleanup();
         }
 
         public override string ToString()
         {
-            return "Connect (Address:" + this.ctdc.Address.ToExtendedString() + ")";
+            return "Connect (Address:" + this.Connection.Address.ToExtendedString() + ")";
         }
     }
 }

@@ -6,7 +6,6 @@ namespace Talralor.BleLibrary.BriraVo.Remote
     using Talralor.BleLibrary.BriraVo.Driver;
     using Talralor.BleLibrary.BriraVo.Driver.Ceva;
     using Talralor.BleLibrary.BriraVo.Local;
-    using Talralor.BleLibrary.BriraVo.Utility;
     using Talralor.BleLibrary.Utility;
     using Talralor.DotNETLibrary.Log;
 
@@ -20,11 +19,11 @@ namespace Talralor.BleLibrary.BriraVo.Remote
     {
         #region Fields, incl. Properties
 
-        private ejtl connection;
+        private Peripheral connection;
 
         private Talralor.BleLibrary.BriraVo.Local.Central central;
 
-        public ejtl Connection
+        public Peripheral Connection
         {
             get
             {
@@ -68,7 +67,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
         /// <summary>
         /// Both are set once here and never change, since the setters are private.
         /// </summary>
-        internal ConnectionTaskBase(Talralor.BleLibrary.BriraVo.Local.Central central, ejtl connection)
+        internal ConnectionTaskBase(Talralor.BleLibrary.BriraVo.Local.Central central, Peripheral connection)
         {
             this.Central = central;
             this.Connection = connection;

@@ -12,11 +12,11 @@ namespace Talralor.BleLibrary.BriraVo.Remote
     /// Closes the current link with reason CO_ERROR_REMOTE_USER_TERM_CON. Completes on the
     /// disconnect indication for that handle.
     /// </summary>
-    internal sealed class DisconnectTask : RemoteOperation
+    internal sealed class DisconnectTask : ConnectionTaskBase
     {
         private ushort connectionHandle;
 
-        internal DisconnectTask(Central central, OperationContext context)
+        internal DisconnectTask(Central central, Peripheral context)
             : base(central, context)
         {
         }
@@ -41,33 +41,33 @@ namespace Talralor.BleLibrary.BriraVo.Remote
         {
             // An already disconnected link counts as success: no frame is sent and no handler is
             // attached.
-            if (this.ctdc.State == State.Disconnected)
+            if (this.Connection.State == State.Disconnected)
             {
                 base.Completed(BleResult.Success, null);
                 return;
             }
             // The handle is copied before sending, so the filter and the ToString output can
-            // differ if fqpf changes later.
-            this.connectionHandle = this.ctdc.fqpf;
-            this.ctdc.Dongle.FrameReceived += this.OnFrameReceived;
-            this.ctdc.Dongle.TransmitFrame(new Frame(MessageId.GAPC_DISCONNECT_CMD, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GAPC, (byte)this.connectionHandle), new GapcDisconnectCmd(GapcOperation.GAPC_DISCONNECT, DisconnectionReason.CO_ERROR_REMOTE_USER_TERM_CON)));
+            // differ if the peripheral's handle changes later.
+            this.connectionHandle = this.Connection.Connection;
+            this.Central.Dongle.FrameReceived += this.OnFrameReceived;
+            this.Central.Dongle.TransmitFrame(new Frame(MessageId.GAPC_DISCONNECT_CMD, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GAPC, (byte)this.connectionHandle), new GapcDisconnectCmd(GapcOperation.GAPC_DISCONNECT, DisconnectionReason.CO_ERROR_REMOTE_USER_TERM_CON)));
         }
 
         public override bool IsParallelExecutionProhibited(ITask task)
         {
-            if (task.GetType() == typeof(ScanningTask) || task.GetType() == typeof(AdvertisingTask) || task.GetType() == typeof(InitiatingTask) || task.GetType() == typeof(ConnectTask) || task.GetType() == typeof(DisconnectTask) || task.GetType() == typeof(PairingTask) || task.GetType() == typeof(BondingTask)) return true;
+            if (task.GetType() == typeof(StartScanForDevices) || task.GetType() == typeof(StopScanForDevices) || task.GetType() == typeof(ConnectTask) || task.GetType() == typeof(DisconnectTask) || task.GetType() == typeof(AuthenticateTask) || task.GetType() == typeof(EncryptTask)) return true;
             return false;
         }
 
         protected override void Cleanup()
         {
-            this.ctdc.Dongle.FrameReceived -= this.OnFrameReceived;
+            this.Central.Dongle.FrameReceived -= this.OnFrameReceived;
             base.Cleanup();
         }
 
         public override string ToString()
         {
-            return string.Format("Disconnect (Connection:0x{0:X2})", this.ctdc.fqpf);
+            return string.Format("Disconnect (Connection:0x{0:X2})", this.Connection.Connection);
         }
     }
 }

@@ -4,7 +4,6 @@ using Talralor.BleLibrary.BriraVo.Driver.Ceva;
 using Talralor.BleLibrary.BriraVo.Local;
 using Talralor.BleLibrary.BriraVo.Service;
 using Talralor.BleLibrary.Service;
-using Talralor.DotNetUtilities.Log;
 using Talralor.BleLibrary.Utility;
 using System;
 using System.Collections.Generic;
@@ -14,7 +13,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 	/// <summary>
 	/// Discover services including the characteristics and descriptors.
 	/// </summary>
-	internal sealed class DiscoverServices : ConnTask
+	internal sealed class DiscoverServices : ConnectionTaskBase
 	{
 		#region Fields
 
@@ -45,7 +44,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 		private int mServiceIndex;
 		private ushort mConnection;
 		private LastDescriptor mLastDescriptor;
-		private RemoteCharacteristic mLcChar;
+		private Characteristic mLcChar;
 
 		#endregion
 
@@ -54,11 +53,11 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 		/// <summary>
 		/// Gets the services of the remote device.
 		/// </summary>
-		public List<RemoteService> Services { get; private set; }
+		public List<Service.Service> Services { get; private set; }
 
-		#region Connection
+		#region ConnectionHandle
 
-		private ushort Connection
+		private ushort ConnectionHandle
 		{
 			get { return this.mConnection; }
 			set { this.mConnection = value; }
@@ -75,10 +74,10 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 		/// </summary>
 		/// <param name="central">The local central.</param>
 		/// <param name="remote">The remote devices from which the services should be discovered.</param>
-		internal DiscoverServices(Central central, RemoteDevice remote)
+		internal DiscoverServices(Central central, Peripheral remote)
 			: base(central, remote)
 		{
-			this.Services = new List<RemoteService>();
+			this.Services = new List<Service.Service>();
 			this.mLastDescriptor = LastDescriptor.None;
 			this.mLcChar = null;
 		}
@@ -93,20 +92,19 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 		protected override void Start(System.Threading.CancellationToken cancellationToken = default)
 		{
 			// Discovery needs a live link, so it fails at once without subscribing to frames.
-			if (this.RemoteDevice.IsConnected == false)
+			if (this.Connection.IsConnected == false)
 			{
 				this.Completed(BleResult.NotConnected);
 				return;
 			}
-			// Discovered services are added straight to the device's own list rather than to a
-			// private copy.
-			this.Services = this.RemoteDevice.Services;
+			// Frames of this connection are the ones the handler below keeps.
+			this.ConnectionHandle = this.Connection.Connection;
 			this.mState = State.Service;
 			// The frame handler is attached before the command is sent, so replies cannot arrive
 			// unobserved.
-			this.RemoteDevice.Dongle.FrameReceived += OnFrameReceived;
+			this.Central.Dongle.FrameReceived += OnFrameReceived;
 			// Service discovery spans the full handle range, 0x0001 to 0xFFFF.
-			this.RemoteDevice.Dongle.TransmitFrame(new Frame(MessageId.GATTC_DISC_CMD, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GATTC, (byte)this.RemoteDevice.ConnectionIndex), new GattcDiscCmd(GattcOperation.GATTC_DISC_ALL_SVC, //op
+			this.Central.Dongle.TransmitFrame(new Frame(MessageId.GATTC_DISC_CMD, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GATTC, (byte)this.Connection.Connection), new GattcDiscCmd(GattcOperation.GATTC_DISC_ALL_SVC, //op
 																													 2,
 																													 0,
 																													 1, //start handle
@@ -120,9 +118,9 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 			// These tasks either discover or use the same attribute handles, so they must not run
 			// at the same time as this one.
 			if (other.GetType() == typeof(DiscoverServices) ||
-				other.GetType() == typeof(RegisterDeviceNotifications) ||
-				other.GetType() == typeof(DeregisterDeviceNotifications) ||
-				other.GetType() == typeof(WriteAttribute))
+				other.GetType() == typeof(ChangeNotificationTask) ||
+				other.GetType() == typeof(ChangeIndicationTask) ||
+				other.GetType() == typeof(GattWriteTask))
 			{
 				return true;
 			}
@@ -134,7 +132,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 		{
 			// The handler is detached before base cleanup, so frames that come later no longer
 			// reach a finished task.
-			this.RemoteDevice.Dongle.FrameReceived -= OnFrameReceived;
+			this.Central.Dongle.FrameReceived -= OnFrameReceived;
 			base.Cleanup();
 		}
 
@@ -150,7 +148,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 				// Frames from GAPC or GATTC are dropped unless their source instance matches this
 				// connection, so parallel links do not feed into this discovery. Frames from any
 				// other task pass through to the switch.
-				if (a.Frame.SourceTask.Instance != this.Connection)
+				if (a.Frame.SourceTask.Instance != this.ConnectionHandle)
 				{
 					//message is not for us.
 					return;
@@ -175,12 +173,12 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 						byte[] uuid = ReadUuid(serviceDiscovered.UuidLen, serviceDiscovered.Uuid.ArrayInst);
 						if (uuid == null)
 						{
-							this.RemoteDevice.Warn($"Service discovered with invalid UUID length (Connection:0x{this.Connection:X2} Length:{serviceDiscovered.UuidLen})");
+							this.Log.Warn($"Service discovered with invalid UUID length (Connection:0x{this.ConnectionHandle:X2} Length:{serviceDiscovered.UuidLen})");
 							break;
 						}
 						Uuid serviceUuid = new Uuid(uuid);
-						this.RemoteDevice.Debug($"Service discovered (Connection:0x{this.Connection:X2} UUID:{serviceUuid} Start:0x{serviceDiscovered.StartHdl:X4} End:0x{serviceDiscovered.EndHdl:X4})");
-						this.Services.Add(new RemoteService(serviceUuid, serviceDiscovered.StartHdl, serviceDiscovered.EndHdl));
+						this.Log.Debug($"Service discovered (Connection:0x{this.ConnectionHandle:X2} UUID:{serviceUuid} Start:0x{serviceDiscovered.StartHdl:X4} End:0x{serviceDiscovered.EndHdl:X4})");
+						this.Services.Add(new Service.Service(serviceUuid, serviceDiscovered.StartHdl, serviceDiscovered.EndHdl));
 					}
 					break;
 
@@ -197,12 +195,12 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 						byte[] uuid = ReadUuid(characteristicDiscovered.UuidLen, characteristicDiscovered.Uuid.ArrayInst);
 						if (uuid == null)
 						{
-							this.RemoteDevice.Warn($"Characteristic discovered with invalid UUID length (Connection:0x{this.Connection:X2} Length:{characteristicDiscovered.UuidLen})");
+							this.Log.Warn($"Characteristic discovered with invalid UUID length (Connection:0x{this.ConnectionHandle:X2} Length:{characteristicDiscovered.UuidLen})");
 							break;
 						}
 						Uuid characteristicUuid = new Uuid(uuid);
-						this.RemoteDevice.Debug($"Characteristic discovered (Connection:0x{this.Connection:X2} Service:{this.Services[this.mServiceIndex].Uuid} Characteristic:{characteristicUuid} ValueHandle:0x{characteristicDiscovered.PointerHdl:X4})");
-						this.Services[this.mServiceIndex].AddCharacteristic(new RemoteCharacteristic(this.RemoteDevice, property, characteristicDiscovered.PointerHdl, characteristicUuid));
+						this.Log.Debug($"Characteristic discovered (Connection:0x{this.ConnectionHandle:X2} Service:{this.Services[this.mServiceIndex].Uuid} Characteristic:{characteristicUuid} ValueHandle:0x{characteristicDiscovered.PointerHdl:X4})");
+						this.Services[this.mServiceIndex].AddCharacteristic(new Characteristic(this.Connection, property, characteristicDiscovered.PointerHdl, characteristicUuid));
 					}
 					break;
 
@@ -218,11 +216,11 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 						byte[] uuid = ReadUuid(descriptorDiscovered.UuidLen, descriptorDiscovered.Uuid.ArrayInst);
 						if (uuid == null)
 						{
-							this.RemoteDevice.Warn($"Descriptor discovered with invalid UUID length (Connection:0x{this.Connection:X2} Length:{descriptorDiscovered.UuidLen})");
+							this.Log.Warn($"Descriptor discovered with invalid UUID length (Connection:0x{this.ConnectionHandle:X2} Length:{descriptorDiscovered.UuidLen})");
 							break;
 						}
 						Uuid descriptorUuid = new Uuid(uuid);
-						this.RemoteDevice.Debug($"Descriptor discovered (Connection:0x{this.Connection:X2} Handle:0x{descriptorDiscovered.AttrHdl:X4} UUID:{descriptorUuid})");
+						this.Log.Debug($"Descriptor discovered (Connection:0x{this.ConnectionHandle:X2} Handle:0x{descriptorDiscovered.AttrHdl:X4} UUID:{descriptorUuid})");
 
 						// Each declaration UUID resets the picked characteristic, so descriptors
 						// are never attached across a declaration boundary.
@@ -267,9 +265,9 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 										// The client characteristic configuration handle is kept
 										// apart from the descriptor table for use when
 										// notifications are set.
-										this.mLcChar.mCccHandle = descriptorDiscovered.AttrHdl;
+										this.mLcChar.Descriptor = descriptorDiscovered.AttrHdl;
 									}
-									this.mLcChar.Descriptors.Add(descriptorType, new RemoteDescriptor(this.mLcChar, descriptorType, descriptorDiscovered.AttrHdl));
+									this.mLcChar.Descriptors.Add(descriptorType, new Descriptor(this.mLcChar, descriptorType, descriptorDiscovered.AttrHdl));
 								}
 								else
 								{
@@ -277,7 +275,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 									{
 										if (ch.Uuid == descriptorUuid)
 										{
-											this.mLcChar = (RemoteCharacteristic)ch;
+											this.mLcChar = (Characteristic)ch;
 											break;
 										}
 									}
@@ -294,7 +292,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 					{
 						throw new Exception(string.Format("Unexpected object type for message {0}", a.Frame.Id));
 					}
-					BleResult result = Central.ConvertStatus(completeEvent.Status);
+					BleResult result = Central.ConvertHostStackErrorCode(completeEvent.Status);
 					if (completeEvent.Operation == GattcOperation.GATTC_DISC_ALL_SVC)
 					{
 						// AttributeNotFound means the handle range held nothing more, so it counts
@@ -302,14 +300,14 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 						if (result == BleResult.Success ||
 						   result == BleResult.AttributeNotFound)
 						{
-							this.RemoteDevice.Debug($"Service discovery successful (Connection:0x{this.Connection:X2} Services discovered:{this.Services.Count})");
+							this.Log.Debug($"Service discovery successful (Connection:0x{this.ConnectionHandle:X2} Services discovered:{this.Services.Count})");
 							//don't have any services discovered, so complete this task
 							if (this.Services.Count == 0)
 							{
 								this.Completed(BleResult.Success);
 								return;
 							}
-							this.RemoteDevice.Debug("Characteristic discovery...");
+							this.Log.Debug("Characteristic discovery...");
 							//find characteristics for all primary services
 							this.mState = State.Characteristic;
 							// The characteristic phase walks the services in order, starting from
@@ -319,7 +317,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 						}
 						else
 						{
-							this.RemoteDevice.Warn($"Service discovery failed (Connection:0x{this.Connection:X2} Result:{completeEvent.Status})");
+							this.Log.Warn($"Service discovery failed (Connection:0x{this.ConnectionHandle:X2} Result:{completeEvent.Status})");
 							this.Completed(result);
 						}
 					}
@@ -332,8 +330,8 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 							// descriptors, starting again from the first service.
 							if (this.mServiceIndex + 1 >= Services.Count)
 							{
-								this.RemoteDevice.Debug($"Characteristic discovery successful (Connection:0x{this.Connection:X2})");
-								this.RemoteDevice.Debug("Descriptor discovery...");
+								this.Log.Debug($"Characteristic discovery successful (Connection:0x{this.ConnectionHandle:X2})");
+								this.Log.Debug("Descriptor discovery...");
 								this.mState = State.Descriptor;
 								GattcDiscDesc(true);
 								return;
@@ -346,7 +344,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 						}
 						else
 						{
-							this.RemoteDevice.Warn($"Characteristic discovery failed (Connection:0x{this.Connection:X2} Result:{completeEvent.Status})");
+							this.Log.Warn($"Characteristic discovery failed (Connection:0x{this.ConnectionHandle:X2} Result:{completeEvent.Status})");
 							this.Completed(result);
 						}
 					}
@@ -361,7 +359,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 						}
 						else
 						{
-							this.RemoteDevice.Warn($"Descriptor discovery failed (Connection:0x{this.Connection:X2} Result:{completeEvent.Status})");
+							this.Log.Warn($"Descriptor discovery failed (Connection:0x{this.ConnectionHandle:X2} Result:{completeEvent.Status})");
 							this.Completed(result);
 						}
 					}
@@ -369,7 +367,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 					{
 						// Any other completed operation does not belong to this discovery and ends
 						// the task as a protocol error.
-						this.RemoteDevice.Error("Unexpected message in service discovery");
+						this.Log.Error("Unexpected message in service discovery");
 						this.Completed(BleResult.ProtocolError);
 					}
 					break;
@@ -388,7 +386,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 
 					// A disconnect on this connection ends the task, because no further completion
 					// events will arrive.
-					if (discInd.Conhdl == this.Connection)
+					if (discInd.Conhdl == this.ConnectionHandle)
 					{
 						this.Completed(BleResult.LinkLost);
 					}
@@ -415,15 +413,15 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 
 		private void GattcDiscChar()
 		{
-			this.RemoteDevice.Debug($"Characteristic discovery (Connection:0x{this.Connection:X2} StartHandle:0x{Services[this.mServiceIndex].StartHandle:X4} EndHandle:0x{Services[this.mServiceIndex].EndHadle:X4})");
-			this.RemoteDevice.Dongle.TransmitFrame(new Frame(MessageId.GATTC_DISC_CMD, //msg
+			this.Log.Debug($"Characteristic discovery (Connection:0x{this.ConnectionHandle:X2} StartHandle:0x{Services[this.mServiceIndex].StartHandle:X4} EndHandle:0x{Services[this.mServiceIndex].EndHandle:X4})");
+			this.Central.Dongle.TransmitFrame(new Frame(MessageId.GATTC_DISC_CMD, //msg
 															new TaskId(TaskType.TASK_ID_APP), //src
-															new TaskId(TaskType.TASK_ID_GATTC, (byte)this.RemoteDevice.ConnectionIndex), //dst
+															new TaskId(TaskType.TASK_ID_GATTC, (byte)this.Connection.Connection), //dst
 															new GattcDiscCmd(GattcOperation.GATTC_DISC_ALL_CHAR, //op
 																			2,
 																			0,
 																			Services[this.mServiceIndex].StartHandle, //start handle
-																			Services[this.mServiceIndex].EndHadle,// end handle
+																			Services[this.mServiceIndex].EndHandle,// end handle
 																			new ByteArray(new byte[2]))));//uuid
 		}
 
@@ -459,15 +457,15 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 				}
 				if (charWithDesc == true)
 				{
-					this.RemoteDevice.DebugFormat($"Descriptor discovery for service {this.Services[this.mServiceIndex].Uuid} (Connection:0x{this.Connection:X2} StartHandle:0x{Services[this.mServiceIndex].StartHandle:X4} EndHandle:0x{Services[this.mServiceIndex].EndHadle:X4})");
-					this.RemoteDevice.Dongle.TransmitFrame(new Frame(MessageId.GATTC_DISC_CMD, //msg
+					this.Log.Debug($"Descriptor discovery for service {this.Services[this.mServiceIndex].Uuid} (Connection:0x{this.ConnectionHandle:X2} StartHandle:0x{Services[this.mServiceIndex].StartHandle:X4} EndHandle:0x{Services[this.mServiceIndex].EndHandle:X4})");
+					this.Central.Dongle.TransmitFrame(new Frame(MessageId.GATTC_DISC_CMD, //msg
 																new TaskId(TaskType.TASK_ID_APP), //src
-																new TaskId(TaskType.TASK_ID_GATTC, (byte)this.RemoteDevice.ConnectionIndex), //dst
+																new TaskId(TaskType.TASK_ID_GATTC, (byte)this.Connection.Connection), //dst
 																new GattcDiscCmd(GattcOperation.GATTC_DISC_DESC_CHAR, //op
 																				2,
 																				0,
 																				Services[this.mServiceIndex].StartHandle, //start handle
-																				Services[this.mServiceIndex].EndHadle,// end handle
+																				Services[this.mServiceIndex].EndHandle,// end handle
 																				new ByteArray(new byte[2]))));//uuid
 
 					// Only one request is outstanding at a time. The next one is sent from the
@@ -476,12 +474,12 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 				}
 				else
 				{
-					this.RemoteDevice.Debug($"Descriptor discovery for service {this.Services[this.mServiceIndex].Uuid} skipped (StartHandle:0x{Services[this.mServiceIndex].StartHandle:X4} EndHandle:0x{Services[this.mServiceIndex].EndHadle:X4})");
+					this.Log.Debug($"Descriptor discovery for service {this.Services[this.mServiceIndex].Uuid} skipped (StartHandle:0x{Services[this.mServiceIndex].StartHandle:X4} EndHandle:0x{Services[this.mServiceIndex].EndHandle:X4})");
 					this.mServiceIndex += 1;
 				}
 			}
 			//discovery complete here
-			this.RemoteDevice.Debug($"Descriptor discovery successful (Connection:0x{this.Connection})");
+			this.Log.Debug($"Descriptor discovery successful (Connection:0x{this.ConnectionHandle})");
 			this.Completed(BleResult.Success);
 		}
 
@@ -492,7 +490,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 		/// <inheritdoc/>
 		public override string ToString()
 		{
-			return $"Discover Services (Connection:0x{this.RemoteDevice.ConnectionIndex:X2})";
+			return $"Discover Services (Connection:0x{this.Connection.Connection:X2})";
 		}
 
 		#endregion

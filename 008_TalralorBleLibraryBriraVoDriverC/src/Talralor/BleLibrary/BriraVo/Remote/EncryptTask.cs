@@ -11,7 +11,6 @@ namespace Talralor.BleLibrary.BriraVo.Remote
     using Talralor.BleLibrary.BriraVo.Driver;
     using Talralor.BleLibrary.BriraVo.Driver.Ceva;
     using Talralor.BleLibrary.BriraVo.Local;
-    using Talralor.BleLibrary.BriraVo.Utility;
     using Talralor.BleLibrary.Utility;
     using Talralor.DotNETLibrary.Log;
 
@@ -91,7 +90,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 
         #region Constructors, incl. Builders/Factories
 
-        internal EncryptTask(Talralor.BleLibrary.BriraVo.Local.Central central, ejtl connection, Talralor.BleLibrary.BriraVo.Local.Bond bond)
+        internal EncryptTask(Talralor.BleLibrary.BriraVo.Local.Central central, Peripheral connection, Talralor.BleLibrary.BriraVo.Local.Bond bond)
             : base(central, connection)
         {
             Bond = bond;
@@ -183,7 +182,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
                         // The completion status comes from the encrypt indication, not from the
                         // completion event. If no indication arrived first, ErrorCode is still
                         // null and the task reports GAP_ERR_UNEXPECTED.
-                        base.Completed(Talralor.BleLibrary.BriraVo.Local.Central.jtau(this.ErrorCode.Value), null);
+                        base.Completed(Talralor.BleLibrary.BriraVo.Local.Central.ConvertHostStackErrorCode(this.ErrorCode.Value), null);
                     }
 
                     break;
@@ -215,7 +214,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
             }
 
             // Store connection/bond handle
-            this.ConnectionHandle = this.Connection.fqpf;
+            this.ConnectionHandle = this.Connection.Connection;
 
             // Register event(s) for dongle connectivity
             this.Central.Dongle.FrameReceived += this.OnDongleFrameReceived;
@@ -230,7 +229,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
         /// </summary>
         public override bool IsParallelExecutionProhibited(ITask task)
         {
-            if (task.GetType() == typeof(ejts) || task.GetType() == typeof(ejtn) || task.GetType() == typeof(EncryptTask) || task.GetType() == typeof(GattReadTask) || task.GetType() == typeof(GattWriteTask))
+            if (task.GetType() == typeof(AuthenticateTask) || task.GetType() == typeof(DiscoverServices) || task.GetType() == typeof(EncryptTask) || task.GetType() == typeof(GattReadTask) || task.GetType() == typeof(GattWriteTask))
             {
                 // GAP and GATT operation for speciffied connection/bond prohibited
                 return true;

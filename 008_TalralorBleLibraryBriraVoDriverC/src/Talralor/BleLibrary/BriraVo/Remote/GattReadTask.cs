@@ -10,7 +10,6 @@ namespace Talralor.BleLibrary.BriraVo.Remote
     using Talralor.BleLibrary.BriraVo.Driver;
     using Talralor.BleLibrary.BriraVo.Driver.Ceva;
     using Talralor.BleLibrary.BriraVo.Local;
-    using Talralor.BleLibrary.BriraVo.Utility;
     using Talralor.BleLibrary.Utility;
     using Talralor.DotNETLibrary.Log;
 
@@ -90,7 +89,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 
         #region Constructors, incl. Builders/Factories
 
-        internal GattReadTask(Talralor.BleLibrary.BriraVo.Local.Central central, ejtl connection, ushort handle)
+        internal GattReadTask(Talralor.BleLibrary.BriraVo.Local.Central central, Peripheral connection, ushort handle)
             : base(central, connection)
         {
             this.Handle = handle;
@@ -139,7 +138,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
                     ErrorCode = cmpEvt.Status;
                     // The status of the completion event decides the result. If no matching read
                     // indication arrived, Value stays null even on success.
-                    base.Completed(Talralor.BleLibrary.BriraVo.Local.Central.jtau(cmpEvt.Status), null);
+                    base.Completed(Talralor.BleLibrary.BriraVo.Local.Central.ConvertHostStackErrorCode(cmpEvt.Status), null);
 
                     break;
 
@@ -209,7 +208,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
             }
 
             // Instance
-            this.ConnectionHandle = this.Connection.fqpf;
+            this.ConnectionHandle = this.Connection.Connection;
 
             // Register event(s) for dongle connectivity
             this.Central.Dongle.FrameReceived += this.OnDongleFrameReceived;
@@ -224,7 +223,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
         /// </summary>
         public override bool IsParallelExecutionProhibited(ITask task)
         {
-            if (task.GetType() == typeof(ejts) || task.GetType() == typeof(ejtn) || task.GetType() == typeof(EncryptTask) || task.GetType() == typeof(GattReadTask) || task.GetType() == typeof(GattWriteTask))
+            if (task.GetType() == typeof(AuthenticateTask) || task.GetType() == typeof(DiscoverServices) || task.GetType() == typeof(EncryptTask) || task.GetType() == typeof(GattReadTask) || task.GetType() == typeof(GattWriteTask))
             {
                 // GAP and GATT operation for speciffied connection/bond prohibited
                 return true;
@@ -270,7 +269,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
         {
             // Reads the handle from the connection, so this works before Start has stored
             // ConnectionHandle.
-            return string.Format("GATT Read (Connection:0x{0:X2} Handle:0x{1:X4})", this.Connection.fqpf, this.Handle);
+            return string.Format("GATT Read (Connection:0x{0:X2} Handle:0x{1:X4})", this.Connection.Connection, this.Handle);
         }
 
         #endregion Object Overrides

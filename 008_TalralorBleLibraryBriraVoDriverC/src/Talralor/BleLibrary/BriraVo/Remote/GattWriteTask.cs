@@ -11,7 +11,6 @@ namespace Talralor.BleLibrary.BriraVo.Remote
     using Talralor.BleLibrary.BriraVo.Driver;
     using Talralor.BleLibrary.BriraVo.Driver.Ceva;
     using Talralor.BleLibrary.BriraVo.Local;
-    using Talralor.BleLibrary.BriraVo.Utility;
     using Talralor.BleLibrary.Utility;
     using Talralor.DotNETLibrary.Log;
 
@@ -104,7 +103,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 
         #region Constructors, incl. Builders/Factories
 
-        internal GattWriteTask(Talralor.BleLibrary.BriraVo.Local.Central central, ejtl connection, ushort handle, byte[] value, bool command)
+        internal GattWriteTask(Talralor.BleLibrary.BriraVo.Local.Central central, Peripheral connection, ushort handle, byte[] value, bool command)
             : base(central, connection)
         {
             this.Handle = handle;
@@ -158,7 +157,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 
                             // Status of the completion event is stored first so the failure log
                             // can show it.
-                            base.Completed(Talralor.BleLibrary.BriraVo.Local.Central.jtau(cmpEvt.Status), null);
+                            base.Completed(Talralor.BleLibrary.BriraVo.Local.Central.ConvertHostStackErrorCode(cmpEvt.Status), null);
                             break;
 
                         default:
@@ -211,7 +210,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
             }
 
             // Store connection handle
-            this.ConnectionHandle = this.Connection.fqpf;
+            this.ConnectionHandle = this.Connection.Connection;
 
             // Register event(s) for dongle connectivity
             this.Central.Dongle.FrameReceived += this.OnDongleFrameReceived;
@@ -225,7 +224,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
         /// </summary>
         public override bool IsParallelExecutionProhibited(ITask task)
         {
-            if (task.GetType() == typeof(ejts) || task.GetType() == typeof(ejtn) || task.GetType() == typeof(EncryptTask) || task.GetType() == typeof(GattReadTask) || task.GetType() == typeof(GattWriteTask))
+            if (task.GetType() == typeof(AuthenticateTask) || task.GetType() == typeof(DiscoverServices) || task.GetType() == typeof(EncryptTask) || task.GetType() == typeof(GattReadTask) || task.GetType() == typeof(GattWriteTask))
             {
                 // GAP and GATT operation for speciffied connection/bond prohibited
                 return true;
@@ -270,7 +269,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 
         public override string ToString()
         {
-            return string.Format("GATT {0} (Connection:0x{1:X2} Handle:0x{2:X4} Data:{3})", this.IsCommand ? "Write Command" : "Write Request", this.Connection.fqpf, this.Handle, TextConverter.GetText(this.Value));
+            return string.Format("GATT {0} (Connection:0x{1:X2} Handle:0x{2:X4} Data:{3})", this.IsCommand ? "Write Command" : "Write Request", this.Connection.Connection, this.Handle, TextConverter.GetText(this.Value));
         }
 
         #endregion Object Overrides

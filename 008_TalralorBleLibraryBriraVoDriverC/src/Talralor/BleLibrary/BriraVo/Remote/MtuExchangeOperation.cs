@@ -5,7 +5,7 @@ using Talralor.BleLibrary.BriraVo.Driver.Ceva;
 
 namespace Talralor.BleLibrary.BriraVo.Remote
 {
-    internal sealed class MtuExchangeOperation : RemoteOperation
+    internal sealed class MtuExchangeOperation : ConnectionTaskBase
     {
         /// <summary>
         /// Mtu exchanged with a remote peer
@@ -21,7 +21,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
             get { return this.connectionIndex; }
             set { this.connectionIndex = value; }
         }
-        internal MtuExchangeOperation(Local.Central central, OperationContext context)
+        internal MtuExchangeOperation(Local.Central central, Peripheral context)
             : base(central, context)
         {
         }
@@ -29,20 +29,20 @@ namespace Talralor.BleLibrary.BriraVo.Remote
         {            
             // Without a connection the operation completes at once, with no subscription and no
             // frame sent.
-            if (!this.ctdc.IsConnected)
+            if (!this.Connection.IsConnected)
             {
                 this.Completed(BleResult.NotConnected, null);
                 return;
             }
 
-            this.ConnectionIndex = this.ctdc.fqpf;
+            this.ConnectionIndex = this.Connection.Connection;
 
             // Subscribe before transmitting so that a reply arriving immediately is not missed.
             // Cleanup removes this handler.
-            this.ctdc.Dongle.FrameReceived += this.OnFrameReceived;
+            this.Central.Dongle.FrameReceived += this.OnFrameReceived;
             // The task instance is one byte, so only the low eight bits of the connection index
             // are sent.
-            this.ctdc.Dongle.TransmitFrame(new Frame(MessageId.GATTC_EXC_MTU_CMD, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GATTC, (Byte)this.ConnectionIndex), (IEncodable)new GattcExcMtuCmd(GattcOperation.GATTC_MTU_EXCH, 0)));
+            this.Central.Dongle.TransmitFrame(new Frame(MessageId.GATTC_EXC_MTU_CMD, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GATTC, (Byte)this.ConnectionIndex), (IEncodable)new GattcExcMtuCmd(GattcOperation.GATTC_MTU_EXCH, 0)));
         }
 
         private void OnFrameReceived(Object sender, FrameReceivedEventArgs e)
@@ -66,7 +66,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
                         // A zero status does not complete the operation. Success is reported only
                         // when the MTU changed indication arrives with the agreed size.
                         if (gattcCmpEvt.Status != 0)
-                            this.Completed(Local.Central.jtau(gattcCmpEvt.Status), null);                        
+                            this.Completed(Local.Central.ConvertHostStackErrorCode(gattcCmpEvt.Status), null);                        
                     }
                     break;
 
@@ -93,13 +93,13 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 
         protected override void Cleanup()
         {
-            this.ctdc.Dongle.FrameReceived -= this.OnFrameReceived;
+            this.Central.Dongle.FrameReceived -= this.OnFrameReceived;
             base.Cleanup();
         }
 
         public override string ToString()
         {
-            return String.Format("Exchange ATT MTU (Connection:{0})", this.ctdc.fqpf);
+            return String.Format("Exchange ATT MTU (Connection:{0})", this.Connection.Connection);
         }
     }
 }

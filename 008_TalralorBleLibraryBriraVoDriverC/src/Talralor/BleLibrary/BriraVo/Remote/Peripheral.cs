@@ -86,44 +86,44 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 
         protected override void ConnectInternal(int timeout, CancellationToken cancellationToken)
         {
-            ConnectTask task = new ConnectTask(TaskController, this);
+            ConnectTask task = new ConnectTask(Central, this);
             TaskController.Run(task, timeout, cancellationToken);
         }
 
         protected override void DisconnectInternal(int timeout, CancellationToken cancellationToken)
         {
-            DisconnectTask task = new DisconnectTask(TaskController, this);
+            DisconnectTask task = new DisconnectTask(Central, this);
             TaskController.Run(task, timeout, cancellationToken);
         }
 
         protected override List<IService> GetServicesInternal(int timeout, CancellationToken cancellationToken)
         {
-            GetServicesTask task = new GetServicesTask(TaskController, this);
+            DiscoverServices task = new DiscoverServices(Central, this);
             TaskController.Run(task, timeout, cancellationToken);
-            return new List<IService>(task.Response);
+            return new List<IService>(task.Services);
         }
 
         protected override int GetRssiInternal(int timeout, CancellationToken cancellationToken)
         {
-            GetRssiTask task = new GetRssiTask(TaskController, this);
+            ReadRssiOperation task = new ReadRssiOperation(Central, this);
             TaskController.Run(task, timeout, cancellationToken);
-            return task.RemoteRssi;
+            return task.Rssi;
         }
 
-        protected override void EncryptInternal(bool unauthenticatedKeyAllowed, bool bond, bool mitmProtection,
+        protected override void AuthenticateInternal(bool bond, bool mitmProtection, bool lesc,
             IoCapabilities ioCapabilities, int timeout, CancellationToken cancellationToken)
         {
-            EncryptTask task = new EncryptTask(TaskController, this, unauthenticatedKeyAllowed, bond, mitmProtection, ioCapabilities);
+            AuthenticateTask task = new AuthenticateTask(Central, this, bond, mitmProtection, lesc, ioCapabilities);
             TaskController.Run(task, timeout, cancellationToken);
         }
 
-        protected override void RemoveBondInternal(IBond bond, int timeout, CancellationToken cancellationToken)
+        protected override void EncryptInternal(IBond bond, int timeout, CancellationToken cancellationToken)
         {
-            // Only bonds created by this library's bond manager can be removed, because the task
+            // Only bonds created by this library's bond manager can be used, because the task
             // needs the concrete Bond type.
             if (!(bond is Bond))
                 throw new ArgumentException("Bond has invalid type");
-            RemoveBondTask task = new RemoveBondTask(TaskController, this, (Bond)bond);
+            EncryptTask task = new EncryptTask(Central, this, (Bond)bond);
             TaskController.Run(task, timeout, cancellationToken);
         }
 
@@ -131,7 +131,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
         {
             // Each value is cut to 16 bits before the task is built, so a value above 65535 wraps
             // instead of being rejected.
-            UpdateConnectionParameterTask task = new UpdateConnectionParameterTask(TaskController,
+            UpdateConnectionParametersTask task = new UpdateConnectionParametersTask(Central,
                 this, new ParameterSet((int)(ushort)parameter.Interval, (int)(ushort)parameter.SlaveLatency,
                     (int)(ushort)parameter.SupervisionTimeout));
             TaskController.Run(task, timeout, cancellationToken);
@@ -141,14 +141,14 @@ namespace Talralor.BleLibrary.BriraVo.Remote
         {
             // Octet counts are cut to 16 bits the same way; the caller is expected to pass values
             // in range.
-            UpdateDataLengthTask task = new UpdateDataLengthTask(TaskController, this,
+            UpdateDataLengthTask task = new UpdateDataLengthTask(Central, this,
                 (ushort) dataLength.MaxRxOctets, (ushort) dataLength.MaxTxOctets);
             TaskController.Run(task, timeout, cancellationToken);
         }
 
         protected override void UpdatePhyInternal(PhySet phy, int timeout, CancellationToken cancellationToken)
         {
-            UpdatePhyTask task = new UpdatePhyTask(TaskController, this, phy);
+            UpdatePhysTask task = new UpdatePhysTask(Central, this, phy);
             TaskController.Run(task, timeout, cancellationToken);
         }
 
@@ -160,11 +160,11 @@ namespace Talralor.BleLibrary.BriraVo.Remote
                 Log.Warn(
                     "The ATT MTU exchange will always use the preconfigured max ATT MTU value (see BleConfiguration.MaxAttMtu)");
 
-            ExchangeMtuTask task = new ExchangeMtuTask(TaskController, this);
+            MtuExchangeOperation task = new MtuExchangeOperation(Central, this);
             TaskController.Run(task, timeout, cancellationToken);
             // The result is capped at the requested size; for example, with 247 exchanged and 100
             // requested, 100 is returned.
-            return Math.Min(task.ExchangedAttMtu, maxAttMtu);
+            return Math.Min(task.Mtu, maxAttMtu);
         }
 
         protected override void ChangeParameter(ParameterChangeRequest request, bool accept)
@@ -201,7 +201,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
         {
             // The bond is looked up by address on every read of Bond and on every bond manager
             // event, so the cached value follows changes made elsewhere.
-            Bond currentBond = ((BriraVo.Local.BondManager)base.Central.BondManager).GetBond(Address);
+            Bond currentBond = ((BriraVo.Local.BondManager)base.Central.BondManager).LookupBond(Address);
             // BondChanged is raised only when the bond object actually changes, not on every
             // lookup.
             if (bond == currentBond)
@@ -269,9 +269,9 @@ namespace Talralor.BleLibrary.BriraVo.Remote
                 case GapRate.GAP_RATE_ANY:
                     throw new Exception("Phy ANY is not expected as phy");
                 case GapRate.GAP_RATE_LE_1MBPS:
-                    return Phy.Le1Mbps;
+                    return BleLibrary.Remote.Phy.Le1Mbps;
                 case GapRate.GAP_RATE_LE_2MBPS:
-                    return Phy.Le2Mbps;
+                    return BleLibrary.Remote.Phy.Le2Mbps;
                 default:
                     throw new ArgumentOutOfRangeException("rate", rate, null);
             }
@@ -282,8 +282,8 @@ namespace Talralor.BleLibrary.BriraVo.Remote
             // The controller is shared with the Central, so events for tasks of other peripherals
             // arrive here too. Tasks that are not TaskBase are not filtered, but they match none
             // of the type checks below.
-            TaskBase typedTask = e.Task as TaskBase;
-            if (typedTask != null && typedTask.Protocol != this)
+            ConnectionTaskBase typedTask = e.Task as ConnectionTaskBase;
+            if (typedTask != null && typedTask.Connection != this)
                 return;
             if (e.Task is ConnectTask)
             {
@@ -301,8 +301,8 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 
         private void TaskController_TaskCompleted(object sender, TaskCompletedEventArgs e)
         {
-            TaskBase typedTask = e.Task as TaskBase;
-            if (typedTask != null && typedTask.Protocol != this)
+            ConnectionTaskBase typedTask = e.Task as ConnectionTaskBase;
+            if (typedTask != null && typedTask.Connection != this)
                 return;
             ConnectTask connectTask = e.Task as ConnectTask;
             if (connectTask != null)
@@ -311,11 +311,11 @@ namespace Talralor.BleLibrary.BriraVo.Remote
                 {
                     // These are the link settings a new connection starts with; they are
                     // overwritten as soon as the dongle reports an update for this connection.
-                    Connection = connectTask.Connection;
-                    SetConnectionParameter(connectTask.ConnectionParameter);
+                    Connection = connectTask.ConnectionHandle;
+                    SetConnectionParameter(connectTask.ConnectionParameters);
                     SetSecurity(new SecuritySet(1, 1));
                     SetDataLength(new DataLengthSet(27, 27));
-                    SetPhy(new PhySet(Phy.Le1Mbps, Phy.Le1Mbps));
+                    SetPhy(new PhySet(BleLibrary.Remote.Phy.Le1Mbps, BleLibrary.Remote.Phy.Le1Mbps));
                     SetAttMtu(23);
                     OnStateChanged(State.Connected);
                 }
@@ -334,14 +334,14 @@ namespace Talralor.BleLibrary.BriraVo.Remote
                 if (e.Result == BleResult.Success)
                     OnConnected(this, new ConnectedEventArgs());
                 // Scanning is triggered after every connect attempt, whatever the result.
-                Central.TriggerCentralScan();
+                Central.OnTaskStarted();
             }
 
             DisconnectTask disconnectTask = e.Task as DisconnectTask;
             if ((disconnectTask != null) && (e.Result != BleResult.Success))
                 Log.Error(string.Format("Disconnect failed (Result:{0})", e.Result));
 
-            GetServicesTask getServicesTask = e.Task as GetServicesTask;
+            DiscoverServices getServicesTask = e.Task as DiscoverServices;
             if (getServicesTask != null)
             {
                 if (e.Result == BleResult.Success)
@@ -349,23 +349,23 @@ namespace Talralor.BleLibrary.BriraVo.Remote
                     // The old list is cleared first, so services from an earlier discovery never
                     // remain next to the new ones.
                     ClearServices();
-                    SetServices(getServicesTask.Response);
+                    SetServices(getServicesTask.Services);
                 }
             }
-            EncryptTask encryptTask = e.Task as EncryptTask;
-            if (null != encryptTask)
+            AuthenticateTask authenticateTask = e.Task as AuthenticateTask;
+            if (null != authenticateTask)
             {
                 if (e.Result == BleResult.Success)
-                    SetSecurity(Utilities.CreateSecuritySet(true, encryptTask.BondingNotSupported));
+                    SetSecurity(Utilities.CreateSecuritySet(true, authenticateTask.Auth));
                 OnEncrypted(this, new EncryptedEventArgs(e.Result));
             }
-            RemoveBondTask removeBondTask = e.Task as RemoveBondTask;
-            if (removeBondTask != null)
+            EncryptTask encryptTask = e.Task as EncryptTask;
+            if (encryptTask != null)
             {
-                // A RemoveBondTask ends by reporting through the same encrypted event as
-                // EncryptTask, so subscribers see one kind of result for both.
+                // An EncryptTask ends by reporting through the same encrypted event as
+                // AuthenticateTask, so subscribers see one kind of result for both.
                 if (e.Result == BleResult.Success)
-                    SetSecurity(Utilities.CreateSecuritySet(true, removeBondTask.BondingNotSupported));
+                    SetSecurity(Utilities.CreateSecuritySet(true, encryptTask.Auth));
                 OnEncrypted(this, new EncryptedEventArgs(e.Result));
             }
         }

@@ -6,14 +6,14 @@ using System.Threading;
 
 namespace Talralor.BleLibrary.BriraVo.Remote
 {
-    internal sealed class ReadRssiOperation : RemoteOperation
+    internal sealed class ReadRssiOperation : ConnectionTaskBase
     {
         private sbyte rssi;
         public sbyte Rssi { get { return rssi; } private set { rssi = value; } }
         private ushort connectionHandle;
         private ushort ConnectionHandle { get { return connectionHandle; } set { connectionHandle = value; } }
 
-        internal ReadRssiOperation(Central central, OperationContext context)
+        internal ReadRssiOperation(Central central, Peripheral context)
             : base(central, context)
         {
         }
@@ -52,17 +52,17 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 
         protected override void Start(CancellationToken cancellationToken = default(CancellationToken))
         {
-            if (!ctdc.IsConnected)
+            if (!Connection.IsConnected)
             {
                 base.Completed(BleResult.InvalidState, null);
                 return;
             }
             // Store the handle before subscribing, because the frame filter compares against it as
             // soon as frames arrive.
-            ConnectionHandle = ctdc.fqpf;
+            ConnectionHandle = Connection.Connection;
             // Subscribe before transmitting so that a reply arriving immediately is not missed.
-            ctdc.Dongle.FrameReceived += OnFrameReceived;
-            ctdc.Dongle.TransmitFrame(new Frame((MessageId)3589,
+            Central.Dongle.FrameReceived += OnFrameReceived;
+            Central.Dongle.TransmitFrame(new Frame((MessageId)3589,
                                         new TaskId(TaskType.TASK_ID_APP),
                                         new TaskId(TaskType.TASK_ID_GAPC, (byte)ConnectionHandle),
                                         new GapcGetInfoCmd(GapcOperation.GAPC_GET_CON_RSSI)));
@@ -71,13 +71,13 @@ namespace Talralor.BleLibrary.BriraVo.Remote
         protected override void Cleanup()
         {
             // Detach so frames after completion no longer reach this operation.
-            ctdc.Dongle.FrameReceived -= OnFrameReceived;
+            Central.Dongle.FrameReceived -= OnFrameReceived;
             base.Cleanup();
         }
 
         public override string ToString()
         {
-            return $"Read RSSI (Connection:0x{ctdc.fqpf:X2})";
+            return $"Read RSSI (Connection:0x{Connection.Connection:X2})";
         }
     }
 }

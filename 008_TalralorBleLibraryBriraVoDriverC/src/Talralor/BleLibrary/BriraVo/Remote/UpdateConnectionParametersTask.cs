@@ -13,12 +13,12 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 	/// Asks for new connection timing on one open link and succeeds only when the link reports
 	/// exactly the requested set.
 	/// </summary>
-	internal sealed class UpdateConnectionParametersTask : CentralRemoteTask
+	internal sealed class UpdateConnectionParametersTask : ConnectionTaskBase
     {
         public ParameterSet NewConnectionParameters { get; private set; }
-        private ushort Connection { get; set; }
+        private ushort ConnectionHandle { get; set; }
 
-        internal UpdateConnectionParametersTask(Central central, ConnectionTableEntry connection, ParameterSet newParameters ) : base(central, connection)
+        internal UpdateConnectionParametersTask(Central central, Peripheral connection, ParameterSet newParameters ) : base(central, connection)
         {
             NewConnectionParameters = newParameters;
         }
@@ -31,7 +31,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
         {
             if (((e.Frame.SourceTask.Type == TaskType.TASK_ID_GAPC) ||
                  (e.Frame.SourceTask.Type == TaskType.TASK_ID_GATTC)) &&
-                e.Frame.SourceTask.Instance != Connection)
+                e.Frame.SourceTask.Instance != ConnectionHandle)
                 return;
 
             switch (e.Frame.Id)
@@ -41,7 +41,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
                     if (!(e.Frame.ParameterObject is GapcDisconnectInd disconnectInd))
                         throw new Exception($"Unexpected object type for message {e.Frame.Id}");
 
-                    if (disconnectInd.Conhdl != Connection)
+                    if (disconnectInd.Conhdl != ConnectionHandle)
                         break;
 
                     Completed(BleResult.DISCONNECTED);
@@ -56,9 +56,9 @@ namespace Talralor.BleLibrary.BriraVo.Remote
                     // is ignored.
                     if (cmpEvt.Operation != GapcOperation.GAPC_UPDATE_PARAMS)
                         break;
-                    if (cmpEvt.Status != CevaStatus.CEVA_SUCCESS)
+                    if (cmpEvt.Status != HostStackErrorCode.GAP_ERR_NO_ERROR)
                     {
-                        Completed(Central.ConvertStatus(cmpEvt.Status));
+                        Completed(Central.ConvertHostStackErrorCode(cmpEvt.Status));
                         break;
                     }
 
@@ -86,7 +86,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
                         break;
                     }
 
-                    Completed();
+                    Completed(BleResult.Success);
                     break;
                 }
             }
@@ -94,22 +94,22 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 
         protected override void Start(CancellationToken ct = new CancellationToken())
         {
-            if (!targetConnection.IsConnected)
+            if (!Connection.IsConnected)
             {
                 Completed(BleResult.CONNECTION_DOES_NOT_EXIST);
                 return;
             }
 
-            Connection = targetConnection.LinkId;
+            ConnectionHandle = Connection.Connection;
             // Subscribes before transmitting so that a fast reply is not lost.
-            targetConnection.Dongle.FrameReceived += MessageReceived;
+            Central.Dongle.FrameReceived += MessageReceived;
 
-            targetConnection.Debug($"Update connection parameters... ({NewConnectionParameters})");
-            targetConnection.Dongle.TransmitFrame(
+            Log.Debug($"Update connection parameters... ({NewConnectionParameters})");
+            Central.Dongle.TransmitFrame(
                 new Frame(
                     (MessageId)3598,
                     new TaskId(TaskType.TASK_ID_APP),
-                    new TaskId(TaskType.TASK_ID_GAPC, (byte)Connection),
+                    new TaskId(TaskType.TASK_ID_GAPC, (byte)ConnectionHandle),
                     new GapcParamUpdateCmd(
                         GapcOperation.GAPC_UPDATE_PARAMS,
                         0,
@@ -122,13 +122,13 @@ namespace Talralor.BleLibrary.BriraVo.Remote
         }
 
         /// <summary>
-        /// This task must not run alongside the slave latency or supervision timeout update tasks.
-        /// All other task types may run in parallel.
+        /// This task must not run alongside the data length or PHY update tasks. All other task
+        /// types may run in parallel.
         /// </summary>
         public override bool IsParallelExecutionProhibited(ITask task)
         {
-            if (task.GetType() == typeof(CentralRemoteUpdateProcedureSlaveLatencyTask) ||
-                task.GetType() == typeof(CentralRemoteUpdateProcedureSupervisionTimeoutTask))
+            if (task.GetType() == typeof(UpdateDataLengthTask) ||
+                task.GetType() == typeof(UpdatePhysTask))
                 return true;
 
             return false;
@@ -136,11 +136,11 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 
         protected override void Cleanup()
         {
-            targetConnection.Dongle.FrameReceived -= MessageReceived;
+            Central.Dongle.FrameReceived -= MessageReceived;
             base.Cleanup();
         }
 
-        public override string ToString() => $"Update connection parameters (Connection:0x{targetConnection.LinkId:X2} {NewConnectionParameters})";
+        public override string ToString() => $"Update connection parameters (Connection:0x{Connection.Connection:X2} {NewConnectionParameters})";
     }
 #pragma warning restore 1591
 }

@@ -12,15 +12,15 @@ namespace Talralor.BleLibrary.BriraVo.Remote
     /// Sets the packet data length on one open link and finishes on the answering size event, on an
     /// error status for this operation, or on disconnect.
     /// </summary>
-    internal sealed class UpdateDataLengthTask : CentralRemoteTask
+    internal sealed class UpdateDataLengthTask : ConnectionTaskBase
     {
         public ushort ConnectionInterval { get; private set; }
         public ushort ConnectionLatency { get; private set; }
         public DataLengthSet DataLength { get; private set; }
 
-        private ushort Connection { get; set; }
+        private ushort ConnectionHandle { get; set; }
 
-        internal UpdateDataLengthTask(Central central, ConnectionTableEntry connection, ushort connectionInterval, ushort connectionLatency) : base(central, connection)
+        internal UpdateDataLengthTask(Central central, Peripheral connection, ushort connectionInterval, ushort connectionLatency) : base(central, connection)
         {
             ConnectionInterval = connectionInterval;
             ConnectionLatency = connectionLatency;
@@ -30,7 +30,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
         {
             // With no open link nothing is sent and no handler is attached, so the task ends at
             // once.
-            if (!targetConnection.IsConnected)
+            if (!Connection.IsConnected)
             {
                 Completed(BleResult.CONNECTION_DOES_NOT_EXIST);
                 return;
@@ -38,15 +38,15 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 
             // Captures the link id before subscribing, because the frame filter compares every
             // incoming frame against it.
-            Connection = targetConnection.LinkId;
-            targetConnection.Dongle.FrameReceived += MessageReceived;
+            ConnectionHandle = Connection.Connection;
+            Central.Dongle.FrameReceived += MessageReceived;
             // The handler is attached before the command goes out, so an answer that arrives
             // straight away is still seen.
-            targetConnection.Dongle.TransmitFrame(
+            Central.Dongle.TransmitFrame(
                 new Frame(
                     (MessageId)3627,
                     new TaskId(TaskType.TASK_ID_APP),
-                    new TaskId(TaskType.TASK_ID_GAPC, (byte)Connection),
+                    new TaskId(TaskType.TASK_ID_GAPC, (byte)ConnectionHandle),
                     new GapcSetLePktSizeCmd(
                         GapcOperation.GAPC_SET_LE_PKT_SIZE,
                         (ushort)ConnectionLatency,
@@ -59,7 +59,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
             // links are dropped, and frames from other task types pass through.
             if (((e.Frame.SourceTask.Type == TaskType.TASK_ID_GAPC) ||
                  (e.Frame.SourceTask.Type == TaskType.TASK_ID_GATTC)) &&
-                e.Frame.SourceTask.Instance != Connection)
+                e.Frame.SourceTask.Instance != ConnectionHandle)
                 return;
 
             switch (e.Frame.Id)
@@ -71,7 +71,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
                     if(!(e.Frame.ParameterObject is GapcDisconnectInd disconnectInd))
                         throw new Exception($"Unexpected object type for message {e.Frame.Id}");
 
-                    if (disconnectInd.Conhdl != Connection)
+                    if (disconnectInd.Conhdl != ConnectionHandle)
                         break;
 
                     Completed(BleResult.DISCONNECTED);
@@ -85,10 +85,10 @@ namespace Talralor.BleLibrary.BriraVo.Remote
                     // A success status is not the end. The task waits for the size event, so only
                     // a failure of this operation completes here.
                     if (cmpEvt.Operation != GapcOperation.GAPC_SET_LE_PKT_SIZE ||
-                        cmpEvt.Status == CevaStatus.CEVA_SUCCESS)
+                        cmpEvt.Status == HostStackErrorCode.GAP_ERR_NO_ERROR)
                         break;
                     
-                    Completed(Central.ConvertStatus(cmpEvt.Status));
+                    Completed(Central.ConvertHostStackErrorCode(cmpEvt.Status));
                     break;
                 }
                 case MessageId.GAPC_LE_PKT_SIZE_IND:
@@ -101,7 +101,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
                         packetInd.MaxRxOctets,
                         packetInd.MaxTxOctets);
 
-                    Completed();
+                    Completed(BleResult.Success);
                     break;
                 }
             }
@@ -110,11 +110,11 @@ namespace Talralor.BleLibrary.BriraVo.Remote
         protected override void Cleanup()
         {
             // Detaches the handler so that frames after completion no longer reach this task.
-            targetConnection.Dongle.FrameReceived -= MessageReceived;
+            Central.Dongle.FrameReceived -= MessageReceived;
             base.Cleanup();
         }
 
-        public override string ToString() => $"Update data length (Connection:{targetConnection.LinkId})";
+        public override string ToString() => $"Update data length (Connection:{Connection.Connection})";
     }
 #pragma warning restore 1591
 }

@@ -12,12 +12,12 @@ namespace Talralor.BleLibrary.BriraVo.Remote
     /// Changes the transmit and receive PHY on one open link and finishes on the PHY event, an
     /// error status, or a disconnect.
     /// </summary>
-    internal sealed class UpdatePhysTask : CentralRemoteTask
+    internal sealed class UpdatePhysTask : ConnectionTaskBase
     {
         public PhySet PhySet { get; private set; }
-        private ushort Connection { get; set; }
+        private ushort ConnectionHandle { get; set; }
 
-        internal UpdatePhysTask(Central central, ConnectionTableEntry connection, PhySet physet) : base(central, connection)
+        internal UpdatePhysTask(Central central, Peripheral connection, PhySet physet) : base(central, connection)
         {
             PhySet = physet;
         }
@@ -26,21 +26,21 @@ namespace Talralor.BleLibrary.BriraVo.Remote
         {
             // When the link is already closed, the task completes without sending anything or
             // subscribing.
-            if (!targetConnection.IsConnected)
+            if (!Connection.IsConnected)
             {
                 Completed(BleResult.CONNECTION_DOES_NOT_EXIST);
                 return;
             }
 
-            Connection = targetConnection.LinkId;
-            targetConnection.Dongle.FrameReceived += MessageReceived;
+            ConnectionHandle = Connection.Connection;
+            Central.Dongle.FrameReceived += MessageReceived;
             // The PHY values are converted while the frame is built, so a coded PHY throws here
             // after the handler is already attached.
-            targetConnection.Dongle.TransmitFrame(
+            Central.Dongle.TransmitFrame(
                 new Frame(
                     (MessageId)3631,
                     new TaskId(TaskType.TASK_ID_APP),
-                    new TaskId(TaskType.TASK_ID_GAPC, (byte)Connection),
+                    new TaskId(TaskType.TASK_ID_GAPC, (byte)ConnectionHandle),
                     new GapcSetPhyCmd(
                         GapcOperation.GAPC_SET_PHY,
                         ConvertTorawphy(PhySet.Tx),
@@ -51,7 +51,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
         {
             if (((e.Frame.SourceTask.Type == TaskType.TASK_ID_GAPC) ||
                  (e.Frame.SourceTask.Type == TaskType.TASK_ID_GATTC)) &&
-                e.Frame.SourceTask.Instance != Connection)
+                e.Frame.SourceTask.Instance != ConnectionHandle)
                 return;
 
             switch (e.Frame.Id)
@@ -61,7 +61,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
                     if (!(e.Frame.ParameterObject is GapcDisconnectInd disconnectInd))
                         throw new Exception($"Unexpected object type for message {e.Frame.Id}");
 
-                    if (disconnectInd.Conhdl != Connection)
+                    if (disconnectInd.Conhdl != ConnectionHandle)
                         break;
 
                     Completed(BleResult.DISCONNECTED);
@@ -75,10 +75,10 @@ namespace Talralor.BleLibrary.BriraVo.Remote
                     // Only a failed status for this operation ends the task. Success is followed
                     // by the PHY event.
                     if (cmpEvt.Operation != GapcOperation.GAPC_SET_PHY ||
-                        cmpEvt.Status == CevaStatus.CEVA_SUCCESS)
+                        cmpEvt.Status == HostStackErrorCode.GAP_ERR_NO_ERROR)
                         break;
 
-                    Completed(Central.ConvertStatus(cmpEvt.Status));
+                    Completed(Central.ConvertHostStackErrorCode(cmpEvt.Status));
                     break;
                 }
                 case MessageId.GAPC_LE_PHY_IND:
@@ -88,7 +88,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
                     if (!(e.Frame.ParameterObject is GapcLePhyInd))
                         throw new Exception($"Unexpected object type for message {e.Frame.Id}");
 
-                    Completed();
+                    Completed(BleResult.Success);
                     break;
                 }
             }
@@ -96,11 +96,11 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 
         protected override void Cleanup()
         {
-            targetConnection.Dongle.FrameReceived -= MessageReceived;
+            Central.Dongle.FrameReceived -= MessageReceived;
             base.Cleanup();
         }
 
-        public override string ToString() => $"Update phy (Connection:{targetConnection.LinkId})";
+        public override string ToString() => $"Update phy (Connection:{Connection.Connection})";
 
         /// <summary>
         /// Maps the library PHY onto the dongle rate. Only 1M and 2M are accepted, and both coded

@@ -22,7 +22,7 @@ namespace Talralor.BleLibrary.BriraVo.Service
 			get
 			{
 				// Values are fetched only through reads; no cached value is kept here.
-				throw new NotSupportedException();
+				throw new System.NotSupportedException();
 			}
 		}
 		public ushort Handle
@@ -62,9 +62,9 @@ namespace Talralor.BleLibrary.BriraVo.Service
 			{
 				throw new BleException((BleResult)2);
 			}
-			TaskRead task = new TaskRead(OwnerPeripheral.Connection, OwnerPeripheral, Handle);
-			OwnerPeripheral.Connection.Run(task, Timeout, Token);
-			return task.Data;
+			GattReadTask task = new GattReadTask(OwnerPeripheral.Central, OwnerPeripheral, Handle);
+			OwnerPeripheral.TaskController.Run(task, Timeout, Token);
+			return task.Value;
 		}
 		protected override void WriteDataCore(byte[] Data, WriteType WriteType, int Timeout, CancellationToken Token)
 		{
@@ -72,8 +72,8 @@ namespace Talralor.BleLibrary.BriraVo.Service
 			{
 				throw new BleException((BleResult)2);
 			}
-			TaskWrite task = new TaskWrite(OwnerPeripheral.Connection, OwnerPeripheral, Handle, Data, WriteType == (WriteType)1);
-			OwnerPeripheral.Connection.Run(task, Timeout, Token);
+			GattWriteTask task = new GattWriteTask(OwnerPeripheral.Central, OwnerPeripheral, Handle, Data, WriteType == (WriteType)1);
+			OwnerPeripheral.TaskController.Run(task, Timeout, Token);
 		}
 		protected override void EnableNotificationsCore(bool Enable, int Timeout, CancellationToken Token)
 		{
@@ -92,12 +92,12 @@ namespace Talralor.BleLibrary.BriraVo.Service
 				throw new BleException((BleResult)2);
 			}
 			// Two little-endian bytes: 1,0 turns notifications on and 0,0 turns them off.
-			TaskEnableNotifications task = new TaskEnableNotifications(OwnerPeripheral.Connection, OwnerPeripheral, Descriptor, Enable ? new byte[]
+			ChangeNotificationTask task = new ChangeNotificationTask(OwnerPeripheral.Central, OwnerPeripheral, Descriptor, Enable ? new byte[]
 			{
 				1,
 				0
 			} : new byte[2]);
-			OwnerPeripheral.Connection.Run(task, Timeout, Token);
+			OwnerPeripheral.TaskController.Run(task, Timeout, Token);
 		}
 		protected override void EnableIndicationsCore(bool Enable, int Timeout, CancellationToken Token)
 		{
@@ -115,20 +115,20 @@ namespace Talralor.BleLibrary.BriraVo.Service
 				throw new BleException((BleResult)2);
 			}
 			// 2,0 turns indications on and 0,0 turns them off.
-			TaskEnableIndications task = new TaskEnableIndications(OwnerPeripheral.Connection, OwnerPeripheral, Descriptor, Enable ? new byte[]
+			ChangeIndicationTask task = new ChangeIndicationTask(OwnerPeripheral.Central, OwnerPeripheral, Descriptor, Enable ? new byte[]
 			{
 				2,
 				0
 			} : new byte[2]);
-			OwnerPeripheral.Connection.Run(task, Timeout, Token);
+			OwnerPeripheral.TaskController.Run(task, Timeout, Token);
 		}
 		private void SubscribeToEvents()
 		{
-			OwnerPeripheral.Connection.Dongle.FrameReceived += ProcessFrameReceived;
+			OwnerPeripheral.Central.Dongle.FrameReceived += ProcessFrameReceived;
 		}
 		private void UnsubscribeFromEvents()
 		{
-			OwnerPeripheral.Connection.Dongle.FrameReceived -= ProcessFrameReceived;
+			OwnerPeripheral.Central.Dongle.FrameReceived -= ProcessFrameReceived;
 		}
 		private void ProcessFrameReceived(object Sender, FrameReceivedEventArgs Args)
 		{
@@ -146,42 +146,42 @@ namespace Talralor.BleLibrary.BriraVo.Service
 			{
 			case MessageId.GATTC_EVENT_IND:
 			{
-				GattcEventInd pjgq = Args.Frame.ParameterObject as GattcEventInd;
-				if (pjgq == null)
+				GattcEventInd notification = Args.Frame.ParameterObject as GattcEventInd;
+				if (notification == null)
 				{
 					throw new Exception(string.Format("Unexpected object type for message {0}", Args.Frame.Id));
 				}
-				if (pjgq.Handle != Handle)
+				if (notification.Handle != Handle)
 				{
 					return;
 				}
 				// The value is copied out to exactly Length bytes, so subscribers never see the
 				// rest of the frame buffer.
-				byte[] pjgr = new byte[pjgq.Length];
-				Array.Copy(pjgq.Value.ArrayInst, 0, pjgr, 0, pjgq.Length);
-				Log.Info(string.Format("GATT Notification (Connection:0x{0:X2} Handle:0x{1:X2} UUID:{2} Value:{3})", Args.Frame.SourceTask.Instance, Handle, Uuid, TextConverter.GetText(pjgr)));
-				RaiseEvent(this, new NotificationReceivedEventArgs(pjgr));
+				byte[] notificationValue = new byte[notification.Length];
+				Array.Copy(notification.Value.ArrayInst, 0, notificationValue, 0, notification.Length);
+				Log.Info(string.Format("GATT Notification (Connection:0x{0:X2} Handle:0x{1:X2} UUID:{2} Value:{3})", Args.Frame.SourceTask.Instance, Handle, Uuid, TextConverter.GetText(notificationValue)));
+				RaiseEvent(this, new NotificationReceivedEventArgs(notificationValue));
 				return;
 			}
 			case MessageId.GATTC_EVENT_REQ_IND:
 			{
-				GattcEventReqInd pjgs = Args.Frame.ParameterObject as GattcEventReqInd;
-				if (pjgs == null)
+				GattcEventReqInd indication = Args.Frame.ParameterObject as GattcEventReqInd;
+				if (indication == null)
 				{
 					throw new Exception(string.Format("Unexpected object type for message {0}", Args.Frame.Id));
 				}
-				if (pjgs.Handle != Handle)
+				if (indication.Handle != Handle)
 				{
 					return;
 				}
-				byte[] pjgt = new byte[pjgs.Length];
-				Array.Copy(pjgs.Value.ArrayInst, 0, pjgt, 0, pjgs.Length);
-				Log.Info(string.Format("GATT Indication (Connection:0x{0:X2} Handle:0x{1:X2} UUID:{2} Value:{3})", Args.Frame.SourceTask.Instance, Handle, Uuid, TextConverter.GetText(pjgt)));
-				RaiseEvent(this, new IndicationReceivedEventArgs(pjgt));
+				byte[] indicationValue = new byte[indication.Length];
+				Array.Copy(indication.Value.ArrayInst, 0, indicationValue, 0, indication.Length);
+				Log.Info(string.Format("GATT Indication (Connection:0x{0:X2} Handle:0x{1:X2} UUID:{2} Value:{3})", Args.Frame.SourceTask.Instance, Handle, Uuid, TextConverter.GetText(indicationValue)));
+				RaiseEvent(this, new IndicationReceivedEventArgs(indicationValue));
 				// Indications must be confirmed or the peripheral sends no more. The confirmation
 				// is sent after subscribers are raised and goes to the connection instance the
 				// indication came from.
-				OwnerPeripheral.Connection.Dongle.TransmitFrame(new Frame((MessageId)3086, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GATTC, Args.Frame.SourceTask.Instance), new GattcEventCfm(Handle)));
+				OwnerPeripheral.Central.Dongle.TransmitFrame(new Frame((MessageId)3086, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GATTC, Args.Frame.SourceTask.Instance), new GattcEventCfm(Handle)));
 				return;
 			}
 			default:

@@ -17,7 +17,7 @@ namespace Talralor.BleLibrary.BriraVo.Service
 			get
 			{
 				// Values are fetched only through reads; no cached value is kept here.
-				throw new NotSupportedException();
+				throw new System.NotSupportedException();
 			}
 		}
 		public ushort Handle
@@ -42,9 +42,9 @@ namespace Talralor.BleLibrary.BriraVo.Service
 			{
 				throw new BleException((BleResult)2);
 			}
-			TaskRead task = new TaskRead(OwnerPeripheral.Connection, OwnerPeripheral, Handle);
-			OwnerPeripheral.Connection.Run(task, Timeout, Token);
-			return task.Data;
+			GattReadTask task = new GattReadTask(OwnerPeripheral.Central, OwnerPeripheral, Handle);
+			OwnerPeripheral.TaskController.Run(task, Timeout, Token);
+			return task.Value;
 		}
 		protected override void WriteDataCore(byte[] Data, int Timeout, CancellationToken Token)
 		{
@@ -54,8 +54,8 @@ namespace Talralor.BleLibrary.BriraVo.Service
 			}
 			// Descriptor writes are always sent as writes with a response, never as write
 			// commands.
-			TaskWrite task = new TaskWrite(OwnerPeripheral.Connection, OwnerPeripheral, Handle, Data, false);
-			OwnerPeripheral.Connection.Run(task, Timeout, Token);
+			GattWriteTask task = new GattWriteTask(OwnerPeripheral.Central, OwnerPeripheral, Handle, Data, false);
+			OwnerPeripheral.TaskController.Run(task, Timeout, Token);
 		}
 		private void SubscribeToEvents()
 		{
