@@ -237,7 +237,7 @@ namespace App.Interfaces
             BitPattern = BitPatternList[0];
 
             // The length list runs from 1 to 251 from Core30 on and from 1 to 37 before that.
-            int maxTestDataLength = DirectTestMode.Model.Service.Configuration.InterfaceSettings.Specification >= CoreSpecification.Core30 ? 251 : 37;
+            int maxTestDataLength = (CoreSpecification)DirectTestMode.Model.Service.Configuration.InterfaceSettings.Specification >= CoreSpecification.Core30 ? 251 : 37;
             for (int i = 1; i <= maxTestDataLength; i += 1)
             {
                 LengthList.Add(new LengthItem(i));
@@ -245,7 +245,7 @@ namespace App.Interfaces
             // 37 lies within both ranges, so Find always returns an item here.
             Length = LengthList.Find(x => x.Length == 37);
 
-            if (DirectTestMode.Model.Service.Configuration.InterfaceSettings.Specification >= CoreSpecification.Core40)
+            if ((CoreSpecification)DirectTestMode.Model.Service.Configuration.InterfaceSettings.Specification >= CoreSpecification.Core40)
             {
                 PhyList.Add(new PhyItem(Talralor.Bluetooth.DirectTestMode.Phy.OnePhyS8));
                 PhyList.Add(new PhyItem(Talralor.Bluetooth.DirectTestMode.Phy.OnePhyS2));
@@ -321,7 +321,7 @@ namespace App.Interfaces
             // not lost.
             DirectTestMode.Model.Service.SingleControl.TestResult += Service_TestRecieved;
 
-            DirectTestMode.Model.Service.SingleControl.StartRx(Channel.Channel, Length.Length, BitPattern.BitPattern, Phy.Phy);
+            DirectTestMode.Model.Service.SingleControl.StartRx(Channel.Channel, Length.Length, BitPattern.BitPattern, Phy.Phy, 1000);
 
             IdleVisibility = Visibility.Collapsed;
             RunningVisibility = Visibility.Visible;

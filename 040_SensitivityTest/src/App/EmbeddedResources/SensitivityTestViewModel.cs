@@ -8,8 +8,6 @@ using LiveCharts;
 using LiveCharts.Defaults;
 using LiveCharts.Wpf;
 using SensitivityTest.Model;
-using SensitivityTest.Model.Service;
-using SensitivityTest.Model.Service.Configuration;
 using SensitivityTest.ViewModel;
 
 namespace App.EmbeddedResources
@@ -109,7 +107,7 @@ namespace App.EmbeddedResources
             BitPattern = BitPatternList.Find(item => item.BitPattern == Talralor.Bluetooth.DirectTestMode.BitPattern.Pseudorandom);
 
             int lastPayloadLength;
-            if (DutInterfaceSettings.Specification < DutInterfaceSettings.DiSpecification.V1_1)
+            if (Service.Configuration.DutInterfaceSettings.Specification < Talralor.Bluetooth.DirectTestMode.Specification.V1_1)
                 lastPayloadLength = 19;
             else
                 lastPayloadLength = 37;
@@ -121,7 +119,7 @@ namespace App.EmbeddedResources
 
             // In design mode every PHY is listed, so the designer shows the full choice without a
             // device spec.
-            if (IsDesignMode() || DutInterfaceSettings.Specification >= DutInterfaceSettings.DiSpecification.V3_0)
+            if (IsDesignMode() || Service.Configuration.DutInterfaceSettings.Specification >= Talralor.Bluetooth.DirectTestMode.Specification.V3_0)
             {
                 PhyList.Add(new PhyItem(Talralor.Bluetooth.DirectTestMode.Phy.CodedS8));
                 PhyList.Add(new PhyItem(Talralor.Bluetooth.DirectTestMode.Phy.CodedS2));
@@ -235,9 +233,9 @@ namespace App.EmbeddedResources
             // Subscribed before Start so no early event is missed. Removed again only in the
             // completion handler, so a second start without a completion would add the handlers
             // twice.
-            TestControl.TestUpdate += CommandTestUpdate_Executed;
-            TestControl.TestComplete += CommandTestComplete_Executed;
-            TestControl.Start(startChannel, endChannel, Length.Length, BitPattern.BitPattern, Phy.Phy,
+            Service.TestControl.TestUpdate += CommandTestUpdate_Executed;
+            Service.TestControl.TestComplete += CommandTestComplete_Executed;
+            Service.TestControl.Start(startChannel, endChannel, Length.Length, BitPattern.BitPattern, Phy.Phy,
                 AttenuationStart, AttenuationEnd, AttenuationStep.Step, Direction.Direction, Duration.Duration);
 
             IdleVisibility = Visibility.Collapsed;
@@ -305,8 +303,8 @@ namespace App.EmbeddedResources
         {
             UiThread.InvokedOnMainThread(() =>
             {
-                TestControl.TestUpdate -= CommandTestUpdate_Executed;
-                TestControl.TestComplete -= CommandTestComplete_Executed;
+                Service.TestControl.TestUpdate -= CommandTestUpdate_Executed;
+                Service.TestControl.TestComplete -= CommandTestComplete_Executed;
                 IdleVisibility = Visibility.Visible;
                 RaisePropertyChanged("IdleVisibility");
                 IdleEnabled = true;
@@ -322,7 +320,7 @@ namespace App.EmbeddedResources
         private void CommandTestStop_Executed()
         {
             // The idle UI is restored only by the completion handler, not here.
-            TestControl.Stop();
+            Service.TestControl.Stop();
         }
 
         #endregion

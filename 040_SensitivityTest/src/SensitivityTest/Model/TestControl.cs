@@ -69,6 +69,26 @@ namespace SensitivityTest.Model
         private ILog log;
 
         /// <summary>
+        /// Runs the tests between the on-target tester and the device under test on its own control loop.
+        /// </summary>
+        /// <param name="tester">On-target tester; its attenuation is set for each test</param>
+        /// <param name="dut">Device under test</param>
+        public TestControl(IDevice tester, IDevice dut)
+        {
+            this.tester = tester;
+            this.dut = dut;
+
+            log = LogManager.GetLogger(GetType().Name);
+            setupQueue = new Queue<TestSetup>();
+            startEvent = new AutoResetEvent(false);
+            testEndEvent = new AutoResetEvent(false);
+            stopEvent = new AutoResetEvent(false);
+            disposeEvent = new AutoResetEvent(false);
+            // The loop blocks in WaitAny for its whole lifetime, so it gets its own thread.
+            controlLoopTask = Task.Factory.StartNew(ControlLoop, CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default);
+        }
+
+        /// <summary>
         /// Start automated tests for a span of channels, attenuation levels and directions
         /// </summary>
         /// <param name="channelStart">First channel</param>

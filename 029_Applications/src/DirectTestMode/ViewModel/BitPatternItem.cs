@@ -1,0 +1,22 @@
+using Talralor.Bluetooth.DirectTestMode;
+
+namespace DirectTestMode.ViewModel
+{
+    /// <summary>
+    /// A test packet payload in a selection list.
+    /// </summary>
+    public class BitPatternItem
+    {
+        public BitPattern BitPattern { get; }
+
+        public BitPatternItem(BitPattern value)
+        {
+            BitPattern = value;
+        }
+
+        public override string ToString()
+        {
+            return Utility.GetText(BitPattern);
+        }
+    }
+}
