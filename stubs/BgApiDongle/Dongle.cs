@@ -7,6 +7,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading;
 using System.Linq;
+using Stubs;
 using Talralor.DotNETLibrary.Communication.Serial.Driver;
 
 namespace BgApiDongle

@@ -1,4 +1,5 @@
-// Stand-in: the serial cable between the host and the RF test fixture. Not part of the project: two
+// Stand-in: the serial cable between the host and a device stand-in (the RF test fixture; the BlueGiga and
+// BriraVo dongles compile this file too). Not part of the project: two
 // in-memory ends of a link, each an IConnection; the bytes one end transmits arrive at the other end's
 // DataReceived on that end's own thread, as a serial port delivers them.
 using System;
@@ -7,7 +8,7 @@ using System.Threading;
 using Talralor.DotNETLibrary.Communication.Serial.Driver;
 using Talralor.DotNETLibrary.Log;
 
-namespace Stubs.RfTest
+namespace Stubs
 {
     internal sealed class SerialLink : IDisposable
     {
@@ -54,7 +55,7 @@ namespace Stubs.RfTest
         public LinkEnd(string name)
         {
             InstanceName = name;
-            Log = LogManager.GetLogger("RfTestFixture.LinkEnd[" + name + "]");
+            Log = LogManager.GetLogger("LinkEnd[" + name + "]");
             new Thread(Deliver) { IsBackground = true, Name = name }.Start();
         }
 
