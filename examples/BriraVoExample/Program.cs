@@ -3,19 +3,28 @@
 // licence code), open the dongle (reset, version, address, configuration, TX power), scan with and
 // without a UUID filter, create a peripheral and connect, read RSSI, exchange the MTU, update the
 // link, discover, read, write, notify and indicate, pair with a passkey into a bond folder,
-// encrypt again with the stored key, show the bond store, delete the bond and disconnect.
+// encrypt again with the stored key, show the bond store, delete the bond and disconnect. Then, on a
+// peripheral running a secure DFU bootloader, the BLE library's jobs above the back end: a peripheral
+// manager finds it, a basic peripheral establishes and tears down the link, and its update runs a
+// signed firmware update (Signed.DfuController) from a package built here, printing progress and result.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using Stubs.BriraVo;
 using Talralor.BleLibrary;
 using Talralor.BleLibrary.BriraVo;
+using Talralor.BleLibrary.Extension;
 using Talralor.BleLibrary.Local;
 using Talralor.BleLibrary.Remote;
 using Talralor.BleLibrary.Service;
+using Talralor.BleLibrary.Service.DFU;
+using Talralor.BleLibrary.Service.DFU.Signed;
 
 namespace BriraVoExample
 {
@@ -136,7 +145,100 @@ namespace BriraVoExample
                 Console.WriteLine($"Delete bond  : {central.BondManager.BondList.Count()} bond(s), {Directory.GetFiles(bondFolder, "*.bond").Length} file(s) left");
                 central.Dispose();
             }
+
+            using (var dongle = new BriraVoDongle())
+            {
+                SecureDfuService bootloader = dongle.Peripheral.AddSecureDfuService();
+                var ready = new ManualResetEventSlim();
+                ICentral central = CentralFactory.GetCentral(dongle.Host, bondFolder);
+                central.SystemInformationUpdated += (s, e) => ready.Set();
+                ready.Wait(3000);
+                using (var manager = new DevicePeripheralManager(central))
+                {
+                    var added = new BlockingCollection<BasicPeripheral>();
+                    manager.PeripheralAdded += (s, e) => added.Add(e.Peripheral);
+                    manager.StartScan();
+                    if (!added.TryTake(out var device, 3000))
+                    {
+                        Console.WriteLine("Manager      : nothing found");
+                        return 1;
+                    }
+                    manager.StopScan();
+                    Console.WriteLine($"Manager      : added {device.Name}, RSSI {device.AdvertisementRssi} dBm, connectable {device.IsConnectable}, last seen {device.LastSeen:HH:mm:ss.fff} UTC");
+                    device.Establish();
+                    Console.WriteLine($"Establish    : {device.State}, {device.Peripheral.ServiceList.Count()} services");
+                    device.Teardown();
+                    Console.WriteLine($"Teardown     : {device.State}");
+
+                    var controller = new DfuController();
+                    var status = DfuStatus.Idle;
+                    controller.Progress += (s, e) =>
+                    {
+                        if (e.Status != status || (e.BytesTotal > 0 && e.BytesSent == e.BytesTotal))
+                            Console.WriteLine($"DFU progress : {e.Status}" + (e.BytesTotal > 0 ? $" {e.BytesSent}/{e.BytesTotal} bytes" : ""));
+                        status = e.Status;
+                    };
+                    controller.Completed += (s, e) => Console.WriteLine($"DFU result   : {(e.Failure == DfuFailure.None ? "success" : e.Failure.ToString())}");
+                    byte[] firmware = new byte[2000];
+                    new Random(1).NextBytes(firmware);
+                    device.Update(new UpdateSetup(controller, new DfuFile(Package(firmware)), new DfuOptions()));
+                    Console.WriteLine($"Bootloader   : holds {bootloader.Firmware?.Length ?? 0} bytes, the image sent: {bootloader.Firmware != null && bootloader.Firmware.SequenceEqual(firmware)}; peripheral {device.State}");
+                }
+                central.Dispose();
+            }
             return 0;
+        }
+
+        private sealed class DevicePeripheralManager : PeripheralManager<BasicPeripheral>
+        {
+            public DevicePeripheralManager(ICentral central)
+                : base(central, (peripheral, advertising, rssi, connectable) => new BasicPeripheral(peripheral, advertising, rssi, connectable))
+            {
+            }
+
+            protected override bool CheckRemove(BasicPeripheral peripheral) => peripheral.State == PeripheralState.Idle;
+        }
+
+        /// <summary>
+        /// A secure DFU package: manifest.json, the init packet (protocol buffers: application size
+        /// and its SHA-256 hash) and the firmware.
+        /// </summary>
+        private static Stream Package(byte[] firmware)
+        {
+            byte[] hash = SHA256.HashData(firmware).Reverse().ToArray();
+            // Packet { command { op_code INIT, init { fw_version 1, app_size, hash { SHA256, hash } } } }
+            byte[] init = Field(1, Value(1, 1), Field(2, Value(1, 1), Value(7, firmware.Length), Field(8, Value(1, 3), Field(2, hash))));
+            var stream = new MemoryStream();
+            using (var archive = new ZipArchive(stream, ZipArchiveMode.Create, true))
+            {
+                foreach (var (name, data) in new[] { ("manifest.json", Encoding.UTF8.GetBytes("{\"manifest\":{\"application\":{\"bin_file\":\"app.bin\",\"dat_file\":\"app.dat\"}}}")), ("app.dat", init), ("app.bin", firmware) })
+                {
+                    using (Stream entry = archive.CreateEntry(name).Open())
+                        entry.Write(data, 0, data.Length);
+                }
+            }
+            stream.Position = 0;
+            return stream;
+        }
+
+        private static byte[] Varint(long value)
+        {
+            var bytes = new List<byte>();
+            do
+            {
+                bytes.Add((byte)((value & 0x7F) | (value > 0x7F ? 0x80 : 0)));
+                value >>= 7;
+            }
+            while (value != 0);
+            return bytes.ToArray();
+        }
+
+        private static byte[] Value(int number, long value) => Varint(number << 3).Concat(Varint(value)).ToArray();
+
+        private static byte[] Field(int number, params byte[][] body)
+        {
+            byte[] bytes = body.SelectMany(b => b).ToArray();
+            return Varint(number << 3 | 2).Concat(Varint(bytes.Length)).Concat(bytes).ToArray();
         }
 
         private static PeripheralDiscoveredEventArgs Scan(ICentral central, Action start)

@@ -414,6 +414,7 @@ namespace Stubs.BriraVo
                     r.U16();
                     var value = r.Rest().Take(length).ToArray();
                     var a = gatt.Find(handle);
+                    Action served = null;
                     var permitted = a != null && (a.IsType(GattTable.ClientCharacteristicConfiguration) || a.Properties == GattProperties.None
                         ? a.Writable
                         : (a.Properties & (operation == GattcOperation.GATTC_WRITE_NO_RESPONSE ? GattProperties.WriteWithoutResponse : GattProperties.Write)) != 0);
@@ -428,11 +429,15 @@ namespace Stubs.BriraVo
                             a.Value = value;
                         var written = new KeyValuePair<ushort, byte[]>(handle, value);
                         Task.Run(() => l.Peripheral.RaiseValueWritten(written));
+                        served = () => l.Peripheral.ServeWrite(handle, value);
                     }
                     // A write command gets no answer from the peer; the dongle completes it once sent.
                     if (operation == GattcOperation.GATTC_WRITE_NO_RESPONSE)
                         status = HostStackErrorCode.GAP_ERR_NO_ERROR;
                     GattcComplete(l, operation, status, seqNum);
+                    // A service of the peripheral (DFU) acts on the written value in order of
+                    // arrival, after the write is answered.
+                    served?.Invoke();
                     break;
                 }
                 case MessageId.GATTC_EVENT_CFM:

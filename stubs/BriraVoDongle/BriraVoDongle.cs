@@ -12,7 +12,8 @@
 // - GATTC: MTU exchange, discovery of services, characteristics and descriptors, read, write,
 //   notifications and indications (and their confirmations).
 // - App task: version, TX power (mixer setting), ping.
-// The remote side is one SimulatedPeripheral with its GattTable.
+// The remote side is one SimulatedPeripheral with its GattTable; it can also host the DFU services of a
+// bootloader (LegacyDfuService, SecureDfuService), which act on the values written to them.
 using System;
 using System.Collections.Generic;
 using System.Linq;

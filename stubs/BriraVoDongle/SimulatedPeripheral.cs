@@ -2,7 +2,8 @@
 // the project. It advertises (advertising data plus a scan response), accepts one connection, serves its
 // GATT table (GattTable), pairs as a display-only responder that shows its passkey (legacy pairing with
 // passkey entry or just works), distributes its LTK and its IRK with its identity address, keeps the
-// bond, and can advertise under a resolvable private address made from its IRK.
+// bond, and can advertise under a resolvable private address made from its IRK. On request it also hosts
+// the legacy and the secure DFU service of a bootloader (LegacyDfuService.cs, SecureDfuService.cs).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -39,6 +40,7 @@ namespace Stubs.BriraVo
 
         private readonly object sync = new object();
         private readonly Dictionary<string, PeripheralBond> bonds = new Dictionary<string, PeripheralBond>();
+        private readonly Dictionary<ushort, Action<byte[]>> writeServers = new Dictionary<ushort, Action<byte[]>>();
         private byte[] privateAddress;
         private bool usePrivateAddress;
 
@@ -191,6 +193,33 @@ namespace Stubs.BriraVo
         }
 
         internal void RaiseValueWritten(KeyValuePair<ushort, byte[]> written) => ValueWritten(this, written);
+
+        /// <summary>
+        /// Hosts the legacy DFU service (control point, packet, revision) in the GATT table; add it
+        /// before the central connects.
+        /// </summary>
+        public LegacyDfuService AddLegacyDfuService() => new LegacyDfuService(this);
+
+        /// <summary>
+        /// Hosts the secure DFU service (control point, data) in the GATT table; add it before the
+        /// central connects.
+        /// </summary>
+        public SecureDfuService AddSecureDfuService() => new SecureDfuService(this);
+
+        /// <summary>A service that acts on writes to its characteristic (handle, value).</summary>
+        internal void Serve(ushort handle, Action<byte[]> onWrite)
+        {
+            lock (sync)
+                writeServers[handle] = onWrite;
+        }
+
+        internal void ServeWrite(ushort handle, byte[] value)
+        {
+            Action<byte[]> server;
+            lock (sync)
+                writeServers.TryGetValue(handle, out server);
+            server?.Invoke(value);
+        }
 
         internal PeripheralBond FindBond(byte[] centralAddress)
         {

@@ -17,14 +17,14 @@ namespace Talralor.BleLibrary.Tests
         private const string Options = "{\"FileVersion\":1,\"CompatibleSoftdevices\":[140],\"CompatibleServices\":[{\"ServiceUuid\":\"00001530-1212-efde-1523-785feabcd123\"}]}";
 
         /// <summary>One Intel-HEX record with its checksum.</summary>
-        private static string Record(byte type, ushort offset, params byte[] data)
+        internal static string Record(byte type, ushort offset, params byte[] data)
         {
             var bytes = new byte[] { (byte)data.Length, (byte)(offset >> 8), (byte)offset, type }.Concat(data).ToList();
             bytes.Add((byte)(-bytes.Sum(b => b)));
             return ":" + string.Concat(bytes.Select(b => b.ToString("X2")));
         }
 
-        private static MemoryStream Zip(params (string Name, byte[] Data)[] entries)
+        internal static MemoryStream Zip(params (string Name, byte[] Data)[] entries)
         {
             var stream = new MemoryStream();
             using (var archive = new ZipArchive(stream, ZipArchiveMode.Create, true))
@@ -41,7 +41,7 @@ namespace Talralor.BleLibrary.Tests
             return stream;
         }
 
-        private static byte[] Text(string text) => Encoding.UTF8.GetBytes(text);
+        internal static byte[] Text(string text) => Encoding.UTF8.GetBytes(text);
 
         // Application at 0x1F000: 4 bytes, a gap of 2, then 2 bytes.
         private static readonly string ApplicationHex = string.Join("\r\n",
