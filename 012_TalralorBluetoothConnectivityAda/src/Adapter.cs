@@ -924,7 +924,7 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
 
                         // The radio takes the base in little-endian order, hence the reversed
                         // copy. list stays big-endian as the dictionary key.
-                        var result = Softdevice.BleUuidVsAdd(list.Reverse().ToArray(), ref type);
+                        var result = Softdevice.BleUuidVsAdd(list.Reverse().ToArray(), out type);
                         if (result != Result.Success)
                         {
                             throw new SoftdeviceException("BleUuidVsAdd", result);

@@ -5,12 +5,12 @@ using System.Threading;
 using Talralor.Bluetooth.Adapter;
 using Talralor.Bluetooth.Core;
 using Talralor.Bluetooth.Core.Gatt;
-using Talralor.Bluetooth.Core.Util;
 using Talralor.Bluetooth.Connectivity.Transport;
 using Talralor.Bluetooth.Connectivity.S132v7;
 using Talralor.Bluetooth.Connectivity.S132v7.Gap;
 using Talralor.Bluetooth.Connectivity.S132v7.Gatt;
 using Talralor.Bluetooth.Connectivity.S132v7.Gatts;
+using Talralor.DotNETLibrary.Utility;
 
 namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
 {
@@ -146,7 +146,7 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
                 }
             };
 
-            Result addResult = this.Adapter.Softdevice.BleGattsCharacteristicAdd(service.ServiceHandle, charMd, valueAttr, ref this._handles);
+            Result addResult = this.Adapter.Softdevice.BleGattsCharacteristicAdd(service.ServiceHandle, charMd, valueAttr, out this._handles);
             if (addResult != Result.Success)
             {
                 throw new SoftdeviceException("BleGattsCharacteristicAdd", addResult);
@@ -154,7 +154,7 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
 
             // This must run after the characteristic is added, because HandleValue only holds a
             // valid handle once the add call has filled _handles.
-            addResult = this.Adapter.BleGattsValueSet(ConnectionHandleInvalid, this.HandleValue, 0, initialValue);
+            addResult = this.Adapter.Softdevice.BleGattsValueSet(ConnectionHandleInvalid, this.HandleValue, 0, initialValue);
             if (addResult != Result.Success)
             {
                 throw new SoftdeviceException("BleGattsValueSet", addResult);
@@ -162,7 +162,7 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
 
             this._value = initialValue;
 
-            ((Adapter) this.Adapter).EventReceived += this.HandleSoftdeviceEvent;
+            this.Adapter.Softdevice.EventReceived += this.HandleSoftdeviceEvent;
         }
 
         /// <summary>
@@ -173,7 +173,7 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
         public void SetValue(byte[] data, IList<IConnection> connections)
         {
             // update value handle first for notifications/indications
-            Result setValueResult = this.Adapter.BleGattsValueSet(ConnectionHandleInvalid, this.HandleValue, 0, data);
+            Result setValueResult = this.Adapter.Softdevice.BleGattsValueSet(ConnectionHandleInvalid, this.HandleValue, 0, data);
             if (setValueResult != Result.Success)
             {
                 throw new SoftdeviceException("BleGattsValueSet", setValueResult);
@@ -197,7 +197,7 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
                         byte[] cccdValue = null;
                         // Connections whose CCCD cannot be read are skipped silently, so nothing
                         // is sent to them.
-                        if (this.Adapter.BleGattsValueGet(conn.Handle, this.HandleCccd, 0, 2, ref cccdValue) == Result.Success)
+                        if (this.Adapter.Softdevice.BleGattsValueGet(conn.Handle, this.HandleCccd, 0, 2, out cccdValue) == Result.Success)
                         {
                             if (this.Properties.HasFlag(CharacteristicProperties.Notify) && (cccdValue[0] & CccdNotificationBit) != 0)
                             {
@@ -264,11 +264,11 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
             {
                 // The handler is subscribed before the first send, so a TX-complete that arrives
                 // between a failed send and the wait is not missed.
-                this.Adapter.EventReceived += eventHandler;
+                this.Adapter.Softdevice.EventReceived += eventHandler;
 
                 while (true)
                 {
-                    Result hvxResult = this.Adapter.BleGattsHvx(hvcEventHandle, hvxParams);
+                    Result hvxResult = this.Adapter.Softdevice.BleGattsHvx(hvcEventHandle, hvxParams);
                     if (hvxResult == Result.Success)
                     {
                         break;
@@ -293,7 +293,7 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
             }
             finally
             {
-                this.Adapter.EventReceived -= eventHandler;
+                this.Adapter.Softdevice.EventReceived -= eventHandler;
             }
         }
 
@@ -316,7 +316,7 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
                     this._value = evt.Data;
                     // Only WriteCmd counts as without response. Every other write operation is
                     // reported as with response.
-                    this.Written.Raise(this, new GattsCharacteristicWrittenEventArgs(evt.Data, evt.Operation == BleGattsOp.WriteCmd ? WriteType.WithoutResponse : WriteType.WithResponse));
+                    this.Written.TriggerEvent(this, new GattsCharacteristicWrittenEventArgs(evt.Data, evt.Operation == BleGattsOp.WriteCmd ? WriteType.WithoutResponse : WriteType.WithResponse));
                 }
             }
         }
@@ -326,7 +326,7 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
         /// </summary>
         public void Dispose()
         {
-            ((Adapter) this.Adapter).EventReceived -= this.HandleSoftdeviceEvent;
+            this.Adapter.Softdevice.EventReceived -= this.HandleSoftdeviceEvent;
         }
     }
 }

@@ -1,7 +1,6 @@
 using Talralor.Bluetooth.Connectivity.S132v7;
 using Talralor.Bluetooth.Core;
 using Talralor.Bluetooth.Core.Gatt;
-using Talralor.Bluetooth.Core.Util;
 
 namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
 {

@@ -82,5 +82,27 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
         BLE_L2CAP_EVT_CH_CREDIT = BLE_L2CAP_EVT_CH_SETUP_REQUEST + 5, // 0x00000075
         BLE_L2CAP_EVT_CH_RX = BLE_L2CAP_EVT_CH_SETUP_REQUEST + 6, // 0x00000076
         BLE_L2CAP_EVT_CH_TX = BLE_L2CAP_EVT_CH_SETUP_REQUEST + 7, // 0x00000077
+        /// <summary>
+        /// Bounds of the GATT client and server ranges (Utility.IsGattcEvent, IsGattsEvent).
+        /// </summary>
+        GattcEvtBase = Constants.BleGattcEvtFirstId,
+        GattcEvtLast = Constants.BleGattcEvtLastId,
+        GattsEvtBase = Constants.BleGattsEvtFirstId,
+        GattsEvtLast = Constants.BleGattsEvtLastId,
+            /// <summary>
+        /// The spellings the adapter uses, equal-valued.
+        /// </summary>
+        GapDisconnected = BLE_GAP_EVT_DISCONNECTED,
+        GapEvtDisconnected = BLE_GAP_EVT_DISCONNECTED,
+        GattcEvtPrimServDiscRsp = BLE_GATTC_EVT_PRIM_SRVC_DISC_RSP,
+        GattcEvtCharDiscRsp = BLE_GATTC_EVT_CHAR_DISC_RSP,
+        GattcEvtDescDiscRsp = BLE_GATTC_EVT_DESC_DISC_RSP,
+        GattcEvtReadRsp = BLE_GATTC_EVT_READ_RSP,
+        GattcEvtWriteRsp = BLE_GATTC_EVT_WRITE_RSP,
+        EvtGattcHvx = BLE_GATTC_EVT_HVX,
+        GattcEvtWriteCmdTxComplete = BLE_GATTC_EVT_WRITE_CMD_TX_COMPLETE,
+        GattsRw = BLE_GATTS_EVT_WRITE,
+        GattsHvc = BLE_GATTS_EVT_HVC,
+        GattsHvnTxComplete = BLE_GATTS_EVT_HVN_TX_COMPLETE,
     }
 }

@@ -34,7 +34,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
       /// </summary>
       internal static void InvokeHandler(EventHandler eventHandler, object sender, int warnOnExecutionTimeExceedsMs)
       {
-         if (!KeyValidatorProvider.GetValidator().IsValid())
+         if (!KeyValidatorProvider.GetValidator().CheckValidity())
          {
             Logger.Error("The evaluation time of this library has elapsed. Provide a key to unlock full function.");
             return;
@@ -64,6 +64,38 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             else
             {
                eventHandler(sender, new EventArgs());
+            }
+         }
+         catch (Exception e)
+         {
+            Logger.Error(string.Format("Exception in event handler '{0}' in '{1}'", GetMethodNameOrUnknown(eventHandler), GetTargetNameOrUnknown(eventHandler)), e);
+         }
+      }
+
+      /// <summary>
+      /// The same for a handler with typed arguments, which it receives unchanged.
+      /// </summary>
+      internal static void InvokeHandler<T>(EventHandler<T> eventHandler, object sender, T eventArgs, int warnOnExecutionTimeExceedsMs)
+         where T : EventArgs
+      {
+         if (!KeyValidatorProvider.GetValidator().CheckValidity())
+         {
+            Logger.Error("The evaluation time of this library has elapsed. Provide a key to unlock full function.");
+            return;
+         }
+
+         if (eventHandler == null)
+         {
+            return;
+         }
+
+         try
+         {
+            DateTime start = DateTime.UtcNow;
+            eventHandler(sender, eventArgs);
+            if (warnOnExecutionTimeExceedsMs > 0 && (int) (DateTime.UtcNow - start).TotalMilliseconds > warnOnExecutionTimeExceedsMs)
+            {
+               Logger.Warn(string.Format("Event handler '{0}' in '{1}' takes more than {2}ms", GetMethodNameOrUnknown(eventHandler), GetTargetNameOrUnknown(eventHandler), warnOnExecutionTimeExceedsMs));
             }
          }
          catch (Exception e)

@@ -67,5 +67,13 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
         BLE_ERROR_GATTC_PROC_NOT_PERMITTED = 13056, // 0x00003300
         BLE_ERROR_GATTS_INVALID_ATTR_TYPE = 13312, // 0x00003400
         BLE_ERROR_GATTS_SYS_ATTR_MISSING = 13313, // 0x00003401
+            /// <summary>
+        /// The spellings the adapter uses, equal-valued.
+        /// </summary>
+        Success = NRF_SUCCESS,
+        InvalidState = NRF_ERROR_INVALID_STATE,
+        Resources = NRF_ERROR_RESOURCES,
+        ResourcesExceeded = NRF_ERROR_RESOURCES,
+        InvalidConnHandle = BLE_ERROR_INVALID_CONN_HANDLE,
     }
 }

@@ -190,12 +190,12 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             CommandPayload rsp = this._request(req);
             int offset = 0;
 
-            Result result = this._ResourceCheck(rsp.CommandId, ref offset);
+            Result result = this._ResourceCheck(rsp.Payload, ref offset);
             if (result == Result.NRF_SUCCESS)
             {
-                this._sanity(rsp.CommandId, ref offset, 1);
+                this._sanity(rsp.Payload, ref offset, 1);
                 // Only the 16 bytes after the marker are copied.
-                Array.Copy(rsp.CommandId, offset, cipherText, 0, 16);
+                Array.Copy(rsp.Payload, offset, cipherText, 0, 16);
                 offset += 16;
             }
 
@@ -218,12 +218,12 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             CommandPayload rsp = this._request(req);
             int offset = 0;
 
-            Result result = this._ResourceCheck(rsp.CommandId, ref offset);
+            Result result = this._ResourceCheck(rsp.Payload, ref offset);
             if (result == Result.NRF_SUCCESS)
             {
-                this._sanity(rsp.CommandId, ref offset, 1);
+                this._sanity(rsp.Payload, ref offset, 1);
                 // The raw value is in quarter degrees Celsius. For example, 100 means 25 °C.
-                temperature = (int)BufferAccess.ReadUInt32LittleEndian(rsp.CommandId, offset);
+                temperature = (int)BufferAccess.ReadUInt32LittleEndian(rsp.Payload, offset);
                 offset += 4;
             }
 
@@ -239,7 +239,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             CommandPacket req = new CommandPacket(BleCommandId.BLE_SVC_BASE);
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_cfg_set, see ble.h.
@@ -257,7 +257,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.AddConditional(configuration);
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_uuid_vs_add, see ble.h.
@@ -284,11 +284,11 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.Add(((byte)(1)));
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            Result result = this._ResourceCheck(rsp.CommandId, ref offset);
+            Result result = this._ResourceCheck(rsp.Payload, ref offset);
             if ((result == Result.NRF_SUCCESS))
             {
-                this._sanity(rsp.CommandId, ref offset, 1);
-                uuidType = rsp.CommandId[offset];
+                this._sanity(rsp.Payload, ref offset, 1);
+                uuidType = rsp.Payload[offset];
                 offset = (offset
                             + 1);
             }
@@ -313,7 +313,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.AddConditional(address);
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
 
         /// <summary>
@@ -328,10 +328,10 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.Add(((byte)(1)));
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            Result result = this._ResourceCheck(rsp.CommandId, ref offset);
+            Result result = this._ResourceCheck(rsp.Payload, ref offset);
             if ((result == Result.NRF_SUCCESS))
             {
-                address = new Gap.BleGapAddress(rsp.CommandId, ref offset);
+                address = new Gap.BleGapAddress(rsp.Payload, ref offset);
             }
             return result;
         }
@@ -351,11 +351,11 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.AddConditional(advParams);
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            Result result = this._ResourceCheck(rsp.CommandId, ref offset);
+            Result result = this._ResourceCheck(rsp.Payload, ref offset);
             if ((result == Result.NRF_SUCCESS))
             {
-                this._sanity(rsp.CommandId, ref offset, 1);
-                advHandle = rsp.CommandId[offset++];
+                this._sanity(rsp.Payload, ref offset, 1);
+                advHandle = rsp.Payload[offset++];
             }
             return result;
         }
@@ -371,7 +371,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.Add(connCfgTag);
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_gap_adv_stop, see ble_gap.h.
@@ -384,7 +384,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.Add(advHandle);
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_gap_conn_param_update, see ble_gap.h.
@@ -398,7 +398,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.AddConditional(connParams);
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_gap_disconnect, see ble_gap.h.
@@ -413,7 +413,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.Add(((byte)(statusCode)));
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_gap_tx_power_set, see ble_gap.h.
@@ -430,7 +430,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.Add(((byte)(power)));
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_gap_appearance_set, see ble_gap.h.
@@ -444,7 +444,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.Add(((ushort)(appearance)));
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_gap_appearance_get, see ble_gap.h.
@@ -459,12 +459,12 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.Add(((byte)(1)));
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            Result result = this._ResourceCheck(rsp.CommandId, ref offset);
+            Result result = this._ResourceCheck(rsp.Payload, ref offset);
             if ((result == Result.NRF_SUCCESS))
             {
-                this._sanity(rsp.CommandId, ref offset, 1);
+                this._sanity(rsp.Payload, ref offset, 1);
                 // Appearance is decoded as a little-endian 16-bit value after the presence marker.
-                appearance = ((BleAppearance)(BufferAccess.ReadUInt16LittleEndian(rsp.CommandId, offset)));
+                appearance = ((BleAppearance)(BufferAccess.ReadUInt16LittleEndian(rsp.Payload, offset)));
                 offset = (offset
                             + 2);
             }
@@ -485,7 +485,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.AddConditional(connParams);
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_gap_ppcu_get, see ble_gap.h.
@@ -499,10 +499,10 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.Add(((byte)(1)));
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            Result result = this._ResourceCheck(rsp.CommandId, ref offset);
+            Result result = this._ResourceCheck(rsp.Payload, ref offset);
             if ((result == Result.NRF_SUCCESS))
             {
-                connParams = new Gap.BleGapConnParams(rsp.CommandId, ref offset);
+                connParams = new Gap.BleGapConnParams(rsp.Payload, ref offset);
             }
             return result;
         }
@@ -527,7 +527,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.Add(nameBytes);
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_gap_device_name_get, see ble_gap.h.
@@ -545,16 +545,16 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.Add(((byte)(1)));
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            Result result = this._ResourceCheck(rsp.CommandId, ref offset);
+            Result result = this._ResourceCheck(rsp.Payload, ref offset);
             if ((result == Result.NRF_SUCCESS))
             {
-                this._sanity(rsp.CommandId, ref offset, 1);
+                this._sanity(rsp.Payload, ref offset, 1);
                 // The returned 16-bit length decides how many UTF-8 bytes are decoded into the
                 // name.
-                int nameLength = BufferAccess.ReadUInt16LittleEndian(rsp.CommandId, offset);
+                int nameLength = BufferAccess.ReadUInt16LittleEndian(rsp.Payload, offset);
                 offset = (offset
                             + 2);
-                name = System.Text.Encoding.UTF8.GetString(rsp.CommandId, offset, nameLength);
+                name = System.Text.Encoding.UTF8.GetString(rsp.Payload, offset, nameLength);
                 offset = (offset
                             + nameLength);
             }
@@ -576,7 +576,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.AddConditional(secParams);
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_gap_sec_params_reply, see ble_gap.h.
@@ -592,7 +592,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.AddConditional(securityKeyset);
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_gap_auth_key_reply, see ble_gap.h.
@@ -615,7 +615,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             }
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_gap_encrypt, see ble_gap.h.
@@ -630,7 +630,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.AddConditional(encInfo);
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_gap_lesc_dhkey_reply, see ble_gap.h.
@@ -652,7 +652,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             }
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_gap_keypress_notify, see ble_gap.h.
@@ -666,7 +666,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.Add(((byte)(keypressNotification)));
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_gap_lesc_oob_data_get, see ble_gap.h.
@@ -682,10 +682,10 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.Add(((byte)(1)));
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            Result result = this._ResourceCheck(rsp.CommandId, ref offset);
+            Result result = this._ResourceCheck(rsp.Payload, ref offset);
             if ((result == Result.NRF_SUCCESS))
             {
-                oobData = new Gap.BleGapLescOobData(rsp.CommandId, ref offset);
+                oobData = new Gap.BleGapLescOobData(rsp.Payload, ref offset);
             }
             return result;
         }
@@ -702,7 +702,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.AddConditional(oobDataPeer);
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_gap_sec_info_reply, see ble_gap.h.
@@ -718,7 +718,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.AddConditional(signInfo);
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_gap_conn_sec_get, see ble_gap.h.
@@ -733,11 +733,11 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.Add(((byte)(1)));
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            Result result = this._ResourceCheck(rsp.CommandId, ref offset);
+            Result result = this._ResourceCheck(rsp.Payload, ref offset);
             if ((result == Result.NRF_SUCCESS))
             {
-                this._sanity(rsp.CommandId, ref offset, 1);
-                connectionSecurity = new Gap.BleGapConnSec(rsp.CommandId, ref offset);
+                this._sanity(rsp.Payload, ref offset, 1);
+                connectionSecurity = new Gap.BleGapConnSec(rsp.Payload, ref offset);
             }
             return result;
         }
@@ -754,7 +754,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.Add(skipCount);
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_gap_rssi_stop, see ble_gap.h.
@@ -767,7 +767,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.Add(connHandle);
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_gap_rssi_get, see ble_gap.h.
@@ -784,15 +784,15 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.Add(((byte)(1)));
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            Result result = this._ResourceCheck(rsp.CommandId, ref offset);
+            Result result = this._ResourceCheck(rsp.Payload, ref offset);
             if ((result == Result.NRF_SUCCESS))
             {
-                this._sanity(rsp.CommandId, ref offset, 1);
+                this._sanity(rsp.Payload, ref offset, 1);
                 // RSSI is reinterpreted as signed. For example, 0xC4 reads as -60.
-                rssi = ((sbyte)(rsp.CommandId[offset++]));
+                rssi = ((sbyte)(rsp.Payload[offset++]));
                 // Each output field has its own presence marker, checked before the channel index.
-                this._sanity(rsp.CommandId, ref offset, 1);
-                chIndex = rsp.CommandId[offset++];
+                this._sanity(rsp.Payload, ref offset, 1);
+                chIndex = rsp.Payload[offset++];
             }
             return result;
         }
@@ -808,7 +808,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.AddConditional(scanData);
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_gap_scan_stop, see ble_gap.h.
@@ -820,7 +820,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             CommandPacket req = new CommandPacket(BleCommandId.SD_BLE_GAP_SCAN_STOP);
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_gap_connect, see ble_gap.h.
@@ -845,7 +845,62 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.Add(connCfgTag);
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
+        }
+        /// <summary>
+        /// Executes sd_ble_gap_whitelist_set, see ble_gap.h. An empty list clears the whitelist.
+        /// </summary>
+        /// <returns>Housekeeping result.</returns>
+        public Result BleGapWhitelistSet(IEnumerable<Gap.BleGapAddress> list)
+        {
+            this.TryActivateS132();
+            List<Gap.BleGapAddress> addresses = (list != null) ? list.ToList() : new List<Gap.BleGapAddress>();
+            CommandPacket req = new CommandPacket(BleCommandId.SD_BLE_GAP_WHITELIST_SET);
+            // Presence byte of the address array, then the count and each address behind its own
+            // presence byte.
+            req.Add(((byte)((addresses.Count > 0) ? 1 : 0)));
+            req.Add(((byte)(addresses.Count)));
+            foreach (Gap.BleGapAddress address in addresses)
+            {
+                req.AddConditional(address);
+            }
+            CommandPayload rsp = this._request(req);
+            int offset = 0;
+            return this._ResourceCheck(rsp.Payload, ref offset);
+        }
+        /// <summary>
+        /// Executes sd_ble_gap_device_identities_set, see ble_gap.h. An empty list clears the list.
+        /// </summary>
+        /// <returns>Housekeeping result.</returns>
+        public Result BleGapDeviceIdentitiesSet(IEnumerable<Gap.BleGapIdKey> list)
+        {
+            this.TryActivateS132();
+            List<Gap.BleGapIdKey> keys = (list != null) ? list.ToList() : new List<Gap.BleGapIdKey>();
+            CommandPacket req = new CommandPacket(BleCommandId.SD_BLE_GAP_DEVICE_IDENTITIES_SET);
+            // Same layout as the whitelist; no local IRKs are sent (presence byte 0).
+            req.Add(((byte)((keys.Count > 0) ? 1 : 0)));
+            req.Add(((byte)(keys.Count)));
+            foreach (Gap.BleGapIdKey key in keys)
+            {
+                req.AddConditional(key);
+            }
+            req.Add(((byte)(0)));
+            CommandPayload rsp = this._request(req);
+            int offset = 0;
+            return this._ResourceCheck(rsp.Payload, ref offset);
+        }
+        /// <summary>
+        /// Executes sd_ble_gap_privacy_set, see ble_gap.h.
+        /// </summary>
+        /// <returns>Housekeeping result.</returns>
+        public Result BleGapPrivacySet(Gap.BleGapPrivacyParams privacyParams)
+        {
+            this.TryActivateS132();
+            CommandPacket req = new CommandPacket(BleCommandId.SD_BLE_GAP_PRIVACY_SET);
+            req.AddConditional(privacyParams);
+            CommandPayload rsp = this._request(req);
+            int offset = 0;
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_gap_connect_cancel, see ble_gap.h.
@@ -857,7 +912,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             CommandPacket req = new CommandPacket(BleCommandId.SD_BLE_GAP_CONNECT_CANCEL);
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_gap_phy_update, see ble_gap.h.
@@ -871,7 +926,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.AddConditional(phys);
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_gap_data_length_update, see ble_gap.h.
@@ -886,15 +941,15 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.AddConditional(dataLengthLimitiation);
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            Result result = this._ResourceCheck(rsp.CommandId, ref offset);
+            Result result = this._ResourceCheck(rsp.Payload, ref offset);
             // A reply longer than the 4-byte result code carries the limitation field. It is read
             // whatever the result code says.
-            if ((rsp.CommandId.Length > 4))
+            if ((rsp.Payload.Length > 4))
             {
                 // The limitation follows only when its presence byte is 1.
-                if ((rsp.CommandId[offset++] == 1))
+                if ((rsp.Payload[offset++] == 1))
                 {
-                    Gap.BleGapDataLengthLimitation responseDataLengthLimitiation = new Gap.BleGapDataLengthLimitation(rsp.CommandId, ref offset);
+                    Gap.BleGapDataLengthLimitation responseDataLengthLimitiation = new Gap.BleGapDataLengthLimitation(rsp.Payload, ref offset);
                     // The values are copied into the caller's object only when one was supplied.
                     // Without one, they are decoded and dropped.
                     if ((dataLengthLimitiation != null))
@@ -924,11 +979,11 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.Add(((byte)(1)));
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            Result result = this._ResourceCheck(rsp.CommandId, ref offset);
+            Result result = this._ResourceCheck(rsp.Payload, ref offset);
             if ((result == Result.NRF_SUCCESS))
             {
-                this._sanity(rsp.CommandId, ref offset, 1);
-                handle = BufferAccess.ReadUInt16LittleEndian(rsp.CommandId, offset);
+                this._sanity(rsp.Payload, ref offset, 1);
+                handle = BufferAccess.ReadUInt16LittleEndian(rsp.Payload, offset);
                 offset = (offset
                             + 2);
             }
@@ -948,11 +1003,11 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.Add(((byte)(1)));
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            Result result = this._ResourceCheck(rsp.CommandId, ref offset);
+            Result result = this._ResourceCheck(rsp.Payload, ref offset);
             if ((result == Result.NRF_SUCCESS))
             {
-                this._sanity(rsp.CommandId, ref offset, 1);
-                handle = BufferAccess.ReadUInt16LittleEndian(rsp.CommandId, offset);
+                this._sanity(rsp.Payload, ref offset, 1);
+                handle = BufferAccess.ReadUInt16LittleEndian(rsp.Payload, offset);
                 offset = (offset
                             + 2);
             }
@@ -973,11 +1028,11 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.Add(((byte)(1)));
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            Result result = this._ResourceCheck(rsp.CommandId, ref offset);
+            Result result = this._ResourceCheck(rsp.Payload, ref offset);
             if ((result == Result.NRF_SUCCESS))
             {
-                this._sanity(rsp.CommandId, ref offset, 1);
-                handles = new BleGattsCharHandles(rsp.CommandId, ref offset);
+                this._sanity(rsp.Payload, ref offset, 1);
+                handles = new BleGattsCharHandles(rsp.Payload, ref offset);
             }
             return result;
         }
@@ -995,10 +1050,10 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.Add(((byte)(1)));
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            Result result = this._ResourceCheck(rsp.CommandId, ref offset);
+            Result result = this._ResourceCheck(rsp.Payload, ref offset);
             if ((result == Result.NRF_SUCCESS))
             {
-                handle = BufferAccess.ReadUInt16LittleEndian(rsp.CommandId, offset);
+                handle = BufferAccess.ReadUInt16LittleEndian(rsp.Payload, offset);
                 offset = (offset
                             + 2);
             }
@@ -1017,7 +1072,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.AddConditional(value);
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_gatts_value_set, see ble_gatts.h.
@@ -1038,7 +1093,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.Add(value);
             CommandPayload rsp = this._request(req);
             int responseOffset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref responseOffset);
+            return this._ResourceCheck(rsp.Payload, ref responseOffset);
         }
         /// <summary>
         /// Executes sd_ble_gatts_value_get, see ble_gatts.h.
@@ -1053,12 +1108,12 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.AddConditional(value);
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            Result result = this._ResourceCheck(rsp.CommandId, ref offset);
+            Result result = this._ResourceCheck(rsp.Payload, ref offset);
             if ((result == Result.NRF_SUCCESS))
             {
                 // On success the caller's value is replaced by a new object decoded from the
                 // reply.
-                value = new Gatts.BleGattsValue(rsp.CommandId, ref offset);
+                value = new Gatts.BleGattsValue(rsp.Payload, ref offset);
             }
             return result;
         }
@@ -1079,24 +1134,24 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.Add(((byte)(1)));
             CommandPayload rsp = this._request(req);
             int index = 0;
-            Result result = this._ResourceCheck(rsp.CommandId, ref index);
+            Result result = this._ResourceCheck(rsp.Payload, ref index);
             if ((result == Result.NRF_SUCCESS))
             {
-                this._sanity(rsp.CommandId, ref index, 1);
+                this._sanity(rsp.Payload, ref index, 1);
                 // The first 16-bit field of the reply is skipped. The second holds the value
                 // length.
-                BufferAccess.ReadUInt16LittleEndian(rsp.CommandId, index);
+                BufferAccess.ReadUInt16LittleEndian(rsp.Payload, index);
                 index = (index
                             + 2);
-                ushort valueLength = BufferAccess.ReadUInt16LittleEndian(rsp.CommandId, index);
+                ushort valueLength = BufferAccess.ReadUInt16LittleEndian(rsp.Payload, index);
                 index = (index
                             + 2);
                 // A zero length yields an empty array, and no further marker is checked.
                 value = new byte[valueLength];
                 if ((valueLength > 0))
                 {
-                    this._sanity(rsp.CommandId, ref index, 1);
-                    System.Array.Copy(rsp.CommandId, index, value, 0, valueLength);
+                    this._sanity(rsp.Payload, ref index, 1);
+                    System.Array.Copy(rsp.Payload, index, value, 0, valueLength);
                 }
             }
             return result;
@@ -1113,7 +1168,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.AddConditional(hvxParams);
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_gatts_service_changed, see ble_gatts.h.
@@ -1128,7 +1183,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.Add(endHandle);
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_gatts_rw_authorize_reply, see ble_gatts.h.
@@ -1142,7 +1197,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.AddConditional(replyParams);
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_gatts_sys_attr_set, see ble_gatts.h.
@@ -1170,7 +1225,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.Add(((uint)(flags)));
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_gatts_sys_attr_get, see ble_gatts.h.
@@ -1189,20 +1244,20 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.Add(((uint)(flags)));
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            Result result = this._ResourceCheck(rsp.CommandId, ref offset);
+            Result result = this._ResourceCheck(rsp.Payload, ref offset);
             if ((result == Result.NRF_SUCCESS))
             {
                 // The length is read before the presence byte, because that is the reply layout
                 // here.
-                ushort length = BufferAccess.ReadUInt16LittleEndian(rsp.CommandId, offset);
+                ushort length = BufferAccess.ReadUInt16LittleEndian(rsp.Payload, offset);
                 offset = (offset
                             + 2);
                 // Data is copied only when the presence byte is 1. Otherwise the output stays null
                 // even on success.
-                if ((rsp.CommandId[offset++] == 1))
+                if ((rsp.Payload[offset++] == 1))
                 {
                     sysAttrData = new byte[length];
-                    System.Array.Copy(rsp.CommandId, offset, sysAttrData, 0, length);
+                    System.Array.Copy(rsp.Payload, offset, sysAttrData, 0, length);
                     offset = (offset
                                 + length);
                 }
@@ -1221,11 +1276,11 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.Add(((byte)(1)));
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            Result result = this._ResourceCheck(rsp.CommandId, ref offset);
+            Result result = this._ResourceCheck(rsp.Payload, ref offset);
             if ((result == Result.NRF_SUCCESS))
             {
                 // The handle is read directly after the result code, with no marker check.
-                handle = BufferAccess.ReadUInt16LittleEndian(rsp.CommandId, offset);
+                handle = BufferAccess.ReadUInt16LittleEndian(rsp.Payload, offset);
                 offset = (offset
                             + 2);
             }
@@ -1246,13 +1301,13 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.Add(((byte)(1)));
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            Result result = this._ResourceCheck(rsp.CommandId, ref offset);
+            Result result = this._ResourceCheck(rsp.Payload, ref offset);
             if ((result == Result.NRF_SUCCESS))
             {
                 // The UUID and metadata are decoded back to back from one offset, so their order
                 // must match the reply.
-                uuid = new BleUuid(rsp.CommandId, ref offset);
-                md = new Gatts.BleGattsAttrMd(rsp.CommandId, ref offset);
+                uuid = new BleUuid(rsp.Payload, ref offset);
+                md = new Gatts.BleGattsAttrMd(rsp.Payload, ref offset);
             }
             return result;
         }
@@ -1268,7 +1323,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.Add(serverRxMtu);
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_gattc_primary_services_discover, see ble_gattc.h.
@@ -1283,7 +1338,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.AddConditional(serviceUuid);
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_gattc_relationships_discover, see ble_gattc.h.
@@ -1297,7 +1352,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.AddConditional(handleRange);
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_gattc_characteristics_discover, see ble_gattc.h.
@@ -1311,7 +1366,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.AddConditional(handleRange);
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_gattc_descriptors_discover, see ble_gattc.h.
@@ -1325,7 +1380,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.AddConditional(handleRange);
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_gattc_char_value_by_uuid_read, see ble_gattc.h.
@@ -1340,7 +1395,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.AddConditional(handleRange);
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_gattc_read, see ble_gattc.h.
@@ -1355,7 +1410,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.Add(offset);
             CommandPayload rsp = this._request(req);
             int responseOffset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref responseOffset);
+            return this._ResourceCheck(rsp.Payload, ref responseOffset);
         }
         /// <summary>
         /// Executes sd_ble_gattc_char_values_read, see ble_gattc.h.
@@ -1382,7 +1437,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             }
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_gattc_write, see ble_gattc.h.
@@ -1396,7 +1451,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.AddConditional(writeParams);
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_gattc_write, see ble_gattc.h.
@@ -1423,7 +1478,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.Add(handle);
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_gattc_attr_info_discover, see ble_gattc.h.
@@ -1437,7 +1492,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.AddConditional(handleRange);
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         /// <summary>
         /// Executes sd_ble_gattc_exchange_mtu_request, see ble_gattc.h.
@@ -1451,7 +1506,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             req.Add(clientRxMtu);
             CommandPayload rsp = this._request(req);
             int offset = 0;
-            return this._ResourceCheck(rsp.CommandId, ref offset);
+            return this._ResourceCheck(rsp.Payload, ref offset);
         }
         
         #endregion
@@ -1488,7 +1543,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
         /// </summary>
         private void TryActivateS132()
         {
-            KeyValidatorProvider.GetValidator().Validate();
+            KeyValidatorProvider.GetValidator().EnsureUnlocked();
         }
 
         /// <summary>
@@ -1544,15 +1599,15 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
                         {
                             requestResponseLog.Append((("Request:0x" + BinaryString.ToString(s.Request.ToArray()))));
                         }
-                        // CommandId on the response holds the raw payload bytes. An empty payload
+                        // An empty reply payload
                         // is logged without a Response part.
-                        if ((s.response.CommandId.Length != 0))
+                        if ((s.response.Payload.Length != 0))
                         {
                             if ((requestResponseLog.Length > 0))
                             {
                                 requestResponseLog.Append(" ");
                             }
-                            requestResponseLog.Append((("Response:0x" + BinaryString.ToString(s.response.CommandId.ToArray()))));
+                            requestResponseLog.Append((("Response:0x" + BinaryString.ToString(s.response.Payload.ToArray()))));
                         }
                         if ((requestResponseLog.Length > 0))
                         {

@@ -26,6 +26,8 @@ namespace Talralor.BleLibrary.Remote
         LeCoded = CodedS8,
         LeCodedS8 = CodedS8,
         PhyCodedS8 = CodedS8,
-        LeCodedPhyBit = CodedS8
+        LeCodedPhyBit = CodedS8,
+        // The Nordic back end's (031) "no PHY preference"
+        PhyNone = -1
     }
 }

@@ -18,6 +18,8 @@ namespace Talralor.BleLibrary.Service
         AuthenticatedSignedWrites = 0x40,
         ExtendedProperties = 0x80,
         NotifyEncryptionRequired = 0x100,
-        IndicateEncryptionRequired = 0x200
+        IndicateEncryptionRequired = 0x200,
+        // Spelling of the Nordic back end (031)
+        WriteNoResponse = WriteWithoutResponse
     }
 }

@@ -23,6 +23,8 @@ namespace Talralor.BleLibrary.Service
         ServerCharacteristicConfiguration = 0x2903, // SSCS
         TimeTriggerSetting = 0x290E,
         ValidRange = 0x2906,
-        ValueTriggerSetting = 0x290A
+        ValueTriggerSetting = 0x290A,
+        // Spelling of the Nordic back end (031)
+        ClientCharacteristicConfigType = ClientCharacteristicConfiguration
     }
 }

@@ -26,10 +26,10 @@ namespace Talralor.Bluetooth.Connectivity.S132v5.Gap
             // The defaults are given in milliseconds and converted to the units the fields hold.
             // For example, 15 ms is 12 units of 1.25 ms, 30 ms is 24 units, and 1000 ms is 100
             // units of 10 ms.
-            MinInterval = (ushort)Utility.MsToTimeunit(15, Timeunit.Unit_1_25ms);
-            MaxInterval = (ushort)Utility.MsToTimeunit(30, Timeunit.Unit_1_25ms);
+            MinInterval = (ushort)Utility.MsToTimeunit(15, (Talralor.Bluetooth.Core.Timeunit)Timeunit.Unit_1_25ms);
+            MaxInterval = (ushort)Utility.MsToTimeunit(30, (Talralor.Bluetooth.Core.Timeunit)Timeunit.Unit_1_25ms);
             SlaveLatency = 0;
-            SupervisionTimeout = (ushort)Utility.MsToTimeunit(1000, Timeunit.Unit_10ms);
+            SupervisionTimeout = (ushort)Utility.MsToTimeunit(1000, (Talralor.Bluetooth.Core.Timeunit)Timeunit.Unit_10ms);
         }
 
         /// <summary>

@@ -21,7 +21,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v5.Gap
             : base(eventId, data, ref offset)
         {
             BleGapAddress peerAddress;
-            if (BleGapAddress.TryCreateFromBuffer(data, ref offset, out peerAddress))
+            if (BleGapAddress.HasValidBleGapAddress(data, ref offset, out peerAddress))
                 PeerAddress = peerAddress;
             else
             {
@@ -32,7 +32,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v5.Gap
             }
 
             BleGapAddress directAddress;
-            if (BleGapAddress.TryCreateFromBuffer(data, ref offset, out directAddress))
+            if (BleGapAddress.HasValidBleGapAddress(data, ref offset, out directAddress))
                 DirectAddress = directAddress;
             else
             {

@@ -14,6 +14,11 @@ namespace Talralor.Bluetooth.Connectivity.S132v5.Gap
         BLE_GAP_PHY_AUTO,
         BLE_GAP_PHY_1MBPS,
         BLE_GAP_PHY_2MBPS,
-        BLE_GAP_PHY_CODED = 4
+        BLE_GAP_PHY_CODED = 4,
+
+        // The spellings the adapter uses, equal-valued.
+        Phy1Mbps = BLE_GAP_PHY_1MBPS,
+        Phy2Mbps = BLE_GAP_PHY_2MBPS,
+        PhyCoded = BLE_GAP_PHY_CODED
     }
 }

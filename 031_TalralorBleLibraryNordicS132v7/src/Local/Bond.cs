@@ -2,7 +2,6 @@ using System;
 using Talralor.BleLibrary.Local;
 using Talralor.BleLibrary.Nordic.S132v7.Local;
 using Talralor.Bluetooth.Adapter;
-using Talralor.Bluetooth.Adapter.Connectivity.Low_Energy;
 using Talralor.Bluetooth.Core;
 using Talralor.Bluetooth.Core.Smp;
 using Talralor.DotNETLibrary;
@@ -75,7 +74,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Local
                 // returns them.
                 var data = new byte[7];
                 data[0] = (byte)Address.Type;
-                Array.Copy(Address.GetAddress(), 0, data, 1, 6);
+                Array.Copy(Address.GetAddress(Endianness.LittleEndian), 0, data, 1, 6);
                 return data;
             }
             set
@@ -175,7 +174,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Local
             var data = new byte[23];
             Array.Copy(idKey.IdInfo.Data, 0, data, 0, idKey.IdInfo.Data.Length);
             data[16] = (byte)idKey.IdAddrInfo.Type;
-            Array.Copy(idKey.IdAddrInfo.GetAddress(), 0, data, 17, 6);
+            Array.Copy(idKey.IdAddrInfo.GetAddress(Endianness.LittleEndian), 0, data, 17, 6);
             return data;
         }
 

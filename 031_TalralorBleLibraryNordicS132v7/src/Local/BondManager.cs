@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using Talralor.BleLibrary.Local;
 using Talralor.Bluetooth.Adapter;
-using Talralor.Bluetooth.Adapter.Connectivity.Low_Energy;
 using Talralor.Bluetooth.Core;
 using Talralor.Bluetooth.Core.Smp;
 using Talralor.DotNETLibrary.Log;
@@ -106,7 +105,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Local
                     Log.Error("Failed to delete bonding file '" + ((Bond)bond).Filename + "'", ex);
                 }
             }
-            Log.Adapter.TriggerEvent(BondRemoved, this, new BondRemovedEventArgs(bond));
+            Central.Adapter.TriggerEvent(BondRemoved, this, new BondRemovedEventArgs(bond));
         }
 
         public async Task DeleteBondAsync(IBond bond)
@@ -152,7 +151,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Local
                     Log.Warn("Failed to store bonding information", ex);
                 }
             }
-            Log.Adapter.TriggerEvent(BondAdded, this, new BondAddedEventArgs(bond));
+            Central.Adapter.TriggerEvent(BondAdded, this, new BondAddedEventArgs(bond));
         }
 
         internal Bond FindBond(BluetoothAddress address)
@@ -172,7 +171,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Local
                         break;
 
                     case BluetoothAddressType.ResolvablePrivate:
-                        if (bond.PeerIdKey != null && Utility.AddressResolve(address, bond.PeerIdKey.IdInfo))
+                        if (bond.PeerIdKey != null && Talralor.Bluetooth.Core.Utility.AddressResolve(address, bond.PeerIdKey.IdInfo))
                             return bond;
                         break;
                 }

@@ -8,11 +8,13 @@ using Talralor.BleLibrary.Nordic.S132v7.Remote;
 using Talralor.BleLibrary.Remote;
 using Talralor.BleLibrary.Utility;
 using Talralor.Bluetooth.Adapter;
+using IAdapter = Talralor.BleLibrary.Adapter.IAdapter;
 using Talralor.Bluetooth.Connectivity.Adapter.S132v7;
 using Talralor.Bluetooth.Connectivity.S132v7;
 using Talralor.Bluetooth.Connectivity.Transport;
 using Talralor.Bluetooth.Connectivity.Transport.Hdlc;
 using Talralor.DotNETLibrary.Communication.Serial.Driver;
+using IConnection = Talralor.DotNETLibrary.Communication.Serial.Driver.IConnection;
 using Talralor.DotNETLibrary.Communication.Serial.Driver.Comport;
 using Talralor.DotNETLibrary.Log;
 using Talralor.DotNETLibrary.Utility;
@@ -21,7 +23,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Local
 {
     #region Types
 
-    public sealed class Central : ICentral, IDisposable
+    public class Central : ICentral, IDisposable
     {
         #region Fields
 
@@ -85,9 +87,13 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Local
         }
 
         internal Central(IInterface iface, string bondFolder)
+            : this(OpenConnection(iface), bondFolder)
         {
-            // initialize log first
-            Log = LogManager.GetLogger("Talralor.BleLibrary.Nordic.S132v7.Local.Central");
+        }
+
+        static IConnection OpenConnection(IInterface iface)
+        {
+            IConnection connection;
             // Only a COM port interface is supported; anything else, including subclasses of
             // InterfaceComport, throws.
             if (iface.GetType() == typeof(InterfaceComport))
@@ -108,6 +114,18 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Local
             {
                 throw new Exception( "Interface type not supported" );
             }
+            return connection;
+        }
+
+        /// <summary>
+        /// Runs the dongle over an already created serial connection (the port the public
+        /// constructor opens, or an in-memory link).
+        /// </summary>
+        internal Central(IConnection connection, string bondFolder)
+        {
+            // initialize log first
+            Log = LogManager.GetLogger("Talralor.BleLibrary.Nordic.S132v7.Local.Central");
+            this.connection = connection;
             // Subscribed before Open so a loss of the port at any point is reported as FatalError.
             connection.Closed += ConnectionClosed;
             connection.Open();
@@ -173,12 +191,12 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Local
             TaskController.TaskCompleted += TaskCompletedHandler;
             // Enqueued before any scan request, so the sequential controller always runs
             // initialization first.
-            TaskController.Enqueue( new TaskInitialize(this), TaskController );
+            TaskController.Enqueue( new TaskInitialize(this), int.MaxValue );
         }
 
         void ConnectionClosed(Object sender, EventArgs e)
         {
-            EventDispatcher.Invoke(FatalError, this, new FatalErrorEventArgs("Connection to the adapter lost"), BleConfiguration.EventDispatchDurationLimit);
+            EventHelper.InvokeEventHandler(FatalError, this, new FatalErrorEventArgs("Connection to the adapter lost"), BleConfiguration.EventDispatchDurationLimit);
         }
 
         void HostStartScan(
@@ -195,7 +213,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Local
             this.scanUuids = scanUuids;
             this.filterDuplicates = filterDuplicates;
 
-            TaskController.Enqueue(new TaskStartScan(this, scanInterval, scanWindow, scanActive, scanUuids, filterDuplicates), TaskController );
+            TaskController.Enqueue(new TaskStartScan(this, scanInterval, scanWindow, scanActive, scanUuids, filterDuplicates), int.MaxValue );
         }
 
         /// <summary>
@@ -203,7 +221,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Local
         /// </summary>
         public void StartScan()
         {
-            UsageValidator.GetInstance().Validate();
+            UsageValidator.GetInstance().EnsureUnlocked();
 
             ThrowIfDisposed();
 
@@ -226,7 +244,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Local
         /// </summary>
         public void StartScan(String[] uuids)
         {
-            UsageValidator.GetInstance().Validate();
+            UsageValidator.GetInstance().EnsureUnlocked();
 
             ThrowIfDisposed();
 
@@ -251,7 +269,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Local
         }
         public void StartScan(Uuid[] uuids)
         {
-            UsageValidator.GetInstance().Validate();
+            UsageValidator.GetInstance().EnsureUnlocked();
 
             ThrowIfDisposed();
 
@@ -278,7 +296,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Local
                 isScanning = false;
                 // Stopping is queued behind pending tasks; isScanning is cleared at once so
                 // discoveries already queued are dropped.
-                TaskController.Enqueue(new TaskStopScan(this), TaskController);
+                TaskController.Enqueue(new TaskStopScan(this), int.MaxValue);
             }
         }
 
@@ -299,11 +317,11 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Local
             // Reverses the UUID layout built in HostAdapterDeviceDiscovered: byte 9 is the address
             // type and bytes 10 to 15 the address, so a UUID made any other way yields a
             // meaningless address.
-            BluetoothAddressType addressType = (BluetoothAddressType)uuid.Data[9];
+            BluetoothAddressType addressType = (BluetoothAddressType)uuid.GetData(Talralor.Bluetooth.Core.Endianness.BigEndian)[9];
             Byte[] address = new Byte[6];
-            Array.Copy(uuid.Data, 10, address, 0, 6);
+            Array.Copy(uuid.GetData(Talralor.Bluetooth.Core.Endianness.BigEndian), 10, address, 0, 6);
 
-            Peripheral p = new Peripheral( this, uuid, new BluetoothAddress( address, addressType ), name );
+            Peripheral2 p = new Peripheral2( this, uuid, new BluetoothAddress( address, addressType ), name );
             return p;
         }
 
@@ -317,7 +335,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Local
             {
                 PeripheralDiscoveredEventArgs nordicDiscoveredEventArgs = discoveredEventArgs;
                 
-                return new Peripheral(this, nordicDiscoveredEventArgs.Uuid, nordicDiscoveredEventArgs.Address,nordicDiscoveredEventArgs.Name);
+                return new Peripheral2(this, nordicDiscoveredEventArgs.Uuid, nordicDiscoveredEventArgs.Address,nordicDiscoveredEventArgs.Name);
             }
             else
             {
@@ -412,7 +430,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Local
                         address.Address[4],
                         address.Address[5]));
                     
-                    EventDispatcher.Invoke(PeripheralDiscovered,
+                    EventHelper.InvokeEventHandler(PeripheralDiscovered,
                         this,
                         new PeripheralDiscoveredEventArgs(uuid, address, e.Rssi, advertising, e.IsConnectable),
                         BleConfiguration.EventDispatchDurationLimit);
@@ -428,10 +446,10 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Local
             {
                 if (e.Result == BleResult.OperationCompleted)
                 {
-                    Address = interrogateTask.Address;
+                    Address = interrogateTask.LocalAddress;
                     // Keys already present are kept, so a repeated initialization never overwrites
                     // earlier values.
-                    foreach (KeyValuePair<String, String> kvp in interrogateTask.SystemInformation)
+                    foreach (KeyValuePair<String, String> kvp in interrogateTask.Information)
                     {
                         if (!SystemInformation.ContainsKey(kvp.Key))
                         {
@@ -439,13 +457,13 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Local
                         }
                     }
 
-                    EventDispatcher.Invoke(SystemInformationUpdated, this, EventArgs.Empty, BleConfiguration.EventDispatchDurationLimit);
+                    EventHelper.InvokeEventHandler(SystemInformationUpdated, this, EventArgs.Empty, BleConfiguration.EventDispatchDurationLimit);
                 }
                 else
                 {
                     // Any result other than OperationCompleted is reported as a fatal error;
                     // scanning requested meanwhile is not cancelled here.
-                    EventDispatcher.Invoke(FatalError, this, new FatalErrorEventArgs("Failed to initialize dongle"), BleConfiguration.EventDispatchDurationLimit);
+                    EventHelper.InvokeEventHandler(FatalError, this, new FatalErrorEventArgs("Failed to initialize dongle"), BleConfiguration.EventDispatchDurationLimit);
                 }
             }
         }

@@ -12,16 +12,16 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Local
     {
         const String LogName = "Talralor.BleLibrary.Nordic.S132v7.Local.TaskInitialize";
         Central futureCentral;
-        Remote.BluetoothAddress localAddress;
+        BleLibrary.Remote.BluetoothAddress localAddress;
         IDictionary<String, String> information;
 
         #region Properties
 
-        ILog Logger { get { return Log.Log; } }
+        ILog Logger { get { return FutureCentral.Log; } }
         Central FutureCentral { get { return futureCentral; } set { futureCentral = value; } }
 
         /// <summary>BLE library address of the Bluetooth adapter.</summary>
-        public Remote.BluetoothAddress LocalAddress
+        public BleLibrary.Remote.BluetoothAddress LocalAddress
         {
             get { return localAddress; }
             set { localAddress = value; }

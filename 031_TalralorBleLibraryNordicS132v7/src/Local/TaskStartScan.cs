@@ -55,7 +55,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Local
             set { filterDuplicates = value; }
         }
 
-        ILog Logger { get { return Log.Log; } }
+        ILog Logger { get { return FutureCentral.Log; } }
         Central FutureCentral { get { return futureCentral; } set { futureCentral = value; } }
 
         #endregion

@@ -14,7 +14,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Local
 
         #region Properties
 
-        ILog Logger { get { return Log.Log; } }
+        ILog Logger { get { return FutureCentral.Log; } }
         Central FutureCentral { get { return futureCentral; } set { futureCentral = value; } }
 
         #endregion

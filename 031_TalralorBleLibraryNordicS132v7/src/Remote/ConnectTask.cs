@@ -6,6 +6,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
 	using Talralor.BleLibrary.Nordic.S132v7.Local;
 	using Talralor.BleLibrary.Utility;
 	using Talralor.Bluetooth.Adapter;
+	using IAdapter = Talralor.BleLibrary.Adapter.IAdapter;
 	using Talralor.DotNETLibrary.Log;
 	sealed internal class ConnectTask : ITask
 	{

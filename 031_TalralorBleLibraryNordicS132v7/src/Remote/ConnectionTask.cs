@@ -4,6 +4,7 @@ using Talralor.BleLibrary.Nordic.S132v7.Local;
 using Talralor.BleLibrary.Remote;
 using Talralor.BleLibrary.Utility;
 using Talralor.Bluetooth.Adapter;
+using IAdapter = Talralor.BleLibrary.Adapter.IAdapter;
 using Talralor.DotNETLibrary.Log;
 using GapPhy = Talralor.Bluetooth.Core.Gap.Phy;
 using RemotePhy = Talralor.BleLibrary.Remote.Phy;
@@ -192,13 +193,13 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
                 // This feature check runs before the disconnect check, so a dongle without LE 2M
                 // support returns InternalError with a NotSupportedException even when the
                 // peripheral is already gone.
-                if (!Peripheral.HostAdapter.LocalSupportedFeatures.LE2MPHY)
+                if (!Central.HostAdapter.LocalSupportedFeatures.LE2MPHY)
                     throw new NotSupportedException("This dongle doesn't support phy update by the application");
 
                 if (Peripheral.IsDisconnected)
                     return BleResult.NotConnected;
 
-                Peripheral.UpdatePhys(ToGapPhy(PhySettings.Rx), ToGapPhy(PhySettings.Tx), 1000, cancellationToken);
+                Connection.UpdatePhys(ToGapPhy(PhySettings.Rx), ToGapPhy(PhySettings.Tx), 1000, cancellationToken);
 
                 return BleResult.Success;
             }
@@ -217,7 +218,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
 
         public override string ToString()
         {
-            return string.Format("Update phy (Connection:0x{0:X2})", Peripheral.Handle);
+            return string.Format("Update phy (Connection:0x{0:X2})", Connection.Handle);
         }
 
         private GapPhy ToGapPhy(RemotePhy phy)

@@ -8,8 +8,11 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
 {
     internal sealed class DisconnectOperation : ConnectionTask
     {
+        private readonly Talralor.Bluetooth.Adapter.IConnection axjx;
+
         internal DisconnectOperation(Local.Central parent, Peripheral2 connection) : base(parent, connection)
         {
+            axjx = Connection;
         }
 
         public override BleResult Run(IAdapter host, out Exception exception, int _, CancellationToken forcedCancellationToken = default)
@@ -20,14 +23,14 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
             {
                 // Already being disconnected counts as success, so a repeated disconnect is not an
                 // error.
-                if (axjx.State == State.Disconnected)
+                if (Peripheral.State == State.Disconnected)
                 {
                     return BleResult.Ok;
                 }
 
                 // Ends the link with the remote-user-terminated reason and passes the cancellation
                 // token through.
-                axjx.HostAdapter.Disconnect(axjx, HciErrorCode.RemoteUserTerminatedConnection, forcedCancellationToken);
+                Central.HostAdapter.Disconnect(axjx, HciErrorCode.RemoteUserTerminatedConnection, forcedCancellationToken);
                 return BleResult.Ok;
             }
             catch (Exception x)

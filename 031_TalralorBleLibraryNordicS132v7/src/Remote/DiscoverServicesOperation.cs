@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using Talralor.Bluetooth.Adapter;
+using IAdapter = Talralor.BleLibrary.Adapter.IAdapter;
 using Talralor.Bluetooth.Connectivity.Adapter.S132v7;
-using Talralor.Bluetooth.Core.Uuids;
 using Talralor.BleLibrary.Adapter;
 using Talralor.BleLibrary.Nordic.S132v7.Service;
 using Talralor.BleLibrary.Service;
@@ -12,8 +12,12 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
 {
     internal sealed class DiscoverServicesOperation : ConnectionTask
     {
+        private readonly IConnection axjx;
+        private List<ServiceWrapper> ffyp;
+
         internal DiscoverServicesOperation(Local.Central parent, Peripheral2 connection) : base(parent, connection)
         {
+            axjx = Connection;
         }
 
         public List<ServiceWrapper> Services { get => ffyp; private set => ffyp = value; }
@@ -48,7 +52,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
                             continue;
                         }
 
-                        Characteristic rCharacteristic = new Characteristic(axjx, characteristic);
+                        Characteristic rCharacteristic = new Characteristic(Peripheral, characteristic);
                         // A CCCD handle of zero means the characteristic has no configuration
                         // descriptor, so only characteristics with one get a descriptor for
                         // switching notifications or indications.

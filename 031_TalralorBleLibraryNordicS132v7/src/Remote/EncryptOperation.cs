@@ -50,7 +50,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
             try
             {
                 // Check for disconnection
-                if (!Connection.IsConnected)
+                if (!Peripheral.IsConnected)
                 {
                     // This test uses IsConnected, whereas the other operations test
                     // IsDisconnected. Run is refused whenever IsConnected is false.

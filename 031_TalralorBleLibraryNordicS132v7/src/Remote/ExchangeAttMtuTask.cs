@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using Talralor.Bluetooth.Adapter;
+using IAdapter = Talralor.BleLibrary.Adapter.IAdapter;
 using Talralor.BleLibrary.Adapter;
 using Talralor.BleLibrary.Utility;
 

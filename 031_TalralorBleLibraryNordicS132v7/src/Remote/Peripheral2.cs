@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Talralor.Bluetooth.Adapter;
-using Talralor.Bluetooth.Core.Gatt.Att;
 using Talralor.Bluetooth.Core.Hci;
 using Talralor.BleLibrary.Local;
 using Talralor.BleLibrary.Remote;
@@ -258,7 +257,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
         /// </summary>
         void SubscribeConnection()
         {
-            Connection.HostAdapter.Disconnected += HciConnection_Disconnected;
+            Connection.Adapter.Disconnected += HciConnection_Disconnected;
 
             // BLE Parameter Change
             Connection.ParameterUpdateRequest += HciConnection_ConnectionParameterUpdateRequest;
@@ -282,7 +281,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
             if (Connection == null)
                 return;
 
-            Connection.HostAdapter.Disconnected -= HciConnection_Disconnected;
+            Connection.Adapter.Disconnected -= HciConnection_Disconnected;
 
             // BLE Parameter Change
             Connection.ParameterUpdateRequest -= HciConnection_ConnectionParameterUpdateRequest;

@@ -4,7 +4,7 @@ using System.Threading;
 using Talralor.BleLibrary.Adapter;
 using Talralor.BleLibrary.Nordic.S132v7.Local;
 
-using BleResult = Talralor.BleLibrary.Adapter.BleResult;
+using BleResult = Talralor.BleLibrary.BleResult;
 using ConnectionLostException = Talralor.Bluetooth.Adapter.ConnectionLostException;
 
 namespace Talralor.BleLibrary.Nordic.S132v7.Remote
@@ -22,14 +22,14 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
 
             try
             {
-                if (this.connection.IsDisconnected)
+                if (this.Connection.IsDisconnected)
                 {
                     return BleResult.BleConnectionNotFound;
                 }
                 
                 // If the read throws, Rssi keeps its previous value, which is zero for a new
                 // operation.
-                this.Rssi = this.connection.ReadRssi(1000, token);
+                this.Rssi = this.Connection.ReadRssi(1000, token);
 
                 return BleResult.BleSuccess;
             }
@@ -50,7 +50,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
         {
             // X2 pads to at least two hex digits, so handle 5 prints as 0x05 and handle 300 as
             // 0x12C.
-            return string.Format("Read RSSI (Connection:0x{0:X2})", this.connection.Handle);
+            return string.Format("Read RSSI (Connection:0x{0:X2})", this.Connection.Handle);
         }
     }
 }

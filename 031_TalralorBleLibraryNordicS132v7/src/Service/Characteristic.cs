@@ -28,7 +28,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Service
 		{
 			get
 			{
-				throw new NotSupportedException();
+				throw new System.NotSupportedException();
 			}
 		}
 
@@ -61,9 +61,9 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Service
 			{
 				throw new BleException(BleResult.DeviceNotConnected);
 			}
-			GattReadOperation operation = new GattReadOperation(this.TypedPeripheral.Connection, this.TypedPeripheral, this.NativeCharacteristic);
-			this.TypedPeripheral.Connection.Run(operation, timeout, cancellationToken);
-			return operation.Value;
+			GattReadOperation operation = new GattReadOperation(this.TypedPeripheral.Adapter, this.TypedPeripheral, this.Handle);
+			this.TypedPeripheral.AttController.Run(operation, timeout, cancellationToken);
+			return operation.ReadData;
 		}
 
 		protected override void WriteValue(byte[] data, WriteType writeType, int timeout, CancellationToken cancellationToken)
@@ -90,8 +90,8 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Service
 					nativeWriteType = Talralor.Bluetooth.Core.Gatt.WriteType.WithResponse;
 				}
 			}
-			GattWriteOperation operation = new GattWriteOperation(this.TypedPeripheral.Connection, this.TypedPeripheral, this.NativeCharacteristic, data, nativeWriteType);
-			this.TypedPeripheral.Connection.Run(operation, timeout, cancellationToken);
+			GattWriteOperation operation = new GattWriteOperation(this.TypedPeripheral.Adapter, this.TypedPeripheral, this.Handle, data, nativeWriteType);
+			this.TypedPeripheral.AttController.Run(operation, timeout, cancellationToken);
 		}
 
 		protected override void SetNotificationState(bool enable, int timeout, CancellationToken cancellationToken)
@@ -101,7 +101,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Service
 			{
 				throw new BleException(BleResult.CharacteristicNotify);
 			}
-			if ((this.Property & (CharacteristicProperty.Notify | CharacteristicProperty.NotifyEncryptionRequired)) == CharacteristicProperty.None)
+			if ((this.Property & (CharacteristicProperties.Notify | CharacteristicProperties.NotifyEncryptionRequired)) == 0)
 			{
 				throw new BleException(BleResult.CharacteristicNotify);
 			}
@@ -112,12 +112,12 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Service
 			// The CCCD value is two little-endian bytes: 0x0001 enables notifications and zero
 			// turns everything off. Both modes share this descriptor, so enabling notifications
 			// also clears indications.
-			ChangeNotificationOperation operation = new ChangeNotificationOperation(this.TypedPeripheral.Connection, this.TypedPeripheral, this.CccdHandle, enable ? new byte[]
+			ChangeNotificationOperation operation = new ChangeNotificationOperation(this.TypedPeripheral.Adapter, this.TypedPeripheral, this.CccdHandle, enable ? new byte[]
 			{
 				1,
 				0
 			} : new byte[2]);
-			this.TypedPeripheral.Connection.Run(operation, timeout, cancellationToken);
+			this.TypedPeripheral.AttController.Run(operation, timeout, cancellationToken);
 		}
 
 		protected override void SetIndicationState(bool enable, int timeout, CancellationToken cancellationToken)
@@ -126,7 +126,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Service
 			{
 				throw new BleException(BleResult.CharacteristicNotify);
 			}
-			if ((this.Property & (CharacteristicProperty.Indicate | CharacteristicProperty.IndicateEncryptionRequired)) == CharacteristicProperty.None)
+			if ((this.Property & (CharacteristicProperties.Indicate | CharacteristicProperties.IndicateEncryptionRequired)) == 0)
 			{
 				throw new BleException(BleResult.CharacteristicNotify);
 			}
@@ -135,12 +135,12 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Service
 				throw new BleException(BleResult.DeviceNotConnected);
 			}
 			// 0x0002 enables indications. Writing it likewise clears notifications.
-			ChangeIndicationOperation operation = new ChangeIndicationOperation(this.TypedPeripheral.Connection, this.TypedPeripheral, this.CccdHandle, enable ? new byte[]
+			ChangeIndicationOperation operation = new ChangeIndicationOperation(this.TypedPeripheral.Adapter, this.TypedPeripheral, this.CccdHandle, enable ? new byte[]
 			{
 				2,
 				0
 			} : new byte[2]);
-			this.TypedPeripheral.Connection.Run(operation, timeout, cancellationToken);
+			this.TypedPeripheral.AttController.Run(operation, timeout, cancellationToken);
 		}
 
 		private void SubscribeEvents()

@@ -6,6 +6,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Service
 	using System.Threading.Tasks;
 	using Talralor.BleLibrary.Remote;
 	using Talralor.BleLibrary.Service;
+	using NotificationReceivedEventArgs = Talralor.BleLibrary.Service.NotificationReceivedEventArgs;
 	using Talralor.BleLibrary.Utility;
 	using Talralor.DotNETLibrary.Log;
 	/// <summary>
@@ -72,7 +73,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Service
 		}
 		public byte[] ReadData(int timeout, CancellationToken cancellationToken)
 		{
-			LicenseProvider.GetValidator().Validate();
+			LicenseProvider.GetValidator().EnsureUnlocked();
 			if (!Peripheral.IsConnected)
 			{
 				Log.Warn("Read from peripheral failed, not connected");
@@ -100,7 +101,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Service
 		}
 		public void WriteData(byte[] data, WriteType writeType, int timeout, CancellationToken cancellationToken)
 		{
-			LicenseProvider.GetValidator().Validate();
+			LicenseProvider.GetValidator().EnsureUnlocked();
 			if (!Peripheral.IsConnected)
 			{
 				Log.Warn("Write to peripheral failed, not connected");
@@ -140,7 +141,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Service
 		}
 		public void ChangeNotification(bool enable, int timeout, CancellationToken cancellationToken)
 		{
-			LicenseProvider.GetValidator().Validate();
+			LicenseProvider.GetValidator().EnsureUnlocked();
 			if (!Peripheral.IsConnected)
 			{
 				Log.Warn("Change of notification failed, not connected");
@@ -165,7 +166,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Service
 		}
 		public void ChangeIndication(bool enable, int timeout, CancellationToken cancellationToken)
 		{
-			LicenseProvider.GetValidator().Validate();
+			LicenseProvider.GetValidator().EnsureUnlocked();
 			if (!Peripheral.IsConnected)
 			{
 				Log.Warn("Change of indication failed, not connected");

@@ -46,7 +46,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Service
 		{
 			// The license check comes first, so an invalid license fails before the connection
 			// state is looked at.
-			LicenseProvider.GetValidator().Validate();
+			LicenseProvider.GetValidator().EnsureUnlocked();
 			if (!Characteristic.Peripheral.IsConnected)
 			{
 				Log.Warn("Read from peripheral failed, not connected");
@@ -68,7 +68,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Service
 		}
 		public void WriteData(byte[] data, int timeout, CancellationToken cancellationToken)
 		{
-			LicenseProvider.GetValidator().Validate();
+			LicenseProvider.GetValidator().EnsureUnlocked();
 			if (!Characteristic.Peripheral.IsConnected)
 			{
 				Log.Warn("Write to peripheral failed, not connected");

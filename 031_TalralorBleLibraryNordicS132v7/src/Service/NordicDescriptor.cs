@@ -19,7 +19,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Service
         /// <summary>
         /// Value property is not supported
         /// </summary>
-        public override byte[] Value => throw new NotSupportedException();
+        public override byte[] Value => throw new System.NotSupportedException();
 
         #region Constructor, Destructor
         internal NordicDescriptor(Characteristic characteristic, DescriptorType type, ushort nativeHandle)
@@ -41,19 +41,19 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Service
         {
             // The connection is checked before anything is queued, so a disconnected peripheral
             // fails at once instead of waiting for the controller.
-            if (!DescriptorCharacteristic.IsConnected)
+            if (!DescriptorPeripheral.IsConnected)
                 throw new BleException(BleResult.NotConnected);
 
-            var task = new GattReadOperation(DescriptorCharacteristic.Adapter, DescriptorCharacteristic, Handle);
-            DescriptorCharacteristic.AttController.Run(task, timeout, token);
+            var task = new GattReadOperation(DescriptorPeripheral.Adapter, DescriptorPeripheral, Handle);
+            DescriptorPeripheral.AttController.Run(task, timeout, token);
 
             // The value is taken from the operation once Run has returned.
-            return task.Value;
+            return task.ReadData;
         }
 
         protected override void WriteValue(byte[] value, int timeout, CancellationToken token)
         {
-            if (!DescriptorCharacteristic.IsConnected)
+            if (!DescriptorPeripheral.IsConnected)
                 throw new BleException(BleResult.NotConnected);
 
             // Workaround - If the ATT MTU is enabled then we want to force Long writes for larger values
@@ -62,7 +62,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Service
             Bluetooth.Core.Gatt.WriteType writeType;
             // Only values longer than MaxWriteLength use a long write. With a limit of 20, a
             // 20-byte value goes as a single Request and a 21-byte value goes as Long.
-            if (value.Length > DescriptorCharacteristic.MaxWriteLength)
+            if (value.Length > DescriptorPeripheral.MaxWriteLength)
             {
                 writeType = Bluetooth.Core.Gatt.WriteType.Long;
             }
@@ -71,8 +71,8 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Service
                 writeType = Bluetooth.Core.Gatt.WriteType.Request;
             } 
 
-            var task = new GattWriteOperation(DescriptorCharacteristic.Adapter, DescriptorCharacteristic, Handle, value, writeType);
-            DescriptorCharacteristic.AttController.Run(task, timeout, token);
+            var task = new GattWriteOperation(DescriptorPeripheral.Adapter, DescriptorPeripheral, Handle, value, writeType);
+            DescriptorPeripheral.AttController.Run(task, timeout, token);
         }
 
 

@@ -1,0 +1,14 @@
+using System;
+
+namespace Talralor.Bluetooth.Connectivity.S132v5
+{
+	/// <summary>
+	/// Thrown when a key cannot be decoded, decrypted or parsed.
+	/// </summary>
+	public class KeyInvalidException : Exception
+	{
+		public KeyInvalidException(string message) : base(message)
+		{
+		}
+	}
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace Talralor.Bluetooth.Connectivity.S132v5
+{
+	/// <summary>
+	/// Thrown when a key does not list the current platform.
+	/// </summary>
+	public class KeyPlatformException : Exception
+	{
+		public KeyPlatformException(string message) : base(message)
+		{
+		}
+	}
+}

@@ -1,0 +1,30 @@
+using System;
+using Xunit;
+
+namespace Talralor.BleLibrary.Nordic.Tests
+{
+    /// <summary>
+    /// What the refusing v7 validator does below the Softdevice: its event dispatch drops every
+    /// handler, and the front end's licence checks refuse.
+    /// </summary>
+    public class LicenceTests
+    {
+        [Fact]
+        public void EventHandlersAreNotRunWhileTheValidatorRefuses()
+        {
+            bool called = false;
+            EventHandler<EventArgs> handler = (s, e) => called = true;
+
+            Talralor.Bluetooth.Connectivity.S132v7.EventInvokeHelper.InvokeHandler(handler, this, EventArgs.Empty, 0);
+
+            Assert.False(called);
+        }
+
+        [Fact]
+        public void TheFrontEndsLicenceChecksRefuse()
+        {
+            Assert.ThrowsAny<Exception>(() => Talralor.BleLibrary.Nordic.S132v7.LicenseProvider.GetValidator().EnsureUnlocked());
+            Assert.ThrowsAny<Exception>(() => Talralor.BleLibrary.Nordic.S132v7.UsageValidator.GetInstance().EnsureUnlocked());
+        }
+    }
+}
