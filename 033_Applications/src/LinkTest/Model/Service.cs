@@ -6,7 +6,6 @@ namespace LinkTest.Model
     using Talralor.DotNETLibrary.Communication.Serial.Driver.Comport;
     using Talralor.DotNETLibrary.Communication.Serial.Driver.Hid.Net;
     using Talralor.DotNETLibrary.Log;
-    using Talralor.DotNETLibrary.Serial.Hid.Net;
     using Talralor.Bluetooth.Connectivity.Testing;
     using Talralor.Bluetooth.Hci.Usb;
     using Applications.Shared.Model;
@@ -206,8 +205,8 @@ namespace LinkTest.Model
                     Talralor.BleLibrary.Nordic.S132v5.BleConfiguration.SearchScanWindow = 0x0020;
 
                     // Demonstration on how to register a custom service uuid
-                    Talralor.BleLibrary.Nordic.S132v5.UuidManager.RegisterUuid(Central, new Talralor.BleLibrary.Uuid("0C821801-CDA7-4EF0-AD00-999C2FC04FE0"));
-                    Talralor.BleLibrary.Nordic.S132v5.UuidManager.RegisterUuid(Central, new Talralor.BleLibrary.Uuid("050FE939-37F5-40E5-AA81-F60E3ED11001"));
+                    Talralor.BleLibrary.Nordic.S132v5.UuidManager.RegisterUuid(Central, new Uuid("0C821801-CDA7-4EF0-AD00-999C2FC04FE0"));
+                    Talralor.BleLibrary.Nordic.S132v5.UuidManager.RegisterUuid(Central, new Uuid("050FE939-37F5-40E5-AA81-F60E3ED11001"));
 
                     Talralor.BleLibrary.Nordic.S132v5.BleConfiguration.SearchScanInterval = 0x0020;
                     Talralor.BleLibrary.Nordic.S132v5.BleConfiguration.ConnectScanWindow = 0x0020;
@@ -229,8 +228,8 @@ namespace LinkTest.Model
                     Talralor.BleLibrary.Nordic.S132v7.BleConfiguration.SearchScanWindow = 0x0020;
 
                     // Demonstration on how to register a custom service uuid
-                    Talralor.BleLibrary.Nordic.S132v7.UuidManager.RegisterUuid(Central, new Talralor.BleLibrary.Uuid("0C821801-CDA7-4EF0-AD00-999C2FC04FE0"));
-                    Talralor.BleLibrary.Nordic.S132v7.UuidManager.RegisterUuid(Central, new Talralor.BleLibrary.Uuid("050FE939-37F5-40E5-AA81-F60E3ED11001"));
+                    Talralor.BleLibrary.Nordic.S132v7.UuidManager.RegisterUuid(Central, new Uuid("0C821801-CDA7-4EF0-AD00-999C2FC04FE0"));
+                    Talralor.BleLibrary.Nordic.S132v7.UuidManager.RegisterUuid(Central, new Uuid("050FE939-37F5-40E5-AA81-F60E3ED11001"));
 
                     Talralor.BleLibrary.Nordic.S132v7.BleConfiguration.SearchScanInterval = 0x0020;
                     Talralor.BleLibrary.Nordic.S132v7.BleConfiguration.ConnectScanWindow = 0x0020;
@@ -258,8 +257,8 @@ namespace LinkTest.Model
                     Log.Info(string.Format("ATT_MTU: 247, RAW Channel TX Tries: {0}", Talralor.BleLibrary.Nordic.S140v7.BleConfiguration.MaxRawPacketSent));
 
                     // Demonstration on how to register a custom service uuid
-                    Talralor.BleLibrary.Nordic.S140v7.UuidManager.RegisterUuid(Central, new Talralor.BleLibrary.Uuid("0C821801-CDA7-4EF0-AD00-999C2FC04FE0"));
-                    Talralor.BleLibrary.Nordic.S140v7.UuidManager.RegisterUuid(Central, new Talralor.BleLibrary.Uuid("050FE939-37F5-40E5-AA81-F60E3ED11001"));
+                    Talralor.BleLibrary.Nordic.S140v7.UuidManager.RegisterUuid(Central, new Uuid("0C821801-CDA7-4EF0-AD00-999C2FC04FE0"));
+                    Talralor.BleLibrary.Nordic.S140v7.UuidManager.RegisterUuid(Central, new Uuid("050FE939-37F5-40E5-AA81-F60E3ED11001"));
 
                     Talralor.BleLibrary.Nordic.S140v7.BleConfiguration.SearchScanInterval = 0x0020;
                     Talralor.BleLibrary.Nordic.S140v7.BleConfiguration.ConnectScanWindow = 0x0020;

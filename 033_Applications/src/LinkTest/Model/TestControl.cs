@@ -82,7 +82,7 @@ namespace LinkTest.Model
                     {
                         try
                         {
-                            Peripheral.Mode = PeripheralMode.Peripheral;
+                            Peripheral.Mode = PeripheralMode.Active;
                         }
                         catch (Exception e)
                         {
@@ -93,7 +93,7 @@ namespace LinkTest.Model
                     {
                         try
                         {
-                            Peripheral.Mode = PeripheralMode.Idle;
+                            Peripheral.Mode = PeripheralMode.Inactive;
                         }
                         catch (Exception e)
                         {

@@ -1,7 +1,4 @@
-using Applications.Shared.Extension;
 using Applications.Shared.Model;
-using Applications.Shared.Service;
-using Talralor.DotNETLibrary.General;
 using Talralor.DotNETLibrary.Log;
 using System.Windows;
 using System.Windows.Controls;

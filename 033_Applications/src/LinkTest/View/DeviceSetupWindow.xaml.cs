@@ -1,4 +1,3 @@
-using DirectTestModeApp.View.Shared;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -6,7 +6,7 @@ using log4net;
 using log4net.Config;
 using log4net.Core;
 using DirectTestModeApp.Properties;
-using LinkTest.Model.Service;
+using LinkTest.Model;
 using LinkTest.ViewModel;
 using Applications.Shared.View;
 using Applications.Shared.ViewModel;
@@ -32,7 +32,7 @@ namespace LinkTest.View
             // title set in the XAML.
             try
             {
-                Title = DirectTestModeApp.Properties.Resources.TITLE + SharedUtility.GetText(Interface);
+                Title = DirectTestModeApp.Properties.Resources.TITLE + SharedUtility.GetText(Service.Interface);
             }
             catch (Exception)
             {
