@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Talralor.BleLibrary;
 using Talralor.BleLibrary.Local;
 
 namespace ComLib
@@ -18,6 +19,9 @@ namespace ComLib
 
         public BleProductManager(ICentral central)
         {
+            // The licence check of BleProductManagerFactory.Create holds for every caller that builds one.
+            if (!BleProductManagerFactory.IsUnlocked)
+                throw new KeyExpiredException("The product manager is locked: no unlock secret has been verified.");
             this.central = central;
             BleProductList = new List<IBleProduct>();
             central.PeripheralDiscovered += CentralOnPeripheralDiscovered;

@@ -15,6 +15,12 @@ namespace ComLib
         private static ICentral central;
 
         /// <summary>
+        /// Set once an unlock secret has passed <see cref="CheckUnlockSecret"/>; a product manager over a real
+        /// central is only built after that, by whichever caller (see <see cref="BleProductManager"/>).
+        /// </summary>
+        internal static bool IsUnlocked { get; set; }
+
+        /// <summary>
         /// True: <see cref="Create"/> hands out simulated products (<see cref="MockBleProductManager"/>).
         /// </summary>
         public static bool IsSimulation { get; set; }
@@ -34,6 +40,7 @@ namespace ComLib
             if (IsSimulation)
                 return new MockBleProductManager(3);
             CheckUnlockSecret(secret);
+            IsUnlocked = true;
             return new BleProductManager(central);
         }
 

@@ -120,6 +120,8 @@ namespace ComLib.Tests
             {
                 BleProductManagerFactory.IsSimulation = false;
                 Assert.Throws<KeyExpiredException>(() => BleProductManagerFactory.Create(new byte[32]));
+                // Home.Core's menu builds the manager itself when demo mode is turned off: the same check holds.
+                Assert.Throws<KeyExpiredException>(() => new BleProductManager(new FakeCentral()));
 
                 BleProductManagerFactory.IsSimulation = true;
                 var manager = BleProductManagerFactory.Create(new byte[32]);

@@ -34,7 +34,7 @@ namespace ComLib.Tests
         {
             peer = new ProductPeer(link.Product)
                 .WithDataPoint(DpId.DP_DEVICE_SERIES, DataPointType.Counter, DpBehavior.Info, 0, 255, U32(0xFC))
-                .WithDataPoint(DpId.DP_NAME, DataPointType.String, DpBehavior.Nvm, 0, 32, Encoding.UTF8.GetBytes("Duofresh\0"))
+                .WithDataPoint(DpId.DP_NAME, DataPointType.String, DpBehavior.Nvm, 0, 32, Encoding.UTF8.GetBytes("Test product\0"))
                 .WithDataPoint(DpId.DP_ODOUR_EXTRACTION_FAN, DataPointType.Percent, DpBehavior.Status, 0, 255, U32(50))
                 .WithDataPoint(DpId.DP_ODOUR_EXTRACTION_POWER_STEPS, DataPointType.Percent, DpBehavior.Nvm, 0, 100, U32(20), 5)
                 .WithDataPoint(DpId.DP_DEVICE_NUMBER, DataPointType.Counter, DpBehavior.Protected, 0, 9999999, U32(1234))
@@ -109,7 +109,7 @@ namespace ComLib.Tests
 
             var read = product.Read(new[] { Series, Name, new DataPointAddress(DpId.DP_ODOUR_EXTRACTION_POWER_STEPS, 2) });
             Assert.Equal(0xFCu, Assert.IsType<DataPointNumber>(read[0]).Value);
-            Assert.Equal("Duofresh", Assert.IsType<DataPointString>(read[1]).Value);
+            Assert.Equal("Test product", Assert.IsType<DataPointString>(read[1]).Value);
             Assert.Equal(20u, Assert.IsType<DataPointPercent>(read[2]).Value);
 
             var name = (DataPointString)read[1];
