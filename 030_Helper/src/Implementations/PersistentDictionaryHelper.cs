@@ -48,6 +48,24 @@ namespace Helper.Implementations
                 WriteToDisk();    
             }
         }
+        /// <summary>
+        /// Values read back from the file are Json.NET types, so they are converted to T; a missing
+        /// key gives the fallback.
+        /// </summary>
+        public T Get<T>(string key, T fallbackValue = default(T))
+        {
+            object value;
+            if (!dict.TryGetValue(key, out value) || value == null)
+            {
+                return fallbackValue;
+            }
+            if (value is T typed)
+            {
+                return typed;
+            }
+            return Newtonsoft.Json.Linq.JToken.FromObject(value).ToObject<T>();
+        }
+
         public void WriteToDisk()
         {
 

@@ -2,7 +2,6 @@ using Helper.Extensions;
 using Helper.Implementations;
 using Helper.Interfaces;
 using Helper.Models.Backend;
-using Helpers.Models.Backend;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Collections.Generic;

@@ -3,7 +3,7 @@ namespace Home.Core.Models
     /// <summary>
     /// Values are explicit numbers and not in declaration order, so never reorder or renumber them.
     /// </summary>
-    public enum GeberitDeviceSeries
+    public enum WeltaviaDeviceSeries
     {
         GAM = 252, 
         Mera_Classic = 10, 

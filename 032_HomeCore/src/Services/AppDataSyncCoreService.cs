@@ -1,6 +1,5 @@
 using Helper;
 using Helper.Interfaces;
-using Helper.Services;
 using Home.Core.Models;
 using Home.Core.Utils;
 using Home.Core.Services.Interfaces;

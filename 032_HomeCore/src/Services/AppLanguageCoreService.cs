@@ -5,7 +5,6 @@ using Helper.Models.Localisation;
 using Home.Core.Services.Interfaces;
 using MvvmCross.Plugins.File;
 using IO = System.IO;
-using Helper.Services;
 using NativeServices.Abstractions.Services;
 
 namespace Home.Core.Services

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using ComLib;
 
 using Weltavia.OTA.Library;
-using Weltavia.OTA.Library.Models;
 
 using Helper.Extensions;
 
@@ -94,7 +93,7 @@ namespace Home.Core.Services
             {
                 // The firmware file's series must match the product's series, and the product must
                 // be connected.
-                if (product.ConnectionState == ConnectionState.Connected && (int)firmwareFile.DeviceSeries == product.DeviceSeries)
+                if (product.ConnectionState == ConnectionState.Ready && (int)firmwareFile.DeviceSeries == product.DeviceSeries)
                 {
                     var path = firmwareFile.FilePath;
 

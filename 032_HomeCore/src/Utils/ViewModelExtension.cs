@@ -47,7 +47,7 @@ namespace Home.Core.Utils
                                       // because this continuation can run on a worker thread.
                                       if (t.Result)
                                           Mvx.Resolve<MvvmCross.Platform.Core.IMvxMainThreadDispatcher>()
-                                             .RequestMainThreadAction(permissionService.OpenAppSettings,
+                                             .RequestMainThreadAction(() => permissionService.OpenAppSettings(),
                                                                       true);
                                   });
 
@@ -84,7 +84,7 @@ namespace Home.Core.Utils
                                       // this continuation can run off it.
                                       if (t.Result)
                                           Mvx.Resolve<MvvmCross.Platform.Core.IMvxMainThreadDispatcher>()
-                                             .RequestMainThreadAction(permissionService.OpenAppSettings,
+                                             .RequestMainThreadAction(() => permissionService.OpenAppSettings(),
                                                                       true);
                                   });
 
@@ -118,7 +118,7 @@ namespace Home.Core.Utils
                                       // this continuation can run off it.
                                       if (t.Result)
                                           Mvx.Resolve<MvvmCross.Platform.Core.IMvxMainThreadDispatcher>()
-                                             .RequestMainThreadAction(permissionService.OpenAppSettings,
+                                             .RequestMainThreadAction(() => permissionService.OpenAppSettings(),
                                                                       true);
                                   });
 

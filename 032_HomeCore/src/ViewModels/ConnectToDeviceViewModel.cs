@@ -4,7 +4,6 @@ using Home.Core.Models;
 using Home.Core.Services.Interfaces;
 using MvvmCross.Core.ViewModels;
 using Home.Core.ViewModels.DeviceSetup;
-using BLELib.Protocol;
 using Home.Core.ViewModels.Error;
 using Helper.Extensions;
 using Home.Core.ViewModels.Gam;
@@ -254,26 +253,22 @@ namespace Home.Core.ViewModels
         {
             switch (e.NewState)
             {
-                case ConnectionState.ConnectingServices:
+                case ConnectionState.DiscoveringServices:
                     incrementConnectProgress();
                     break;
-                case ConnectionState.Connected:
+                case ConnectionState.Ready:
                     incrementConnectProgress();
                     break;
-                case ConnectionState.Connecting:
+                case ConnectionState.EstablishLink:
                     incrementConnectProgress();
                     break;
-                case ConnectionState.Syncing:
+                case ConnectionState.Initialize:
                     // Syncing is treated as the last phase and fills the bar completely.
                     ConnectProgress = 1;
                     break;
-                case ConnectionState.Disconnected:
-                    // Disconnected and Unknown both end the attempt. The handler detaches from the
-                    // sender so repeated events do not queue several failure screens.
-                    _ = Task.Run(showConnectionFailed);
-                    ((IBleProduct)sender).ConnectionStateChanged -= ConnectionStateChanged; ;
-                    break;
-                case ConnectionState.Unknown:
+                case ConnectionState.Idle:
+                    // Idle ends the attempt. The handler detaches from the sender so repeated events
+                    // do not queue several failure screens.
                     _ = Task.Run(showConnectionFailed);
                     ((IBleProduct)sender).ConnectionStateChanged -= ConnectionStateChanged; ;
                     break;

@@ -1,6 +1,5 @@
 using Talralor.BleLibrary;
 using ComLib;
-using Weltavia.Log;
 using Home.Core.Models;
 using MvvmCross.Core.ViewModels;
 using Newtonsoft.Json;

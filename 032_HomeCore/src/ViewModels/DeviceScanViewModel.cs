@@ -2,8 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Talralor.BleLibrary;
 using ComLib;
-using ComLib.Models;
-using Weltavia.Log;
 using Home.Core.Models;
 using Home.Core.Services;
 using Home.Core.Services.Interfaces;

@@ -1,23 +1,16 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Talralor.DemoMode;
 using ComLib;
-using Home.Core.Interfaces.ViewModels;
 using Home.Core.Models;
-using Home.Core.Models.Devices.iSens;
-using Home.Core.Resources;
-using Home.Core.Services.Core.Devices.Application;
 using Home.Core.Utils;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
 using MvvmCross.Platform.Logging;
-using NativeServices.Abstractions.Application;
 using NativeServices.Abstractions.Services;
 using Home.Core.ViewModels.Menu;
-using Home.Core.Resources.Localisation;
-using Localizer = Helper.Framework.Resources.Localization.Localizer;
 using MvvmCross.Platform.Core;
+using Helper.Models.Localisation;
 
 namespace Home.Core.ViewModels
 {
@@ -320,7 +313,7 @@ namespace Home.Core.ViewModels
 
         private async Task showBluetoothPermissionMissing()
         {
-            if (await DialogService.ShowMessage(Loca[CS.Key__key_permission_denied].Value, Loca[CS.Key__key_bluetooth_permission_missing_text].Value, Loca[CS.Key__key_button_settings].Value, Loca[CS.Key__key_button_ok].Value))
+            if (await DialogService.ShowMessage(Loca[LocaKeys._key_permission_denied].Value, Loca[LocaKeys._key_bluetooth_permission_missing_text].Value, Loca[LocaKeys._key_button_settings].Value, Loca[LocaKeys._key_button_ok].Value))
             {
                 // Opening the settings is posted to the main thread because the dialog result may
                 // come back on another thread.
@@ -331,19 +324,19 @@ namespace Home.Core.ViewModels
         private void showEnableBluetoothError()
         {
             // Not awaited, so callers carry on while the dialog is still shown.
-            DialogService.ShowMessage(Loca[CS.Key__key_activate_bluetooth].Value, Loca[CS.Key__key_activate_bt_screen_text_1].Value, Loca[CS.Key__key_button_ok].Value, null);
+            DialogService.ShowMessage(Loca[LocaKeys._key_activate_bluetooth].Value, Loca[LocaKeys._key_activate_bt_screen_text_1].Value, Loca[LocaKeys._key_button_ok].Value, null);
         }
 
         private async Task showDeviceAlreadyConnectedError()
         {
-            await DialogService.ShowMessage(Loca[CS.Key__key_error].Value, Loca[CS.Key__key_device_already_connected].Value, Loca[CS.Key__key_button_ok].Value, null);
+            await DialogService.ShowMessage(Loca[LocaKeys._key_error].Value, Loca[LocaKeys._key_device_already_connected].Value, Loca[LocaKeys._key_button_ok].Value, null);
             // Rescans after the dialog closes so the list reflects the current connection state.
             await RefreshDevicesAvailabilityCommand.ExecuteAsync(SCAN_TIME);
         }
 
         private async Task showDeviceNotReachableError()
         {
-            await DialogService.ShowMessage(Loca[CS.Key__key_not_reachable].Value, Loca[CS.Key__key_device_not_in_proximity].Value, Loca[CS.Key__key_button_ok].Value, null);
+            await DialogService.ShowMessage(Loca[LocaKeys._key_not_reachable].Value, Loca[LocaKeys._key_device_not_in_proximity].Value, Loca[LocaKeys._key_button_ok].Value, null);
             await RefreshDevicesAvailabilityCommand.ExecuteAsync(SCAN_TIME);
         }
 

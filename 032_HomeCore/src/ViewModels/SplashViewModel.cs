@@ -56,11 +56,11 @@ namespace Home.Core.ViewModels
             // request permissions for file system on first start
             if (isFirstStart)
             {
-                storagePermGranted = await RequestStoragePermission(this, _permissionService, DialogService, Loca, @checked: true);
+                storagePermGranted = await this.RequestStoragePermission(_permissionService, DialogService, Loca, retryRequest: true);
             }
             else
             {
-                storagePermGranted = await RequestStoragePermission(this, _permissionService, DialogService, Loca);
+                storagePermGranted = await this.RequestStoragePermission(_permissionService, DialogService, Loca, retryRequest: false);
             }
 
             if (storagePermGranted)

@@ -131,7 +131,7 @@ namespace Home.Core.Models.DataPoints
                         var dataPointDefinition = DataPointDefinitionList[foundIndex];
                         for (var i = 0; i < dataPointDefinition.NoOfInstances; i++)
                         {
-                            byte? convertedI = Convert.ToByte(i);
+                            byte convertedI = Convert.ToByte(i);
                             instanceAdressList.Add(new DataPointAddress(dpId, convertedI));
                         }
                         datapoints = _bleProduct.Read(instanceAdressList);
@@ -412,7 +412,7 @@ namespace Home.Core.Models.DataPoints
         /// </summary>
         private void Init(IBleProduct bleProduct)
         {
-            if (bleProduct != null && bleProduct.ConnectionState == ConnectionState.Connected && !IsInitialized)
+            if (bleProduct != null && bleProduct.ConnectionState == ConnectionState.Ready && !IsInitialized)
             {
                 _bleProduct.ConnectionStateChanged += ConnectionStateChanged;
                 _bleProduct.ParameterChanged += ParameterChanged;
@@ -429,7 +429,7 @@ namespace Home.Core.Models.DataPoints
         /// </summary>
         private void ConnectionStateChanged(object sender, ConnectionStateChangedEventArgs e)
         {
-            if (e.NewState == ConnectionState.Connected)
+            if (e.NewState == ConnectionState.Ready)
             {
                 if (!IsInitialized)
                 {
@@ -441,7 +441,7 @@ namespace Home.Core.Models.DataPoints
                     _bleProduct.ParameterChanged += ParameterChanged;
                 }
             }
-            else if (e.NewState == ConnectionState.Disconnected || e.NewState == ConnectionState.Disconnecting)
+            else if (e.NewState == ConnectionState.Idle || e.NewState == ConnectionState.TearDownLink)
             {
                 cleanup();
             }
@@ -531,7 +531,7 @@ namespace Home.Core.Models.DataPoints
         public bool GetIsFanUnderCurrentError()
         {
             bool isUnderCurrent = false;
-            var datapoint = ReadSingle(DpId.NfcErrorFlags);
+            var datapoint = ReadSingle(DpId.DP_ODOUR_EXTRACTION_ERROR_STATUS);
             if (datapoint != null && datapoint.Data?.Length >= 1)
             {
                 // Bit 0 of the first byte is under-current, and bit 1 is over-current.
@@ -544,7 +544,7 @@ namespace Home.Core.Models.DataPoints
         public bool GetIsFanOverCurrentError()
         {
             bool isOverCurrent = false;
-            var datapoint = ReadSingle(DpId.NfcErrorFlags);
+            var datapoint = ReadSingle(DpId.DP_ODOUR_EXTRACTION_ERROR_STATUS);
             if (datapoint != null && datapoint.Data?.Length >= 1)
             {
                 isOverCurrent = bitIsSet(datapoint.Data[0], 1);
@@ -555,7 +555,7 @@ namespace Home.Core.Models.DataPoints
         public bool GetIs12VUnderVoltage()
         {
             bool is12VUnderVoltage = false;
-            var datapoint = ReadSingle(DpId.PwrErrorFlags);
+            var datapoint = ReadSingle(DpId.DP_POWER_SUPPLY_ERROR_STATUS);
             if (datapoint != null && datapoint.Data?.Length >= 1)
             {
                 is12VUnderVoltage = bitIsSet(datapoint.Data[0], 0);
@@ -597,8 +597,8 @@ namespace Home.Core.Models.DataPoints
         /// </summary>
         public async Task<string> GetDevicePassword()
         {
-            await Task.Run(() => ReadSingle(DpId.DevicePassword));
-            string devicePassword = GetDataPoint<DataPointString>(DpId.DevicePassword).Value;
+            await Task.Run(() => ReadSingle(DpId.DP_ACCESS_CODE));
+            string devicePassword = GetDataPoint<DataPointString>(DpId.DP_ACCESS_CODE).Value;
 
             return devicePassword;
         }
@@ -615,18 +615,18 @@ namespace Home.Core.Models.DataPoints
             get
             {
                 string modelNumber = null;
-                var deviceSeries = GetDataPointInstanceWithType<DataPointNumber>(DpId.DeviceSeries);
-                var deviceVariant = GetDataPointInstanceWithType<DataPointNumber>(DpId.DeviceVariant);
-                var deviceNumber = GetDataPointInstanceWithType<DataPointNumber>(DpId.DeviceNumber);
+                var deviceSeries = GetDataPointInstanceWithType<DataPointNumber>(DpId.DP_DEVICE_SERIES);
+                var deviceVariant = GetDataPointInstanceWithType<DataPointNumber>(DpId.DP_DEVICE_VARIANT);
+                var deviceNumber = GetDataPointInstanceWithType<DataPointNumber>(DpId.DP_DEVICE_NUMBER);
 
                 if (!modelNumberStringRead)
                 {
                     if (deviceSeries == null || deviceVariant == null || deviceNumber == null)
                     {
                         _log.Debug("Refreshing $ModelNumberString (DP_DEVICE_SERIES-DP_DEVICE_VARIANT-DP_DEVICE_NUMBER)");
-                        ReadAndNotify(DpId.DeviceSeries, new string[] { "ModelNumberString" });
-                        ReadAndNotify(DpId.DeviceVariant, new string[] { "ModelNumberString" });
-                        ReadAndNotify(DpId.DeviceNumber, new string[] { "ModelNumberString" });
+                        ReadAndNotify(DpId.DP_DEVICE_SERIES, new string[] { "ModelNumberString" });
+                        ReadAndNotify(DpId.DP_DEVICE_VARIANT, new string[] { "ModelNumberString" });
+                        ReadAndNotify(DpId.DP_DEVICE_NUMBER, new string[] { "ModelNumberString" });
                         modelNumberStringRead = true;
                     }
                 }
@@ -649,16 +649,16 @@ namespace Home.Core.Models.DataPoints
         /// </summary>
         public void RefreshDeviceFirmwareRsTs()
         {
-            ReadByIdAndNotify(DpId.DeviceFwRsVersion, new string[] { "FirmwareVersionShortString" });
-            ReadByIdAndNotify(DpId.DeviceFwTsVersion, new string[] { "FirmwareVersionShortString" });
+            ReadByIdAndNotify(DpId.DP_FW_RS_VERSION, new string[] { "FirmwareVersionShortString" });
+            ReadByIdAndNotify(DpId.DP_FW_TS_VERSION, new string[] { "FirmwareVersionShortString" });
         }
 
         public string FirmwareVersionShortString
         {
             get
             {
-                var dp1 = GetDataPointInstanceWithType<DataPointString>(DpId.DeviceFwRsVersion);
-                var dp2 = GetDataPointInstanceWithType<DataPointNumber>(DpId.DeviceFwTsVersion);
+                var dp1 = GetDataPointInstanceWithType<DataPointString>(DpId.DP_FW_RS_VERSION);
+                var dp2 = GetDataPointInstanceWithType<DataPointNumber>(DpId.DP_FW_TS_VERSION);
 
                 // As with the model number, missing parts are requested only once per instance.
                 if (!shortFirmwareVersionSringRead)
@@ -666,8 +666,8 @@ namespace Home.Core.Models.DataPoints
                     if (dp1 == null || dp2 == null)
                     {
                         _log.Debug("Refreshing $FirmwareVersionShortString (DP_FW_RS_VERSION.DP_FW_TS_VERSION)");
-                        ReadAndNotify(DpId.DeviceFwRsVersion, new string[] { "FirmwareVersionShortString" });
-                        ReadAndNotify(DpId.DeviceFwTsVersion, new string[] { "FirmwareVersionShortString" });
+                        ReadAndNotify(DpId.DP_FW_RS_VERSION, new string[] { "FirmwareVersionShortString" });
+                        ReadAndNotify(DpId.DP_FW_TS_VERSION, new string[] { "FirmwareVersionShortString" });
                         shortFirmwareVersionSringRead = true;
                     }
                 }
@@ -695,11 +695,11 @@ namespace Home.Core.Models.DataPoints
             get
             {
                 string serialNumber = null;
-                var pcb = GetDataPointInstanceWithType<DataPointString>(DpId.PcbSerialNumber);
+                var pcb = GetDataPointInstanceWithType<DataPointString>(DpId.DP_PCB_SERIAL_NUMBER);
                 if (pcb == null)
                 {
                     _log.Debug("Refreshing $PCBSerialNumber (DP_PCB_SERIAL_NUMBER)");
-                    ReadAndNotify(DpId.PcbSerialNumber, new string[] { "PCBSerialNumber" });
+                    ReadAndNotify(DpId.DP_PCB_SERIAL_NUMBER, new string[] { "PCBSerialNumber" });
                 }
 
                 serialNumber = pcb?.Value?.Trim();
@@ -713,13 +713,13 @@ namespace Home.Core.Models.DataPoints
             get
             {
                 string articleNumber = null;
-                var dp1 = GetDataPointInstanceWithType<DataPointString>(DpId.ArticleNumber);
-                var dp2 = GetDataPointInstanceWithType<DataPointString>(DpId.DeviceRsVersion);
+                var dp1 = GetDataPointInstanceWithType<DataPointString>(DpId.DP_DEVICE_SAP_NUMBER);
+                var dp2 = GetDataPointInstanceWithType<DataPointString>(DpId.DP_HW_RS_VERSION);
                 if (dp1 == null || dp2 == null)
                 {
                     _log.Debug("Refreshing $ArticleNumber (DP_DEVICE_SAP_NUMBER DP_HW_RS_VERSION)");
-                    ReadAndNotify(DpId.ArticleNumber, new string[] { "ArticleNumber" });
-                    ReadAndNotify(DpId.DeviceRsVersion, new string[] { "ArticleNumber" });
+                    ReadAndNotify(DpId.DP_DEVICE_SAP_NUMBER, new string[] { "ArticleNumber" });
+                    ReadAndNotify(DpId.DP_HW_RS_VERSION, new string[] { "ArticleNumber" });
                 }
 
                 // The text always contains " RS", so StringOrDefault never replaces it with "--".
@@ -735,11 +735,11 @@ namespace Home.Core.Models.DataPoints
             get
             {
                 string productName = null;
-                var dp = GetDataPointInstanceWithType<DataPointString>(DpId.Name);
+                var dp = GetDataPointInstanceWithType<DataPointString>(DpId.DP_NAME);
                 if (dp == null)
                 {
                     _log.Debug("Refreshing $ProductName (DP_NAME)");
-                    ReadAndNotify(DpId.Name, new string[] { "ProductName" });
+                    ReadAndNotify(DpId.DP_NAME, new string[] { "ProductName" });
                 }
 
                 productName = dp?.Value;
@@ -753,11 +753,11 @@ namespace Home.Core.Models.DataPoints
             get
             {
                 string productionDate = null;
-                var dp = GetDataPointInstanceWithType<DataPointTimestampUtc>(DpId.DeviceProductionDate);
+                var dp = GetDataPointInstanceWithType<DataPointTimestampUtc>(DpId.DP_DEVICE_PRODUCTION_DATE);
                 if (dp == null)
                 {
                     _log.Debug("Refreshing $ProductionDateString (DP_DEVICE_PRODUCTION_DATE)");
-                    ReadAndNotify(DpId.DeviceProductionDate, new string[] { "ProductionDateString" });
+                    ReadAndNotify(DpId.DP_DEVICE_PRODUCTION_DATE, new string[] { "ProductionDateString" });
                 }
 
                 // "d" is the short date pattern of the current culture.
@@ -786,11 +786,11 @@ namespace Home.Core.Models.DataPoints
         {
             get
             {
-                var datapoint = GetDataPointInstanceWithType<DataPointEnum>(DpId.FilterUsage);
+                var datapoint = GetDataPointInstanceWithType<DataPointEnum>(DpId.DP_ODOUR_EXTRACTION_FILTER_USAGE);
                 if (datapoint == null)
                 {
                     _log.Debug("Refreshing $FilterUsage (DP_ODOUR_EXTRACTION_FILTER_USAGE)");
-                    ReadAndNotify(DpId.FilterUsage, new string[] { "FilterUsage", "FilterUsageString" });
+                    ReadAndNotify(DpId.DP_ODOUR_EXTRACTION_FILTER_USAGE, new string[] { "FilterUsage", "FilterUsageString" });
                 }
                 return datapoint != null ? datapoint.Value : 0;
             }
@@ -834,7 +834,7 @@ namespace Home.Core.Models.DataPoints
         /// </summary>
         public void ResetFilterUsage()
         {
-            var dataPointDefinition = GetDataPointDefinition(DpId.FilterUsageReset);
+            var dataPointDefinition = GetDataPointDefinition(DpId.DP_ODOUR_EXTRACTION_FILTER_CHANGE);
             if (dataPointDefinition != null)
             {
                 var filterUsageReset = new DataPointCommand(dataPointDefinition);
@@ -852,14 +852,14 @@ namespace Home.Core.Models.DataPoints
             {
                 Task.Run(() =>
                 {
-                    EnableNotification(DpId.FilterUsage, new NotificationAction(new string[] { nameof(FilterUsage), nameof(FilterUsageString) }));
+                    EnableNotification(DpId.DP_ODOUR_EXTRACTION_FILTER_USAGE, new NotificationAction(new string[] { nameof(FilterUsage), nameof(FilterUsageString) }));
                 });
             }
             else
             {
                 Task.Run(() =>
                 {
-                    DisableNotification(DpId.FilterUsage);
+                    DisableNotification(DpId.DP_ODOUR_EXTRACTION_FILTER_USAGE);
                 });
             }
         }
@@ -896,11 +896,11 @@ namespace Home.Core.Models.DataPoints
         {
             get
             {
-                var datapoint = GetDataPointInstanceWithType<DataPointOnOffAuto>(DpId.FanOperationMode);
+                var datapoint = GetDataPointInstanceWithType<DataPointOnOffAuto>(DpId.DP_ODOUR_EXTRACTION_MODE);
                 if (datapoint == null)
                 {
                     _log.Debug("Refreshing $OdourExtractionMode (DP_ODOUR_EXTRACTION_MODE)");
-                    ReadAndNotify(DpId.FanOperationMode, new string[] { nameof(OdourExtractionMode), nameof(OdourExtractionModeLocaString) });
+                    ReadAndNotify(DpId.DP_ODOUR_EXTRACTION_MODE, new string[] { nameof(OdourExtractionMode), nameof(OdourExtractionModeLocaString) });
                 }
                 return datapoint != null ? datapoint.Value : OnOffAuto.Off;
             }
@@ -908,7 +908,7 @@ namespace Home.Core.Models.DataPoints
             {
                 // Changes the cached object in place before the write is sent, so the UI shows the
                 // new mode even if the device write later fails.
-                DataPointOnOffAuto datapoint = GetDataPoint<DataPointOnOffAuto>(DpId.FanOperationMode);
+                DataPointOnOffAuto datapoint = GetDataPoint<DataPointOnOffAuto>(DpId.DP_ODOUR_EXTRACTION_MODE);
                 datapoint.Value = value;
                 Write(datapoint);
                 RaisePropertyChanged("OdourExtractionMode");
@@ -928,14 +928,14 @@ namespace Home.Core.Models.DataPoints
             {
                 Task.Run(() =>
                 {
-                    EnableNotification(DpId.FanVVVPercent, new NotificationAction(new string[] { nameof(IsFanOn), nameof(FanSpeedPercent) }));
+                    EnableNotification(DpId.DP_ODOUR_EXTRACTION_FAN, new NotificationAction(new string[] { nameof(IsFanOn), nameof(FanSpeedPercent) }));
                 });
             }
             else
             {
                 Task.Run(() =>
                 {
-                    DisableNotification(DpId.FanVVVPercent);
+                    DisableNotification(DpId.DP_ODOUR_EXTRACTION_FAN);
                 });
             }
         }
@@ -951,11 +951,11 @@ namespace Home.Core.Models.DataPoints
         {
             get
             {
-                var datapoint = GetDataPointInstanceWithType<DataPointPercent>(DpId.FanVVVPercent);
+                var datapoint = GetDataPointInstanceWithType<DataPointPercent>(DpId.DP_ODOUR_EXTRACTION_FAN);
                 if (datapoint == null)
                 {
                     _log.Debug("Refreshing $FanSpeedPercent (DP_ODOUR_EXTRACTION_FAN)");
-                    ReadAndNotify(DpId.FanVVVPercent, new string[] { nameof(FanSpeedPercent), nameof(IsFanOn) });
+                    ReadAndNotify(DpId.DP_ODOUR_EXTRACTION_FAN, new string[] { nameof(FanSpeedPercent), nameof(IsFanOn) });
                 }
                 // DataPointPercent is read through DataPointNumber's Value.
                 return datapoint != null ? ((DataPointNumber)datapoint).Value : 0;
@@ -969,20 +969,20 @@ namespace Home.Core.Models.DataPoints
         {
             get
             {
-                var datapoint = GetDataPointInstanceWithType<DataPointEnum>(DpId.OdourExtractFanPower);
+                var datapoint = GetDataPointInstanceWithType<DataPointEnum>(DpId.DP_ODOUR_EXTRACTION_POWER);
                 if (datapoint == null)
                 {
                     _log.Debug("Refreshing $FanSpeed (DP_ODOUR_EXTRACTION_POWER)");
-                    ReadAndNotify(DpId.OdourExtractFanPower, new string[] { nameof(FanSpeed) });
+                    ReadAndNotify(DpId.DP_ODOUR_EXTRACTION_POWER, new string[] { nameof(FanSpeed) });
                 }
                 return datapoint != null ? datapoint.Value : 0;
             }
             set
             {
                 // Out-of-range values are ignored silently, with no property change raised.
-                if (ValueForDatapointIsValid(DpId.OdourExtractFanPower, value))
+                if (ValueForDatapointIsValid(DpId.DP_ODOUR_EXTRACTION_POWER, value))
                 {
-                    DataPointEnum datapoint = GetDataPoint<DataPointEnum>(DpId.OdourExtractFanPower);
+                    DataPointEnum datapoint = GetDataPoint<DataPointEnum>(DpId.DP_ODOUR_EXTRACTION_POWER);
                     // The cast is safe only within the range check above, assuming the
                     // definition's Max fits in a byte.
                     datapoint.Value = (byte)value;
@@ -1000,19 +1000,19 @@ namespace Home.Core.Models.DataPoints
         {
             get
             {
-                var datapoint = GetDataPointInstanceWithType<DataPointEnum>(DpId.OdourExtractFanSensorSens);
+                var datapoint = GetDataPointInstanceWithType<DataPointEnum>(DpId.DP_ODOUR_EXTRACTION_SENSOR_SENS);
                 if (datapoint == null)
                 {
                     _log.Debug("Refreshing $FanSensorSensitivity (DP_ODOUR_EXTRACTION_SENSOR_SENS)");
-                    ReadAndNotify(DpId.OdourExtractFanSensorSens, new string[] { nameof(FanSensorSensitivity) });
+                    ReadAndNotify(DpId.DP_ODOUR_EXTRACTION_SENSOR_SENS, new string[] { nameof(FanSensorSensitivity) });
                 }
                 return datapoint != null ? datapoint.Value : 0;
             }
             set
             {
-                if (ValueForDatapointIsValid(DpId.OdourExtractFanSensorSens, value))
+                if (ValueForDatapointIsValid(DpId.DP_ODOUR_EXTRACTION_SENSOR_SENS, value))
                 {
-                    DataPointEnum datapoint = GetDataPoint<DataPointEnum>(DpId.OdourExtractFanSensorSens);
+                    DataPointEnum datapoint = GetDataPoint<DataPointEnum>(DpId.DP_ODOUR_EXTRACTION_SENSOR_SENS);
                     datapoint.Value = (byte)value;
                     Write(datapoint);
                     RaisePropertyChanged(nameof(FanSensorSensitivity));
@@ -1028,20 +1028,20 @@ namespace Home.Core.Models.DataPoints
         {
             get
             {
-                var datapoint = GetDataPointInstanceWithType<DataPointEnum>(DpId.OdourExtractFanSensorDist);
+                var datapoint = GetDataPointInstanceWithType<DataPointEnum>(DpId.DP_ODOUR_EXTRACTION_SENSOR_DIST);
                 if (datapoint == null)
                 {
                     _log.Debug("Refreshing $FanSensorDistance (DP_ODOUR_EXTRACTION_SENSOR_DIST)");
-                    ReadAndNotify(DpId.OdourExtractFanSensorDist, new string[] { nameof(FanSensorDistance) });
+                    ReadAndNotify(DpId.DP_ODOUR_EXTRACTION_SENSOR_DIST, new string[] { nameof(FanSensorDistance) });
                 }
                 return datapoint != null ? datapoint.Value : 0;
             }
             set
             {
 
-                if (ValueForDatapointIsValid(DpId.OdourExtractFanSensorDist, value))
+                if (ValueForDatapointIsValid(DpId.DP_ODOUR_EXTRACTION_SENSOR_DIST, value))
                 {
-                    DataPointEnum datapoint = GetDataPoint<DataPointEnum>(DpId.OdourExtractFanSensorDist);
+                    DataPointEnum datapoint = GetDataPoint<DataPointEnum>(DpId.DP_ODOUR_EXTRACTION_SENSOR_DIST);
                     datapoint.Value = (byte)value;
                     Write(datapoint);
                     RaisePropertyChanged(nameof(FanSensorDistance));
@@ -1057,11 +1057,11 @@ namespace Home.Core.Models.DataPoints
         {
             get
             {
-                var datapoint = GetDataPointInstanceWithType<DataPointOnOff>(DpId.OdourExtractFanSensorMove);
+                var datapoint = GetDataPointInstanceWithType<DataPointOnOff>(DpId.DP_ODOUR_EXTRACTION_SENSOR_MOVE);
                 if (datapoint == null)
                 {
                     _log.Debug("Refreshing $IsFanExtractionSensorMove (DP_ODOUR_EXTRACTION_SENSOR_MOVE)");
-                    ReadAndNotify(DpId.OdourExtractFanSensorMove, new string[] { nameof(IsFanExtractionSensorMove) });
+                    ReadAndNotify(DpId.DP_ODOUR_EXTRACTION_SENSOR_MOVE, new string[] { nameof(IsFanExtractionSensorMove) });
                 }
                 return datapoint != null && datapoint.Value == OnOff.On;
             }
@@ -1074,14 +1074,14 @@ namespace Home.Core.Models.DataPoints
             {
                 Task.Run(() =>
                 {
-                    EnableNotification(DpId.OdourExtractFanSensorMove, new NotificationAction(new string[] { nameof(IsFanExtractionSensorMove) }));
+                    EnableNotification(DpId.DP_ODOUR_EXTRACTION_SENSOR_MOVE, new NotificationAction(new string[] { nameof(IsFanExtractionSensorMove) }));
                 });
             }
             else
             {
                 Task.Run(() =>
                 {
-                    DisableNotification(DpId.OdourExtractFanSensorMove);
+                    DisableNotification(DpId.DP_ODOUR_EXTRACTION_SENSOR_MOVE);
                 });
             }
         }
@@ -1094,19 +1094,19 @@ namespace Home.Core.Models.DataPoints
         {
             get
             {
-                var datapoint = GetDataPointInstanceWithType<DataPointEnum>(DpId.OdourExtractFanFollowUpTime);
+                var datapoint = GetDataPointInstanceWithType<DataPointEnum>(DpId.DP_ODOUR_EXTRACTION_FOLLOW_UP_TIME);
                 if (datapoint == null)
                 {
                     _log.Debug("Refreshing $FanFollowUpTime (DP_ODOUR_EXTRACTION_FOLLOW_UP_TIME)");
-                    ReadAndNotify(DpId.OdourExtractFanFollowUpTime, new string[] { nameof(FanFollowUpTime),nameof(FanFollowUpTimeText) });
+                    ReadAndNotify(DpId.DP_ODOUR_EXTRACTION_FOLLOW_UP_TIME, new string[] { nameof(FanFollowUpTime),nameof(FanFollowUpTimeText) });
                 }
                 return datapoint != null ? datapoint.Value : 0;
             }
             set
             {
-                if (ValueForDatapointIsValid(DpId.OdourExtractFanFollowUpTime, value))
+                if (ValueForDatapointIsValid(DpId.DP_ODOUR_EXTRACTION_FOLLOW_UP_TIME, value))
                 {
-                    DataPointEnum datapoint = GetDataPoint<DataPointEnum>(DpId.OdourExtractFanFollowUpTime);
+                    DataPointEnum datapoint = GetDataPoint<DataPointEnum>(DpId.DP_ODOUR_EXTRACTION_FOLLOW_UP_TIME);
                     datapoint.Value = (byte)value;
                     Write(datapoint);
                     RaisePropertyChanged(nameof(FanFollowUpTime));
@@ -1140,17 +1140,17 @@ namespace Home.Core.Models.DataPoints
         {
             get
             {
-                var datapoint = GetDataPointInstanceWithType<DataPointOnOff>(DpId.OdourExtractAmbDependent);
+                var datapoint = GetDataPointInstanceWithType<DataPointOnOff>(DpId.DP_ODOUR_EXTRACTION_AMBIENT_DEPENDENT);
                 if (datapoint == null)
                 {
                     _log.Debug("Refreshing $OdourExtractionAmbientDependent (DP_ODOUR_EXTRACTION_AMBIENT_DEPENDENT)");
-                    ReadAndNotify(DpId.OdourExtractAmbDependent, new string[] { nameof(OdourExtractionAmbientDependent), nameof(IsOdourExtractionAmbientDependent) });
+                    ReadAndNotify(DpId.DP_ODOUR_EXTRACTION_AMBIENT_DEPENDENT, new string[] { nameof(OdourExtractionAmbientDependent), nameof(IsOdourExtractionAmbientDependent) });
                 }
                 return datapoint != null ? datapoint.Value : OnOff.Off;
             }
             set
             {
-                DataPointOnOff datapoint = GetDataPoint<DataPointOnOff>(DpId.OdourExtractAmbDependent);
+                DataPointOnOff datapoint = GetDataPoint<DataPointOnOff>(DpId.DP_ODOUR_EXTRACTION_AMBIENT_DEPENDENT);
                 datapoint.Value = value;
                 Write(datapoint);
                 RaisePropertyChanged(nameof(OdourExtractionAmbientDependent));
@@ -1173,19 +1173,19 @@ namespace Home.Core.Models.DataPoints
         {
             get
             {
-                var datapoint = GetDataPointInstanceWithType<DataPointEnum>(DpId.OdourExtractAmbThreshold);
+                var datapoint = GetDataPointInstanceWithType<DataPointEnum>(DpId.DP_ODOUR_EXTRACTION_AMBIENT_SENS);
                 if (datapoint == null)
                 {
                     _log.Debug("Refreshing $OdourExtractionAmbientThreshold (DP_ODOUR_EXTRACTION_AMBIENT_SENS)");
-                    ReadAndNotify(DpId.OdourExtractAmbThreshold, new string[] { nameof(OdourExtractionAmbientThreshold) });
+                    ReadAndNotify(DpId.DP_ODOUR_EXTRACTION_AMBIENT_SENS, new string[] { nameof(OdourExtractionAmbientThreshold) });
                 }
                 return datapoint != null ? datapoint.Value : 0;
             }
             set
             {
-                if (ValueForDatapointIsValid(DpId.OdourExtractAmbThreshold, value))
+                if (ValueForDatapointIsValid(DpId.DP_ODOUR_EXTRACTION_AMBIENT_SENS, value))
                 {
-                    DataPointEnum datapoint = GetDataPoint<DataPointEnum>(DpId.OdourExtractAmbThreshold);
+                    DataPointEnum datapoint = GetDataPoint<DataPointEnum>(DpId.DP_ODOUR_EXTRACTION_AMBIENT_SENS);
                     datapoint.Value = (byte)value;
                     Write(datapoint);
                     RaisePropertyChanged(nameof(OdourExtractionAmbientThreshold));
@@ -1204,7 +1204,7 @@ namespace Home.Core.Models.DataPoints
             List<int> foundSensitivityValues = null;
             if (DataPointDefinitionsAvailable)
             {
-                var dataPoints = ReadAllInstances(DpId.OdourExtractAmbSensStep);
+                var dataPoints = ReadAllInstances(DpId.DP_ODOUR_EXTRACTION_AMBIENT_SENS_STEPS);
                 if (dataPoints != null && dataPoints.Count > 0)
                 {
                     foundSensitivityValues = new List<int>();
@@ -1232,7 +1232,7 @@ namespace Home.Core.Models.DataPoints
                 List<int> foundSensitivityValues = new List<int>();
                 if (DataPointDefinitionsAvailable)
                 {
-                    int foundIndex = DataPointDefinitionList.FindIndex(def => def.ParameterId == DpId.OdourExtractAmbSensStep);
+                    int foundIndex = DataPointDefinitionList.FindIndex(def => def.ParameterId == DpId.DP_ODOUR_EXTRACTION_AMBIENT_SENS_STEPS);
                     if (foundIndex >= 0)
                     {
                         foundSensitivityValues = new List<int>();
@@ -1241,7 +1241,7 @@ namespace Home.Core.Models.DataPoints
                         {
                             // Uses the instance-specific lookup so that each step instance is
                             // found separately.
-                            var dataPoint = GetDataPointInstanceWithType<DataPointNumber>(DpId.OdourExtractAmbSensStep, instance: i);
+                            var dataPoint = GetDataPointInstanceWithType<DataPointNumber>(DpId.DP_ODOUR_EXTRACTION_AMBIENT_SENS_STEPS, instance: i);
                             if (dataPoint != null)
                             {
                                 foundSensitivityValues.Add((int)dataPoint.Value);
@@ -1286,18 +1286,18 @@ namespace Home.Core.Models.DataPoints
         {
             get
             {
-                var datapoint = GetDataPointInstanceWithType<DataPointOnOffAuto>(DpId.OrientLightMode);
+                var datapoint = GetDataPointInstanceWithType<DataPointOnOffAuto>(DpId.DP_ORIENTATION_LIGHT_MODE);
                 if (datapoint == null)
                 {
                     _log.Debug("Refreshing $OrientationLightMode(DP_ORIENTATION_LIGHT_MODE)");
-                    ReadAndNotify(DpId.OrientLightMode, new string[] { nameof(OrientationLightMode), nameof(OrientationLightModeLocaString) });
+                    ReadAndNotify(DpId.DP_ORIENTATION_LIGHT_MODE, new string[] { nameof(OrientationLightMode), nameof(OrientationLightModeLocaString) });
                 }
 
                 return datapoint != null ? datapoint.Value : OnOffAuto.Off;
             }
             set
             {
-                DataPointOnOffAuto datapoint = GetDataPoint<DataPointOnOffAuto>(DpId.OrientLightMode);
+                DataPointOnOffAuto datapoint = GetDataPoint<DataPointOnOffAuto>(DpId.DP_ORIENTATION_LIGHT_MODE);
                 datapoint.Value = value;
                 Write(datapoint);
                 RaisePropertyChanged(nameof(OrientationLightMode));
@@ -1314,14 +1314,14 @@ namespace Home.Core.Models.DataPoints
             {
                 Task.Run(() =>
                 {
-                    EnableNotification(DpId.OrientLightLED, new NotificationAction(new string[] { nameof(IsOrientationLightOn), nameof(OrientationLightIntensityPercent) }));
+                    EnableNotification(DpId.DP_ORIENTATION_LIGHT_LED, new NotificationAction(new string[] { nameof(IsOrientationLightOn), nameof(OrientationLightIntensityPercent) }));
                 });
             }
             else
             {
                 Task.Run(() =>
                 {
-                    DisableNotification(DpId.OrientLightLED);
+                    DisableNotification(DpId.DP_ORIENTATION_LIGHT_LED);
                 });
             }
         }
@@ -1335,11 +1335,11 @@ namespace Home.Core.Models.DataPoints
         {
             get
             {
-                var datapoint = GetDataPointInstanceWithType<DataPointPercent>(DpId.OrientLightLED);
+                var datapoint = GetDataPointInstanceWithType<DataPointPercent>(DpId.DP_ORIENTATION_LIGHT_LED);
                 if (datapoint == null)
                 {
                     _log.Debug("Refreshing $OrientationLightIntensityPercent (DP_ORIENTATION_LIGHT_LED)");
-                    ReadAndNotify(DpId.OrientLightLED, new string[] { nameof(OrientationLightIntensityPercent), nameof(IsOrientationLightOn) });
+                    ReadAndNotify(DpId.DP_ORIENTATION_LIGHT_LED, new string[] { nameof(OrientationLightIntensityPercent), nameof(IsOrientationLightOn) });
                 }
                 return datapoint != null ? ((DataPointNumber)datapoint).Value : 0;
             }
@@ -1352,19 +1352,19 @@ namespace Home.Core.Models.DataPoints
         {
             get
             {
-                var datapoint = GetDataPointInstanceWithType<DataPointEnum>(DpId.OrientLightIntensity);
+                var datapoint = GetDataPointInstanceWithType<DataPointEnum>(DpId.DP_ORIENTATION_LIGHT_INTENSITY);
                 if (datapoint == null)
                 {
                     _log.Debug("Refreshing $OrientationLightIntensity (DP_ORIENTATION_LIGHT_INTENSITY)");
-                    ReadAndNotify(DpId.OrientLightIntensity, new string[] { nameof(OrientationLightIntensity) });
+                    ReadAndNotify(DpId.DP_ORIENTATION_LIGHT_INTENSITY, new string[] { nameof(OrientationLightIntensity) });
                 }
                 return datapoint != null ? datapoint.Value : 0;
             }
             set
             {
-                if (ValueForDatapointIsValid(DpId.OrientLightIntensity, value))
+                if (ValueForDatapointIsValid(DpId.DP_ORIENTATION_LIGHT_INTENSITY, value))
                 {
-                    DataPointEnum datapoint = GetDataPoint<DataPointEnum>(DpId.OrientLightIntensity);
+                    DataPointEnum datapoint = GetDataPoint<DataPointEnum>(DpId.DP_ORIENTATION_LIGHT_INTENSITY);
                     datapoint.Value = (byte)value;
                     Write(datapoint);
                     RaisePropertyChanged(nameof(OrientationLightIntensity));
@@ -1379,19 +1379,19 @@ namespace Home.Core.Models.DataPoints
         {
             get
             {
-                var datapoint = GetDataPointInstanceWithType<DataPointEnum>(DpId.OrientLightSensorSens);
+                var datapoint = GetDataPointInstanceWithType<DataPointEnum>(DpId.DP_ORIENTATION_LIGHT_SENSOR_SENS);
                 if (datapoint == null)
                 {
                     _log.Debug("Refreshing $OrientationLightSensorSensitivity (DP_ORIENTATION_LIGHT_SENSOR_SENS)");
-                    ReadAndNotify(DpId.OrientLightSensorSens, new string[] { nameof(OrientationLightSensorSensitivity) });
+                    ReadAndNotify(DpId.DP_ORIENTATION_LIGHT_SENSOR_SENS, new string[] { nameof(OrientationLightSensorSensitivity) });
                 }
                 return datapoint != null ? datapoint.Value : 0;
             }
             set
             {
-                if (ValueForDatapointIsValid(DpId.OrientLightSensorSens, value))
+                if (ValueForDatapointIsValid(DpId.DP_ORIENTATION_LIGHT_SENSOR_SENS, value))
                 {
-                    DataPointEnum datapoint = GetDataPoint<DataPointEnum>(DpId.OrientLightSensorSens);
+                    DataPointEnum datapoint = GetDataPoint<DataPointEnum>(DpId.DP_ORIENTATION_LIGHT_SENSOR_SENS);
                     datapoint.Value = (byte)value;
                     Write(datapoint);
                     RaisePropertyChanged(nameof(OrientationLightSensorSensitivity));
@@ -1406,19 +1406,19 @@ namespace Home.Core.Models.DataPoints
         {
             get
             {
-                var datapoint = GetDataPointInstanceWithType<DataPointEnum>(DpId.OrientLightSensorDist);
+                var datapoint = GetDataPointInstanceWithType<DataPointEnum>(DpId.DP_ORIENTATION_LIGHT_SENSOR_DIST);
                 if (datapoint == null)
                 {
                     _log.Debug("Refreshing $OrientationLightSensorDistance (DP_ORIENTATION_LIGHT_SENSOR_DIST)");
-                    ReadAndNotify(DpId.OrientLightSensorDist, new string[] { nameof(OrientationLightSensorDistance) });
+                    ReadAndNotify(DpId.DP_ORIENTATION_LIGHT_SENSOR_DIST, new string[] { nameof(OrientationLightSensorDistance) });
                 }
                 return datapoint != null ? datapoint.Value : 0;
             }
             set
             {
-                if (ValueForDatapointIsValid(DpId.OrientLightSensorDist, value))
+                if (ValueForDatapointIsValid(DpId.DP_ORIENTATION_LIGHT_SENSOR_DIST, value))
                 {
-                    DataPointEnum datapoint = GetDataPoint<DataPointEnum>(DpId.OrientLightSensorDist);
+                    DataPointEnum datapoint = GetDataPoint<DataPointEnum>(DpId.DP_ORIENTATION_LIGHT_SENSOR_DIST);
                     datapoint.Value = (byte)value;
                     Write(datapoint);
                     RaisePropertyChanged(nameof(OrientationLightSensorDistance));
@@ -1433,11 +1433,11 @@ namespace Home.Core.Models.DataPoints
         {
             get
             {
-                var datapoint = GetDataPointInstanceWithType<DataPointOnOff>(DpId.OrientLightSensorMove);
+                var datapoint = GetDataPointInstanceWithType<DataPointOnOff>(DpId.DP_ORIENTATION_LIGHT_SENSOR_MOVE);
                 if (datapoint == null)
                 {
                     _log.Debug("Refreshing $IsOrientationLightSensorMove (DP_ORIENTATION_LIGHT_SENSOR_MOVE)");
-                    ReadAndNotify(DpId.OrientLightSensorMove, new string[] { nameof(IsOrientationLightSensorMove) });
+                    ReadAndNotify(DpId.DP_ORIENTATION_LIGHT_SENSOR_MOVE, new string[] { nameof(IsOrientationLightSensorMove) });
                 }
                 return datapoint != null && datapoint.Value == OnOff.On;
             }
@@ -1450,14 +1450,14 @@ namespace Home.Core.Models.DataPoints
             {
                 Task.Run(() =>
                 {
-                    EnableNotification(DpId.OrientLightSensorMove, new NotificationAction(new string[] { nameof(IsOrientationLightSensorMove) }));
+                    EnableNotification(DpId.DP_ORIENTATION_LIGHT_SENSOR_MOVE, new NotificationAction(new string[] { nameof(IsOrientationLightSensorMove) }));
                 });
             }
             else
             {
                 Task.Run(() =>
                 {
-                    DisableNotification(DpId.OrientLightSensorMove);
+                    DisableNotification(DpId.DP_ORIENTATION_LIGHT_SENSOR_MOVE);
                 });
             }
         }
@@ -1470,19 +1470,19 @@ namespace Home.Core.Models.DataPoints
         {
             get
             {
-                var datapoint = GetDataPointInstanceWithType<DataPointEnum>(DpId.OrientLightFollowtime);
+                var datapoint = GetDataPointInstanceWithType<DataPointEnum>(DpId.DP_ORIENTATION_LIGHT_FOLLOW_UP_TIME);
                 if (datapoint == null)
                 {
                     _log.Debug("Refreshing $OrientationLightFollowUpTime (DP_ORIENTATION_LIGHT_FOLLOW_UP_TIME)");
-                    ReadAndNotify(DpId.OrientLightFollowtime, new string[] { nameof(OrientationLightFollowUpTime), nameof(OrientationLightFollowUpTimeText) });
+                    ReadAndNotify(DpId.DP_ORIENTATION_LIGHT_FOLLOW_UP_TIME, new string[] { nameof(OrientationLightFollowUpTime), nameof(OrientationLightFollowUpTimeText) });
                 }
                 return datapoint != null ? datapoint.Value : 0;
             }
             set
             {
-                if (ValueForDatapointIsValid(DpId.OrientLightFollowtime, value))
+                if (ValueForDatapointIsValid(DpId.DP_ORIENTATION_LIGHT_FOLLOW_UP_TIME, value))
                 {
-                    DataPointEnum datapoint = GetDataPoint<DataPointEnum>(DpId.OrientLightFollowtime);
+                    DataPointEnum datapoint = GetDataPoint<DataPointEnum>(DpId.DP_ORIENTATION_LIGHT_FOLLOW_UP_TIME);
                     datapoint.Value = (byte)value;
                     Write(datapoint);
                     RaisePropertyChanged(nameof(OrientationLightFollowUpTime));
@@ -1514,17 +1514,17 @@ namespace Home.Core.Models.DataPoints
         {
             get
             {
-                var datapoint = GetDataPointInstanceWithType<DataPointOnOff>(DpId.OrientLightAmbDependent);
+                var datapoint = GetDataPointInstanceWithType<DataPointOnOff>(DpId.DP_ORIENTATION_LIGHT_AMBIENT_DEPENDENT);
                 if (datapoint == null)
                 {
                     _log.Debug("Refreshing $OrientationLightAmbientDependent (DP_ORIENTATION_LIGHT_AMBIENT_DEPENDENT)");
-                    ReadAndNotify(DpId.OrientLightAmbDependent, new string[] { nameof(OrientationLightAmbientDependent), nameof(IsOrientationLightSensitive) });
+                    ReadAndNotify(DpId.DP_ORIENTATION_LIGHT_AMBIENT_DEPENDENT, new string[] { nameof(OrientationLightAmbientDependent), nameof(IsOrientationLightSensitive) });
                 }
                 return datapoint != null ? datapoint.Value : OnOff.Off;
             }
             set
             {
-                DataPointOnOff datapoint = GetDataPoint<DataPointOnOff>(DpId.OrientLightAmbDependent);
+                DataPointOnOff datapoint = GetDataPoint<DataPointOnOff>(DpId.DP_ORIENTATION_LIGHT_AMBIENT_DEPENDENT);
                 datapoint.Value = value;
                 Write(datapoint);
                 RaisePropertyChanged(nameof(OrientationLightAmbientDependent));
@@ -1548,19 +1548,19 @@ namespace Home.Core.Models.DataPoints
         {
             get
             {
-                var datapoint = GetDataPointInstanceWithType<DataPointEnum>(DpId.OrientLightAmbThreshold);
+                var datapoint = GetDataPointInstanceWithType<DataPointEnum>(DpId.DP_ORIENTATION_LIGHT_AMBIENT_SENS);
                 if (datapoint == null)
                 {
                     _log.Debug("Refreshing $OrientationLightAmbientThreshold (DP_ORIENTATION_LIGHT_AMBIENT_SENS)");
-                    ReadAndNotify(DpId.OrientLightAmbThreshold, new string[] { nameof(OrientationLightAmbientThreshold) });
+                    ReadAndNotify(DpId.DP_ORIENTATION_LIGHT_AMBIENT_SENS, new string[] { nameof(OrientationLightAmbientThreshold) });
                 }
                 return datapoint != null ? datapoint.Value : 0;
             }
             set
             {
-                if (ValueForDatapointIsValid(DpId.OrientLightAmbThreshold, value))
+                if (ValueForDatapointIsValid(DpId.DP_ORIENTATION_LIGHT_AMBIENT_SENS, value))
                 {
-                    DataPointEnum datapoint = GetDataPoint<DataPointEnum>(DpId.OrientLightAmbThreshold);
+                    DataPointEnum datapoint = GetDataPoint<DataPointEnum>(DpId.DP_ORIENTATION_LIGHT_AMBIENT_SENS);
                     datapoint.Value = (byte)value;
                     Write(datapoint);
                     RaisePropertyChanged(nameof(OrientationLightAmbientThreshold));
@@ -1578,7 +1578,7 @@ namespace Home.Core.Models.DataPoints
             List<int> foundSensitivityValues = null;
             if (DataPointDefinitionsAvailable)
             {
-                var dataPoints = ReadAllInstances(DpId.OrientLightAmbSensStep);
+                var dataPoints = ReadAllInstances(DpId.DP_ORIENTATION_LIGHT_AMBIENT_SENS_STEPS);
                 if (dataPoints != null && dataPoints.Count > 0)
                 {
                     foundSensitivityValues = new List<int>();
@@ -1604,14 +1604,14 @@ namespace Home.Core.Models.DataPoints
                 List<int> foundSensitivityValues = new List<int>();
                 if (DataPointDefinitionsAvailable)
                 {
-                    int foundIndex = DataPointDefinitionList.FindIndex(def => def.ParameterId == DpId.OrientLightAmbSensStep);
+                    int foundIndex = DataPointDefinitionList.FindIndex(def => def.ParameterId == DpId.DP_ORIENTATION_LIGHT_AMBIENT_SENS_STEPS);
                     if (foundIndex >= 0)
                     {
                         foundSensitivityValues = new List<int>();
                         var dataPointDefinition = DataPointDefinitionList[foundIndex];
                         for (var i = 0; i < dataPointDefinition.NoOfInstances; i++)
                         {
-                            var dataPoint = GetDataPointInstanceWithType<DataPointNumber>(DpId.OrientLightAmbSensStep, instance: i);
+                            var dataPoint = GetDataPointInstanceWithType<DataPointNumber>(DpId.DP_ORIENTATION_LIGHT_AMBIENT_SENS_STEPS, instance: i);
                             if (dataPoint != null)
                             {
                                 foundSensitivityValues.Add((int)dataPoint.Value);
@@ -1636,11 +1636,11 @@ namespace Home.Core.Models.DataPoints
         {
             get
             {
-                var datapoint = GetDataPointInstanceWithType<DataPointNumber>(DpId.AmbientLightStatus);
+                var datapoint = GetDataPointInstanceWithType<DataPointNumber>(DpId.DP_AMBIENT_LIGHT_STATUS);
                 if (datapoint == null)
                 {
                     _log.Debug("Refreshing $AmbientLightStatus (DP_AMBIENT_LIGHT_STATUS)");
-                    ReadAndNotify(DpId.AmbientLightStatus, new string[] { nameof(AmbientLightStatus) });
+                    ReadAndNotify(DpId.DP_AMBIENT_LIGHT_STATUS, new string[] { nameof(AmbientLightStatus) });
                 }
                 // Defaults to 0 until the first read, so a status of 0 cannot be told apart from a
                 // value that has not been read.
@@ -1654,14 +1654,14 @@ namespace Home.Core.Models.DataPoints
             {
                 Task.Run(() =>
                 {
-                    EnableNotification(DpId.AmbientLightStatus, new NotificationAction(new string[] { nameof(AmbientLightStatus) }));
+                    EnableNotification(DpId.DP_AMBIENT_LIGHT_STATUS, new NotificationAction(new string[] { nameof(AmbientLightStatus) }));
                 });
             }
             else
             {
                 Task.Run(() =>
                 {
-                    DisableNotification(DpId.AmbientLightStatus);
+                    DisableNotification(DpId.DP_AMBIENT_LIGHT_STATUS);
                 });
             }
         }

@@ -16,13 +16,13 @@ namespace Home.Core.Services.Interfaces
         /// through the token.
         /// </summary>
         Task<bool> SyncAppDataWithServer(
-            GeberitDeviceSeries deviceSeries, 
+            WeltaviaDeviceSeries deviceSeries, 
             CancellationToken cancellationToken, 
             IProgress<float> progress = null);
 
         /// <summary>
         /// Unpacks the content bundled for a series, for use when no server sync is available.
         /// </summary>
-        Task<bool> UnzipFallbackData(GeberitDeviceSeries deviceSeries);
+        Task<bool> UnzipFallbackData(WeltaviaDeviceSeries deviceSeries);
     }
 }

@@ -17,13 +17,13 @@ namespace Home.Core.Services.Interfaces
         /// Determines whether an update is available for this device.
         /// </summary>
         /// <returns><c>true</c> if this instance is [is update available for device] the specified deviceSeries rs ts; otherwise, <c>false</c>.</returns>
-        bool IsUpdateAvailableForDevice(GeberitDeviceSeries deviceSeries, uint deviceRS, uint deviceTS);
+        bool IsUpdateAvailableForDevice(WeltaviaDeviceSeries deviceSeries, uint deviceRS, uint deviceTS);
 
         /// <summary>
         /// Gets the latest firmware file for device.
         /// </summary>
         /// <returns>The latest firmware file.</returns>
-        FirmwareFile GetLatestFWFile(GeberitDeviceSeries deviceSeries);
+        FirmwareFile GetLatestFWFile(WeltaviaDeviceSeries deviceSeries);
 
         /// <summary>
         /// Initializes and starts the update procedure for a connected ble device.

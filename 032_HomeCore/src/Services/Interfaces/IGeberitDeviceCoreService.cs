@@ -8,9 +8,9 @@ namespace Home.Core.Services.Interfaces
     /// <summary>
     /// Holds at most one connected device at a time, exposed through CurrentConnectedDevice.
     /// </summary>
-    public interface IGeberitDeviceCoreService
+    public interface IWeltaviaDeviceCoreService
     {
-        GeberitDevice CurrentConnectedDevice { get; }
+        WeltaviaDevice CurrentConnectedDevice { get; }
 
         /// <summary>
         /// Raised whenever the connection state changes, including a disconnect after a delay.
@@ -23,7 +23,7 @@ namespace Home.Core.Services.Interfaces
         /// <returns>The connect.</returns>
         /// <param name="product">Product.</param>
         /// <param name="timeoutMillis">Timeout millis.</param>
-        Task<GeberitDevice> Connect(IBleProduct product, int timeoutMillis = 5000);
+        Task<WeltaviaDevice> Connect(IBleProduct product, int timeoutMillis = 5000);
 
         /// <summary>
         /// Disconnect the device with possible delay.
@@ -46,6 +46,6 @@ namespace Home.Core.Services.Interfaces
         /// <summary>
         /// Gets the device variant of the connected device.
         /// </summary>
-        GeberitDeviceVariant ConnectedDeviceVariant { get; }
+        WeltaviaDeviceVariant ConnectedDeviceVariant { get; }
     }
 }

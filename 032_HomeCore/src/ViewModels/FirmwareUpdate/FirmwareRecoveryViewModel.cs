@@ -10,7 +10,6 @@ using Home.Core.Models;
 using Home.Core.Models.FirmwareUpdate;
 using Home.Core.Models.Messages;
 using Home.Core.Services.Interfaces;
-using Home.Core.ViewModels.Base;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
 using MvvmCross.Plugins.Messenger;
@@ -389,7 +388,7 @@ namespace Home.Core.ViewModels.FirmwareUpdate
         {
             // Going to the background cancels both the flash and the sync, and shows the
             // cancellation dialog whether or not a recovery is running.
-            if (message.RunState == AppRunState.Background)
+            if (message.RunState == AppRunState.WillResignActive)
             {
                 _updateCancellationSource.Cancel();
                 _syncCancellationSource.Cancel();

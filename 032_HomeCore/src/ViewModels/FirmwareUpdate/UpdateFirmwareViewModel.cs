@@ -9,7 +9,6 @@ using Helper.Models.Localisation;
 using Home.Core.Models;
 using Home.Core.Models.FirmwareUpdate;
 using Home.Core.Models.Messages;
-using Home.Core.Resources;
 using Home.Core.Services.Interfaces;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
@@ -109,36 +108,36 @@ namespace Home.Core.ViewModels.FirmwareUpdate {
                     Log.Debug("Failed to read and parse versions from device");
                 }
             }
-            deviceIsUpToDate(GeberitDeviceSeries.Unknown, INVALID_TS);
+            deviceIsUpToDate(WeltaviaDeviceSeries.Unknown, INVALID_TS);
         }
 
-        void deviceIsUpToDate(GeberitDeviceSeries deviceSeries, uint deviceTs) {
+        void deviceIsUpToDate(WeltaviaDeviceSeries deviceSeries, uint deviceTs) {
             IsUpdateAvailable = false;
             FirmwareVersion = FirmwareVersionString;
 
             // GAM devices with a known Ts below 72 get the "no update" text instead of "up to
             // date"; INVALID_TS (0) marks a version that could not be read.
-            if (deviceSeries == GeberitDeviceSeries.GAM && deviceTs != INVALID_TS && deviceTs < 72) {
-                ProgressText = Loca[Strings._key_fw_update_noupdate];
+            if (deviceSeries == WeltaviaDeviceSeries.GAM && deviceTs != INVALID_TS && deviceTs < 72) {
+                ProgressText = Loca[LocaKeys._key_fw_update_noupdate];
             }
             else {
-                ProgressText = Loca[Strings._key_device_up_to_date];
+                ProgressText = Loca[LocaKeys._key_device_up_to_date];
             }
         }
 
         string FirmwareVersionString {
             get {
                 if (CurrentConnectedDevice?.DataPoints.FirmwareVersionShortString == null) {
-                    return Loca[Strings._key_firmware].Value + " v--.--";
+                    return Loca[LocaKeys._key_firmware].Value + " v--.--";
                 }
-                return Loca[Strings._key_firmware].Value + " v" + CurrentConnectedDevice?.DataPoints.FirmwareVersionShortString;
+                return Loca[LocaKeys._key_firmware].Value + " v" + CurrentConnectedDevice?.DataPoints.FirmwareVersionShortString;
             }
         }
 
         void deviceNeedsUpdate(FirmwareFile newestFirmware) {
             IsUpdateAvailable = true;
-            FirmwareVersion = Loca[Strings._key_firmware].Value + " v" + newestFirmware.RsVersion + "." + newestFirmware.TsVersion;
-            ProgressText = Loca[Strings._key_update_description];
+            FirmwareVersion = Loca[LocaKeys._key_firmware].Value + " v" + newestFirmware.RsVersion + "." + newestFirmware.TsVersion;
+            ProgressText = Loca[LocaKeys._key_update_description];
         }
 
         /// <summary>
@@ -151,12 +150,12 @@ namespace Home.Core.ViewModels.FirmwareUpdate {
         }
 
         async Task StartUpdate() {
-            var result = await DialogService.ShowMessage(Loca[Strings._key_fw_start_update_title].Value, 
-                				Loca[Strings._key_fw_start_update_text].Value,
-                				Loca[Strings._key_button_ok].Value,
-                				Loca[Strings._key_button_cancel].Value);
+            var result = await DialogService.ShowMessage(Loca[LocaKeys._key_fw_start_update_title].Value, 
+                				Loca[LocaKeys._key_fw_start_update_text].Value,
+                				Loca[LocaKeys._key_button_ok].Value,
+                				Loca[LocaKeys._key_button_cancel].Value);
 
-            if (result && GeberitDeviceCoreService.IsConnected && CurrentConnectedDevice.BleProduct != null && CurrentConnectedDevice.DeviceInfo != null  &&
+            if (result && WeltaviaDeviceCoreService.IsConnected && CurrentConnectedDevice.BleProduct != null && CurrentConnectedDevice.DeviceInfo != null  &&
                 _firmwareUpdateService.IsUpdateRunning == false) {
                 // The identifiers are captured before uploading because CurrentConnectedDevice is
                 // gone once the device reboots, and the reconnect needs them to find it again.
@@ -165,7 +164,7 @@ namespace Home.Core.ViewModels.FirmwareUpdate {
                 EnterFullScreenModeInteraction.Raise(null);
                 var updateFile = _firmwareUpdateService.GetLatestFWFile(CurrentConnectedDevice.DeviceInfo.DeviceSeries);
 
-                ProgressText = Loca[Strings._key_uploading_firmware];
+                ProgressText = Loca[LocaKeys._key_uploading_firmware];
                 // The token is set only once an upload starts, so going inactive before that
                 // cancels nothing. The source is created once per view model and never reset, so
                 // after a cancel any later upload on this screen starts already cancelled.
@@ -178,10 +177,10 @@ namespace Home.Core.ViewModels.FirmwareUpdate {
             // Reached when the user declines as well; the failure dialog only shows when the
             // connection or product data is missing. A declined prompt or an update already
             // running just returns.
-            if (GeberitDeviceCoreService.IsConnected == false || CurrentConnectedDevice.BleProduct == null || CurrentConnectedDevice.DeviceInfo == null) {
-                await DialogService.ShowMessage(Loca[Strings._key_fw_update_start_failed_title].Value,
-                    Loca[Strings._key_fw_update_start_failed_text].Value,
-                    Loca[Strings._key_button_ok].Value);
+            if (WeltaviaDeviceCoreService.IsConnected == false || CurrentConnectedDevice.BleProduct == null || CurrentConnectedDevice.DeviceInfo == null) {
+                await DialogService.ShowMessage(Loca[LocaKeys._key_fw_update_start_failed_title].Value,
+                    Loca[LocaKeys._key_fw_update_start_failed_text].Value,
+                    Loca[LocaKeys._key_button_ok].Value);
                 await NavigationService.Close(this);
             }
         }
@@ -221,19 +220,19 @@ namespace Home.Core.ViewModels.FirmwareUpdate {
         /// </summary>
         async Task reconnectWithDelay(int delayMillis, int maxRetryCount = MAX_RETRY_COUNT) {
             int retryCount = 0;
-            ProgressText = Loca[Strings._key_flashing_firmware];
+            ProgressText = Loca[LocaKeys._key_flashing_firmware];
             for (; retryCount < maxRetryCount; retryCount++) {
                 await Task.Delay(delayMillis);
                 
-                ProgressText = Loca[Strings._key_restart_and_reconnect];
+                ProgressText = Loca[LocaKeys._key_restart_and_reconnect];
                 await scanForDevices(SCAN_TIME_MILLIS);
                 var productToConnect = productForOneOfTheIDs(_productUuid, _deviceUniqueId);
 
                 if (productToConnect != null) {
                     this.Log($"Found product with id {productToConnect.Uuid}. Connecting...");
-                    await GeberitDeviceCoreService.Connect(productToConnect);
+                    await WeltaviaDeviceCoreService.Connect(productToConnect);
                     
-                    if (GeberitDeviceCoreService.IsConnected) {
+                    if (WeltaviaDeviceCoreService.IsConnected) {
                         this.Log($"Connected with product with id {productToConnect.Uuid}.");
                         var deviceSeries = CurrentConnectedDevice.DeviceInfo.DeviceSeries;
                         CurrentConnectedDevice.DataPoints.RefreshDeviceFirmwareRsTs();
@@ -248,9 +247,9 @@ namespace Home.Core.ViewModels.FirmwareUpdate {
                         // version the device reports after the refresh above; any difference in
                         // formatting counts as a failed update. Demo mode always reports success.
                         if (AppState.IsDemoModeActive || updateFirmwareVersion.Equals(deviceFirmwareVersion)) {
-                            ProgressText = Loca[Strings._key_fw_update_success_text];
-                            await DialogService.ShowMessage(Loca[Strings._key_fw_udate_success_title].Value, Loca[Strings._key_fw_update_success_text].Value,
-                                Loca[Strings._key_button_ok].Value);
+                            ProgressText = Loca[LocaKeys._key_fw_update_success_text];
+                            await DialogService.ShowMessage(Loca[LocaKeys._key_fw_udate_success_title].Value, Loca[LocaKeys._key_fw_update_success_text].Value,
+                                Loca[LocaKeys._key_button_ok].Value);
                             LeaveFullScreenModeInteraction.Raise(null);
                         }
                         else {
@@ -276,19 +275,19 @@ namespace Home.Core.ViewModels.FirmwareUpdate {
 
 
         async Task updateFailed() {
-            ProgressText = Loca[Strings._key_fw_update_failed_text];
-            await DialogService.ShowMessage(Loca[Strings._key_fw_udate_failed_title].Value, Loca[Strings._key_fw_update_failed_text].Value, Loca[Strings._key_button_ok].Value);
+            ProgressText = Loca[LocaKeys._key_fw_update_failed_text];
+            await DialogService.ShowMessage(Loca[LocaKeys._key_fw_udate_failed_title].Value, Loca[LocaKeys._key_fw_update_failed_text].Value, Loca[LocaKeys._key_button_ok].Value);
             LeaveFullScreenModeInteraction.Raise(null);
         }
         async Task updateCanceled() {
-            ProgressText = Loca[Strings._key_fw_update_canceled_text];
-            await DialogService.ShowMessage(Loca[Strings._key_fw_udate_canceled_title].Value, Loca[Strings._key_fw_update_canceled_text].Value, Loca[Strings._key_button_ok].Value);
+            ProgressText = Loca[LocaKeys._key_fw_update_canceled_text];
+            await DialogService.ShowMessage(Loca[LocaKeys._key_fw_udate_canceled_title].Value, Loca[LocaKeys._key_fw_update_canceled_text].Value, Loca[LocaKeys._key_button_ok].Value);
             LeaveFullScreenModeInteraction.Raise(null);
         }
 
         async Task showReconnectFailed() {
-            ProgressText = Loca[Strings._key_reconnect_failed_text];
-            await DialogService.ShowMessage(Loca[Strings._key_reconnect_failed_title].Value, Loca[Strings._key_reconnect_failed_text].Value, Loca[Strings._key_button_ok].Value);
+            ProgressText = Loca[LocaKeys._key_reconnect_failed_text];
+            await DialogService.ShowMessage(Loca[LocaKeys._key_reconnect_failed_title].Value, Loca[LocaKeys._key_reconnect_failed_text].Value, Loca[LocaKeys._key_button_ok].Value);
             await NavigationService.Close(this);
         }
 
@@ -326,11 +325,11 @@ namespace Home.Core.ViewModels.FirmwareUpdate {
         
         void appStateChanged(AppRunStateChangedMessage message) {
             switch (message.RunState) {
-                case AppRunState.Active:
+                case AppRunState.WillEnterForeground:
                     break;
                 // Leaving the foreground stops a running upload; the completion callback then
                 // reports OtaFailure.Interrupted and shows the cancelled message.
-                case AppRunState.Inactive:
+                case AppRunState.WillResignActive:
                     if (_updateCancellationToken.HasValue) {
                         _cancellationSource.Cancel();
                     }

@@ -4,12 +4,8 @@ using System.ComponentModel;
 using System.Threading.Tasks;
 using ComLib;
 using ComLib.DataPoint;
-using Helper.Commons;
-using Helper.Enums;
 using Helper.Extensions;
 using Helper.Models.Localisation;
-using Home.Core.Helper;
-using Home.Core.Localisation;
 using Home.Core.Models;
 using Home.Core.Models.DataPoints;
 using Home.Core.Services.Interfaces;
@@ -19,7 +15,6 @@ using Home.Core.ViewModels.Gam.Fan;
 using Home.Core.ViewModels.Gam.Filter;
 using Home.Core.ViewModels.Gam.Light;
 using MvvmCross.Core.ViewModels;
-using Plugin.BleLibrary.HelperObjects;
 using MvvmCross.Platform.Logging;
 using static Home.Core.Services.WeltaviaDeviceCoreService;
 
@@ -280,7 +275,7 @@ namespace Home.Core.ViewModels.Gam
         {
             var cBleProduct = CurrentConnectedDevice?.BleProduct;
             // This local shadows the IsConnected property and tests only the BLE connection state.
-            bool IsConnected = cBleProduct?.ConnectionState == ConnectionState.Connected;
+            bool IsConnected = cBleProduct?.ConnectionState == ConnectionState.Ready;
 
             if (IsConnected && DataPoints != null)
             {
@@ -290,8 +285,8 @@ namespace Home.Core.ViewModels.Gam
                 this.DataPoints.ToggleOrientationLightIntensityNotification(true);
                 // Only the over-current and 12 V flags are subscribed. The under-current warning
                 // refreshes only when one of those fires or the constructor runs.
-                this.DataPoints.EnableErrorNotifications(DpId.FanOverCurrentFlag, FillNotificationErrors);
-                this.DataPoints.EnableErrorNotifications(DpId.Power12VUnderVoltageFlag, FillNotificationErrors);
+                this.DataPoints.EnableErrorNotifications(DpId.DP_ODOUR_EXTRACTION_ERROR_STATUS, FillNotificationErrors);
+                this.DataPoints.EnableErrorNotifications(DpId.DP_POWER_SUPPLY_ERROR_STATUS, FillNotificationErrors);
             }
         }
 
@@ -304,8 +299,8 @@ namespace Home.Core.ViewModels.Gam
                 DataPoints.PropertyChanged -= dataPointPropertyChanged;
                 this.DataPoints.ToggleFanSpeedPercentNotification(false);
                 this.DataPoints.ToggleOrientationLightIntensityNotification(false);
-                this.DataPoints.DisableErrorNotification(DpId.FanOverCurrentFlag);
-                this.DataPoints.DisableErrorNotification(DpId.Power12VUnderVoltageFlag);
+                this.DataPoints.DisableErrorNotification(DpId.DP_ODOUR_EXTRACTION_ERROR_STATUS);
+                this.DataPoints.DisableErrorNotification(DpId.DP_POWER_SUPPLY_ERROR_STATUS);
             }
         }
 

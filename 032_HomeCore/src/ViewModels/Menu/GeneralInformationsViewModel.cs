@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Threading.Tasks;
-using Home.Core.Pages;
 using Home.Core.Services.Interfaces;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform.Logging;

@@ -1,5 +1,4 @@
 using ComLib;
-using ComLib.Models;
 using ComLib.Mock;
 using Home.Core.Models;
 using Home.Core.Services;

@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Talralor.MvvmCrossHelpers.Core;
 using Home.Core.Models;
 using Home.Core.Services.Interfaces;
-using Home.Core.ViewModels.LifeCycle;
-using Home.Core.ViewModels.Menu.StartUpTour;
 using MvvmCross.Core.ViewModels;
 
 

@@ -9,9 +9,7 @@ using Home.Core.Models.DataPoints;
 using Home.Core.Models.Fan;
 using Home.Core.Models.SpecialProgress;
 using Home.Core.Services;
-using Home.Core.ViewModelResult;
 using MvvmCross.Core.ViewModels;
-using MvvmCross.Core.Views;
 using MvvmCross.Platform.Logging;
 using MvvmCross.Platform.UI;
 

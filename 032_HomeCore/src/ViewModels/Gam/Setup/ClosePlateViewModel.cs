@@ -1,7 +1,5 @@
 using System.Threading.Tasks;
-using Home.Core.Localisation;
 using Home.Core.Models;
-using Home.Core.Models.BleDevice;
 using Home.Core.ViewModels.DeviceSetup;
 
 using MvvmCross.Core.ViewModels;

@@ -86,7 +86,7 @@ namespace Home.Core.ViewModels.Gam.Setup
 					return;
 				}
 
-				if (device != null && device.BleProduct.ConnectionState==ConnectionState.CONNECTION_STATUS_CONNECTED)
+				if (device != null && device.BleProduct.ConnectionState==ConnectionState.Ready)
                 {
 					ConnectProgress = 0.9f;
 					// The password is read from the current connected device, not from device;
@@ -278,10 +278,10 @@ namespace Home.Core.ViewModels.Gam.Setup
 					device = await WeltaviaDeviceCoreService.Connect(product, CONNECTION_TIMEOUT);
 					if (device != null)
 					{
-						var dataPointTask = Task.Run(() => { return device.DataPoints.ReadSingle(DpId.DpDeviceNameText); });
+						var dataPointTask = Task.Run(() => { return device.DataPoints.ReadSingle(DpId.DP_NAME); });
 						await dataPointTask;
 
-						DataPointString deviceNameText = device.DataPoints.GetDataPoint<DataPointString>(DpId.DpDeviceNameText);
+						DataPointString deviceNameText = device.DataPoints.GetDataPoint<DataPointString>(DpId.DP_NAME);
 						// On a mismatch the link is dropped, but device still holds this product,
 						// so if no later product matches, the last probed device is returned and
 						// the caller's connection-state check decides whether it counts.
