@@ -37,7 +37,7 @@ namespace Home.Core.Tests
         public readonly List<IMvxViewModel> Closed = new List<IMvxViewModel>();
         public readonly TestDialogService Dialogs = new TestDialogService();
         public readonly TestPermissionService Permissions = new TestPermissionService();
-        public readonly JsonSettingsStore Settings;
+        public readonly HomeExample.JsonSettingsStoreService Settings;
         private readonly bool ownsFolder;
 
         public AppHost(bool initializeApp = true, string folder = null, string serverPassword = null)
@@ -45,7 +45,7 @@ namespace Home.Core.Tests
             ownsFolder = folder == null;
             Folder = folder ?? Path.Combine(Path.GetTempPath(), "homecore-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Folder);
-            Settings = new JsonSettingsStore(Path.Combine(Folder, "settings.json"));
+            Settings = new HomeExample.JsonSettingsStoreService(Path.Combine(Folder, "settings.json"));
             Server = new BackendServer(BackendServer.DefaultDataFolder, AppConfig.UserName, serverPassword ?? AppConfig.Password);
             Server.Start();
             AppConfig.AzureBaseUrl = Server.BaseUrl;
@@ -185,45 +185,6 @@ namespace Home.Core.Tests
         {
             lock (Titles) Titles.Add(title);
             return Task.FromResult(Answer);
-        }
-    }
-
-    /// <summary>
-    /// The settings store as a JSON file: each value is kept as its JSON text.
-    /// </summary>
-    internal class JsonSettingsStore : ISettingsStoreService
-    {
-        private readonly string path;
-        private readonly Dictionary<string, string> values;
-
-        public JsonSettingsStore(string path)
-        {
-            this.path = path;
-            values = File.Exists(path) ? JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(path)) : new Dictionary<string, string>();
-        }
-
-        public void Set<T>(T value, string key = "")
-        {
-            lock (values)
-            {
-                values[key] = JsonConvert.SerializeObject(value);
-                File.WriteAllText(path, JsonConvert.SerializeObject(values));
-            }
-        }
-
-        public T Get<T>(T defaultValue = default(T), string key = "")
-        {
-            lock (values)
-                return values.TryGetValue(key, out var json) ? JsonConvert.DeserializeObject<T>(json) : defaultValue;
-        }
-
-        public void CleanAll()
-        {
-            lock (values)
-            {
-                values.Clear();
-                File.WriteAllText(path, "{}");
-            }
         }
     }
 }
