@@ -12,6 +12,7 @@ using Talralor.DotNETLibrary.Log;
 using Talralor.Bluetooth.DirectTestMode;
 using Talralor.Bluetooth.Hci.Usb;
 using System.Reflection;
+using DirectTestMode.ViewModel;
 using SensitivityTest.ViewModel;
 using Model = SensitivityTest.Model;
 
