@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using Stubs;
 using Xunit;
 
 namespace Talralor.BleLibrary.Nordic.Tests
@@ -25,6 +27,19 @@ namespace Talralor.BleLibrary.Nordic.Tests
         {
             Assert.ThrowsAny<Exception>(() => Talralor.BleLibrary.Nordic.S132v7.LicenseProvider.GetValidator().EnsureUnlocked());
             Assert.ThrowsAny<Exception>(() => Talralor.BleLibrary.Nordic.S132v7.UsageValidator.GetInstance().EnsureUnlocked());
+        }
+
+        [Fact]
+        public void AnEmptyActivationCodeLeavesTheValidatorLockedAndTheSoftdeviceRefused()
+        {
+            var validator = Talralor.Bluetooth.Connectivity.S132v7.KeyValidatorProvider.GetValidator();
+
+            validator.ActivateWithCode("");
+
+            Assert.False(validator.CheckValidity());
+            using var link = new SerialLink("S132v7");
+            Exception refusal = Assert.ThrowsAny<Exception>(() => new Talralor.BleLibrary.Nordic.S132v7.Local.Central(link.Host, Path.GetTempPath()));
+            Assert.Contains("Softdevice", refusal.StackTrace);
         }
     }
 }

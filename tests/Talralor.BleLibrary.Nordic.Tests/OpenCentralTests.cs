@@ -9,7 +9,7 @@ namespace Talralor.BleLibrary.Nordic.Tests
     /// <summary>
     /// Opening a central builds TransportHdlc, Softdevice and Adapter over the serial link. The
     /// Softdevice constructor asks the licence validator first, whose grace period comes from the
-    /// hidden pool (0), so opening ends there and the dongle never sees a softdevice frame.
+    /// hidden pool (-1), so opening ends there and the dongle never sees a softdevice frame.
     /// </summary>
     public class OpenCentralTests
     {
