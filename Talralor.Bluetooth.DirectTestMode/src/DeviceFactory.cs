@@ -31,7 +31,7 @@ namespace Talralor.Bluetooth.DirectTestMode
         public static IDevice Create(Protocol protocol, InterfaceUsb @interface, Specification specification)
         {
             var transport = new TransportUsb(@interface.Device);
-            return new HciDevice(transport, specification, transport);
+            return new HciDevice(transport, transport);
         }
 
         /// <summary>
@@ -55,15 +55,15 @@ namespace Talralor.Bluetooth.DirectTestMode
                     {
                         connection.Open();
                         var transport = new TransportHdlc(connection);
-                        return new TesterDevice(new Tester(transport), specification, transport, connection);
+                        return new TesterDevice(new Tester(transport), transport, connection);
                     }
                     case Protocol.ThreeWire:
                         connection.Open();
-                        return new TwoWireUartDevice(connection, specification);
+                        return new TwoWireUartDevice(connection);
                     default:
                     {
                         var transport = new TransportUart(connection);
-                        return new HciDevice(transport, specification, transport, connection);
+                        return new HciDevice(transport, transport, connection);
                     }
                 }
             }

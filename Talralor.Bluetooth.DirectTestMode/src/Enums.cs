@@ -88,9 +88,9 @@ namespace Talralor.Bluetooth.DirectTestMode
 
         Zeros8 = 5,
 
-        Alternating00001111 = 6,
+        Alternating00001111 = Hex0F,
 
-        Alternating01 = 7,
+        Alternating01 = Hex55,
     }
 
     /// <summary>

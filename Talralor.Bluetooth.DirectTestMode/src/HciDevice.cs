@@ -14,15 +14,11 @@ namespace Talralor.Bluetooth.DirectTestMode
         private readonly HostController host;
         private readonly IDisposable[] owned;
 
-        public Specification Specification { get; }
-
         /// <param name="transport">The HCI transport to the controller.</param>
-        /// <param name="specification">The test specification the controller follows.</param>
         /// <param name="owned">What the device disposes after the host: the transport and what it was built on.</param>
-        public HciDevice(ITransport transport, Specification specification, params IDisposable[] owned)
+        public HciDevice(ITransport transport, params IDisposable[] owned)
         {
             host = new HostController(transport);
-            Specification = specification;
             this.owned = owned;
         }
 

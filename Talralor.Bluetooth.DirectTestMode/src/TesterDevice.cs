@@ -14,7 +14,7 @@ namespace Talralor.Bluetooth.DirectTestMode
 
         /// <param name="tester">The tester.</param>
         /// <param name="owned">What the device disposes after the tester: its transport and connection.</param>
-        public TesterDevice(Tester tester, Specification specification, params IDisposable[] owned) : base(specification)
+        public TesterDevice(Tester tester, params IDisposable[] owned)
         {
             this.tester = tester;
             this.owned = owned;

@@ -22,13 +22,6 @@ namespace Talralor.Bluetooth.DirectTestMode
 
         private const ushort EventPacketReport = 0x8000;
 
-        public Specification Specification { get; }
-
-        protected TwoWireDevice(Specification specification)
-        {
-            Specification = specification;
-        }
-
         /// <summary>
         /// Sends one command word and returns the device's event word.
         /// </summary>
@@ -42,7 +35,8 @@ namespace Talralor.Bluetooth.DirectTestMode
         public void ReceiverTest(int channel, int length, BitPattern pattern, Phy phy)
         {
             Prepare(length, phy);
-            Status(Command(Word(CommandReceiverTest, channel, length & 0x3F, PacketType(pattern))));
+            // the packet type field carries no payload to receive
+            Status(Command(Word(CommandReceiverTest, channel, length & 0x3F, 0)));
         }
 
         public void TransmitterTest(int channel, int length, BitPattern pattern, Phy phy)
@@ -82,23 +76,14 @@ namespace Talralor.Bluetooth.DirectTestMode
         }
 
         /// <summary>
-        /// The setup commands a test needs beyond the first specification: the length's upper bits above 63 bytes,
-        /// a PHY other than LE 1M and the stable modulation index.
+        /// The setup commands before every test, so that it runs with its own values and not the previous test's:
+        /// the length's upper bits, the PHY and the modulation index.
         /// </summary>
         private void Prepare(int length, Phy phy)
         {
-            if (length > 0x3F)
-            {
-                Setup(ControlLengthUpperBits, length >> 6);
-            }
-            if (phy != Phy.Phy1M)
-            {
-                Setup(ControlPhy, phy == Phy.Phy2mStable ? (int)Phy.Phy2M : (int)phy);
-            }
-            if (phy == Phy.Phy2mStable)
-            {
-                Setup(ControlModulationIndex, 1);
-            }
+            Setup(ControlLengthUpperBits, length >> 6);
+            Setup(ControlPhy, phy == Phy.Phy2mStable ? (int)Phy.Phy2M : (int)phy);
+            Setup(ControlModulationIndex, phy == Phy.Phy2mStable ? 1 : 0);
         }
 
         private void Setup(int control, int parameter)

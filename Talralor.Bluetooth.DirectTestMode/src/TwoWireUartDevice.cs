@@ -20,7 +20,7 @@ namespace Talralor.Bluetooth.DirectTestMode
         private readonly Queue<byte> received = new Queue<byte>();
 
         /// <param name="connection">The open serial connection to the device, which the device disposes.</param>
-        public TwoWireUartDevice(IConnection connection, Specification specification) : base(specification)
+        public TwoWireUartDevice(IConnection connection)
         {
             this.connection = connection;
             connection.DataReceived += OnDataReceived;

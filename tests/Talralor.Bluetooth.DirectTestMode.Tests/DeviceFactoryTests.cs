@@ -83,11 +83,40 @@ namespace Talralor.Bluetooth.DirectTestMode.Tests
             Thread.Sleep(100);
             var received = device.TestEnd();
 
-            // reset, set PHY 2M, receiver test on channel 5 with length 37, test end
-            Assert.Equal(new ushort[] { 0x0000, 0x0208, 0x4594, 0xC000 }, link.Commands);
+            // reset, length upper bits 0, PHY 2M, standard modulation index, receiver test on channel 5 with length 37, test end
+            Assert.Equal(new ushort[] { 0x0000, 0x0100, 0x0208, 0x0300, 0x4594, 0xC000 }, link.Commands);
             Assert.InRange(received, 100, 1000);
             // a status event with the error bit set
             Assert.Throws<InvalidOperationException>(() => device.TransmitterTest(40, 37, BitPattern.Prbs9, Phy.Phy1M));
+        }
+
+        [Fact]
+        public void TwoWireDevice_AfterA2M251ByteTest_RunsA1M37ByteTestWithItsOwnSetup()
+        {
+            var link = new TwoWireLink();
+            using var device = DeviceFactory.Create(Protocol.TFP, link, Specification.Bluetooth50);
+
+            device.Reset();
+            device.TransmitterTest(5, 251, BitPattern.Prbs9, Phy.Phy2M);
+            device.TestEnd();
+            link.Commands.Clear();
+            device.TransmitterTest(5, 37, BitPattern.Prbs9, Phy.Phy1M);
+
+            // length upper bits 0, PHY 1M, standard modulation index, transmitter test on channel 5 with length 37
+            Assert.Equal(new ushort[] { 0x0100, 0x0204, 0x0300, 0x8594 }, link.Commands);
+        }
+
+        [Fact]
+        public void TwoWireDevice_ReceiverTestWithAlternating01_CountsPackets()
+        {
+            var link = new TwoWireLink { TransmitterChannel = 5 };
+            using var device = DeviceFactory.Create(Protocol.TFP, link, Specification.Bluetooth50);
+
+            device.Reset();
+            device.ReceiverTest(5, 37, BitPattern.Alternating01, Phy.Phy1M);
+            Thread.Sleep(100);
+
+            Assert.InRange(device.TestEnd(), 100, 1000);
         }
 
         [Fact]

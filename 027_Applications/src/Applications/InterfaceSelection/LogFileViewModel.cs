@@ -80,9 +80,9 @@ namespace Applications.InterfaceSelection {
 				if (!(logFile is not null)) {
 					logFile = "";
 				}
-				// With shell execution, the .NET Framework default, the file opens in the program
-				// associated with its extension.
-				_ = Process.Start(logFile);
+				// With shell execution, which .NET no longer takes by default, the file opens in the
+				// program associated with its extension.
+				_ = Process.Start(new ProcessStartInfo(logFile) { UseShellExecute = true });
 			} catch (Exception) {
 				IMessageBoxService messageBoxService = ServiceContainer.Instance.GetService<IMessageBoxService>();
 				if (messageBoxService is not null) {

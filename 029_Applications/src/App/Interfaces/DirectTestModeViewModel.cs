@@ -178,7 +178,7 @@ namespace App.Interfaces
             {
                 // A null log path becomes an empty file name, which makes Process.Start throw, so
                 // the user sees the failure message instead of nothing.
-                Process.Start(DirectTestMode.App.LogFile ?? "");
+                Process.Start(new ProcessStartInfo(DirectTestMode.App.LogFile ?? "") { UseShellExecute = true });
             }
             catch (Exception)
             {

@@ -252,7 +252,9 @@ namespace App.Interfaces
                 Interface = null;
                 InterfaceEnabled = false;
             }
-            RaisePropertyChanged("Interfaces");
+            RaisePropertyChanged("InterfaceList");
+            RaisePropertyChanged("Interface");
+            RaisePropertyChanged("InterfaceEnabled");
 
             // These run even though the Interface setter has just run them, so the lists are also
             // rebuilt when the port list is empty.
@@ -305,7 +307,7 @@ namespace App.Interfaces
             else
                 TypeEnabled = Visibility.Hidden;
 
-            RaisePropertyChanged("Types");
+            RaisePropertyChanged("TypeList");
             RaisePropertyChanged("Type");
             RaisePropertyChanged("TypeEnabled");
         }

@@ -9,6 +9,7 @@ using LiveCharts.Defaults;
 using LiveCharts.Wpf;
 using SensitivityTest.Model;
 using SensitivityTest.ViewModel;
+using DirectTestMode.ViewModel;
 
 namespace App.EmbeddedResources
 {
@@ -191,7 +192,7 @@ namespace App.EmbeddedResources
         {
             try
             {
-                Process.Start(SensitivityTest.App.LogFile ?? "");
+                Process.Start(new ProcessStartInfo(SensitivityTest.App.LogFile ?? "") { UseShellExecute = true });
             }
             catch (Exception)
             {

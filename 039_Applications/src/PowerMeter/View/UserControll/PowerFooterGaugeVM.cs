@@ -86,7 +86,7 @@ namespace PowerMeter.View.UserControll
                 }
 
                 // Opens the log file with the program associated with its extension.
-                System.Diagnostics.Process.Start(fileName);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(fileName) { UseShellExecute = true });
             }
             catch (Exception)
             {
