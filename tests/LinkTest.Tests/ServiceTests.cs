@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.Ports;
 using System.Reflection;
+using DirectTestMode.ViewModel;
 using LinkTest.Model;
 using LinkTest.ViewModel;
 using Talralor.BleLibrary;
@@ -64,8 +65,8 @@ namespace LinkTest.Tests
             InterfaceSettings settings = Service.Configuration.InterfaceSettings;
             settings.DongleType = new DongleTypeItem("Hci", DongleType.Hci).DongleType;
             settings.Baudrate = new BaudrateItem(1000000).Baudrate;
-            settings.Parity = new ParityItem(Parity.Even).Parity;
-            settings.Handshake = new HandshakeItem(Handshake.RequestToSend).Handshake;
+            settings.Parity = new CommunicationParityItem(Parity.Even).Parity;
+            settings.Handshake = new CommunicationHandshakeItem(Handshake.RequestToSend).Handshake;
 
             Service.SaveConfiguration();
             LoadConfiguration();

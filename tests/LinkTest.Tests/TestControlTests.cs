@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using LinkTest.Model;
+using LinkTest.ViewModel;
 using Stubs.BriraVo;
 using Talralor.BleLibrary.Extension;
 using Talralor.BleLibrary.Local;
@@ -12,7 +13,8 @@ using Xunit;
 namespace LinkTest.Tests
 {
     /// <summary>
-    /// The link test: MyPeripheralManager and TestControl over a central on the BriraVo dongle stand-in.
+    /// The link test: MyPeripheralManager, TestControl and the main window's view model over a central
+    /// on the BriraVo dongle stand-in.
     /// </summary>
     public sealed class TestControlTests : IDisposable
     {
@@ -72,6 +74,28 @@ namespace LinkTest.Tests
             Thread.Sleep(100);
             control.Start();
             Assert.False(SpinWait.SpinUntil(() => peripheral.Mode != PeripheralMode.Inactive, 300));
+        }
+
+        [Fact]
+        public void MainWindowListsTheFoundPeripheralAndStartsAndStopsItsLink()
+        {
+            using (var viewModel = new MainWindowViewModel(manager))
+            {
+                Assert.True(SpinWait.SpinUntil(() => viewModel.PeripheralList.Count == 1, Wait), "nothing listed");
+                PeripheralItem item = viewModel.PeripheralList.Single();
+                Assert.Equal("Sim Peripheral - Inactive, Idle", item.Description);
+                string changed = null;
+                item.PropertyChanged += (s, e) => changed = e.PropertyName;
+
+                viewModel.Peripheral = item;
+                viewModel.CommandStart.Execute(null);
+                Assert.True(SpinWait.SpinUntil(() => item.Description == "Sim Peripheral - Active, Ready", Wait), item.Description);
+                Assert.True(item.Peripheral.Peripheral.IsConnected);
+
+                viewModel.CommandStop.Execute(null);
+                Assert.True(SpinWait.SpinUntil(() => item.Description == "Sim Peripheral - Inactive, Idle", Wait), item.Description);
+                Assert.Equal(nameof(PeripheralItem.Description), changed);
+            }
         }
     }
 }

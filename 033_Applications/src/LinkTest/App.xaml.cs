@@ -14,6 +14,8 @@ namespace LinkTest
     /// </summary>
     public partial class App : Application
     {
+        private MainWindowViewModel mainWindowViewModel;
+
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
@@ -49,13 +51,16 @@ namespace LinkTest
             Service.Activate(settings.DongleType, connectionSetting.Interface.Interface, settings);
             connectionSetting.Dispose();
 
-            MainWindow = new MainWindow();
+            mainWindowViewModel = new MainWindowViewModel(Service.PeripheralManager);
+            MainWindow = new MainWindow { DataContext = mainWindowViewModel };
             ShutdownMode = ShutdownMode.OnMainWindowClose;
             MainWindow.Show();
         }
 
         protected override void OnExit(ExitEventArgs e)
         {
+            if (mainWindowViewModel != null)
+                mainWindowViewModel.Dispose();
             Service.Deactivate();
             base.OnExit(e);
         }

@@ -10,6 +10,7 @@ using Talralor.Bluetooth.Hci.Usb;
 using Talralor.DotNETLibrary.Communication.Serial.Driver;
 using Talralor.DotNETLibrary.Communication.Serial.Driver.Comport;
 using Talralor.DotNETLibrary.Communication.Serial.Driver.Hid.Net;
+using DirectTestMode.ViewModel;
 using LinkTest.Model;
 
 namespace LinkTest.ViewModel
@@ -24,8 +25,8 @@ namespace LinkTest.ViewModel
         private InterfaceItem selectedInterface;
         private DongleTypeItem selectedDongleType;
         private BaudrateItem selectedBaudrate;
-        private HandshakeItem selectedHandshake;
-        private ParityItem selectedParity;
+        private CommunicationHandshakeItem selectedHandshake;
+        private CommunicationParityItem selectedParity;
         private ObservableCollection<InterfaceItem> interfaceList;
         private bool interfaceEnabled;
         private Visibility separatorEnabled;
@@ -33,9 +34,9 @@ namespace LinkTest.ViewModel
         private Visibility dongleTypeEnabled;
         private List<BaudrateItem> baudrateList;
         private Visibility baudrateEnabled;
-        private List<HandshakeItem> handshakeList;
+        private List<CommunicationHandshakeItem> handshakeList;
         private Visibility handshakeEnabled;
-        private List<ParityItem> parityList;
+        private List<CommunicationParityItem> parityList;
         private Visibility parityEnabled;
         private ICommand commandRefresh;
         private ICommand commandOk;
@@ -130,7 +131,7 @@ namespace LinkTest.ViewModel
             }
         }
 
-        public List<HandshakeItem> HandshakeList
+        public List<CommunicationHandshakeItem> HandshakeList
         {
             get { return handshakeList; }
             private set { handshakeList = value; }
@@ -142,7 +143,7 @@ namespace LinkTest.ViewModel
             private set { handshakeEnabled = value; }
         }
 
-        public HandshakeItem Handshake
+        public CommunicationHandshakeItem Handshake
         {
             get { return selectedHandshake; }
             set
@@ -155,7 +156,7 @@ namespace LinkTest.ViewModel
             }
         }
 
-        public List<ParityItem> ParityList
+        public List<CommunicationParityItem> ParityList
         {
             get { return parityList; }
             private set { parityList = value; }
@@ -167,7 +168,7 @@ namespace LinkTest.ViewModel
             private set { parityEnabled = value; }
         }
 
-        public ParityItem Parity
+        public CommunicationParityItem Parity
         {
             get { return selectedParity; }
             set
@@ -330,15 +331,15 @@ namespace LinkTest.ViewModel
             if (Interface != null && Interface.Interface is InterfaceComport && (int)DongleType.DongleType == gacz.bect(4))
             {
                 HandshakeEnabled = (Visibility)gacz.bect(2);
-                HandshakeList = new List<HandshakeItem>();
-                HandshakeList.Add(new HandshakeItem((System.IO.Ports.Handshake)gacz.bect(2)));
-                HandshakeList.Add(new HandshakeItem((System.IO.Ports.Handshake)gacz.bect(1)));
-                HandshakeList.Add(new HandshakeItem((System.IO.Ports.Handshake)gacz.bect(0)));
-                HandshakeList.Add(new HandshakeItem((System.IO.Ports.Handshake)gacz.bect(3)));
+                HandshakeList = new List<CommunicationHandshakeItem>();
+                HandshakeList.Add(new CommunicationHandshakeItem((System.IO.Ports.Handshake)gacz.bect(2)));
+                HandshakeList.Add(new CommunicationHandshakeItem((System.IO.Ports.Handshake)gacz.bect(1)));
+                HandshakeList.Add(new CommunicationHandshakeItem((System.IO.Ports.Handshake)gacz.bect(0)));
+                HandshakeList.Add(new CommunicationHandshakeItem((System.IO.Ports.Handshake)gacz.bect(3)));
                 // The default handshake sits at a fixed index and is replaced by the stored one
                 // when it is listed.
-                HandshakeItem selectedHandshakeItem = HandshakeList[gacz.bect(2)];
-                foreach (HandshakeItem handshakeItem in HandshakeList)
+                CommunicationHandshakeItem selectedHandshakeItem = HandshakeList[gacz.bect(2)];
+                foreach (CommunicationHandshakeItem handshakeItem in HandshakeList)
                     if (handshakeItem.Handshake == Service.Configuration.InterfaceSettings.Handshake)
                         selectedHandshakeItem = handshakeItem;
                 Handshake = selectedHandshakeItem;
@@ -346,7 +347,7 @@ namespace LinkTest.ViewModel
             else
             {
                 HandshakeEnabled = (Visibility)gacz.bect(1);
-                HandshakeList = new List<HandshakeItem>();
+                HandshakeList = new List<CommunicationHandshakeItem>();
                 Handshake = null;
             }
             RaisePropertyChanged(gacy.bect(20102));
@@ -356,14 +357,14 @@ namespace LinkTest.ViewModel
             if (Interface != null && Interface.Interface is InterfaceComport && (int)DongleType.DongleType == gacz.bect(4))
             {
                 ParityEnabled = (Visibility)gacz.bect(2);
-                ParityList = new List<ParityItem>();
-                ParityList.Add(new ParityItem((System.IO.Ports.Parity)gacz.bect(2)));
-                ParityList.Add(new ParityItem((System.IO.Ports.Parity)gacz.bect(1)));
-                ParityList.Add(new ParityItem((System.IO.Ports.Parity)gacz.bect(0)));
-                ParityList.Add(new ParityItem((System.IO.Ports.Parity)gacz.bect(3)));
-                ParityList.Add(new ParityItem((System.IO.Ports.Parity)gacz.bect(4)));
-                ParityItem selectedParityItem = ParityList[gacz.bect(2)];
-                foreach (ParityItem parityItem in ParityList)
+                ParityList = new List<CommunicationParityItem>();
+                ParityList.Add(new CommunicationParityItem((System.IO.Ports.Parity)gacz.bect(2)));
+                ParityList.Add(new CommunicationParityItem((System.IO.Ports.Parity)gacz.bect(1)));
+                ParityList.Add(new CommunicationParityItem((System.IO.Ports.Parity)gacz.bect(0)));
+                ParityList.Add(new CommunicationParityItem((System.IO.Ports.Parity)gacz.bect(3)));
+                ParityList.Add(new CommunicationParityItem((System.IO.Ports.Parity)gacz.bect(4)));
+                CommunicationParityItem selectedParityItem = ParityList[gacz.bect(2)];
+                foreach (CommunicationParityItem parityItem in ParityList)
                     if (parityItem.Parity == Service.Configuration.InterfaceSettings.Parity)
                         selectedParityItem = parityItem;
                 Parity = selectedParityItem;
@@ -371,7 +372,7 @@ namespace LinkTest.ViewModel
             else
             {
                 ParityEnabled = (Visibility)gacz.bect(1);
-                ParityList = new List<ParityItem>();
+                ParityList = new List<CommunicationParityItem>();
                 Parity = null;
             }
             RaisePropertyChanged(gacy.bect(20143));
