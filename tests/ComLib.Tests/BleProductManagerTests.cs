@@ -1,14 +1,23 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using ComLib.DataPoint;
+using Stubs.BriraVo;
+using Talralor.BleLibrary.Local;
 using Talralor.Bluetooth.Core;
 using Xunit;
+using CentralFactory = Talralor.BleLibrary.BriraVo.CentralFactory;
 
 namespace ComLib.Tests
 {
     /// <summary>
     /// The product manager over the BLE library's central: which advertising reports are products and
-    /// what a product's advertising tells.
+    /// what a product's advertising tells; the products it finds through the BriraVo back end's central
+    /// over its dongle stand-in connect and update over the simulated peripheral's GATT table.
     /// </summary>
     public class BleProductManagerTests
     {
@@ -21,6 +30,83 @@ namespace ComLib.Tests
         {
             var data = Element(0x07, service.GetData(Endianness.LittleEndian)).Concat(Element(0x09, Encoding.UTF8.GetBytes(name)));
             return (manufacturerData == null ? data : data.Concat(Element(0xFF, manufacturerData))).ToArray();
+        }
+
+        /// <summary>
+        /// The product the manager finds through the BriraVo central over the dongle stand-in, whose
+        /// peripheral advertises the service in its scan response.
+        /// </summary>
+        private static (ICentral Central, BleProduct Product) FindOverDongle(BriraVoDongle dongle, Uuid service)
+        {
+            dongle.Peripheral.ScanResponseData = Element(0x07, service.GetData(Endianness.LittleEndian));
+            var ready = new ManualResetEventSlim();
+            var central = CentralFactory.GetCentral(dongle.Host, null);
+            central.SystemInformationUpdated += (s, e) => ready.Set();
+            Assert.True(ready.Wait(3000) || central.SystemInformation.Count > 0, "dongle not initialised");
+            BleProductManagerFactory.IsUnlocked = true;
+            var manager = new BleProductManager(central);
+            BleProductManagerFactory.IsUnlocked = false;
+            manager.StartScan();
+            Assert.True(SpinWait.SpinUntil(() => manager.BleProductList.Count > 0, 3000), "product not found");
+            manager.StopScan();
+            return (central, (BleProduct)manager.BleProductList[0]);
+        }
+
+        [Fact]
+        public void Establish_OverThePeripheralsWriteAndNotifyCharacteristicsReadsAndWritesADataPoint()
+        {
+            using (var dongle = new BriraVoDongle())
+            using (var link = new InMemoryLink())
+            {
+                // The product service's two characteristics hand the frames to and from the product peer.
+                var gatt = dongle.Peripheral.Gatt;
+                gatt.AddService(BleProduct.ServiceUuid.ToString());
+                var write = gatt.AddCharacteristic(BleProduct.WriteCharacteristicUuid.ToString(), GattProperties.WriteWithoutResponse, null);
+                var notify = gatt.AddCharacteristic(BleProduct.NotifyCharacteristicUuid.ToString(), GattProperties.Notify, null);
+                dongle.Peripheral.Serve(write, data => link.Host.Transmit(data));
+                link.Host.DataReceived += (s, e) => dongle.Peripheral.UpdateValue(notify, e.Data);
+                var name = new DataPointAddress(DpId.DP_NAME);
+                using (var peer = new ProductPeer(link.Product).WithDataPoint(DpId.DP_NAME, DataPointType.String, DpBehavior.Nvm, 0, 32, Encoding.UTF8.GetBytes("Test product\0")))
+                {
+                    var (central, product) = FindOverDongle(dongle, BleProduct.ServiceUuid);
+                    using (central)
+                    {
+                        product.Establish();
+                        var read = Assert.IsType<DataPointString>(Assert.Single(product.Read(new[] { name })));
+                        Assert.Equal("Test product", read.Value);
+                        read.Value = "Kitchen";
+                        product.Write(new IDataPoint[] { read });
+                        Assert.Equal("Kitchen\0", Encoding.UTF8.GetString(peer.GetValue(name)));
+                        product.Teardown();
+                        Assert.Equal(ConnectionState.Idle, product.ConnectionState);
+                        Assert.False(dongle.Peripheral.IsConnected);
+                    }
+                }
+            }
+        }
+
+        [Fact]
+        public async Task UpdateAsync_TheShippedFirmwareUpdatesAProductInRecoveryOverTheLegacyDfuService()
+        {
+            using (var dongle = new BriraVoDongle())
+            {
+                var legacyDfu = dongle.Peripheral.AddLegacyDfuService();
+                var (central, product) = FindOverDongle(dongle, BleProduct.RecoveryServiceUuid);
+                using (central)
+                {
+                    var progress = new List<OtaProgressEventArgs>();
+                    OtaCompletedEventArgs completed = null;
+                    product.OtaProgress += (s, e) => progress.Add(e);
+                    product.OtaCompleted += (s, e) => completed = e;
+
+                    await product.UpdateAsync(new OtaFile(OtaFirmwareImageType.DfuImage, File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "gam_1_80.bin"))), new OtaOptions());
+
+                    Assert.True(completed.Success);
+                    Assert.Equal((16, 16), (progress.Last().Index, progress.Last().Total));
+                    Assert.Equal(Enumerable.Range(0, 16).Select(i => (byte)i), legacyDfu.Application);
+                    Assert.Equal(ConnectionState.Idle, product.ConnectionState);
+                }
+            }
         }
 
         [Fact]
