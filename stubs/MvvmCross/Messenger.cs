@@ -25,11 +25,13 @@ namespace MvvmCross.Plugins.Messenger
     public sealed class MvxSubscriptionToken : IDisposable
     {
         private readonly Action disposeMe;
+        private readonly object[] dependentObjects;
 
-        public MvxSubscriptionToken(Guid id, Action disposeMe)
+        public MvxSubscriptionToken(Guid id, Action disposeMe, params object[] dependentObjects)
         {
             Id = id;
             this.disposeMe = disposeMe;
+            this.dependentObjects = dependentObjects;
         }
 
         public Guid Id { get; }
@@ -46,12 +48,12 @@ namespace MvvmCross.Plugins.Messenger
     }
 
     /// <summary>
-    /// Subscribers are held until unsubscribed (the plain form of MvvmCross' references); delivery is
-    /// on the publisher's thread, in the order of subscription.
+    /// Subscribers are held weakly unless the caller asks for a strong reference (as MvvmCross does);
+    /// delivery is on the publisher's thread, in the order of subscription.
     /// </summary>
     public class MvxMessengerHub : IMvxMessenger
     {
-        private readonly Dictionary<Type, Dictionary<Guid, Action<object>>> subscriptions = new Dictionary<Type, Dictionary<Guid, Action<object>>>();
+        private readonly Dictionary<Type, Dictionary<Guid, Func<object, bool>>> subscriptions = new Dictionary<Type, Dictionary<Guid, Func<object, bool>>>();
 
         public MvxSubscriptionToken Subscribe<TMessage>(Action<TMessage> deliveryAction, MvxReference reference = MvxReference.Weak, string tag = null) where TMessage : MvxMessage
         {
@@ -61,10 +63,31 @@ namespace MvvmCross.Plugins.Messenger
             lock (subscriptions)
             {
                 if (!subscriptions.TryGetValue(typeof(TMessage), out var list))
-                    subscriptions[typeof(TMessage)] = list = new Dictionary<Guid, Action<object>>();
-                list[id] = message => deliveryAction((TMessage)message);
+                    subscriptions[typeof(TMessage)] = list = new Dictionary<Guid, Func<object, bool>>();
+                list[id] = reference == MvxReference.Strong || deliveryAction.Target == null
+                    ? message => { deliveryAction((TMessage)message); return true; }
+                    : Weak(deliveryAction);
             }
-            return new MvxSubscriptionToken(id, () => Unsubscribe(typeof(TMessage), id));
+            // As MvvmCross' token, it keeps the action (and a closure it runs on) alive while it is held.
+            return new MvxSubscriptionToken(id, () => Unsubscribe(typeof(TMessage), id), deliveryAction);
+        }
+
+        /// <summary>
+        /// As MvvmCross' weak subscription: holds the action's target weakly; once it is collected,
+        /// delivery answers false and the subscription is dropped.
+        /// </summary>
+        private static Func<object, bool> Weak<TMessage>(Action<TMessage> deliveryAction)
+        {
+            var target = new WeakReference(deliveryAction.Target);
+            var method = deliveryAction.Method;
+            return message =>
+            {
+                var alive = target.Target;
+                if (alive == null)
+                    return false;
+                ((Action<TMessage>)Delegate.CreateDelegate(typeof(Action<TMessage>), alive, method))((TMessage)message);
+                return true;
+            };
         }
 
         public void Unsubscribe<TMessage>(MvxSubscriptionToken mvxSubscriptionId) where TMessage : MvxMessage
@@ -85,15 +108,16 @@ namespace MvvmCross.Plugins.Messenger
         {
             if (message == null)
                 throw new ArgumentNullException(nameof(message));
-            List<Action<object>> toDeliver;
+            List<KeyValuePair<Guid, Func<object, bool>>> toDeliver;
             lock (subscriptions)
             {
                 if (!subscriptions.TryGetValue(message.GetType(), out var list))
                     return;
-                toDeliver = list.Values.ToList();
+                toDeliver = list.ToList();
             }
             foreach (var deliver in toDeliver)
-                deliver(message);
+                if (!deliver.Value(message))
+                    Unsubscribe(message.GetType(), deliver.Key);
         }
 
         public bool HasSubscriptionsFor<TMessage>() where TMessage : MvxMessage

@@ -66,7 +66,12 @@ namespace Home.Core.Tests
             Mvx.RegisterSingleton<IDialogService>(Dialogs);
 
             if (initializeApp)
-                new App().Initialize();
+            {
+                // As MvvmCross' setup: the app is kept in the container (the messenger holds its subscriber weakly).
+                var app = new App();
+                app.Initialize();
+                Mvx.RegisterSingleton<IMvxApplication>(app);
+            }
         }
 
         public IBleProductManager ProductManager => Mvx.Resolve<IBleProductManager>();

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using ComLib;
 using ComLib.Mock;
 using Home.Core.Models;
+using Home.Core.Models.Messages;
 using Home.Core.Services.Interfaces;
 using Home.Core.ViewModels;
 using Home.Core.ViewModels.Error;
@@ -66,10 +67,12 @@ namespace Home.Core.Tests
         }
 
         [Fact]
-        public async Task FirmwareUpdate_UploadsTheServersFirmwareWithTheProductsProgressAndCompletion()
+        public async Task FirmwareUpdate_UploadsTheServersFirmwareReconnectsAndReportsSuccess()
         {
             using (var host = new AppHost())
             {
+                await host.Navigation.Navigate<MenuViewModel>();
+                await host.Last<MenuViewModel>().ActivateDemoModeCommand.ExecuteAsync();
                 var dashboard = await host.ConnectToDashboard(); // also syncs the GAM data (firmware 1.80) from the server
                 await AppHost.Until(() => dashboard.DataPoints.FirmwareVersionShortString == "1.73");
                 await host.Navigation.Navigate<UpdateFirmwareViewModel>();
@@ -84,6 +87,9 @@ namespace Home.Core.Tests
 
                 Assert.Equal(new[] { 25, 50, 75, 100 }, progress.Distinct());
                 Assert.Equal("_key_flashing_firmware", update.ProgressText.Value);
+                // The product restarts; after 10 s the screen scans, reconnects and (demo mode) reports success.
+                await AppHost.Until(() => update.ProgressText.Value == "_key_fw_update_success_text", 20000);
+                Assert.Contains("_key_fw_udate_success_title", host.Dialogs.Titles);
             }
         }
 
@@ -123,7 +129,7 @@ namespace Home.Core.Tests
             using (var host = new AppHost())
             {
                 var appModes = new List<bool>();
-                Mvx.Resolve<IMvxMessenger>().Subscribe<AppModeChangedMessage>(m => appModes.Add(m.IsDemoModeActive));
+                Mvx.Resolve<IMvxMessenger>().Subscribe<AppModeChangedMessage>(m => appModes.Add(m.IsDemoModeActive), MvxReference.Strong);
                 var before = host.ProductManager;
                 await host.Navigation.Navigate<MenuViewModel>();
                 var menu = host.Last<MenuViewModel>();
@@ -170,6 +176,47 @@ namespace Home.Core.Tests
                 await select.ShowFirstStartScreen.ExecuteAsync();
                 Assert.True(Mvx.Resolve<IAppDataCoreService>().IsLanguageSelectedOnFirstStart);
                 Assert.NotNull(host.Last<FirstStartViewModel>());
+            }
+        }
+
+        [Fact]
+        public async Task GeneralInformations_ShowTheSyncedImprintLegalAndPrivacyPages()
+        {
+            using (var host = new AppHost())
+            {
+                Mvx.Resolve<IMvxAppStart>().Start();
+                await host.Last<SplashViewModel>().SyncAndLoadNextScreenCommand.ExecuteAsync();
+                await host.Navigation.Navigate<MenuViewModel>();
+                await host.Last<MenuViewModel>().ShowGeneralInformationsCommand.ExecuteAsync();
+                var infos = host.Last<GeneralInformationsViewModel>();
+
+                Assert.StartsWith("<h1>Imprint</h1>", infos.ImprintStringContent);
+                Assert.StartsWith("<h1>Legal notice</h1>", infos.LegalStringContent);
+                Assert.StartsWith("<h1>Privacy policy</h1>", infos.PrivacyStringContent);
+            }
+        }
+
+        [Fact]
+        public async Task Background_ShortKeepsTheLink_LongDisconnectsAndClosesTheDashboardOnReturn()
+        {
+            using (var host = new AppHost())
+            {
+                var dashboard = await host.ConnectToDashboard();
+                dashboard.ViewAppeared();
+                var device = Mvx.Resolve<IWeltaviaDeviceCoreService>();
+                var messenger = Mvx.Resolve<IMvxMessenger>();
+                var finished = 0;
+                messenger.Publish(new AppRunStateChangedMessage(this, AppRunState.WillResignActive, () => finished++));
+                messenger.Publish(new AppRunStateChangedMessage(this, AppRunState.WillEnterForeground, () => finished++));
+                await AppHost.Until(() => finished == 2); // back within 10 s: the delayed disconnect is called off
+                Assert.True(device.IsConnected);
+
+                messenger.Publish(new AppRunStateChangedMessage(this, AppRunState.WillResignActive, () => finished++));
+                await AppHost.Until(() => finished == 3, 12000);
+                Assert.False(device.IsConnected);
+                messenger.Publish(new AppRunStateChangedMessage(this, AppRunState.WillEnterForeground));
+                await AppHost.Until(() => { lock (host.Closed) return host.Closed.Contains(dashboard); });
+                Assert.Contains("_key_connection_lost", host.Dialogs.Titles);
             }
         }
 

@@ -6,10 +6,12 @@ using ComLib.Mock;
 using Home.Core.Models;
 using Home.Core.Services.Interfaces;
 using Home.Core.ViewModels;
+using Home.Core.ViewModels.DeviceSetup;
 using Home.Core.ViewModels.Gam;
 using Home.Core.ViewModels.Gam.Fan;
 using Home.Core.ViewModels.Gam.Filter;
 using Home.Core.ViewModels.Gam.Light;
+using Home.Core.ViewModels.Gam.Setup;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
 using Xunit;
@@ -49,6 +51,90 @@ namespace Home.Core.Tests
                 Assert.True(connect.ConnectionSuccess);
                 Assert.True(Mvx.Resolve<IWeltaviaDeviceCoreService>().IsConnected);
                 Assert.NotNull(host.Last<DashboardViewModel>());
+            }
+        }
+
+        [Fact]
+        public async Task SetupWizard_FromTheScanListsConnectThroughTheQrCode_SavesTheNamedColouredProduct()
+        {
+            using (var host = new AppHost())
+            {
+                await host.Scan(2);
+                await host.Navigation.Navigate<DeviceScanListViewModel>();
+                await host.Last<DeviceScanListViewModel>().ConnectToDeviceGroupCommand.ExecuteAsync(WeltaviaDeviceSeries.GAM);
+                // The camera reads Duofresh_1's label: series 0xFC, variant 1, number 1.
+                host.Last<Connect1ViewModel>().NewQRResultCommand.Execute("https://home?FC01-0000001-K9P2");
+                var connect = await host.WaitFor<Connect2ViewModel>();
+                await connect.ConnectAndShowNextScreenCommand.ExecuteAsync();
+
+                await host.Last<ClosePlateViewModel>().ShowNameProductViewCommand.ExecuteAsync();
+                var name = host.Last<NameProductViewModel>();
+                name.DeviceInfo.UserSetName = "Kitchen";
+                await name.SaveCommand.ExecuteAsync();
+                var color = host.Last<SetProductColorViewModel>();
+                color.SelectedColorAtIndexCommand.Execute(2);
+                await color.SaveCommand.ExecuteAsync();
+                var configure = host.Last<ConfigureDeviceViewModel>();
+                await configure.ConfigureDevice.ExecuteAsync();
+
+                Assert.True(configure.ConfigurationDone);
+                var saved = Mvx.Resolve<IDeviceInfoCoreService>().GetDeviceInfo(name.DeviceInfo.GUID);
+                Assert.Equal("Kitchen", saved.UserSetName);
+                Assert.Equal(color.ColorSelectionList[2].Color.ARGB, saved.Color.ARGB);
+            }
+        }
+
+        [Fact]
+        public async Task SetupWizard_InDemoModeByTheManualCode_ReachesTheClosePlateStep()
+        {
+            using (var host = new AppHost())
+            {
+                await host.Navigation.Navigate<Home.Core.ViewModels.Menu.MenuViewModel>();
+                await host.Last<Home.Core.ViewModels.Menu.MenuViewModel>().ActivateDemoModeCommand.ExecuteAsync();
+                await host.Navigation.Navigate<Connect1ViewModel>();
+                await host.Last<Connect1ViewModel>().ManuallyConnectToDeviceCommand.ExecuteAsync();
+                await host.Last<ConnectFallbackViewModel>().ConnectToDeviceCommand.ExecuteAsync(); // no code needed in demo mode
+                await host.Last<Connect2ViewModel>().ConnectAndShowNextScreenCommand.ExecuteAsync();
+
+                Assert.NotNull(host.Last<ClosePlateViewModel>());
+            }
+        }
+
+        [Fact]
+        public async Task Information_ShowsTheConnectedProductAndOpensItsRename()
+        {
+            using (var host = new AppHost())
+            {
+                var dashboard = await host.ConnectToDashboard();
+                await dashboard.ShowInfoScreenCommand.ExecuteAsync();
+                var info = host.Last<InformationViewModel>();
+                Assert.Equal("Duofresh_1", info.DeviceInfo.UserSetName);
+                await AppHost.Until(() => info.DataPoints.FirmwareVersionShortString == "1.73");
+
+                await info.ChangeNameAndPasswordCommand.ExecuteAsync();
+                Assert.Same(info.DeviceInfo, host.Last<ChangeDeviceNameViewModel>().DeviceInfo);
+                await info.CloseCommand.ExecuteAsync();
+                Assert.Contains(info, host.Closed);
+            }
+        }
+
+        [Fact]
+        public async Task ChangeDeviceColor_FromTheInformation_MarksAndKeepsTheChosenColour()
+        {
+            using (var host = new AppHost())
+            {
+                var dashboard = await host.ConnectToDashboard();
+                await dashboard.ShowInfoScreenCommand.ExecuteAsync();
+                await host.Last<InformationViewModel>().ChangeColorCommand.ExecuteAsync();
+                var color = host.Last<ChangeDeviceColorViewModel>();
+                color.SelectedColorAtIndexCommand.Execute(3);
+                await color.CloseCommand.ExecuteAsync();
+
+                await host.Last<InformationViewModel>().ChangeColorCommand.ExecuteAsync();
+                var again = host.Last<ChangeDeviceColorViewModel>();
+                again.SetSelectedColor.Execute();
+                Assert.Equal(new[] { 3 }, Enumerable.Range(0, again.ColorSelectionList.Count).Where(i => again.ColorSelectionList[i].IsSelected));
+                Assert.Equal(again.ColorSelectionList[3].Color.ARGB, again.BackgroundColor.ARGB);
             }
         }
 
