@@ -113,8 +113,8 @@ namespace Talralor.BleLibrary.Extention
 		public IEnumerable<TPeripheral> Peripherals
 		{
 			// A copy is returned so callers can enumerate it while discovery or the timer modifies
-			// the list. The copy itself is taken without locking m_peripherals.
-			get { return new List<TPeripheral>(m_peripherals); }
+			// the list. The copy itself is taken under the lock on m_peripherals.
+			get { lock (m_peripherals) { return new List<TPeripheral>(m_peripherals); } }
 		}
 
 		/// <summary>
@@ -245,11 +245,10 @@ namespace Talralor.BleLibrary.Extention
 			{
 				lock (m_peripherals)
 				{
-					// The loop returns rather than skips, so the first peripheral not in the list
-					// stops the whole batch. Later entries are neither removed, disposed nor
-					// reported, and no exception is thrown.
+					// A peripheral not in the list is skipped, and the remaining entries are
+					// still removed, disposed and reported. No exception is thrown.
 					if (m_peripherals.Remove(peripheral) == false)
-						return;
+						continue;
 				}
 
 				if (DisposePeripheralOnRemove)
@@ -576,9 +575,9 @@ namespace Talralor.BleLibrary.Extention
 
 				AdvertiseInfo advertiseInfo;
 				// CompleteLocalName is preferred and ShortenedLocalName is used only when it is
-				// absent. When neither is advertised, the current name is kept. This runs whatever
-				// UpdateNameByAdvertisedData is set to.
-				if ((advertiseInfo = e.AdvertiseInfoList.Find(AdvertiseInfoType.CompleteLocalName)) != null || (advertiseInfo = e.AdvertiseInfoList.Find(AdvertiseInfoType.ShortenedLocalName)) != null)
+				// absent. When neither is advertised, the current name is kept. This runs only when
+				// UpdateNameByAdvertisedData is true.
+				if (UpdateNameByAdvertisedData && ((advertiseInfo = e.AdvertiseInfoList.Find(AdvertiseInfoType.CompleteLocalName)) != null || (advertiseInfo = e.AdvertiseInfoList.Find(AdvertiseInfoType.ShortenedLocalName)) != null))
 				{
 					String advertisedName = Converter.ByteArrayToUtf8(advertiseInfo.Data);
 
