@@ -4,8 +4,8 @@ using System.Linq;
 namespace Talralor.BleLibrary.Utility
 {
     /// <summary>
-    /// Results are staged in shared static fields, so calls running at the same time can mix each
-    /// other's values.
+    /// Results are staged in per-thread static fields, so calls running at the same time do not mix
+    /// each other's values.
     /// </summary>
     public static class BeaconDecoder
     {
@@ -15,8 +15,11 @@ namespace Talralor.BleLibrary.Utility
         const byte altBeaconFirstByte = 0xbe;  // Identifier for AltBeacon (applies only if CompanyID is not Apple)
         const byte altBeaconSecondByte = 0xac; // Identifier for AltBeacon (applies only if CompanyID is not Apple)
 
+        [ThreadStatic]
         static Guid Uuid;
+        [ThreadStatic]
         static ushort Major, Minor;
+        [ThreadStatic]
         static sbyte TxPower, DataField; // dataField is a specific data field for AltBeacon
 
         public static bool TryDecodeBeaconData(byte[] data, ushort identifier, out string beaconinfo)
