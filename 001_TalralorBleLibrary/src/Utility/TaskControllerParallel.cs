@@ -191,6 +191,9 @@ namespace Talralor.BleLibrary.Utility {
                             _event.Set();
                         }
                     }, TaskCreationOptions.LongRunning);
+
+                    //check queue again for a further task
+                    _event.Set();
                 }
             } while (!_exitWorkingTask);
         }
