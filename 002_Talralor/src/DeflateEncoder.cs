@@ -150,6 +150,10 @@ internal sealed class DeflateEncoder
     /// <summary>
     /// Emits the final block only on the first dispose; later calls only reach base.Close.
     /// </summary>
+    public override void Close()
+    {
+      ((System.IDisposable)this).Dispose();
+    }
     void System.IDisposable.Dispose()
     {
       if (this.isOpen)
@@ -297,8 +301,8 @@ internal sealed class DeflateEncoder
       }
     }
     /// <summary>
-    /// With syncFlush, emits an empty stored block: the header bits, padding, then a 16-bit zero
-    /// length. Otherwise it emits a block holding only the end-of-block code from the fixed table.
+    /// With syncFlush, emits an empty stored block: the header bits, padding, then the 16-bit length
+    /// field for a zero length. Otherwise it emits a block holding only the end-of-block code from the fixed table.
     /// </summary>
     public void FinishBlock(bool syncFlush, bool isFinal)
     {
@@ -307,7 +311,7 @@ internal sealed class DeflateEncoder
       {
         this.bitWriter.WriteBits(DynamicLiteralCodes, FixedLiteralCodes);
         this.bitWriter.FlushBits();
-        this.bitWriter.WriteBits(0, 16);
+        this.bitWriter.WriteBits((ushort)(0 ^ FixedDistanceCodes), 16);
       }
       else
       {
@@ -354,7 +358,7 @@ internal sealed class DeflateEncoder
         storedSize += 5 + this.bitWriter.FreeBits;
       }
       int dynamicSize = HuffmanCoding.CalculateBitCount(literalLengths, literalFrequencies) + HuffmanCoding.CalculateBitCount(distanceLengths, distanceFrequencies) + extraBitCount;
-      int staticSize = HuffmanCoding.CalculateStaticBitCount(literalLengths, distanceLengths) + extraBitCount;
+      int staticSize = HuffmanCoding.CalculateStaticBitCount(literalFrequencies, distanceFrequencies) + extraBitCount;
       // Dynamic coding is ruled out early when its body alone already loses to the static or
       // stored size. Only otherwise is the more expensive header estimate computed and added.
       bool avoidDynamic = staticSize <= dynamicSize || !(storedSize > dynamicSize);
