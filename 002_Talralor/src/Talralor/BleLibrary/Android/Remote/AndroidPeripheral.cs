@@ -553,9 +553,8 @@ namespace Talralor.BleLibrary.Android.Remote
                 }
                 else if(eventArgs.Result == BleResult.OperationTimeout)
                 {
-                    // Treating the connection request as successful and connected despite the timeout.
-                    SetAttMtu(23);
-                    SetState(State.Connected);
+                    // A timed out connection request is cancelled and the peripheral returns to the disconnected state.
+                    ResetProperties(true);
                 }
                 else
                 {
