@@ -275,8 +275,12 @@ internal sealed class Inflater {
 		}
 
 		internal void ReadRaw(byte[] buffer, int offset, int count) {
-			int read = stream.Read(buffer, offset, count);
-			totalBits += (read << 3);
+			int read;
+			while (count > 0 && (read = stream.Read(buffer, offset, count)) > 0) {
+				totalBits += (read << 3);
+				offset += read;
+				count -= read;
+			}
 		}
 	}
 
