@@ -91,8 +91,9 @@ namespace Talralor.BleLibrary.BlueGiga.Local
                 {
                     Log.WarnFormat("Get info/address timeout");
                     Completed(BleResult.NotConnected);
+                    return;
                 }
-                // Completed runs here even after the timeout path, so it is called twice then.
+                // Completed runs here only when both responses arrived in time.
                 Completed(BleResult.Success);
             }
             finally
