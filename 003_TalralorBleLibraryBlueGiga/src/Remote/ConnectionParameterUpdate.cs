@@ -68,6 +68,11 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 
         private void OnConnectionStatus(Object sender, ConnectionEstablishedEvent e)
         {
+            // Status events for other connections on the same dongle are ignored.
+            if (e.Handle != ConnectionHandle)
+            {
+                return;
+            }
             // The device's resulting interval, latency and timeout must all match the requested
             // set; any difference counts as a rejection.
             if (!new ParameterSet(e.Interval, e.Latency, e.Timeout).Equals(Parameters))
