@@ -57,9 +57,9 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				return;
 			}
 			this.ConnectionHandle = base.Peripheral.ConnectionHandle;
-			// A value longer than MaxWriteLength is flagged for segmented handling, which the
+			// A queued write (Tertiary mode) is flagged for segmented handling, which the
 			// completion handler relies on to send the next segment.
-			this.UseQueuedWrite = (this.WriteValue.Length > base.Peripheral.MaxWriteLength);
+			this.UseQueuedWrite = (this.OperationValue == RemoteMode.Tertiary);
 			if (this.UseQueuedWrite)
 			{
 				this.PrepareWriteHandleOffset = 0;
