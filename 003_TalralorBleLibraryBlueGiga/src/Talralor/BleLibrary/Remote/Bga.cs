@@ -54,12 +54,12 @@ namespace Talralor.BleLibrary.Remote
                     return "Authenticated pairing with encryption";
                 if (Mode == 1 && Level == 4)
                     return "Authenticated LE Secure Connections pairing with encryption using a 128-bit strength encryption key";
-                // The same wording can describe a different mode: mode 2 level 1 reads like mode 1
-                // level 2, so the text alone does not identify the pair.
+                // Mode 2 uses data signing rather than encryption, so its wording differs from
+                // mode 1.
                 if (Mode == 2 && Level == 1)
-                    return "Unauthenticated pairing with encryption";
+                    return "Unauthenticated pairing with data signing";
                 if (Mode == 2 && Level == 2)
-                    return "Authenticated pairing with encryption";
+                    return "Authenticated pairing with data signing";
                 return "unknown";
             }
         }
