@@ -388,7 +388,7 @@ namespace Talralor.BleLibrary.Extension
 				{
 					// A failed establish is torn down so no half-open link remains; the original
 					// exception is rethrown afterwards.
-					this.Teardown(token);
+					this.Teardown(CancellationToken.None);
 				}
 				catch (BleException ex)
 				{
@@ -700,9 +700,11 @@ namespace Talralor.BleLibrary.Extension
 		{
 			// Update state stops RSSI polling for the length of the update.
 			this.State = PeripheralState.Update;
+			var updated = false;
 			try
 			{
 				this.taskController.Run(new UpdateTask(this, updateSetup), -1, token);
+				updated = true;
 			}
 			catch (Exception)
 			{
@@ -724,8 +726,9 @@ namespace Talralor.BleLibrary.Extension
 			}
 			finally
 			{
-				// The state ends as Idle after an update whether it succeeded or failed.
-				this.State = PeripheralState.Idle;
+				// The state ends as Ready after a successful update that leaves the link up, and as
+				// Idle otherwise.
+				this.State = updated && this.Peripheral.IsConnected ? PeripheralState.Ready : PeripheralState.Idle;
 			}
 		}
 
