@@ -33,7 +33,7 @@ namespace Talralor.BleLibrary.Extension
         #region Fields
 
         private static readonly object refreshLock = new object();
-        private static readonly ILog staticLog = null;
+        private static readonly ILog staticLog = Talralor.DotNETLibrary.Log.LogManager.GetLogger( typeof( ManagedPeripheral ).FullName );
         private IPeripheral corePeripheral;
         private bool isConnectable;
         private DateTime lastSeen;
@@ -146,14 +146,15 @@ namespace Talralor.BleLibrary.Extension
         /// </summary>
         private void OnRefresh( object sender, EventArgs e )
         {
-            if ( isDisposed )
+            var peripheral = corePeripheral;
+            if ( isDisposed || null == peripheral )
             {
                 return;
             }
 
             // A connected peripheral usually stops advertising, so without this it would be marked
             // inactive while still in use.
-            if ( Peripheral.IsConnected )
+            if ( peripheral.IsConnected )
             {
                 lastSeen = DateTime.UtcNow;
                 OnLastSeenUpdated( lastSeen );
@@ -171,7 +172,7 @@ namespace Talralor.BleLibrary.Extension
                 var handler = isInactiveUpdated;
                 if ( null != handler )
                 {
-                    Peripheral.Central.Adapter.TriggerEvent( handler, this, new IsInactiveUpdatedEventArgs( isPeripheralInactive ) );
+                    peripheral.Central.Adapter.TriggerEvent( handler, this, new IsInactiveUpdatedEventArgs( isPeripheralInactive ) );
                 }
             }
         }
