@@ -1364,10 +1364,9 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             {
                 block.Add((byte)0);
             }
-            // Widens the signed time zone to a 16-bit short, so this field may take two bytes
-            // instead of the one byte the constructor reads. If it does, encode and decode are not
-            // symmetric.
-            block.Add((short)this.TimeZone);
+            // Writes the signed time zone as its single two's-complement byte, matching the one
+            // byte the constructor reads.
+            block.Add(unchecked((byte)this.TimeZone));
             while (block.Count % 1 != 0)
             {
                 block.Add((byte)0);
