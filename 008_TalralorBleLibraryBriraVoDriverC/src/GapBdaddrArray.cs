@@ -28,10 +28,12 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             // Decodes repeated GapBdaddr entries until the buffer runs out.
             offset = (offset + GapBdaddr.Alignment - 1) / GapBdaddr.Alignment * GapBdaddr.Alignment;
             var list = new List<GapBdaddr>(); try {
-                // The loop ends only when a read throws; the finally block keeps the entries
-                // already parsed, and the exception still reaches the caller.
+                // The loop ends only when a read throws; the exception is absorbed and the
+                // finally block keeps the entries already parsed.
                 while (true) // Loop indefinitely.
                     list.Add(new GapBdaddr(data, ref offset));
+            }
+            catch {
             }
             finally {
                 // If nothing was parsed, ArrayInst stays null.
