@@ -39,7 +39,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 
         /// <summary>
         /// Tries to decode both forms from the same start offset and leaves null any form that
-        /// throws. The caller's offset is never advanced.
+        /// throws. The caller's offset is advanced past the fixed 69-byte field.
         /// </summary>
         public GapmAdvInfo(byte[] data, ref int offset)
         {
@@ -60,6 +60,8 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             catch
             {
             }
+
+            offset += 69;
         }
 
         public DataBlock Encode()
