@@ -354,6 +354,11 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
                     array.Add(new GattcReadMultiple(data, ref offset));
                 }
             }
+            catch
+            {
+                if (array.Count == 0)
+                    throw;
+            }
             finally
             {
                 if (array.Count > 0)
