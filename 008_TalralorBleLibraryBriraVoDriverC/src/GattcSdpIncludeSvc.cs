@@ -1095,12 +1095,12 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
         {
             offset = (offset + GattmAttDesc.Alignment - 1) / GattmAttDesc.Alignment * GattmAttDesc.Alignment;
             var tempList = new List<GattmAttDesc>();
-            // The loop has no exit of its own: it reads descriptors until a read past the end of
-            // the buffer throws. The finally block keeps what was read, but the exception still
-            // propagates to the caller, so this constructor never returns normally.
+            // The loop reads descriptors until the offset reaches the end of the buffer. The
+            // finally block keeps what was read; if a read past the end throws, the exception
+            // still propagates to the caller.
             try
             {
-                while (true)
+                while (offset < data.Length)
                 {
                     tempList.Add(new GattmAttDesc(data, ref offset));
                 }
