@@ -46,6 +46,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
             Chars = new Chars4Array(data, ref offset);
             offset = (offset + Descs4Array.Alignment - 1) / Descs4Array.Alignment * Descs4Array.Alignment;
             Descs = new Descs4Array(data, ref offset);
+            offset = (offset + Alignment - 1) / Alignment * Alignment;
         }
         public DataBlock Encode()
         {
