@@ -130,6 +130,9 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
                     list.Add(new GapRalDevInfo(data, ref offset));
                 }
             }
+            catch (Exception)
+            {
+            }
             finally
             {
                 // The finally block runs even when that read throws, so ArrayInst holds every
@@ -254,6 +257,9 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
                 {
                     list.Add(new GapSecKey(data, ref offset));
                 }
+            }
+            catch (ArgumentOutOfRangeException)
+            {
             }
             finally
             {
