@@ -183,12 +183,15 @@ namespace Talralor.BleLibrary.BriraVo.Local
 		/// <returns>Bonding object if address was found, otherwise null</returns>
 		internal Bond SearchBond(GapBdaddr searchAddress)
 		{
-			// search in lists
-			foreach (var bond in _bondList)
+			lock (_bondList)
 			{
-				if (bond.Irk.Addr.AddrType == searchAddress.AddrType && bond.Irk.Addr.Addr.ArrayInst.SequenceEqual(searchAddress.Addr.ArrayInst))
+				// search in lists
+				foreach (var bond in _bondList)
 				{
-					return bond;
+					if (bond.Irk.Addr.AddrType == searchAddress.AddrType && bond.Irk.Addr.Addr.ArrayInst.SequenceEqual(searchAddress.Addr.ArrayInst))
+					{
+						return bond;
+					}
 				}
 			}
 
@@ -202,12 +205,15 @@ namespace Talralor.BleLibrary.BriraVo.Local
 		/// <returns>Bonding object if KEY was found, otherwise null</returns>
 		internal Bond SearchBond(GapSecKey searchKey)
 		{
-			// search in lists
-			foreach (var bond in _bondList)
+			lock (_bondList)
 			{
-				if (bond.Irk.Irk.ArrayInst.SequenceEqual(searchKey.ArrayInst))
+				// search in lists
+				foreach (var bond in _bondList)
 				{
-					return bond;
+					if (bond.Irk.Irk.ArrayInst.SequenceEqual(searchKey.ArrayInst))
+					{
+						return bond;
+					}
 				}
 			}
 			return null;
@@ -231,12 +237,15 @@ namespace Talralor.BleLibrary.BriraVo.Local
 				// These types match by identity address stored with the IRK.
 				case BluetoothAddressType.RandomStatic:
 				case BluetoothAddressType.Public:
-					foreach (var bond in _bondList)
+					lock (_bondList)
 					{
-						var addr = address.ConvertToBriraVo();
-						if (bond.Irk.Addr.AddrType == addr.AddrType && bond.Irk.Addr.Addr.ArrayInst.SequenceEqual(addr.Addr.ArrayInst))
+						foreach (var bond in _bondList)
 						{
-							return bond;
+							var addr = address.ConvertToBriraVo();
+							if (bond.Irk.Addr.AddrType == addr.AddrType && bond.Irk.Addr.Addr.ArrayInst.SequenceEqual(addr.Addr.ArrayInst))
+							{
+								return bond;
+							}
 						}
 					}
 					return null;
@@ -244,11 +253,14 @@ namespace Talralor.BleLibrary.BriraVo.Local
 					return null;
 				// A private address is tried against every bond's IRK until one resolves it.
 				case BluetoothAddressType.RandomResolvable:
-					foreach (var bond in _bondList)
+					lock (_bondList)
 					{
-						if (ResolveAddress(bond.Irk.Irk.ArrayInst, address))
+						foreach (var bond in _bondList)
 						{
-							return bond;
+							if (ResolveAddress(bond.Irk.Irk.ArrayInst, address))
+							{
+								return bond;
+							}
 						}
 					}
 					return null;
