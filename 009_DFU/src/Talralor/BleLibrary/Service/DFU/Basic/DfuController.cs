@@ -578,6 +578,11 @@ namespace Talralor.BleLibrary.Service.DFU.Basic
                     Log.Warn("Validate firmware not acknowledged!");
                     throw new DfuFailureException(DfuFailure.MissingAcknowledged);
                 }
+                if (responseResult != 0x01)
+                {
+                    Log.Warn("Invalid response");
+                    throw new DfuFailureException(DfuFailure.InvalidResponse);
+                }
             }
             finally
             {
