@@ -490,10 +490,18 @@ namespace Talralor.BleLibrary.Service.DFU.Signed
                     var response = GetCrc(controlPoint, cancellationToken);
                     // The device may report a CRC before it has taken in every packet. Polling
                     // continues every 10 ms until the reported offset reaches the end of this
-                    // object, so the CRC compared below covers exactly the bytes sent so far.
+                    // object, so the CRC compared below covers exactly the bytes sent so far. If
+                    // the offset does not get there within responseTimeout, the object fails.
+                    int crcWait = 0;
                     while (response.Item2 < transferredBytes + length)
                     {
-                        Task.Delay(10).Wait();
+                        if (crcWait >= responseTimeout)
+                        {
+                            Log.Warn("Object data not fully received by device");
+                            throw new DfuFailureException(DfuFailure.MissingAcknowledged);
+                        }
+                        Task.Delay(10, cancellationToken).Wait(cancellationToken);
+                        crcWait += 10;
                         response = GetCrc(controlPoint, cancellationToken);
                     }
 
