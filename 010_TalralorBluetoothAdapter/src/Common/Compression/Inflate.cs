@@ -371,8 +371,14 @@ namespace Talralor.Bluetooth.Adapter.Common.Compression {
          /// bit buffer.
          /// </summary>
          internal void ReadBytes(byte[] buf, int off, int len) {
-            int bytesRead = _stream.Read(buf, off, len);
-            Position += bytesRead << 3;
+            while (len > 0) {
+               int bytesRead = _stream.Read(buf, off, len);
+               if (bytesRead <= 0)
+                  throw new EndOfStreamException();
+               Position += bytesRead << 3;
+               off += bytesRead;
+               len -= bytesRead;
+            }
          }
       }
 
