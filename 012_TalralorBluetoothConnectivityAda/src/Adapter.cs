@@ -1120,9 +1120,12 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
 
                 lock (this.scanDataCache)
                 {
+                    var currentScanParameter = this.scanParameter;
+                    if (currentScanParameter == null) { return; }
+
                     // During an active scan, non-scannable adverts are reported at once; scannable
                     // ones wait in the cache until their scan response arrives.
-                    if (this.scanParameter.Active)
+                    if (currentScanParameter.Active)
                     {
                         if (!ble_gap_evt_adv_report.Type.ScanResponse)
                         {
