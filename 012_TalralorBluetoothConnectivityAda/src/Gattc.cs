@@ -148,7 +148,7 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
                 // of the service. Example: value 0x0012 and next declaration 0x0015 give the range
                 // 0x0013–0x0014.
                 endHandle = index1 + 1 < bleGattcCharList.Count ? (ushort)((int)bleGattcCharList[index1 + 1].HandleDeclaration - 1) : service.HandleRange.EndHandle;
-                bool flag3 = false;
+                bool flag3 = (int)bleGattcChar.HandleValue >= (int)endHandle;
                 while (!flag3)
                 {
                   BleGattcEvtDescDiscRsp eventToConfirm = ((BleConnection)this.Connection).WaitForEventToConfirm<BleGattcEvtDescDiscRsp>((Action)(() =>
