@@ -412,10 +412,10 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
                 throw new Exception("Characteristic has no CCCD handle");
             }
 
-            // The configuration is sent as a single byte, so only values up to 0xFF survive the
-            // cast; higher bits of the enum are dropped.
-            var data = new byte[1];
+            // The configuration is sent as two bytes, least significant byte first.
+            var data = new byte[2];
             data[0] = (byte)configuration;
+            data[1] = (byte)((int)configuration >> 8);
             // CCCD writes always use WriteType.WithResponse, whatever the characteristic's
             // properties.
             this.Service.Connection.Gattc.WriteAttribute(this.HandleCccd, data, WriteType.WithResponse, cancellationToken);
@@ -439,10 +439,11 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
                 throw new Exception("Characteristic has no CCCD handle");
             }
 
-            // Same one-byte encoding as ConfigureCccd, e.g. a configuration value of 2 is sent as
-            // the single byte 0x02.
-            var data = new byte[1];
+            // Same two-byte encoding as ConfigureCccd, e.g. a configuration value of 2 is sent as
+            // the bytes 0x02 0x00.
+            var data = new byte[2];
             data[0] = (byte)configuration;
+            data[1] = (byte)((int)configuration >> 8);
             return this.Service.Connection.Gattc.WriteAttributeAsync(this.HandleCccd, data, WriteType.WithResponse, cancellationToken);
         }
 
