@@ -77,7 +77,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v5.Gap
 
         public override bool Equals(object obj)
         {
-            if (obj.GetType() != typeof(BleGapConnParams))
+            if (obj == null || obj.GetType() != typeof(BleGapConnParams))
                 return false;
 
             var btobj = (BleGapConnParams)obj;
