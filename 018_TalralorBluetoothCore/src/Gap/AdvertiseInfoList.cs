@@ -134,10 +134,11 @@ namespace Talralor.Bluetooth.Core.Gap
                 }
                 catch (Exception e)
                 {
-                    // A failing element is only logged. The loop then goes on from the current
-                    // position of i.
+                    // A failing element is logged and decoding stops. The elements already added
+                    // stay in the list.
                     if (Log.Level >= LogLevel.DEBUG)
                         Log.Debug("Failed to decode full advertising data: " + e.Message);
+                    break;
                 }
         }
 
