@@ -268,11 +268,11 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 {
                     if (_scanParameters.Active)
                     {
-                        // Non-connectable and scannable undirected reports are passed on at once,
-                        // with no scan response. Every other advertising report is stored to wait
-                        // for its response.
+                        // Only connectable scannable undirected reports are stored to wait for
+                        // their response. Every other advertising report is passed on at once,
+                        // with no scan response.
                         if (advertisingReportEvent.ScanResponse == false)
-                            if (advertisingReportEvent.Type == AdvertisingReportEventType.NonConnectableUndirected || advertisingReportEvent.Type == AdvertisingReportEventType.ScanableUndirected)
+                            if (advertisingReportEvent.Type != AdvertisingReportEventType.ConScanableUndirected)
                             {
                                 OnAdvertisingReportReceived(advertisingReportEvent, null);
                             }
@@ -1071,7 +1071,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                     return;
             }
 
-            bool NonConnectable = !((report.Type == AdvertisingReportEventType.NonConnectableUndirected) || (report.Type == AdvertisingReportEventType.ConScanableUndirected));
+            bool NonConnectable = (report.Type == AdvertisingReportEventType.NonConnectableUndirected) || (report.Type == AdvertisingReportEventType.ScanableUndirected);
 
             DeviceDiscoveredEventArgs e = new DeviceDiscoveredEventArgs(report.PeerAddress, report.Rssi, report.Data, scan_rsp?.Data, NonConnectable);
             // Raised through the work queue, so handlers run off the controller's event thread.
