@@ -263,9 +263,9 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 throw new Exception("Characteristic has no CCCD handle");
             }
 
-            // Only the low byte of the configuration is sent, as a single-byte value, and the
+            // The configuration is sent as a two-byte little-endian value, and the
             // write is always acknowledged.
-            this.Service.Connection.Gattc.WriteAttribute(this.HandleCccd, new[] { (byte)configuration }, WriteType.WithResponse, cancellationToken);
+            this.Service.Connection.Gattc.WriteAttribute(this.HandleCccd, new[] { (byte)configuration, (byte)((ushort)configuration >> 8) }, WriteType.WithResponse, cancellationToken);
         }
 
         /// <inheritdoc />
@@ -277,7 +277,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 throw new Exception("Characteristic has no CCCD handle");
             }
 
-            return this.Service.Connection.Gattc.WriteAttributeAsync(this.HandleCccd, new[] { (byte)configuration }, WriteType.WithResponse, cancellationToken);
+            return this.Service.Connection.Gattc.WriteAttributeAsync(this.HandleCccd, new[] { (byte)configuration, (byte)((ushort)configuration >> 8) }, WriteType.WithResponse, cancellationToken);
         }
 
         /// <inheritdoc />
