@@ -199,7 +199,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                     switch (a.Level)
                     {
                         case 1: // Unauthenticated pairing with data signing
-                            return true;
+                            return (b.Level >= 2); // At least unauthenticated pairing with encryption
                         case 2: // Authenticated pairing with data signing
                             // A mode 2 level 2 requirement is met only by a mode 1 connection at
                             // level 3 or higher.
@@ -339,7 +339,9 @@ namespace Talralor.Bluetooth.Hci.Adapter
                                 GattCharacteristic value = Values[i];
                                 if (value.Handle >= readByTypeRequest.StartingHandle &&
                                     value.Handle <= readByTypeRequest.EndingHandle &&
-                                    readByTypeRequest.AttributeType.Equals(value.Uuid))
+                                    readByTypeRequest.AttributeType.Equals(value.Uuid) &&
+                                    value.Properties.HasFlag(CharacteristicProperties.Read) &&
+                                    HasSecurityLevel(value.ReadSecurity, connection.Security))
                                 {
                                     if (typeAttributeData.Count == 0)
                                     {
@@ -354,8 +356,8 @@ namespace Talralor.Bluetooth.Hci.Adapter
                                     {
                                         break;
                                     }
-                                    // Longer values are cut to attrMaxRead; this read-by-type path
-                                    // checks neither the Read property nor ReadSecurity.
+                                    // Longer values are cut to attrMaxRead; attributes without the
+                                    // Read property or with unmet ReadSecurity are skipped above.
                                     var valueLength = value.Value.Length > attrMaxRead ? attrMaxRead : value.Value.Length;
                                     typeAttributeData.Add(new AttTypeAttributeData(value.Handle, new ArraySegment<byte>(value.Value, 0, valueLength).ToArray()));
                                 }
