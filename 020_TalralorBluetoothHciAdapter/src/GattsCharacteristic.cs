@@ -153,9 +153,9 @@ namespace Talralor.Bluetooth.Hci.Adapter
             // when there is none.
             if (characteristicProperties.HasFlag(CharacteristicProperties.Notify) || characteristicProperties.HasFlag(CharacteristicProperties.Indicate))
             {
-                // Starts as one zero byte, so notifications and indications are off until a client
+                // Starts as two zero bytes, so notifications and indications are off until a client
                 // writes the descriptor.
-                cccdAttribute = new GattCharacteristic(0, new Uuid("2902"), new byte[1], CharacteristicProperties.Read | CharacteristicProperties.WriteWithoutResponse | CharacteristicProperties.Write, ReadPermission, WritePermission);
+                cccdAttribute = new GattCharacteristic(0, new Uuid("2902"), new byte[2], CharacteristicProperties.Read | CharacteristicProperties.WriteWithoutResponse | CharacteristicProperties.Write, ReadPermission, WritePermission);
             }
         }
 
