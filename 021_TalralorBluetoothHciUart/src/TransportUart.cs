@@ -278,7 +278,7 @@ namespace Talralor.Bluetooth.Hci.Uart
         receptionActive = true;
         // The timer fires once, ReceptionTimeout ms after the first byte, and it is not restarted
         // when later bytes arrive, so the whole packet must come in within that time.
-        receptionTimeoutTimer = new Timer(PacketTimeout, null, ReceptionTimeout, -1);
+        receptionTimeoutTimer = new Timer(PacketTimeout, null, ReceptionTimeout == 0 ? Timeout.Infinite : ReceptionTimeout, -1);
       }
 
       // A packet longer than the buffer is dropped whole, and any of its remaining bytes are then
@@ -304,7 +304,7 @@ namespace Talralor.Bluetooth.Hci.Uart
             // gives packetLength 7.
             packetLength = 3 + data;
           }
-          else if (receptionBufferCount >= packetLength)
+          if (receptionBufferCount >= packetLength)
           {
             try
             {
@@ -334,7 +334,7 @@ namespace Talralor.Bluetooth.Hci.Uart
             // indicator and two handle bytes. Example: bytes 0x10 0x00 give packetLength 21.
             packetLength = 5 + BufferAccess.ReadUInt16LittleEndian(receptionBuffer, 3);
           }
-          else if (receptionBufferCount >= packetLength)
+          if (receptionBufferCount >= packetLength)
           {
             try
             {
