@@ -537,7 +537,7 @@ namespace Talralor.Bluetooth.Hci.Usb
 						Array.Resize(ref _eventBuffer, _eventBufferExpectedBytes);
 					}
 				}
-				else if (_eventBufferCount >= _eventBufferExpectedBytes)
+				if (_eventBufferCount >= _eventBufferExpectedBytes)
 				{
 					HciEventPacket hciPacket = null;
 
@@ -614,7 +614,7 @@ namespace Talralor.Bluetooth.Hci.Usb
 						Array.Resize(ref _aclBuffer, _aclBufferExpectedBytes);
 					}
 				}
-				else if (_aclBufferCount >= _aclBufferExpectedBytes)
+				if (_aclBufferCount >= _aclBufferExpectedBytes)
 				{
 					HciAclDataPacket hciPacket = null;
 
