@@ -441,12 +441,17 @@ namespace Talralor.DotNETLibrary.Communication.Serial.Driver.Comport
                 // that is used again further down.
                 waitOverlapped.EventHandle = writeEvent.SafeWaitHandle.DangerousGetHandle();
 
+                // The buffer stays pinned while the write can be pending, because the driver keeps
+                // using its address after WriteFile returns.
+                GCHandle pinnedTemp = GCHandle.Alloc(temp, GCHandleType.Pinned);
+
                 // Perform an overlapped write
                 if (!WriteFile(_fileHandle, temp, temp.Length, null, &waitOverlapped))
                 {
                     int gle = Marshal.GetLastWin32Error();
                     if (gle != ERROR_IO_PENDING)
                     {
+                        pinnedTemp.Free();
                         Log.Warn(string.Format("WriteFile caused error {0}", gle));
                         return;
                     }
@@ -455,9 +460,17 @@ namespace Talralor.DotNETLibrary.Communication.Serial.Driver.Comport
                     if (!writeEvent.WaitOne(500))
                     {
                         Log.Warn("WriteFile not completed within timeout");
+                        // Abort the pending write and wait until the driver has released the
+                        // OVERLAPPED structure and the buffer before they go out of scope.
+                        uint dwBytesAborted;
+                        PurgeComm(_fileHandle, PURGE_TXABORT);
+                        GetOverlappedResult(_fileHandle, &waitOverlapped, out dwBytesAborted, true);
+                        GC.KeepAlive(writeEvent);
+                        pinnedTemp.Free();
                         return;
                     }
                 }
+                pinnedTemp.Free();
 
                 uint dwBytesWritten;
                 // bWait is false because completion has already been seen, either synchronously or
@@ -577,7 +590,8 @@ namespace Talralor.DotNETLibrary.Communication.Serial.Driver.Comport
             }
             // Tear-down everything.
             if (IsOpen)
-                closeThread();
+                lock (this)
+                    closeThread();
             ((IDisposable) Log).Dispose();
             GC.SuppressFinalize(this);
         }
@@ -629,7 +643,12 @@ namespace Talralor.DotNETLibrary.Communication.Serial.Driver.Comport
                 IntPtr.Zero);
 
             if (_fileHandle == null || _fileHandle.IsInvalid)
+            {
+                if (_fileHandle != null)
+                    _fileHandle.Dispose();
+                _fileHandle = null;
                 throw new IOException("Failed to open comport");
+            }
 
             try
             {
@@ -663,6 +682,7 @@ namespace Talralor.DotNETLibrary.Communication.Serial.Driver.Comport
         {
             if (_fileHandle != null)
             {
+                var fileHandle = _fileHandle;
                 if (_cancellationTokenSource != null)
                     _cancellationTokenSource.Cancel();
                 // Cancelling the token alone does not wake a WaitCommEvent that is in progress.
@@ -673,8 +693,16 @@ namespace Talralor.DotNETLibrary.Communication.Serial.Driver.Comport
                 // The receive thread itself calls closeThread when it detects a lost connection.
                 // Joining from that thread would wait forever on itself, so the join only happens
                 // when another thread closes the port.
-                if (_commThread != null && _commThread != Thread.CurrentThread)
-                    _commThread.Join();
+                // Waiting releases the lock, so the receive thread can still take it in its own
+                // close path or in a handler that reads IsOpen, and then finish.
+                var commThread = _commThread;
+                if (commThread != null && commThread != Thread.CurrentThread)
+                    while (!commThread.Join(0))
+                        Monitor.Wait(this, 1);
+                // Another caller or the receive thread may have closed or reopened the port while
+                // the lock was released; that close is then already complete.
+                if (_fileHandle != fileHandle)
+                    return;
                 _commThread = null;
 
                 if (_cancellationTokenSource != null)
@@ -774,7 +802,7 @@ namespace Talralor.DotNETLibrary.Communication.Serial.Driver.Comport
                                     closeThread();
                                     EventHelper.TriggerEvent(Closed, this, new EventArgs());
                                 }
-                                continue;
+                                return;
                             }
                             // Wait for a wait completion or cancellation
                             WaitHandle.WaitAny(new WaitHandle[]
@@ -791,6 +819,9 @@ namespace Talralor.DotNETLibrary.Communication.Serial.Driver.Comport
                             // Data is available, read all of it until ReadFile
                             // indicates there is no more to read.
                             var buffer = new byte[32];
+                            // The buffer stays pinned while a read can be pending, because the
+                            // driver keeps using its address after ReadFile returns.
+                            GCHandle pinnedBuffer = GCHandle.Alloc(buffer, GCHandleType.Pinned);
                             uint bytesRead;
                             do
                             {
@@ -799,12 +830,14 @@ namespace Talralor.DotNETLibrary.Communication.Serial.Driver.Comport
                                     int gle = Marshal.GetLastWin32Error();
                                     if (gle != ERROR_IO_PENDING)
                                     {
+                                        pinnedBuffer.Free();
                                         Log.Warn(string.Format("ReadFile caused error {0}", gle));
                                         lock (this)
                                         {
                                             closeThread();
-                                            break;
+                                            EventHelper.TriggerEvent(Closed, this, new EventArgs());
                                         }
+                                        return;
                                     }
                                     // The immediate-return read timeouts mean a pending read
                                     // normally completes at once. The 500 ms limit only ends a
@@ -812,6 +845,10 @@ namespace Talralor.DotNETLibrary.Communication.Serial.Driver.Comport
                                     if (!waitEvent.WaitOne(500))
                                     {
                                         Log.Warn("ReadFile not completed within timeout");
+                                        // Abort the pending read and wait until the driver has
+                                        // released the buffer before it is unpinned.
+                                        PurgeComm(_fileHandle, PURGE_RXABORT);
+                                        GetOverlappedResult(_fileHandle, &waitOverlapped, out bytesRead, true);
                                         break;
                                     }
                                 }
@@ -825,6 +862,7 @@ namespace Talralor.DotNETLibrary.Communication.Serial.Driver.Comport
                                 // Notify data received event
                                 EventHelper.TriggerEvent(DataReceived, this, new DataReceivedEventArgs(buffer, 0, (int) bytesRead));
                             } while (true);
+                            pinnedBuffer.Free();
                         }
 
                         if ((mask & EVENTFLAG_BREAK) != 0)
