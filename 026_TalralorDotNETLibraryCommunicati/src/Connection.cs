@@ -316,13 +316,16 @@ namespace Talralor.DotNETLibrary.Communication.Serial.Driver.Hid.Net
         {
             try
             {
+                // The device and token of the opening that started this thread.
+                IHidDevice device = this.hidDevice;
+                CancellationToken token = this.cts.Token;
                 do
                 {
                     // Receive report.
-                    TransferResult result = this.hidDevice.ReadAsync(this.cts.Token).GetAwaiter().GetResult();
+                    TransferResult result = device.ReadAsync(token).GetAwaiter().GetResult();
                     // Checked after the read so a report that completes while the connection is
                     // closing is dropped instead of raised to subscribers.
-                    this.cts.Token.ThrowIfCancellationRequested();
+                    token.ThrowIfCancellationRequested();
 
                     // The read result is taken as report ID at index 0, payload length at index 1
                     // and payload from index 2, so the length byte caps one report's payload at
