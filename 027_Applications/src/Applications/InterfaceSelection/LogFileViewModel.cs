@@ -106,7 +106,7 @@ namespace Applications.InterfaceSelection {
 					FileName = "powershell.exe",
 
 					// set the command line
-					Arguments = "-NoExit -Command Set-Location -LiteralPath '" + (App.LogFile ?? "").Replace("'", "''") + "'"
+					Arguments = "-NoExit -Command Set-Location -LiteralPath '" + (App.LogFile is null ? "" : System.IO.Path.GetDirectoryName(App.LogFile) ?? "").Replace("'", "''") + "'"
 				};
 
 				// create the process instance
