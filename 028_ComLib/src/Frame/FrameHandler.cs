@@ -607,6 +607,10 @@ namespace ComLib.Frame
                 Log.Warn("Timeout: No response received");
                 throw new ComLibException(ComLibCause.Timeout, "Timeout: No response received");
             }
+            catch (ComLibException)
+            {
+                throw;
+            }
             catch (Exception e)
             {
                 Log.Error("Failed to transmit frames: " + e.Message);
