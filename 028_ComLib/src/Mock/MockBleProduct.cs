@@ -13,8 +13,8 @@ namespace ComLib.Mock
     {
         public IList<EventStorage.IEventStorage> EventStorageList { get; }
 
-        public event EventHandler<OtaProgressEventArgs> OtaProgress;
-        public event EventHandler<OtaCompletedEventArgs> OtaCompleted;
+        public event EventHandler<OtaProgressEventArgs> OtaProgress = delegate { };
+        public event EventHandler<OtaCompletedEventArgs> OtaCompleted = delegate { };
 
         private static Talralor.DotNETLibrary.Log.ILog Log = Talralor.DotNETLibrary.Log.LogManager.GetLogger(typeof(MockBleProduct));
 
