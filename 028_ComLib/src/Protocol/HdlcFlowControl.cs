@@ -288,7 +288,7 @@ namespace ComLib.Protocol
                 count = acknowledgeQueue.Count;
 
                 // Scatter the S frame response
-                var number = (int)((float)config.TransmitWindowSize / 2);
+                var number = Math.Max(1, (int)((float)config.TransmitWindowSize / 2));
 
                 count = count <= number ? count : number;
             }
