@@ -193,6 +193,11 @@ namespace DirectTestMode.Model
                     };
                   
                     Configuration = (Configuration)serializer.Deserialize(stream, typeof(Configuration));
+
+                    if (Configuration == null)
+                    {
+                        throw new InvalidDataException();
+                    }
                 }
             }
             catch (Exception)
