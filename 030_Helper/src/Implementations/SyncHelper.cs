@@ -65,6 +65,10 @@ namespace Helper.Implementations
                 {
                     // The device lookup is only done after the reachability check has passed.
                     var devResult = _restApiHelper.GetDeviceWithId(deviceType);                
+                    if (devResult == null)
+                    {
+                        return true;
+                    }
 
                     var remoteTimestamp = devResult.DeviceDataCreatedDate;
 
@@ -94,6 +98,11 @@ namespace Helper.Implementations
             {
                 // get the url for the zip file
                 DeviceTypeDto devResult = _restApiHelper.GetDeviceWithId(deviceType);
+                if (devResult == null)
+                {
+                    this.Log("Device type not found. Unable to download zip file.", "SyncBackendData");
+                    return dtResult;
+                }
 
                 // get download url
                 var downloadUrl = devResult.DeviceDataUrl;
