@@ -58,13 +58,17 @@ namespace Helper.Implementations
                     try
                     {
                         // This replaces the whole set rather than merging. If deserializing yields
-                        // null, translations stays null and the Count check below throws into the
-                        // catch, so false is returned and nothing is published.
-                        translations = serializer.Deserialize<LocalisationDictionary>(reader);
-                        result = translations.Count > 0;
-                        // Published after any successful parse, even when the file held no entries
-                        // and false is returned.
-                        _messenger.Publish(new LanguageChangedMessage(this));
+                        // null, the current translations are kept, false is returned and nothing
+                        // is published.
+                        LocalisationDictionary loaded = serializer.Deserialize<LocalisationDictionary>(reader);
+                        if (loaded != null)
+                        {
+                            translations = loaded;
+                            result = translations.Count > 0;
+                            // Published after any successful parse, even when the file held no entries
+                            // and false is returned.
+                            _messenger.Publish(new LanguageChangedMessage(this));
+                        }
 
                     }
                     catch (Exception)
@@ -132,7 +136,7 @@ namespace Helper.Implementations
 
                 bool result = false;
 
-                // Guards against a failed load that left translations null.
+                // Guards against translations being null.
                 if (translations != null)
                 {
                     result = translations.Count > 0;
