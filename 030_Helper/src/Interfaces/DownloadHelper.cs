@@ -86,7 +86,7 @@ namespace Helper.Interfaces
 									// bytes may be written after it is requested.
 									while (!cancelationToken.IsCancellationRequested)
 									{
-										bytesRead = await remoteStream.ReadAsync(bytesBufferRead, 0, bytesBufferRead.Length);
+										bytesRead = await remoteStream.ReadAsync(bytesBufferRead, 0, bytesBufferRead.Length, cancelationToken);
 										// Result
 										if (bytesRead == 0)
 										{
