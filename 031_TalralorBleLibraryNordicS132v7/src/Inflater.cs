@@ -144,7 +144,9 @@ internal sealed class Inflater
 				if (this.storedRemaining > 0)
 				{
 					int length = global::System.Math.Min(count, this.storedRemaining);
+					long before = this.reader.bitPosition;
 					this.reader.ReadBytes(buffer, offset, length);
+					length = (int)((this.reader.bitPosition - before) >> 3);
 					// Stored bytes also enter the window so that later blocks can refer back to
 					// them.
 					this.window.Write(buffer, offset, length);
