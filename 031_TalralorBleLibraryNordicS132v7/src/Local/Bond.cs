@@ -16,13 +16,13 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Local
     /// </summary>
     public class Bond : IBond, IDeviceRecord
     {
-        [JsonIgnore] public bool Mitm { get { return LocalEncKey.EncInfo.Auth; } }
-        [JsonIgnore] public bool Lesc { get { return LocalEncKey.EncInfo.Lesc; } }
+        [JsonIgnore] public bool Mitm { get { return LocalEncKey != null && LocalEncKey.EncInfo.Auth; } }
+        [JsonIgnore] public bool Lesc { get { return LocalEncKey != null && LocalEncKey.EncInfo.Lesc; } }
         /// <summary>
         /// The key size is the length of the stored long-term key, so it follows whatever length
         /// was packed into the flags byte on load.
         /// </summary>
-        [JsonIgnore] public int KeySize { get { return LocalEncKey.EncInfo.LongTermKey.Length; } }
+        [JsonIgnore] public int KeySize { get { return LocalEncKey != null ? LocalEncKey.EncInfo.LongTermKey.Length : 0; } }
 
         [JsonIgnore]
         internal string Filename { get; set; }
