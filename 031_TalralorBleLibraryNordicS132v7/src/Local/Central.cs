@@ -535,6 +535,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Local
             //we dont care if the command is successful or not, always close the pipe
             if (connection != null)
             {
+                connection.Closed -= ConnectionClosed;
                 connection.Close();
                 ((IDisposable)connection).Dispose();
                 connection = null;
