@@ -61,11 +61,11 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
                 EncKey encKey;
 
                 // LESC encrypt is a special case
-                if (Bond.LocalEncKey.EncInfo.Lesc)
+                if (Bond.LocalEncKey != null && Bond.LocalEncKey.EncInfo.Lesc)
                 {
                     // An LE Secure Connections bond has one shared long-term key, kept as the
-                    // local key. Legacy pairing uses the key the peer distributed. LocalEncKey is
-                    // read even for legacy bonds, so a null there ends as UnexpectedError.
+                    // local key. Legacy pairing uses the key the peer distributed. A legacy bond
+                    // may have no local key, in which case the peer key is used.
                     encKey = Bond.LocalEncKey;
                 }
                 else
