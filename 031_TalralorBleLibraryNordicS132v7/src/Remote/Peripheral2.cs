@@ -405,7 +405,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
             }
             
             ParameterUpdateTask configure = e.Task as ParameterUpdateTask;
-            if (configure != null)
+            if (configure != null && Connection != null)
             {
                 // The values are read back from the connection whatever the result, so the
                 // published values follow the link rather than the request.
@@ -416,7 +416,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
             }
 
             DataLengthUpdateTask dataLen = e.Task as DataLengthUpdateTask;
-            if (dataLen != null)
+            if (dataLen != null && Connection != null)
             {
                 OnConnDataLenChanged(new DataLengthSet(
                     Connection.DataLength.MaxRxOctets,
@@ -424,7 +424,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
             }
 
             PhyUpdateTask phy = e.Task as PhyUpdateTask;
-            if (phy != null)
+            if (phy != null && Connection != null)
             {
                 OnConnPhysChanged(new PhySet(
                     ConvertPhys(Connection.Phys.Rx),
@@ -432,7 +432,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
             }
 
             ExchangeAttMtuTask mtu = e.Task as ExchangeAttMtuTask;
-            if (mtu != null)
+            if (mtu != null && Connection != null)
             {
                 // The MTU is published again from the connection once the exchange task ends.
                 OnConnAttMtuChanged(Connection.AttMtu);
