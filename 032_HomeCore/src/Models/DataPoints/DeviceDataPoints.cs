@@ -22,6 +22,7 @@ namespace Home.Core.Models.DataPoints
         public List<IDataPointDefinition> DataPointDefinitionList { get; set; }
         public List<IDataPoint> ProductDataPoints { get; private set; }
         private object dataPointsLock = new object();
+        private object notificationsLock = new object();
 
         private IBleProduct _bleProduct;
         private ILocaStringCache _loca;
@@ -330,7 +331,10 @@ namespace Home.Core.Models.DataPoints
                     // When _bleProduct is null, nothing is subscribed, but the mapping entry is
                     // still added.
                     _bleProduct?.EnableParameterNotification(new List<DataPointAddress> { new DataPointAddress(dpId) });
-                    NotificationsMapping.Add(dpId, notificationAction);
+                    lock (notificationsLock)
+                    {
+                        NotificationsMapping.Add(dpId, notificationAction);
+                    }
                 }
                 catch (Exception e)
                 {
@@ -345,12 +349,20 @@ namespace Home.Core.Models.DataPoints
         /// </summary>
         private void DisableNotification(DpId dpId)
         {
-            if (NotificationsMapping != null && NotificationsMapping.ContainsKey(dpId))
+            bool registered;
+            lock (notificationsLock)
+            {
+                registered = NotificationsMapping != null && NotificationsMapping.ContainsKey(dpId);
+            }
+            if (registered)
             {
                 try
                 {
                     _bleProduct?.DisableParameterNotification(new List<DataPointAddress> { new DataPointAddress(dpId) });
-                    NotificationsMapping.Remove(dpId);
+                    lock (notificationsLock)
+                    {
+                        NotificationsMapping.Remove(dpId);
+                    }
                 }
                 catch (Exception e)
                 {
@@ -376,7 +388,10 @@ namespace Home.Core.Models.DataPoints
                 NotificationAction notificationAction = null;
                 // Only ids registered through EnableNotification have an action. Other ids still
                 // update the cache but raise nothing.
-                NotificationsMapping.TryGetValue(e.DataPoint.Address.Id, out notificationAction);
+                lock (notificationsLock)
+                {
+                    NotificationsMapping.TryGetValue(e.DataPoint.Address.Id, out notificationAction);
+                }
 
                 if (notificationAction != null)
                 {
@@ -473,7 +488,10 @@ namespace Home.Core.Models.DataPoints
                     }
                 }
 
-                if (NotificationsMapping != null) NotificationsMapping.Clear();
+                lock (notificationsLock)
+                {
+                    if (NotificationsMapping != null) NotificationsMapping.Clear();
+                }
                 cleanupComplete = true;
             }
         }
