@@ -19,8 +19,7 @@ namespace Home.Core.Services
 
         private int appStartCount;
         /// <summary>
-        /// These two counts are never loaded in the constructor, so they start at 0 on every launch
-        /// even though the setters persist them.
+        /// These two counts are loaded in the constructor and persisted by the setters.
         /// </summary>
         private int locationPermissionRequestCount;
         private int cameraPermissionRequestCount;
@@ -39,6 +38,8 @@ namespace Home.Core.Services
         {
             this.settingsStoreService = settingsStoreService;
             appStartCount = settingsStoreService.Get<int>(0, "AppStartCount");
+            locationPermissionRequestCount = settingsStoreService.Get<int>(0, "LocationPermissionRequestCount");
+            cameraPermissionRequestCount = settingsStoreService.Get<int>(0, "CameraPermissionRequestCount");
             currentLanguage = settingsStoreService.Get<Language>(null, "CurrentLanguage");
             isLanguageSelectedOnFirstStart = settingsStoreService.Get<bool>(false, "IsLanguageSelectedOnFirstStart");
             // Missing keys give an empty dictionary, so lookups here never hit null.
