@@ -96,7 +96,8 @@ namespace Home.Core.Services
 
             string folderName = deviceType.GetFolderName();
             // The bundle is only unpacked when the series folder is absent, so older synced data
-            // is never overwritten; with the folder present this returns false.
+            // is never overwritten; with the folder present the existing data counts as available.
+            res = folderName != null && _fileStore.FolderExists(folderName);
             if(folderName != null && !_fileStore.FolderExists(folderName))
             {   
                 string fallbackZipName = deviceType.GetFallbackZipName();
