@@ -75,9 +75,8 @@ namespace Home.Core.Services
 
             if (availableFWs.Count > 1)
             {
-                // Ordering is by string, not number, so "10_1" sorts before "9_1" and is not
-                // picked as latest.
-                latestFirmwareFile = availableFWs.OrderBy(x => x.RsVersion + "_" + x.TsVersion).LastOrDefault();
+                // Ordering is by number, RS first and then TS, so "10_1" sorts after "9_1".
+                latestFirmwareFile = availableFWs.OrderBy(x => ParseVersion(x.RsVersion)).ThenBy(x => ParseVersion(x.TsVersion)).LastOrDefault();
             }
 
             // Covers the single-file case; with no files the result is null.
@@ -132,6 +131,13 @@ namespace Home.Core.Services
                     }
                 }
             }
+        }
+
+        private static uint ParseVersion(string version)
+        {
+            uint number;
+            uint.TryParse(version?.Trim(), out number);
+            return number;
         }
 
         private List<FirmwareFile> GetAvailableFirmwareFilesForDeviceSeries(WeltaviaDeviceSeries deviceSeries)
