@@ -111,11 +111,10 @@ namespace Home.Core.Services
             }
             finally
             {
-                if (product != null)
+                if (product != null && weltaviaDevice == null)
                 {
-                    // Runs on every path, so the internal state handler is detached even after a
-                    // successful connect; the Idle case in ProductConnectionStateChanged then does
-                    // not fire for this product.
+                    // Detaches the internal state handler only when no device was connected, so
+                    // the Idle case in ProductConnectionStateChanged still fires for a connected product.
                     product.ConnectionStateChanged -= ProductConnectionStateChanged;
                 }
             }
