@@ -230,7 +230,8 @@ namespace Home.Core.ViewModels
                     await NavigationService.Close(this);
             }
 
-            _param.Product.ConnectionStateChanged -= ConnectionStateChanged;
+            if (_param.Product != null)
+                _param.Product.ConnectionStateChanged -= ConnectionStateChanged;
         }
 
         public override void Cancel()
@@ -246,7 +247,8 @@ namespace Home.Core.ViewModels
         {
             // The subscription is added when the view appears and removed on every exit path.
             // Every removal is therefore balanced by this one addition.
-            _param.Product.ConnectionStateChanged += ConnectionStateChanged;
+            if (_param.Product != null)
+                _param.Product.ConnectionStateChanged += ConnectionStateChanged;
         }
 
         private void ConnectionStateChanged(object sender, ComLib.ConnectionStateChangedEventArgs e)
