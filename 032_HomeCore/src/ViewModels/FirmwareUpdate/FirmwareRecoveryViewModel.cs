@@ -153,10 +153,12 @@ namespace Home.Core.ViewModels.FirmwareUpdate
                 Progress = 0;
                 _deviceUpdateSuccessCount = 0;
                 IEnumerator<IBleProduct> devicesNeedingRecovery = _devicesNeedingRecovery.GetEnumerator();
+                bool lastDeviceFlashed = false;
 
                 while (devicesNeedingRecovery.MoveNext())
                 {
                     IBleProduct bleProduct = devicesNeedingRecovery.Current;
+                    lastDeviceFlashed = false;
                     _devicesRecovered++;
                     if (_devicesNeedingRecovery.Count > 1)
                     {
@@ -205,6 +207,7 @@ namespace Home.Core.ViewModels.FirmwareUpdate
                         if (fileToBeFlashed != null)
                         {
                             Description = Loca["_key_uploading_firmware"].Value;
+                            lastDeviceFlashed = true;
                             await _firmwareUpdateService.UpdateDevice(
                                 CurrentConnectedDevice.BleProduct,
                                 fileToBeFlashed,
@@ -224,6 +227,20 @@ namespace Home.Core.ViewModels.FirmwareUpdate
                     if (_updateCancellationSource.IsCancellationRequested)
                     {
                         break;
+                    }
+                }
+
+                if (lastDeviceFlashed == false &&
+                    _updateCancellationSource.IsCancellationRequested == false &&
+                    _syncCancellationSource.IsCancellationRequested == false)
+                {
+                    if (_deviceUpdateSuccessCount == 0)
+                    {
+                        await updateFailed();
+                    }
+                    else
+                    {
+                        await updateFailedForAtLeastOneDevice();
                     }
                 }
             }
