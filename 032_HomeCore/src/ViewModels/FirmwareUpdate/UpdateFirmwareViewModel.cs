@@ -30,7 +30,7 @@ namespace Home.Core.ViewModels.FirmwareUpdate {
 
         readonly IFirmwareUpdateService _firmwareUpdateService;
         readonly IBleProductManager _bleProductManager;
-        readonly CancellationTokenSource _cancellationSource;
+        CancellationTokenSource _cancellationSource;
         CancellationToken? _updateCancellationToken;
     
         LocalizableString _progressText;
@@ -166,8 +166,11 @@ namespace Home.Core.ViewModels.FirmwareUpdate {
 
                 ProgressText = Loca[LocaKeys._key_uploading_firmware];
                 // The token is set only once an upload starts, so going inactive before that
-                // cancels nothing. The source is created once per view model and never reset, so
-                // after a cancel any later upload on this screen starts already cancelled.
+                // cancels nothing. A cancelled source is replaced here, so a later upload on this
+                // screen starts with a fresh token.
+                if (_cancellationSource.IsCancellationRequested) {
+                    _cancellationSource = new CancellationTokenSource();
+                }
                 _updateCancellationToken = _cancellationSource.Token;
                 await _firmwareUpdateService.UpdateDevice(CurrentConnectedDevice.BleProduct, updateFile, BleProductOnOtaProgress, 
                     BleProductOnOtaCompleted, _updateCancellationToken.Value);
@@ -260,11 +263,12 @@ namespace Home.Core.ViewModels.FirmwareUpdate {
                     else {
                         this.Log($"Reconnecting to device with id {productToConnect?.Uuid} failed.");
                         await showReconnectFailed();
+                        return;
                     }
                 }
             }
 
-            // The loop only leaves through the return after a connection, so reaching here always
+            // The loop leaves early only through a return, so reaching here always
             // means every attempt failed; a failed Connect inside the loop shows the dialog too,
             // which closes the screen.
             if (retryCount == maxRetryCount) {
