@@ -46,12 +46,22 @@ namespace Home.Core.ViewModels
         }
 
         /// <summary>
-        /// Subscriptions are removed only when the finalizer runs, so the handlers stay live until
-        /// this view model is collected.
+        /// Subscriptions are removed when the view is destroyed for good; the finalizer removes
+        /// them again as a last step.
         /// </summary>
         ~FirstStartViewModel()
         {
             removeObservers();
+        }
+
+        public override void ViewDestroy(bool viewFinishing = true)
+        {
+            // A view that is only being recreated keeps this view model and its subscriptions.
+            if (viewFinishing)
+            {
+                removeObservers();
+            }
+            base.ViewDestroy(viewFinishing);
         }
 
         public IMvxAsyncCommand<int> RefreshDevicesAvailabilityCommand { get; private set; }
