@@ -23,8 +23,7 @@ namespace Home.Core.ViewModels.Gam
 {
     /// <summary>
     /// Dashboard for a connected unit. Error notifications are subscribed in the constructor and
-    /// released only through CloseOverlayCommand, so closing any other way leaves the data point
-    /// handlers attached.
+    /// released through CloseOverlayCommand or when the view is destroyed.
     /// </summary>
     public class DashboardViewModel : BaseConnectedViewModel
     {
@@ -64,6 +63,16 @@ namespace Home.Core.ViewModels.Gam
 
 			RaisePropertyChanged(() => FirmwareVersionString);
 			RaisePropertyChanged(() => IsFWUpdateAvailable);
+		}
+
+		public override void ViewDestroy(bool viewFinishing = true)
+		{
+			if (viewFinishing && !isClosing)
+			{
+				DisableNotifications();
+			}
+
+			base.ViewDestroy(viewFinishing);
 		}
         
 		public System.Collections.Generic.IList<ComLib.IDataPointDefinition> DeviceDataPointDefinitionList
