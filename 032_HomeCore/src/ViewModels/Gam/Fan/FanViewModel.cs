@@ -52,6 +52,10 @@ namespace Home.Core.ViewModels.Gam.Fan
         {
             get
             {
+                if (DataPoints == null)
+                {
+                    return null;
+                }
                 List<Interval> stepsList = new List<Interval>();
                 var sensStepValues = DataPoints.OdourExtractionCachedAmbientSensStepValues;
                 for(int i = 0; i < sensStepValues.Count - 1; i++)
@@ -153,7 +157,10 @@ namespace Home.Core.ViewModels.Gam.Fan
         private void disableNotifications()
         {
             Log.Debug("Disable Notifications for ambient light ");
-            DataPoints.PropertyChanged -= DataPointsValueChanged;
+            if (DataPoints != null)
+            {
+                DataPoints.PropertyChanged -= DataPointsValueChanged;
+            }
             DataPoints?.ToggleAmbientLightNotifications(false);
             DataPoints?.ToggleFanExtractionSensorMoveNotifications(false);
         }
