@@ -61,8 +61,9 @@ namespace App.BleOperations {
                 OnFinishing();
                 // The handler runs while this lock is held, so a handler that starts this same
                 // operation again is not blocked, but other threads wait until it returns.
-                resultHandler.Invoke(this, result);
+                ResultCallback handler = resultHandler;
                 resultHandler = null;
+                handler.Invoke(this, result);
             }
         }
 
