@@ -138,9 +138,12 @@ namespace App.BleOperations
         protected override void OnFinishing()
         {
             // Disconnect from events
-            Peripheral.UpdatedNotificationState -=
-                new EventHandler<CBCharacteristicEventArgs>(
-                PeripheralDelegateUpdatedNotificationState);
+            if (Peripheral != null)
+            {
+                Peripheral.UpdatedNotificationState -=
+                    new EventHandler<CBCharacteristicEventArgs>(
+                    PeripheralDelegateUpdatedNotificationState);
+            }
 
             base.Context.PeripheralDisconnected -=
                 new EventHandler<CBPeripheralErrorEventArgs>(
