@@ -53,7 +53,10 @@ namespace App.BleOperations
         /// </summary>
         protected override void OnFinishing()
         {
-            this.nativePeripheral.UpdatedCharacterteristicValue -= this.RemotePeripheral_UpdatedCharacterteristicValue;
+            if (this.nativePeripheral != null)
+            {
+                this.nativePeripheral.UpdatedCharacterteristicValue -= this.RemotePeripheral_UpdatedCharacterteristicValue;
+            }
             this.Context.PeripheralDisconnected -= this.CentralManager_PeripheralDisconnected;
             base.OnFinishing();
         }
