@@ -58,7 +58,11 @@ namespace App.BleOperations
 
         protected override void OnFinishing()
         {
-            this.nativePeripheral.WroteCharacteristicValue -= this.RemotePeripheral_WroteCharacteristicValue;
+            if (this.nativePeripheral != null)
+            {
+                this.nativePeripheral.WroteCharacteristicValue -= this.RemotePeripheral_WroteCharacteristicValue;
+            }
+
             this.Context.PeripheralDisconnected -= this.CentralManager_PeripheralDisconnected;
             base.OnFinishing();
         }
