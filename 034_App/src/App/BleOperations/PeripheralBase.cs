@@ -266,8 +266,8 @@ namespace App.BleOperations
         }
 
         /// <summary>
-        /// This method does not check the session. It never throws to the caller, because every
-        /// failure, including its own thrown result, is caught below and only logged.
+        /// This method does not check the session. Every failure, including its own thrown
+        /// result, is caught below, logged and then rethrown to the caller.
         /// </summary>
         public async Task DisconnectAsync(int timeout, CancellationToken cancellationToken = default(CancellationToken))
         {
@@ -319,9 +319,10 @@ namespace App.BleOperations
             }
             catch (Exception ex)
             {
-                // Exceptions from the result check above also land here. Callers cannot tell a
-                // failed disconnect from a successful one.
+                // Exceptions from the result check above also land here, and each one is passed
+                // on to the caller after logging.
                 Logger.Warn(StringTable.GetString(7338), ex);
+                throw;
             }
             finally
             {
