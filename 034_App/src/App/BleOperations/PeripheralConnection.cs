@@ -372,23 +372,17 @@ namespace App.BleOperations
             object sender,
             CBPeripheralErrorEventArgs args)
         {
-            // The state is read before InvalidateState sets it to DISCONNECTED, since the
-            // disconnect reason depends on it.
-            Talralor.BleLibrary.Remote.State previousState = this.State;
-
             // The central reports drops of every device, so only the one held by this link is
             // handled.
             if (object.ReferenceEquals(args.Peripheral, this.NativePeripheral))
             {
                 InvalidateState();
 
-                // A drop while DISCONNECTING is reported as CONNECTION_TIMEOUT; any other drop is
-                // reported as NO_DETAILS.
+                // A drop is reported as NO_DETAILS, whether or not it followed a requested
+                // disconnect.
                 OnDisconnected(
                     this,
                     new DisconnectedEventArgs(
-                    previousState == Talralor.BleLibrary.Remote.State.DISCONNECTING ?
-                    DisconnectReason.CONNECTION_TIMEOUT :
                     DisconnectReason.NO_DETAILS));
             }
         }
