@@ -89,8 +89,11 @@ namespace App.BleOperations
 
     protected override void OnFinishing()
     {
-      m_cbPeripheral.RssiRead -= M_cbPeripheral_RssiRead;
-      m_cbPeripheral.RssiUpdated -= M_peripheral_RssiUpdated;
+      if (m_cbPeripheral != null)
+      {
+        m_cbPeripheral.RssiRead -= M_cbPeripheral_RssiRead;
+        m_cbPeripheral.RssiUpdated -= M_peripheral_RssiUpdated;
+      }
       Context.PeripheralDisconnected -= M_cbPeripheral_DisconnectedPeripheral;
 
       base.OnFinishing();
