@@ -55,6 +55,12 @@ namespace App.BleOperations
       // Characteristic discovery goes one service at a time. The index restarts at the first
       // service, and each characteristic callback moves it forward.
       m_serviceIndex = 0;
+      if (m_cbPeripheral.Services == null || m_cbPeripheral.Services.Length == 0)
+      {
+        Services = new List<NativeService>();
+        Finish(BleResult.Success);
+        return;
+      }
       m_cbPeripheral.DiscoverCharacteristics(m_cbPeripheral.Services[m_serviceIndex]);
     }
 
@@ -99,8 +105,11 @@ namespace App.BleOperations
     /// </summary>
     protected override void OnFinishing()
     {
-      m_cbPeripheral.DiscoveredService -= M_cbPeripheral_DiscoveredService;
-      m_cbPeripheral.DiscoveredCharacteristic -= M_cbPeripheral_DiscoveredCharacteristic;
+      if (m_cbPeripheral != null)
+      {
+        m_cbPeripheral.DiscoveredService -= M_cbPeripheral_DiscoveredService;
+        m_cbPeripheral.DiscoveredCharacteristic -= M_cbPeripheral_DiscoveredCharacteristic;
+      }
 
       Context.PeripheralDisconnected -= M_cbPeripheral_DisconnectedPeripheral;
 
