@@ -85,9 +85,9 @@ namespace App.BleOperations
                     {
                         foreach (WorkItem current in this.Items)
                         {
-                            // An item is held back if CanStart returns true in either direction
+                            // An item is held back if CanStart returns false in either direction
                             // between it and any running item.
-                            if (current.CanStart(this._queue[num]) || this._queue[num].CanStart(current))
+                            if (!current.CanStart(this._queue[num]) || !this._queue[num].CanStart(current))
                             {
                                 blocked = true;
                                 break;
