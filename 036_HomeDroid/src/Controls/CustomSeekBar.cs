@@ -51,12 +51,12 @@ namespace Home.Droid.Controls
         }
 
         /// <summary>
-        /// Only the setter subtracts Min, so reading Progress returns the shifted value, not the
+        /// The setter subtracts Min and the getter adds it back, so reading Progress returns the
         /// value that was set.
         /// </summary>
         public override int Progress
         {
-            get => base.Progress;
+            get => base.Progress + Min;
             set => base.Progress = value - Min;
         }
     }
