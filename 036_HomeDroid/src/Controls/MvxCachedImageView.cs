@@ -37,9 +37,13 @@ namespace Home.Droid.Controls
                 if (!String.IsNullOrEmpty(value) && value.StartsWith(RessourceIdKey, StringComparison.InvariantCultureIgnoreCase) && value.Length > RessourceIdKey.Length)
                 {
                     string resName = value.Substring(RessourceIdKey.Length);
-                    // GetField returns null for an unknown name, so the GetValue call below would
-                    // then throw.
+                    // GetField returns null for an unknown name; such values go to the base path.
                     FieldInfo fi = typeof(Resource.Drawable).GetField(resName);
+                    if (fi == null)
+                    {
+                        base.ImagePath = value;
+                        return;
+                    }
                     Int32 resId = (Int32)fi.GetValue(null);
                     SetImageDrawable(ContextCompat.GetDrawable(Context, resId));
                 }
