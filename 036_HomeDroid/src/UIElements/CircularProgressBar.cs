@@ -209,10 +209,10 @@ namespace Home.Droid.UIElements
             canvas.DrawOval(ringBox, fillPaint);
 
             // DRAW NORMAL RING BOX
-            canvas.DrawArc(ringBox, 0, MaxProgress, true, ringPaint);
+            canvas.DrawArc(ringBox, 0, MaxProgress, false, ringPaint);
 
             // DRAW PADDING RING
-            canvas.DrawArc(progressBox, 0, MaxProgress, true, paddingRingPaint);
+            canvas.DrawArc(progressBox, 0, MaxProgress, false, paddingRingPaint);
 
             // DRAW PROGRESS ARC
             Path path = new Path();
