@@ -55,7 +55,7 @@ namespace Home.Droid.Views
             bindingSet.Bind(closeOverlayButton).For("Click").To(viewModel => viewModel.CloseOverlayCommand);
             // Visibility is bound to the demo mode flag, so the background shows only in demo
             // mode.
-            bindingSet.Bind(backgroundView).For("Visibility").To(viewModel => viewModel.AppState.IsDemoModeActive);
+            bindingSet.Bind(backgroundView).For("Visible").To(viewModel => viewModel.AppState.IsDemoModeActive);
             bindingSet.Bind(backgroundView).For(MvxViewBackgroundTargetBinding.PropertyName).To(viewModel => viewModel.Colors.DemoModeColor);
             bindingSet.Apply();
         }
