@@ -65,10 +65,10 @@ namespace Home.Droid.Views.Error
                       .To(vm => vm.Colors.DemoModeColor);
 
             bindingSet.Bind(refreshButton).To(vm => vm.RetryCommand);
-            // The button is bound twice: once to run RetryCommand and once to take its visibility
-            // from IsScanning.
+            // The button is bound twice: once to run RetryCommand and once to hide it
+            // while IsScanning.
             bindingSet.Bind(refreshButton)
-                      .For(v => v.Visibility)
+                      .For("Hidden")
                       .To(vm => vm.IsScanning);
 
             bindingSet.Bind(scanProgressBar)
