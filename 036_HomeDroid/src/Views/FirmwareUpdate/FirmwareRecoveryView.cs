@@ -76,7 +76,7 @@ namespace Home.Droid.Views.FirmwareUpdate
 
             bindingSet.Bind(_progressBar).For(v => v.Progress).To(vm => vm.Progress);
             bindingSet.Bind(_button).To(vm => vm.RecoverDevicesCommand);
-            bindingSet.Bind(_button).For("Enabled").To(vm => vm.IsRecoveryRunning);
+            bindingSet.Bind(_button).For("Enabled").To(vm => vm.IsRecoveryRunning).WithConversion<Core.ValueConvertors.NegateValueConverter>();
 
             bindingSet.Bind(_description).To(vm => vm.Description);
             bindingSet.Bind(_title).For(v => v.Text).To(vm => vm.Title);
