@@ -179,7 +179,7 @@ namespace Home.Droid.Views.Gam
             // update-available text is hidden, and the other way round.
             bindingSet.Bind(_fwIndicatorImageView).For(TargetBindings.MvxViewVisibilityTargetBinding.PropertyName).To(vm => vm.IsFWUpdateAvailable).WithConversion<Core.ValueConvertors.NegateValueConverter>();
             bindingSet.Bind(_infoButton).To(vm => vm.ShowInfoScreenCommand);
-            bindingSet.Bind(_fanIconImageView).For(TargetBindings.MvxViewVisibilityTargetBinding.PropertyName).To(vm => vm.DataPoints.IsFanOn).WithConversion<TargetBindings.BoolToOnOffFanIconImageNameConvertor>(null);
+            bindingSet.Bind(_fanIconImageView).For("DrawableName").To(vm => vm.DataPoints.IsFanOn).WithConversion<TargetBindings.BoolToOnOffFanIconImageNameConvertor>(null);
             bindingSet.Bind(_fanIndicatorImageView).For(TargetBindings.MvxViewVisibilityTargetBinding.PropertyName).To(vm => vm.DataPoints.IsFanOn);
             bindingSet.Bind(_fanTransitionButton).To(vm => vm.ShowFanScreenCommand);
             // Both the fan button and the fan group are shown only when
@@ -190,7 +190,7 @@ namespace Home.Droid.Views.Gam
             // These bind to .Value, so the text follows changes inside the loca string object as
             // well as replacement of the whole object.
             bindingSet.Bind(_odourExtractionModeTextView).To(vm => vm.DataPoints.OdourExtractionModeLocaString.Value);
-            bindingSet.Bind(_lightIconImageView).For(TargetBindings.MvxViewVisibilityTargetBinding.PropertyName).To(vm => vm.DataPoints.IsOrientationLightOn).WithConversion<TargetBindings.BoolToOnOffLightIconImageNameConvertor>(null);
+            bindingSet.Bind(_lightIconImageView).For("DrawableName").To(vm => vm.DataPoints.IsOrientationLightOn).WithConversion<TargetBindings.BoolToOnOffLightIconImageNameConvertor>(null);
             bindingSet.Bind(_lightIndicatorImageView).For(TargetBindings.MvxViewVisibilityTargetBinding.PropertyName).To(vm => vm.DataPoints.IsOrientationLightOn);
             bindingSet.Bind(_lightTransitionButton).To(vm => vm.ShowLightScreenCommand);
             bindingSet.Bind(_lightTransitionButton).For(TargetBindings.MvxViewVisibilityTargetBinding.PropertyName).To(vm => vm.DeviceDataPointDefinitionList).WithConversion<TargetBindings.DpIdToConfiguredDeviceIconImagePathTargetConvertor>(DpId.OrientationLightMode);
