@@ -207,9 +207,9 @@ namespace Home.Droid.Views.Gam.Fan
 
         private void SetSegmentOverlay()
         {
-            // In the manual variant the tabs are hidden, so the stored SelectedSegmentId is
+            // Outside the manual variant the tabs are hidden, so the stored SelectedSegmentId is
             // ignored and segment 0 is always shown.
-            if (ViewModel.IsGAMVariantManual)
+            if (!ViewModel.IsGAMVariantManual)
             {
                 UpdateOverlay(0);
                 return;
