@@ -85,7 +85,7 @@ namespace Home.Droid.Views.Gam.Light
 
             set.Bind(_title).To(viewModel => viewModel.Loca["Periods"].Value);
             set.Bind(_recyclerView).For(v => v.ItemsSource).To(vm => vm.AfterglowPeriodItems);
-            set.Bind(_backButton).For("Visiblity").To(viewModel => viewModel.GoBackCommand);
+            set.Bind(_backButton).For("Click").To(viewModel => viewModel.GoBackCommand);
             set.Bind(_demoModeOverlay).For(v => v.Visibility).To(vm => vm.AppState.IsDemoModeActive);
             // The overlay takes its background colour from the view model, and its visibility
             // follows whether demo mode is active.
