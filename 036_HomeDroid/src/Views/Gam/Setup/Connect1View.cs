@@ -123,7 +123,7 @@ namespace Home.Droid.Views.Gam.Setup
 		{
 			// The request may arrive off the UI thread, and the scanner must be started from the
 			// UI thread.
-			Activity.RunOnUiThread(StartMobileBarCodeScan);
+			Activity?.RunOnUiThread(StartMobileBarCodeScan);
 		}
 
 		async void StartMobileBarCodeScan()
