@@ -57,9 +57,8 @@ namespace Home.Droid.Views.Menu
             webview.SetWebViewClient(new CustomWebViewClient(this, ViewModel));
             webview.Settings.JavaScriptEnabled = true;
             // Imprint is loaded directly because it matches the first radio button, which
-            // AttachRadioButtonEvents checks; the second argument goes in as the MIME type and
-            // "text/html" as the encoding.
-            webview.LoadData(ViewModel.ImprintStringContent, @"<style></style>", @"text/html");   
+            // AttachRadioButtonEvents checks; the content is loaded with the "text/html" MIME type.
+            webview.LoadData(ViewModel.ImprintStringContent, @"text/html", null);   
 
             AttachRadioButtonEvents();
         }
@@ -134,16 +133,16 @@ namespace Home.Droid.Views.Menu
             {
                 case 0:
                     ViewModel.IsAnalyticsOptionVisible = false;
-                    webview.LoadData(ViewModel.ImprintStringContent, @"<style></style>", @"text/html");
+                    webview.LoadData(ViewModel.ImprintStringContent, @"text/html", null);
                 break;
                 case 1:
                     ViewModel.IsAnalyticsOptionVisible = false;
-                    webview.LoadData(ViewModel.LegalStringContent, @"<style></style>", @"text/html");
+                    webview.LoadData(ViewModel.LegalStringContent, @"text/html", null);
                 break;
                 case 2:
                     // Only the privacy page shows the analytics consent switch.
                     ViewModel.IsAnalyticsOptionVisible = true;
-                    webview.LoadData(ViewModel.PrivacyStringContent, @"<style></style>", @"text/html");
+                    webview.LoadData(ViewModel.PrivacyStringContent, @"text/html", null);
                 break;
             }
         }
