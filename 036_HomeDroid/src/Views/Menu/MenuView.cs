@@ -95,8 +95,8 @@ namespace Home.Droid.Views.Menu
 				.To(vm => vm.ToggleDeleteButtonCommand);
 			bindingSet.Bind(_activateDemoModeButton).For(v => v.BindClick())
 				.To(vm => vm.ActivateDemoModeCommand);
-			// Both demo buttons bind their visibility to the same flag, IsDemoModeActive.
-			bindingSet.Bind(_activateDemoModeButton).For(v => v.Visibility)
+			// Both demo buttons depend on IsDemoModeActive; the activate button is hidden while it is set.
+			bindingSet.Bind(_activateDemoModeButton).For("Hidden")
 				.To(vm => vm.AppState.IsDemoModeActive);
 
 			bindingSet.Bind(_disableDemoModeButton).For(v => v.BindClick())
