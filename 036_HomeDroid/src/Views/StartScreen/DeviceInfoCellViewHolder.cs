@@ -130,7 +130,7 @@ namespace Home.Droid.Views.StartScreen
                     .To(devInfo => devInfo.AppState.IsDeleteModeActive);
 
                 // The progress image follows HasInfo, not a progress flag, and the info image
-                // below follows delete mode; edit these pairs together.
+                // below follows HasInfo as well; edit these pairs together.
                 set.Bind(_androidProgress)
                     .For(v => v.Visibility)
                     .To(devInfo => devInfo.HasInfo);
@@ -145,7 +145,7 @@ namespace Home.Droid.Views.StartScreen
 
                 set.Bind(_androidInfoImage)
                     .For(v => v.Visibility)
-                    .To(devInfo => devInfo.AppState.IsDeleteModeActive);
+                    .To(devInfo => devInfo.HasInfo);
 
                 set.Bind(_androidConnectedMarker)
                     .For(v => v.Visibility)
