@@ -106,9 +106,9 @@ namespace NativeServices.Android.Services
                 }
                 catch { }
 
-                // Reports enabled only when both GPS and network providers are on; a provider
+                // Reports enabled when either the GPS or the network provider is on; a provider
                 // whose check throws counts as off.
-                return gpsOn && networkOn;
+                return gpsOn || networkOn;
             }
         }
 
