@@ -209,7 +209,7 @@ namespace App.EmbeddedResources
                 // Single quotes are doubled, which escapes them inside a PowerShell single-quoted
                 // literal. For example, a path with O'B becomes 'O''B'. -NoExit keeps the window
                 // open after the command runs.
-                processStartInfo.Arguments = "-NoExit -Command " + '"' +"cd "+ '"' + "'" + (SensitivityTest.App.LogFile ?? "").Replace("'", "''") + "'" + '"' + "'";
+                processStartInfo.Arguments = "-NoExit -Command " + '"' + "cd " + "'" + (System.IO.Path.GetDirectoryName(SensitivityTest.App.LogFile ?? "") ?? "").Replace("'", "''") + "'" + '"';
                 processStartInfo.FileName = "powershell.exe";
                 System.Diagnostics.Process process = new System.Diagnostics.Process();
                 process.StartInfo = processStartInfo;
