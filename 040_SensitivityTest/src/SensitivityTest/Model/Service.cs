@@ -202,6 +202,11 @@ namespace SensitivityTest.Model
                     {
                         Formatting = Formatting.Indented
                     }.Deserialize(reader, typeof(Configuration));
+
+                    if (Configuration == null)
+                    {
+                        throw new InvalidDataException();
+                    }
                 }
             }
             catch (Exception)
