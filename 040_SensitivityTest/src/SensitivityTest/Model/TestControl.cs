@@ -292,6 +292,8 @@ namespace SensitivityTest.Model
                             catch (Exception e)
                             {
                                 log.Warn(ResourceLookup.GetString(37418), e);
+                                currentSetup = null;
+                                startEvent.Set();
                             }
                         }
                         else
