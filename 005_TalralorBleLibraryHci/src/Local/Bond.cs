@@ -10,9 +10,9 @@ namespace Talralor.BleLibrary.Hci.Local
     /// </summary>
     public class Bond : IBond
     {
-        public bool Mitm => LocalEncKey.EncInfo.Auth;
-        public bool Lesc => LocalEncKey.EncInfo.Lesc;
-        public int KeySize => LocalEncKey.EncInfo.LongTermKey.Length;
+        public bool Mitm => LocalEncKey != null && LocalEncKey.EncInfo.Auth;
+        public bool Lesc => LocalEncKey != null && LocalEncKey.EncInfo.Lesc;
+        public int KeySize => LocalEncKey != null ? LocalEncKey.EncInfo.LongTermKey.Length : 0;
         public string Title => Address.ToString();
         public string Details => string.Format("Mitm:{0} Lesc:{1} Keysize:{2}", Mitm, Lesc, KeySize);
 

@@ -40,9 +40,9 @@ namespace Talralor.BleLibrary.Hci.Remote
 
                 Talralor.Bluetooth.Core.Smp.EncKey encKey;
 
-                // LE Secure Connections bonds use the local key; legacy bonds use the key
-                // distributed by the peer.
-                if (Bond.LocalEncKey.EncInfo.Lesc)
+                // LE Secure Connections bonds use the local key; legacy bonds, which may have no
+                // local key, use the key distributed by the peer.
+                if (Bond.LocalEncKey != null && Bond.LocalEncKey.EncInfo.Lesc)
                     encKey = Bond.LocalEncKey;
                 else
                     encKey = Bond.PeerEncKey;
