@@ -254,7 +254,7 @@ namespace Attenuator.Model {
 				JsonSerializer serializer = new JsonSerializer {
 					Formatting = Newtonsoft.Json.Formatting.Indented
 				};
-				Configuration = (Configuration)serializer.Deserialize(reader, typeof(Configuration));
+				Configuration = (Configuration)serializer.Deserialize(reader, typeof(Configuration)) ?? throw new InvalidDataException();
 			} catch (Exception) {
 				Configuration = new Configuration();
 			}

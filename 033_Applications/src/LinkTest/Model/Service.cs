@@ -375,7 +375,7 @@ namespace LinkTest.Model
                 {
                     JsonSerializer serializer = new JsonSerializer();
                     serializer.Formatting = Newtonsoft.Json.Formatting.Indented;
-                    Configuration = (Configuration)serializer.Deserialize(file, typeof(Configuration));
+                    Configuration = (Configuration)serializer.Deserialize(file, typeof(Configuration)) ?? throw new InvalidDataException();
                 }
             }
             catch (Exception)

@@ -184,7 +184,7 @@ namespace PowerMeter.Model
                 {
                     JsonSerializer serializer = new JsonSerializer();
                     serializer.Formatting = Formatting.None;
-                    Configuration = (Configuration)serializer.Deserialize(file, typeof(Configuration));
+                    Configuration = (Configuration)serializer.Deserialize(file, typeof(Configuration)) ?? throw new InvalidDataException();
                 }
             }
             catch (Exception)
