@@ -43,9 +43,12 @@ namespace Home.Core.ViewModels.Gam.Light
         {
             get
             {
+                // Without a connected device there is no progress to show.
+                if (DataPoints == null)
+                {
+                    return null;
+                }
                 List<Interval> intervals = new List<Interval>();
-                // Assumes DataPoints is set; without a connected device this getter would
-                // dereference null.
                 List<int> stepValues = DataPoints.OrientationLightCachedAmbientSensStepValues;
                 for (int i = 0; i < stepValues.Count - 1; ++i)
                 {
