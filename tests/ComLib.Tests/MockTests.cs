@@ -61,6 +61,17 @@ namespace ComLib.Tests
             Assert.Equal(ConnectionState.Idle, product.ConnectionState);
         }
 
+        [Fact]
+        public async Task MockBleProduct_UpdateEndsWithoutSubscribers()
+        {
+            var product = ProductNURSMockFactory.CreateMock("NURS", "1", 1);
+            await product.EstablishAsync();
+
+            await product.UpdateAsync(new OtaFile(OtaFirmwareImageType.DfuImage, new byte[16]), new OtaOptions(), new CancellationToken(true));
+
+            Assert.Equal(ConnectionState.Idle, product.ConnectionState);
+        }
+
         public static IEnumerable<object[]> Factories()
         {
             yield return new object[] { (Func<IBleProduct>)(() => ProductGAMMockFactory.CreateAutoGAMMock("GAM", "1", 1)), DpId.DP_ODOUR_EXTRACTION_MODE };

@@ -7,6 +7,7 @@ using System.Threading;
 using ComLib.DataPoint;
 using ComLib.EventStorage;
 using ComLib.Frame;
+using ComLib.Protocol;
 using Talralor.DotNETLibrary.Communication.Serial.Protocol.CFC;
 using Talralor.DotNETLibrary.Utility;
 using Xunit;
@@ -193,6 +194,41 @@ namespace ComLib.Tests
             Assert.Throws<ArgumentException>(() => product.Read(new[] { new DataPointAddress(DpId.DP_RTC_TIME) }));
             Assert.Throws<ArgumentException>(() => product.Write(new[] { series }));
             Assert.Throws<ArgumentException>(() => product.EnableParameterNotification(new[] { Name }));
+        }
+
+        [Fact]
+        public void Read_WithACancelledTokenFailsAsCancelled()
+        {
+            product.Establish();
+
+            var error = Assert.Throws<ComLibException>(() => product.Read(new[] { Series }, new CancellationToken(true)));
+
+            Assert.Equal(ComLibCause.Cancelled, error.Cause);
+        }
+
+        [Fact]
+        public void Hdlc_AReceiverWithAWindowOfOneAcknowledgesTheIFrame()
+        {
+            using var pipe = new InMemoryLink();
+            var receiver = new HdlcFlowControl(pipe.Product, new HdlcConfiguration { TransmitWindowSize = 1 });
+            var sender = new HdlcFlowControl(pipe.Host, new HdlcConfiguration());
+            var received = new BlockingCollection<byte[]>();
+            receiver.DataReceived += (s, e) => received.Add(e.Data);
+            try
+            {
+                sender.Transmit(new byte[] { 1, 2, 3 });
+
+                Assert.True(received.TryTake(out var data, 3000));
+                Assert.Equal(new byte[] { 1, 2, 3 }, data);
+                // The receiver sends nothing but the acknowledgement: RR with N(R) 1.
+                Assert.True(SpinWait.SpinUntil(() => pipe.Product.Sent.Length > 0, 500));
+                Assert.Equal(new byte[] { 0x21 }, pipe.Product.Sent);
+            }
+            finally
+            {
+                sender.Dispose();
+                receiver.Dispose();
+            }
         }
 
         [Fact]

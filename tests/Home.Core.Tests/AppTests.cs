@@ -124,6 +124,58 @@ namespace Home.Core.Tests
         }
 
         [Fact]
+        public async Task FirmwareUpdate_AfterAnUploadCancelledInTheBackground_ANewUploadRuns()
+        {
+            using (var host = new AppHost())
+            {
+                var dashboard = await host.ConnectToDashboard();
+                var device = Mvx.Resolve<IWeltaviaDeviceCoreService>();
+                var product = device.CurrentConnectedDevice.BleProduct;
+                await AppHost.Until(() => dashboard.DataPoints.FirmwareVersionShortString == "1.73");
+                await host.Navigation.Navigate<UpdateFirmwareViewModel>();
+                var update = host.Last<UpdateFirmwareViewModel>();
+                update.CheckUpdateAvailableCommand.Execute();
+                var progress = new List<int>();
+                update.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(update.Progress)) lock (progress) progress.Add(update.Progress); };
+
+                var first = update.StartUpdateCommand.ExecuteAsync();
+                await AppHost.Until(() => { lock (progress) return progress.Contains(25); });
+                var messenger = Mvx.Resolve<IMvxMessenger>();
+                messenger.Publish(new AppRunStateChangedMessage(this, AppRunState.WillResignActive));
+                await first;
+                messenger.Publish(new AppRunStateChangedMessage(this, AppRunState.WillEnterForeground));
+                Assert.Contains("_key_fw_udate_failed_title", host.Dialogs.Titles);
+
+                // Back in the app: reconnected, the same screen uploads again.
+                await device.Connect(product);
+                lock (progress) progress.Clear();
+                await update.StartUpdateCommand.ExecuteAsync();
+                lock (progress)
+                    Assert.Equal(new[] { 25, 50, 75, 100 }, progress.Distinct());
+            }
+        }
+
+        [Fact]
+        public async Task FirmwareRecovery_NoFirmwareFileAndNoServer_ReportsTheFailureAndEnds()
+        {
+            using (var host = new AppHost(serverPassword: "another"))
+            {
+                // Series data from an earlier sync, without firmware.
+                using (var file = Mvx.Resolve<MvvmCross.Plugins.File.IMvxFileStore>().OpenWrite("EndCustomer/GAM/gam/DeviceData/info.txt"))
+                    file.WriteByte(0);
+                var product = (await host.Scan(2))[1];
+                product.IsInRecoveryMode = true;
+                var recovery = FirmwareRecoveryViewModel.Create();
+                recovery.Prepare(new List<IBleProduct> { product });
+
+                await recovery.RecoverDevicesCommand.ExecuteAsync();
+
+                Assert.False(recovery.IsRecoveryRunning);
+                Assert.Contains("_key_fw_udate_failed_title", host.Dialogs.Titles);
+            }
+        }
+
+        [Fact]
         public async Task DemoMode_OnRegistersSimulatedProducts_OffNeedsACentralThisHostLacks()
         {
             using (var host = new AppHost())

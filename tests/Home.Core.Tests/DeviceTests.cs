@@ -55,6 +55,59 @@ namespace Home.Core.Tests
         }
 
         [Fact]
+        public async Task FirstStart_DestroyedView_StopsFollowingTheDeviceList()
+        {
+            using (var host = new AppHost())
+            {
+                await host.Navigation.Navigate<FirstStartViewModel>();
+                var firstStart = host.Last<FirstStartViewModel>();
+                var refreshed = 0;
+                firstStart.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(firstStart.ConfiguredDevices)) refreshed++; };
+                var devices = Mvx.Resolve<IDeviceInfoCoreService>();
+
+                firstStart.ViewDestroy(viewFinishing: false); // view recreated: the list is still followed
+                devices.AddOrReplaceDeviceInfo(new ConfiguredDeviceInfo("a", null, 0xFC, 1, "A", false));
+                Assert.True(refreshed > 0);
+
+                firstStart.ViewDestroy();
+                refreshed = 0;
+                devices.AddOrReplaceDeviceInfo(new ConfiguredDeviceInfo("b", null, 0xFC, 1, "B", false));
+                Assert.Equal(0, refreshed);
+            }
+        }
+
+        [Fact]
+        public async Task ConnectedProduct_ReportingIdle_ClearsTheDeviceAndPublishesTheDisconnect()
+        {
+            using (var host = new AppHost())
+            {
+                await host.ConnectToDashboard();
+                var device = Mvx.Resolve<IWeltaviaDeviceCoreService>();
+                var disconnects = 0;
+                Mvx.Resolve<MvvmCross.Plugins.Messenger.IMvxMessenger>().Subscribe<Home.Core.Models.Messages.DisconnectMessage>(m => disconnects++, MvvmCross.Plugins.Messenger.MvxReference.Strong);
+
+                ((MockBleProduct)device.CurrentConnectedDevice.BleProduct).Teardown(); // out of range
+
+                Assert.Null(device.CurrentConnectedDevice);
+                Assert.Equal(1, disconnects);
+            }
+        }
+
+        [Fact]
+        public void FanAndLight_WithoutAConnectedDevice_ShowNoAmbientProgressAndCancel()
+        {
+            using (var host = new AppHost())
+            {
+                var fan = new FanViewModel();
+                Assert.Null(fan.AmbientLightSpecialProgress);
+                fan.Cancel();
+                var light = new LightViewModel();
+                Assert.Null(light.AmbientLightSpecialProgress);
+                light.Cancel();
+            }
+        }
+
+        [Fact]
         public async Task SetupWizard_FromTheScanListsConnectThroughTheQrCode_SavesTheNamedColouredProduct()
         {
             using (var host = new AppHost())

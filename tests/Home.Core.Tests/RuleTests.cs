@@ -108,6 +108,46 @@ namespace Home.Core.Tests
         }
 
         [Fact]
+        public void FirmwareUpdate_LatestFileIsTheHighestVersionNumber()
+        {
+            using (var host = new AppHost())
+            {
+                var store = Mvx.Resolve<IMvxFileStore>();
+                foreach (var name in new[] { "gam_9_80.bin", "gam_10_72.bin" })
+                    using (var file = store.OpenWrite("EndCustomer/GAM/gam/DeviceData/firmware/" + name))
+                        file.WriteByte(0);
+                Assert.Equal("10", Mvx.Resolve<IFirmwareUpdateService>().GetLatestFWFile(WeltaviaDeviceSeries.GAM).RsVersion);
+                Assert.True(Mvx.Resolve<IFirmwareUpdateService>().IsUpdateAvailableForDevice(WeltaviaDeviceSeries.GAM, 9u, 80u));
+            }
+        }
+
+        [Fact]
+        public async Task Sync_ServerUnreachableAfterAnEarlierUnpack_StillReportsTheBundledData()
+        {
+            using (var host = new AppHost(serverPassword: "another"))
+            {
+                var sync = Mvx.Resolve<IAppDataSyncCoreService>();
+                Assert.True(await sync.SyncAppDataWithServer(WeltaviaDeviceSeries.App, System.Threading.CancellationToken.None));
+                // The next launch: the bundle is already unpacked and no sync ever succeeded.
+                Assert.True(await sync.SyncAppDataWithServer(WeltaviaDeviceSeries.App, System.Threading.CancellationToken.None));
+            }
+        }
+
+        [Fact]
+        public async Task Connect_WithoutAProduct_ShowsDeviceNotFound()
+        {
+            using (var host = new AppHost())
+            {
+                var connect = ConnectToDeviceViewModel.Create();
+                connect.Prepare(new ConnectToDeviceViewModel.Param { Product = null, DeviceInfo = new ConfiguredDeviceInfo("gone", null, 0xFC, 1, "Gone", false) });
+                connect.ViewAppearing();
+                await connect.ConnectToDeviceCommand.ExecuteAsync();
+
+                Assert.IsType<Home.Core.ViewModels.Error.DeviceNotFoundViewModel>(host.Opened.Last());
+            }
+        }
+
+        [Fact]
         public async Task Unzip_KeepsEntriesInsideTheTargetFolder()
         {
             using (var host = new AppHost())

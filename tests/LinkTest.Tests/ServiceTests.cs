@@ -84,6 +84,7 @@ namespace LinkTest.Tests
         [Theory]
         [InlineData(null)]
         [InlineData("{ not json")]
+        [InlineData("")]
         public void MissingOrUnreadableSettingsGiveDefaultsOnACommPort(string content)
         {
             if (content != null) File.WriteAllText(Path.Combine(folder, "settings.json"), content);

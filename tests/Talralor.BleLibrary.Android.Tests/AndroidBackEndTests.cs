@@ -278,6 +278,24 @@ namespace Talralor.BleLibrary.Android.Tests
             }
         }
 
+        // Job (below the check): a connect that times out leaves the peripheral disconnected.
+        [Fact]
+        public void ConnectTask_TimesOutOnAnAbsentPeripheral_AndLeavesItDisconnected()
+        {
+            var peripheral = NewPeripheral("C0:FF:EE:00:00:02");
+            try
+            {
+                var error = Assert.Throws<BleException>(() => peripheral.TaskController.Run(new ConnectTask(peripheral, new GattCallbackForwarder(peripheral), true), 300));
+                Assert.Equal(BleResult.Timeout, error.Result);
+                Assert.True(SpinWait.SpinUntil(() => peripheral.State == State.Disconnected, Timeout));
+                Assert.Equal(0, peripheral.AttMtu);
+            }
+            finally
+            {
+                peripheral.Dispose();
+            }
+        }
+
         // Job (below the check): read and write characteristic operations.
         [Fact]
         public void CharacteristicOperations_ReadAndWriteTheStandInsValues()

@@ -61,6 +61,26 @@ namespace Talralor.BleLibrary.BlueGiga.Tests
         }
 
         [Fact]
+        public void OpenWithoutTheAddressReplyFailsAndTakesNoSystemInformation()
+        {
+            using var link = new Stubs.SerialLink("dongle without address reply");
+            link.Device.Open();
+            // The dongle answers get bonds (class 5, command 5: none) and get info (class 0, command 8:
+            // version 1.7.0.150, link layer 6, protocol 1, hardware 3), but not address get.
+            byte[] bonds = { 0x00, 1, 0x05, 0x05, 0 };
+            byte[] info = { 0x00, 12, 0x00, 0x08, 1, 0, 7, 0, 0, 0, 150, 0, 6, 0, 1, 3 };
+            link.Device.DataReceived += (s, e) =>
+            {
+                byte[] reply = e.Data[2] == 5 && e.Data[3] == 5 ? bonds : e.Data[2] == 0 && e.Data[3] == 8 ? info : null;
+                if (reply != null)
+                    link.Device.TransmitData(reply, 0, reply.Length);
+            };
+            using var other = new Central(link.Host);
+            Thread.Sleep(1500);
+            Assert.Empty(other.SystemInformation);
+        }
+
+        [Fact]
         public void StartScanEndsAtTheLicenceRefusalAndStopScanEndsTheProcedure()
         {
             Assert.Throws<KeyExpiredException>(() => central.StartScan());

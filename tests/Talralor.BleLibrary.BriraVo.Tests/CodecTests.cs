@@ -135,6 +135,39 @@ namespace Talralor.BleLibrary.BriraVo.Tests
             Assert.Equal("0x00010203", version.RSL10RomVersion);
         }
 
+        [Fact]
+        public void LocalTimeInfoEncodesTheTimeZoneInTheOneByteItIsReadFrom()
+        {
+            // time zone -4 (one signed byte), DST offset
+            Assert.Equal("FC" + "01", Hex(new TipLocTimeInfo(-4, 1).Encode()));
+        }
+
+        [Fact]
+        public void ArraysWithoutACountDecodeEveryEntryUpToTheEndOfTheBuffer()
+        {
+            var key = new GapSecKey(Enumerable.Range(1, 16).Select(i => (byte)i).ToArray());
+            var address = new BdAddr(Hex("010000EEFFC0"));
+            var uuid = new FixLengthUuid(new byte[] { 0x19, 0x2A });
+
+            var peers = new GapBdaddrArray(new[] { new GapBdaddr(address, 0), new GapBdaddr(address, 1) }).Encode().ToArray();
+            var reads = new GattcReadMultipleArray(new[] { new GattcReadMultiple(3, 0), new GattcReadMultiple(5, 2) }).Encode().ToArray();
+            var atts = new GattmAttDescArray(new[] { new GattmAttDesc(uuid, 1, 20, 0), new GattmAttDesc(uuid, 2, 4, 0) }).Encode().ToArray();
+            var devices = new GapRalDevInfoArray(new[] { new GapRalDevInfo(0, address, key, key), new GapRalDevInfo(1, address, key, key) }).Encode().ToArray();
+            var keys = new GapSecKeyArray(new[] { key, key }).Encode().ToArray();
+
+            int offset = 0;
+            Assert.Equal(1, new GapBdaddrArray(peers, ref offset).ArrayInst[1].AddrType);
+            offset = 0;
+            Assert.Equal(5, new GattcReadMultipleArray(reads, ref offset).ArrayInst[1].Handle);
+            offset = 0;
+            Assert.Equal(4, new GattmAttDescArray(atts, ref offset).ArrayInst[1].MaxLen);
+            offset = 0;
+            Assert.Equal(1, new GapRalDevInfoArray(devices, ref offset).ArrayInst[1].AddrType);
+            offset = 0;
+            Assert.Equal(2, new GapSecKeyArray(keys, ref offset).ArrayInst.Length);
+            Assert.Equal(keys.Length, offset);
+        }
+
         [Theory]
         [InlineData(MessageId.GAPC_CONNECTION_REQ_IND, "000018")]
         [InlineData(MessageId.APP_VERSION_RESP, "4252564447")]

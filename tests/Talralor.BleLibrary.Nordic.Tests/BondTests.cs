@@ -84,6 +84,17 @@ namespace Talralor.BleLibrary.Nordic.Tests
         }
 
         [Fact]
+        public void ABondWithOnlyThePeersKeyIsKeptAndShown()
+        {
+            var peer = new BluetoothAddress(BluetoothAddressType.Public, new byte[] { 0x11, 0x22, 0x33, 0x44, 0x55, 0x66 }, Endianness.BigEndian);
+            new BondManager(central, folder).StoreBond(peer, null, Key(2), null);
+
+            var reloaded = new BondManager(central, folder).FindBond(peer);
+            Assert.Null(reloaded.LocalEncKey);
+            Assert.Equal("Mitm:False Lesc:False Keysize:0", reloaded.Details);
+        }
+
+        [Fact]
         public void AResolvablePrivateAddressFindsTheBondOfItsIrk()
         {
             byte[] irk = Enumerable.Range(0x30, 16).Select(i => (byte)i).ToArray();

@@ -149,5 +149,36 @@ namespace Talralor.BleLibrary.Nordic.Tests
             Assert.Equal(0x2A, r5.Handle);
             Assert.Equal(new byte[] { 0x64, 0x00 }, r5.Data);
         }
+
+        [Fact]
+        public void GattsAuthorizeRequestsDecodeTheRequestThatFollowsTheType()
+        {
+            byte[] write = Event(
+                new byte[] { 0x01, 0x00 },                  // connection handle 1
+                new byte[] { 0x02 },                        // type: write
+                new byte[] { 0x2A, 0x00 },                  // attribute handle 0x2A
+                new byte[] { 0x0D, 0x18, 0x01 },            // UUID 0x180D, type 1
+                new byte[] { 0x01, 0x00 },                  // write request, no authorization flag
+                new byte[] { 0x00, 0x00, 0x02, 0x00, 0xAB, 0xCD }); // offset 0, length 2, value
+            byte[] read = Event(
+                new byte[] { 0x01, 0x00 },                  // connection handle 1
+                new byte[] { 0x01 },                        // type: read
+                new byte[] { 0x2A, 0x00 },                  // attribute handle 0x2A
+                new byte[] { 0x0D, 0x18, 0x01 },            // UUID 0x180D, type 1
+                new byte[] { 0x04, 0x00 });                 // offset 4
+
+            var w7 = new V7.Gatts.BleGattsEvtRwAuthorizeRequest(V7.BleEventId.BLE_GATTS_EVT_RW_AUTHORIZE_REQUEST, write, 3).Write;
+            var w5 = new V5.Gatts.BleGattsEvtRwAuthorizeRequest(V5.BleEventId.BLE_GATTS_EVT_RW_AUTHORIZE_REQUEST, write, 3).Write;
+            Assert.Equal<(ushort, ushort, ushort)>((1, 0x2A, 0x180D), (w7.ConnectionHandle, w7.AttributeHandle, w7.Uuid.Uuid));
+            Assert.Equal(V7.Gatts.BleGattsOp.BLE_GATTS_OP_WRITE_REQ, w7.Operation);
+            Assert.Equal(new byte[] { 0xAB, 0xCD }, w7.Data);
+            Assert.Equal<(ushort, ushort, ushort)>((1, 0x2A, 0x180D), (w5.ConnectionHandle, w5.AttributeHandle, w5.Uuid.Uuid));
+            Assert.Equal(new byte[] { 0xAB, 0xCD }, w5.Data);
+
+            var r7 = new V7.Gatts.BleGattsEvtRwAuthorizeRequest(V7.BleEventId.BLE_GATTS_EVT_RW_AUTHORIZE_REQUEST, read, 3).Read;
+            var r5 = new V5.Gatts.BleGattsEvtRwAuthorizeRequest(V5.BleEventId.BLE_GATTS_EVT_RW_AUTHORIZE_REQUEST, read, 3).Read;
+            Assert.Equal<(ushort, ushort, ushort, ushort)>((1, 0x2A, 0x180D, 4), (r7.ConnectionHandle, r7.AttributeHandle, r7.Uuid.Uuid, r7.Offset));
+            Assert.Equal<(ushort, ushort, ushort, ushort)>((1, 0x2A, 0x180D, 4), (r5.ConnectionHandle, r5.AttributeHandle, r5.Uuid.Uuid, r5.Offset));
+        }
     }
 }

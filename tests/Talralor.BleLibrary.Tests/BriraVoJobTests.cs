@@ -3,8 +3,10 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Security.Cryptography;
 using System.Threading;
+using System.Threading.Tasks;
 using Stubs.BriraVo;
 using Talralor.BleLibrary.Extension;
 using Talralor.BleLibrary.Local;
@@ -84,6 +86,16 @@ namespace Talralor.BleLibrary.Tests
         }
 
         private static bool Until(Func<bool> condition, int timeout = Wait) => SpinWait.SpinUntil(condition, timeout);
+
+        /// <summary>The write handler a DFU stand-in serves on one of its characteristics.</summary>
+        private static Action<byte[]> Served(object service, string method) =>
+            (Action<byte[]>)Delegate.CreateDelegate(typeof(Action<byte[]>), service, service.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic));
+
+        /// <summary>An update that keeps the link, such as a change of connection settings.</summary>
+        private sealed class LinkKeepingUpdate : IUpdateProvider
+        {
+            public void Update(IPeripheral peripheral, object source, object options, CancellationToken token) => Assert.True(peripheral.IsConnected);
+        }
 
         // Protocol buffer fields of the secure DFU init packet.
         private static byte[] Varint(long value)
@@ -202,6 +214,25 @@ namespace Talralor.BleLibrary.Tests
         }
 
         [Fact]
+        public void BasicPeripheralStaysReadyAfterAnUpdateThatKeepsTheLink()
+        {
+            var central = Open();
+            var manager = new Manager<BasicPeripheral>(central, (p, a, rssi, connectable) => new BasicPeripheral(p, a, rssi, connectable));
+            owned.Add(manager);
+            var added = new BlockingCollection<BasicPeripheral>();
+            manager.PeripheralAdded += (s, e) => added.Add(e.Peripheral);
+            manager.StartScan();
+            Assert.True(added.TryTake(out var peripheral, Wait), "no peripheral added");
+            manager.StopScan();
+            peripheral.Establish();
+
+            peripheral.Update(new UpdateSetup(new LinkKeepingUpdate()));
+
+            Assert.Equal(PeripheralState.Ready, peripheral.State);
+            Assert.True(dongle.Peripheral.IsConnected);
+        }
+
+        [Fact]
         public void BasicDfuUpdatesTheApplicationFromAHexPackage()
         {
             var legacyDfu = dongle.Peripheral.AddLegacyDfuService();
@@ -228,6 +259,34 @@ namespace Talralor.BleLibrary.Tests
             Assert.Equal(file.Application.Data, legacyDfu.Application);
             Assert.Null(legacyDfu.Bootloader);
             Assert.False(peripheral.IsConnected);
+        }
+
+        [Fact]
+        public void BasicDfuFailsWhenThePeerRefusesTheValidation()
+        {
+            var legacyDfu = dongle.Peripheral.AddLegacyDfuService();
+            var control = Served(legacyDfu, "OnControlPoint");
+            // The bootloader answers the validation with a CRC error (status 5).
+            dongle.Peripheral.Serve(legacyDfu.ControlPointHandle, v =>
+            {
+                if (v.Length > 0 && v[0] == 0x04)
+                    dongle.Peripheral.UpdateValue(legacyDfu.ControlPointHandle, new byte[] { 0x10, 0x04, 0x05 });
+                else
+                    control(v);
+            });
+            var central = Open();
+            var peripheral = Discover(central);
+            var file = new BasicDfuFile(DfuFileTests.Zip(("options.json", DfuFileTests.Text("{\"FileVersion\":1}")),
+                ("app.hex", DfuFileTests.Text(string.Join("\n", DfuFileTests.Record(4, 0, 0x00, 0x01), DfuFileTests.Record(0, 0xF000, 1, 2, 3, 4), DfuFileTests.Record(1, 0))))));
+            var progress = new List<DfuStatus>();
+            var controller = new BasicDfuController();
+            controller.Progress += (s, e) => progress.Add(e.Status);
+
+            var exception = Assert.Throws<DfuFailureException>(() => controller.UpdateAsync(peripheral, file, null, CancellationToken.None).GetAwaiter().GetResult());
+
+            Assert.Equal(DfuFailure.InvalidResponse, exception.Failure);
+            Assert.DoesNotContain(DfuStatus.ActivateImageAndReset, progress);
+            Assert.Null(legacyDfu.Application);
         }
 
         [Fact]
@@ -273,6 +332,29 @@ namespace Talralor.BleLibrary.Tests
             Assert.True(Until(() => !peripheral.IsConnected));
         }
     
+        [Fact]
+        public void SignedDfuResendsAnObjectWhosePacketWasLost()
+        {
+            var secureDfu = dongle.Peripheral.AddSecureDfuService();
+            var data = Served(secureDfu, "OnData");
+            var (file, firmware) = SignedPackage(300);
+            // The first firmware packet is lost once, so the device's offset stays below the object end.
+            var lost = 0;
+            dongle.Peripheral.Serve(secureDfu.DataHandle, v =>
+            {
+                if (!v.SequenceEqual(firmware.Take(v.Length)) || Interlocked.Exchange(ref lost, 1) == 1)
+                    data(v);
+            });
+            var central = Open();
+            var peripheral = Discover(central);
+            var controller = new SignedDfuController();
+
+            var update = Task.Run(() => controller.Update(peripheral, file));
+
+            Assert.True(update.Wait(15000), "transfer hangs");
+            Assert.Equal(firmware, secureDfu.Firmware);
+        }
+
         [Theory]
         [InlineData("init", DfuFailure.InvalidInitCommand)]
         [InlineData("size", DfuFailure.OperationNotPermited)]

@@ -1,4 +1,6 @@
 using System;
+using System.Threading;
+using Talralor.BleLibrary.Adapter;
 using Talralor.BleLibrary.Remote;
 using Talralor.BleLibrary.Utility;
 using Xunit;
@@ -73,6 +75,46 @@ namespace Talralor.BleLibrary.Tests
         public void ExceptionHelperReportsForeignExceptionsAsFailure()
         {
             Assert.Equal(BleResult.Failure, ExceptionHelper.ExceptionToResult(new InvalidOperationException()));
+        }
+
+        private sealed class WaitingTask : ITask
+        {
+            public readonly ManualResetEventSlim Started = new ManualResetEventSlim();
+            public ManualResetEventSlim Awaited;
+            public bool Exclusive;
+            public bool SawOther;
+
+            public bool IsParallelExecutionProhibited(ITask task) => Exclusive;
+
+            public BleResult Run(IAdapter adapter, out Exception innerException, int timeout, CancellationToken cancellationToken = default)
+            {
+                innerException = null;
+                Started.Set();
+                SawOther = Awaited.Wait(timeout);
+                return BleResult.Success;
+            }
+        }
+
+        [Fact]
+        public void TaskControllerParallelStartsBothTasksFreedAtOnce()
+        {
+            var gate = new ManualResetEventSlim();
+            var blocker = new WaitingTask { Exclusive = true, Awaited = gate };
+            var second = new WaitingTask { Awaited = new ManualResetEventSlim(true) };
+            var first = new WaitingTask { Awaited = second.Started };
+            var controller = new TaskControllerParallel(null, null);
+            controller.Enqueue(blocker, 2000);
+            Assert.True(blocker.Started.Wait(2000));
+            // Both wait behind the running blocker, so one wake-up frees them together.
+            controller.Enqueue(first, 2000);
+            controller.Enqueue(second, 2000);
+            Thread.Sleep(100);
+
+            gate.Set();
+
+            Assert.True(second.Started.Wait(1000), "second task waits for the first");
+            Assert.True(SpinWait.SpinUntil(() => first.SawOther, 2000));
+            controller.Dispose();
         }
 
         [Fact]

@@ -1,12 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Applications.Shared.Model.DirectTestMode;
 using HciController;
 using SensitivityTest.Model;
 using Stubs.RfTest;
 using Talralor.Bluetooth.Hci;
+using Talralor.DotNETLibrary.Communication.Serial.Driver.Comport;
 using Xunit;
 
 namespace Talralor.Bluetooth.DirectTestMode.Tests
@@ -27,6 +30,39 @@ namespace Talralor.Bluetooth.DirectTestMode.Tests
         public void SensitivityTestInit_EndsAtTheLicenceRefusal()
         {
             Assert.Throws<KeyInvalidException>(() => SensitivityTest.Model.Service.Init());
+        }
+
+        [Fact]
+        public void DirectTestModeSettings_AnEmptyFileGivesTheDefaults()
+        {
+            LoadEmptySettings(typeof(global::DirectTestMode.Model.Service), global::DirectTestMode.Model.Service.UserDataFolderPath);
+
+            Assert.Equal(new InterfaceComport("COM1").Identifier, global::DirectTestMode.Model.Service.Configuration.InterfaceIdentifier);
+        }
+
+        [Fact]
+        public void SensitivityTestSettings_AnEmptyFileGivesTheDefaults()
+        {
+            LoadEmptySettings(typeof(SensitivityTest.Model.Service), SensitivityTest.Model.Service.UserDataFolderPath);
+
+            Assert.Equal(new InterfaceComport("COM1").Identifier, SensitivityTest.Model.Service.Configuration.DutInterfaceIdentifier);
+        }
+
+        /// <summary>
+        /// What Init does after the key is accepted; Init itself ends at the refusal.
+        /// </summary>
+        private static void LoadEmptySettings(Type service, string folder)
+        {
+            var file = Path.Combine(folder, "settings.json");
+            File.WriteAllText(file, "");
+            try
+            {
+                service.GetMethod("LoadConfiguration", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
         }
 
         [Fact]
@@ -103,6 +139,21 @@ namespace Talralor.Bluetooth.DirectTestMode.Tests
             // the tester hears no device here; the device under test hears the transmitter on channel 0 only
             Assert.All(updates.Where(u => u.Setup.Direction == Direction.Tx || u.Setup.Channel == 1), u => Assert.Equal(100.0, u.Per));
             Assert.All(updates.Where(u => u.Setup.Direction == Direction.Rx && u.Setup.Channel == 0), u => Assert.True(u.Count > 0 && u.Per < 100.0));
+        }
+
+        [Fact]
+        public void TestControl_ATesterWithoutAttenuationStillCompletesTheRun()
+        {
+            using var tester = DeviceFactory.Create(Protocol.H4, new VirtualController(), Specification.Specification21);
+            using var dut = DeviceFactory.Create(Protocol.H4, new VirtualController(), Specification.Specification21);
+            var control = new TestControl(tester, dut);
+            var complete = new ManualResetEventSlim();
+            control.TestComplete += (s, e) => complete.Set();
+
+            control.Start(0, 0, 37, BitPattern.Prbs9, Phy.Phy1M, 10, 10, 10, Direction.Tx, 100);
+
+            Assert.True(complete.Wait(3000));
+            control.Dispose();
         }
 
         private static int Count<T>(List<T> list)

@@ -48,6 +48,8 @@ namespace Talralor.Bluetooth.Tests
         [InlineData("020106 0300aaaa 0909", 1)]
         // The last entry claims more bytes than remain: it is dropped.
         [InlineData("020106 0509 5461", 1)]
+        // An entry that fails to decode (flags of two bytes) ends decoding; earlier entries stay.
+        [InlineData("0509 54616c72 03010606 020a04", 1)]
         // Types without their own class are kept as plain entries.
         [InlineData("020a04 03190000", 2)]
         public void Parser_StopsAtEndMarkerInvalidTypeAndTruncation(string hex, int count)
