@@ -6,7 +6,7 @@ namespace App.BleOperations
   /// Base for operations on one peripheral. It holds the connection and the central manager whose
   /// disconnect events subclasses watch.
   /// </summary>
-  internal abstract class BleOperation : BleOperation2
+  internal abstract class BleOperation : BleOperationBase
   {
     #region Constructors.
 

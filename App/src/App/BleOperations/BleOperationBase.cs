@@ -8,12 +8,12 @@ namespace App.BleOperations {
     /// Base for one queued BLE operation; it reports exactly one result per Start, whether from
     /// success, timeout, cancellation or an exception.
     /// </summary>
-    internal abstract class BleOperation2 : IBleOperation {
+    internal abstract class BleOperationBase : IBleOperation {
         private Timer timeoutTimer;
         protected readonly int timeoutMs;
         private ResultCallback resultHandler;
 
-        private static readonly ILog Log = LogManager.GetLogger(typeof(BleOperation2));
+        private static readonly ILog Log = LogManager.GetLogger(typeof(BleOperationBase));
         private CancellationToken cancellationToken;
 
         private CancellationTokenRegistration cancellationRegistration;
@@ -30,7 +30,7 @@ namespace App.BleOperations {
 
         protected abstract void OnStart();
 
-        internal BleOperation2(int timeoutMs, CancellationToken cancellationToken = default(CancellationToken)) {
+        internal BleOperationBase(int timeoutMs, CancellationToken cancellationToken = default(CancellationToken)) {
             this.timeoutMs = timeoutMs;
             Token = cancellationToken;
         }

@@ -11,9 +11,9 @@ namespace App.BleOperations
     /// Holds queued items and running items, and starts a queued item on one long-running worker
     /// only when no running item conflicts with it.
     /// </summary>
-    internal class WorkQueue2 : IDisposable
+    internal class WorkQueue : IDisposable
     {
-        private static readonly ILog Log = LogManager.GetLogger(typeof(WorkQueue2));
+        private static readonly ILog Log = LogManager.GetLogger(typeof(WorkQueue));
 
         public event EventHandler<ItemEventArgs> ItemReceived;
 
@@ -41,7 +41,7 @@ namespace App.BleOperations
             }
         }
 
-        public WorkQueue2()
+        public WorkQueue()
         {
             // Empty handlers let the events be raised without a null check.
             this.ItemReceived = delegate (object s, ItemEventArgs e) {
@@ -130,8 +130,8 @@ namespace App.BleOperations
                     }
                     catch (Exception exception)
                     {
-                        WorkQueue2.Log.FatalFormat("Unhandled exception in characteristic: {0}. Exception: {1}", item, exception);
-                        WorkQueue2.Log.Warn(exception.ToString());
+                        WorkQueue.Log.FatalFormat("Unhandled exception in characteristic: {0}. Exception: {1}", item, exception);
+                        WorkQueue.Log.Warn(exception.ToString());
                         lock (this.Items)
                         {
                             this.Items.Remove(item);
@@ -160,7 +160,7 @@ namespace App.BleOperations
                 // A finish that has no matching running item is logged and raises no event.
                 if (!this.Items.Contains(item))
                 {
-                    WorkQueue2.Log.Warn(StringTable.GetString(5268));
+                    WorkQueue.Log.Warn(StringTable.GetString(5268));
                     return;
                 }
                 this.Items.Remove(item);
