@@ -26,13 +26,13 @@ namespace Home.Droid.Utils
         /// Walks the whole view tree and binds each marked text to Translate(key) through the
         /// owner's binding context.
         /// </summary>
-        public static void TranslateUI(this IMvxBindingContextOwner bco, ViewGroup parent)
+        public static void TranslateUI(this IMvxBindingContextOwner bindingContextOwner, ViewGroup parent)
         {
-            bco.TranslateTextView(parent);
-            bco.TranslateButtons(parent);
+            bindingContextOwner.TranslateTextView(parent);
+            bindingContextOwner.TranslateButtons(parent);
         }
 
-        private static void TranslateTextView(this IMvxBindingContextOwner bco, ViewGroup parent)
+        private static void TranslateTextView(this IMvxBindingContextOwner bindingContextOwner, ViewGroup parent)
         {
             GetAllTextViews(parent);
             Dictionary<object, string> bindInfoIdx = new Dictionary<object, string>();
@@ -46,11 +46,11 @@ namespace Home.Droid.Utils
                 }
             }
 
-            bco.AddBindings(bindInfoIdx);
+            bindingContextOwner.AddBindings(bindInfoIdx);
             translationViewsTextView.Clear();
         }
 
-        private static void TranslateButtons(this IMvxBindingContextOwner bco, ViewGroup parent)
+        private static void TranslateButtons(this IMvxBindingContextOwner bindingContextOwner, ViewGroup parent)
         {
             GetAllButtonViews(parent);
             Dictionary<object, string> bindInfoIdx = new Dictionary<object, string>();
@@ -63,7 +63,7 @@ namespace Home.Droid.Utils
                 }
             }
 
-            bco.AddBindings(bindInfoIdx);
+            bindingContextOwner.AddBindings(bindInfoIdx);
             translationViewsButton.Clear();
         }
 
