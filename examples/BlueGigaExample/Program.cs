@@ -10,7 +10,7 @@ using Talralor.BleLibrary.Service;
 namespace BlueGigaExample
 {
     /// <summary>
-    /// Opens the BlueGiga back end over the BGAPI dongle stand-in and runs its jobs: open, scan
+    /// Opens the BlueGiga back end over the BGAPI dongle stand-in and runs its operations: open, scan
     /// (refused by the licence check), connect, RSSI, discovery, read, write, notification,
     /// indication, pairing with passkey, encryption with the stored bond, bond deletion and a
     /// connection parameter update.

@@ -4,7 +4,7 @@
 // without a UUID filter, create a peripheral and connect, read RSSI, exchange the MTU, update the
 // link, discover, read, write, notify and indicate, pair with a passkey into a bond folder,
 // encrypt again with the stored key, show the bond store, delete the bond and disconnect. Then, on a
-// peripheral running a secure DFU bootloader, the BLE library's jobs above the back end: a peripheral
+// peripheral running a secure DFU bootloader, what the BLE library does above the back end: a peripheral
 // manager finds it, a basic peripheral establishes and tears down the link, and its update runs a
 // signed firmware update (Signed.DfuController) from a package built here, printing progress and result.
 using System;

@@ -20,7 +20,7 @@ using Xunit;
 namespace Home.Core.Tests
 {
     /// <summary>
-    /// The rules and error paths the jobs rest on.
+    /// The rules and error paths the app's features rest on.
     /// </summary>
     public class RuleTests
     {

@@ -61,7 +61,7 @@ namespace Talralor.BleLibrary.Android.Tests
             return Assert.Throws<BleException>(action).Result;
         }
 
-        // Job: get the central; its Bluetooth state.
+        // Get the central; its Bluetooth state.
         [Fact]
         public void GetCentral_GivesTheOneAndroidCentral_OnTheAdaptersState()
         {
@@ -74,7 +74,7 @@ namespace Talralor.BleLibrary.Android.Tests
             Assert.Equal("Android", central.SystemInformation["Platform"]);
         }
 
-        // Job: a state change from the platform raises BluetoothStateChanged.
+        // A state change from the platform raises BluetoothStateChanged.
         [Fact]
         public void PlatformStateChange_RaisesBluetoothStateChanged()
         {
@@ -107,7 +107,7 @@ namespace Talralor.BleLibrary.Android.Tests
             Assert.Equal(next, change.NewStatus);
         }
 
-        // Job: StartScan with and without a UUID filter ends at the licence check; StopScan.
+        // StartScan with and without a UUID filter ends at the licence check; StopScan.
         [Theory]
         [InlineData(null)]
         [InlineData("180f")]
@@ -119,7 +119,7 @@ namespace Talralor.BleLibrary.Android.Tests
             central.StopScan();
         }
 
-        // Job (below the check): the scanner reports the stand-in peripheral as PeripheralDiscovered.
+        // Below the check: the scanner reports the stand-in peripheral as PeripheralDiscovered.
         [Fact]
         public void ScanController_ReportsTheStandInPeripheral_UntilStopped()
         {
@@ -175,7 +175,7 @@ namespace Talralor.BleLibrary.Android.Tests
             }
         }
 
-        // Job: CreatePeripheral from a UUID and from a discovery.
+        // CreatePeripheral from a UUID and from a discovery.
         [Fact]
         public void CreatePeripheral_FromUuidAndFromDiscovery()
         {
@@ -206,7 +206,7 @@ namespace Talralor.BleLibrary.Android.Tests
             Assert.Throws<ArgumentException>(() => central.CreatePeripheral((PeripheralDiscoveredEventArgs)null));
         }
 
-        // Job: Connect ends at the licence refusal; so do the other peripheral operations.
+        // Connect ends at the licence refusal; so do the other peripheral operations.
         [Theory]
         [InlineData("Connect")]
         [InlineData("DiscoverServices")]
@@ -231,7 +231,7 @@ namespace Talralor.BleLibrary.Android.Tests
             Assert.Equal(State.Disconnected, peripheral.State);
         }
 
-        // Job: KeyManager.Unlock refuses, so the checks stay closed.
+        // KeyManager.Unlock refuses, so the checks stay closed.
         [Fact]
         public void KeyManagerUnlock_Refuses_AndTheChecksStayClosed()
         {
@@ -240,7 +240,7 @@ namespace Talralor.BleLibrary.Android.Tests
             Assert.False(LicenseProvider.GetValidator().IsLimitationAccepted(new Uuid("180f")));
         }
 
-        // Job (below the check): connect, discover, RSSI, MTU, PHY, connection priority, disconnect.
+        // Below the check: connect, discover, RSSI, MTU, PHY, connection priority, disconnect.
         [Fact]
         public void Tasks_ConnectDiscoverReadRssiExchangeMtuSetPhy_AgainstTheStandInGatt()
         {
@@ -278,7 +278,7 @@ namespace Talralor.BleLibrary.Android.Tests
             }
         }
 
-        // Job (below the check): a connect that times out leaves the peripheral disconnected.
+        // Below the check: a connect that times out leaves the peripheral disconnected.
         [Fact]
         public void ConnectTask_TimesOutOnAnAbsentPeripheral_AndLeavesItDisconnected()
         {
@@ -296,7 +296,7 @@ namespace Talralor.BleLibrary.Android.Tests
             }
         }
 
-        // Job (below the check): read and write characteristic operations.
+        // Below the check: read and write characteristic operations.
         [Fact]
         public void CharacteristicOperations_ReadAndWriteTheStandInsValues()
         {
@@ -343,7 +343,7 @@ namespace Talralor.BleLibrary.Android.Tests
             }
         }
 
-        // Job (below the check): notification and indication operations, and the values that follow.
+        // Below the check: notification and indication operations, and the values that follow.
         [Fact]
         public void NotificationAndIndicationOperations_ConfigureThePeripheral_AndItsValuesArrive()
         {

@@ -14,7 +14,7 @@ using Xunit;
 namespace Talralor.BleLibrary.BlueGiga.Tests
 {
     /// <summary>
-    /// The jobs of the BlueGiga back end, through Central over the BGAPI dongle stand-in.
+    /// The BlueGiga back end's operations, through Central over the BGAPI dongle stand-in.
     /// </summary>
     public sealed class CentralJobTests : IDisposable
     {

@@ -7,7 +7,7 @@ using Xunit;
 namespace Talralor.BleLibrary.BlueGiga.Tests
 {
     /// <summary>
-    /// The rules the jobs rest on: the dongle's error codes and the hub's packet parser.
+    /// The rules the back end's operations rest on: the dongle's error codes and the hub's packet parser.
     /// </summary>
     public sealed class RuleTests
     {

@@ -17,7 +17,7 @@ using Central = Talralor.BleLibrary.BriraVo.Local.Central;
 namespace Talralor.BleLibrary.BriraVo.Tests
 {
     /// <summary>
-    /// The back end's jobs through CentralFactory and Central over the dongle stand-in.
+    /// The back end's operations through CentralFactory and Central over the dongle stand-in.
     /// </summary>
     public sealed class CentralTests : IDisposable
     {

@@ -9,9 +9,9 @@ using Xunit;
 namespace Talralor.BleLibrary.Hci.Tests
 {
     /// <summary>
-    /// The jobs of the HCI back end through its Central over the HCI controller stand-in. What
+    /// The HCI back end's operations through its Central over the HCI controller stand-in. What
     /// waits on an HCI event meets the licence check of the HCI stack (019), which refuses to
-    /// deliver events without a valid key: those tests show how far the job gets and the refusal.
+    /// deliver events without a valid key: those tests show how far each operation gets and the refusal.
     /// </summary>
     public class CentralTests
     {

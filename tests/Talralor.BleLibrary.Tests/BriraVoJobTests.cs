@@ -23,7 +23,7 @@ using SignedDfuFile = Talralor.BleLibrary.Service.DFU.Signed.DfuFile;
 namespace Talralor.BleLibrary.Tests
 {
     /// <summary>
-    /// The BLE library's jobs above a back end (004's peripheral manager and peripherals, 009's DFU
+    /// The BLE library above a back end (004's peripheral manager and peripherals, 009's DFU
     /// controllers), run through the BriraVo back end's Central over its dongle stand-in.
     /// </summary>
     public sealed class BriraVoJobTests : IDisposable

@@ -17,9 +17,9 @@ using ConnectionParameter = Talralor.Bluetooth.Adapter.ConnectionParameter;
 namespace Talralor.Bluetooth.Hci.Tests
 {
     /// <summary>
-    /// The jobs of the HCI adapter. Every job that waits for an HCI event meets the licence check
+    /// The HCI adapter's operations. Every operation that waits for an HCI event meets the licence check
     /// of the HCI library, which refuses to deliver events without a valid key (none can be valid
-    /// here): those tests show how far the job gets and the refusal.
+    /// here): those tests show how far each operation gets and the refusal.
     /// </summary>
     public class AdapterTests
     {
@@ -61,7 +61,7 @@ namespace Talralor.Bluetooth.Hci.Tests
 
         /// <summary>
         /// Connecting is where the GATT client and server, pairing, bonding and the credit-based
-        /// channel jobs start; the adapter never learns of the link the controller made.
+        /// channels start; the adapter never learns of the link the controller made.
         /// </summary>
         [Fact]
         public void Connect_TheControllerConnects_TheAdapterIsRefusedTheEvent()
