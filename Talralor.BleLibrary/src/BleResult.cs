@@ -27,7 +27,7 @@ namespace Talralor.BleLibrary
         Exception,
         Canceled,
         BluetoothDisabled,
-        // Results the extension layer (Extention) and the DFU part (009) name that no code above
+        // Results the extension layer (Extention) and the DFU layer (009) name that no code above
         // stands for; appended so the values above stay as they are.
         Unknown,
         DisconnectedToBootloader,

@@ -21,7 +21,7 @@ using Talralor.BleLibrary;
 namespace HomeExample
 {
     /// <summary>
-    /// Does the Android head's part (036's Setup) on a console: unlocks the BLE library, registers
+    /// Does what the Android head does (036's Setup) on a console: unlocks the BLE library, registers
     /// the file store and the platform services, creates Home.Core's App and starts its navigation;
     /// the backend the app syncs from is the stand-in server on 127.0.0.1.
     /// </summary>

@@ -24,7 +24,7 @@ using Xunit;
 namespace Home.Core.Tests
 {
     /// <summary>
-    /// Does the Android head's part for a test: a fresh container, the platform services (037) as
+    /// Does what the Android head does, for a test: a fresh container, the platform services (037) as
     /// small test implementations, the file store on a temporary folder, the backend stand-in, no
     /// BLE central; then App.Initialize. Records what the navigation service opens and closes.
     /// </summary>
