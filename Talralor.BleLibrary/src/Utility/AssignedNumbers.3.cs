@@ -3,9 +3,9 @@ using System.Collections.Generic;
 namespace Talralor.BleLibrary.Utility
 {
     /// <summary>
-    /// The tables and lookups over the entries of AssignedNumbers.cs and AssignedNumbers.2.cs, in
-    /// the structure of Talralor.Bluetooth.Core.AssignedNumbers; the company identifiers are that
-    /// class's table.
+    /// The tables and lookups over the entries of AssignedNumbers.ServiceNames.cs and
+    /// AssignedNumbers.CharacteristicNames.cs, in the structure of
+    /// Talralor.Bluetooth.Core.AssignedNumbers; the company identifiers are that class's table.
     /// </summary>
     public static partial class AssignedNumbers
     {
