@@ -12,7 +12,7 @@ namespace Talralor.BleLibrary.Utility
         /// entries added to the previous instance after an earlier run. It reads no input and keeps
         /// no state apart from CharacteristicNames.
         /// </summary>
-        private static void populateApiaryUuidDictionary()
+        private static void InitializeCharacteristicNames()
         {
             // Characteristics declarations
 

@@ -73,7 +73,7 @@ namespace Talralor.BleLibrary.Utility
         static AssignedNumbers()
         {
             InitializeServiceNames();
-            populateApiaryUuidDictionary();
+            InitializeCharacteristicNames();
         }
     }
 }
