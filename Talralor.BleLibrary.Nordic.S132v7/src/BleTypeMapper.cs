@@ -90,7 +90,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7
         /// <summary>
         /// The library's address back to the core address (the reverse of Convert).
         /// </summary>
-        internal static CoreAddress etmk(BleAddress address)
+        internal static CoreAddress ToCoreAddress(BleAddress address)
         {
             return BleTypeMapper.ToCoreAddress(address);
         }

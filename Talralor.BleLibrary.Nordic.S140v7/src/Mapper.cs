@@ -8,12 +8,12 @@ namespace Talralor.BleLibrary.Nordic.S140v7
     /// </summary>
     internal static class Mapper
     {
-        internal static Talralor.BleLibrary.Remote.BluetoothAddress etmk(Talralor.Bluetooth.Core.BluetoothAddress address)
+        internal static Talralor.BleLibrary.Remote.BluetoothAddress Convert(Talralor.Bluetooth.Core.BluetoothAddress address)
         {
             return BleConverter.Convert(address);
         }
 
-        internal static Talralor.Bluetooth.Core.Uuid etmk(Uuid uuid)
+        internal static Talralor.Bluetooth.Core.Uuid Convert(Uuid uuid)
         {
             return BleConverter.Convert(uuid);
         }

@@ -59,7 +59,7 @@ namespace Talralor.BleLibrary.Nordic.Tests
 
             var back = BleTypeMapper.ToCoreAddress(ble);
             Assert.Equal(core, back);
-            Assert.Equal(core, BleConverter.etmk(ble));
+            Assert.Equal(core, BleConverter.ToCoreAddress(ble));
         }
 
         [Theory]

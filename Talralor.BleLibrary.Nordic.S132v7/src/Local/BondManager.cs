@@ -115,7 +115,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Local
 
         public IBond SearchBond(Talralor.BleLibrary.Remote.BluetoothAddress address)
         {
-            return FindBond(BleConverter.etmk(address));
+            return FindBond(BleConverter.ToCoreAddress(address));
         }
 
         private bool IsValidBondpath()

@@ -64,7 +64,7 @@ namespace Talralor.BleLibrary.Nordic.S140v7.Local
             Information.Clear();
             // The host adapter's address is mapped to the library type before it is logged or
             // stored.
-            LocalAddress = Mapper.etmk(Central.HostAdapter.LocalAddress);
+            LocalAddress = Mapper.Convert(Central.HostAdapter.LocalAddress);
             Log.InfoFormat("Local Address: {0}", LocalAddress.ToExtendedString());
             // Keys are fixed strings; callers look entries up by these exact names.
             Information.Add("Local Address", LocalAddress.ToExtendedString());

@@ -105,7 +105,7 @@ namespace Talralor.BleLibrary.Nordic.S140v7.Local
                 return null;
             var units = new Talralor.Bluetooth.Core.Uuid[uuids.Length];
             for (int i = 0; i < units.Length; i++)
-                units[i] = Mapper.etmk(uuids[i]);
+                units[i] = Mapper.Convert(uuids[i]);
             return units;
         }
     }
