@@ -8,11 +8,11 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
 {
     internal sealed class DisconnectOperation : ConnectionTask
     {
-        private readonly Talralor.Bluetooth.Adapter.IConnection axjx;
+        private readonly Talralor.Bluetooth.Adapter.IConnection connection;
 
         internal DisconnectOperation(Local.Central parent, Peripheral2 connection) : base(parent, connection)
         {
-            axjx = Connection;
+            this.connection = Connection;
         }
 
         public override BleResult Run(IAdapter host, out Exception exception, int _, CancellationToken forcedCancellationToken = default)
@@ -30,7 +30,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
 
                 // Ends the link with the remote-user-terminated reason and passes the cancellation
                 // token through.
-                Central.HostAdapter.Disconnect(axjx, HciErrorCode.RemoteUserTerminatedConnection, forcedCancellationToken);
+                Central.HostAdapter.Disconnect(connection, HciErrorCode.RemoteUserTerminatedConnection, forcedCancellationToken);
                 return BleResult.Ok;
             }
             catch (Exception x)
@@ -44,7 +44,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
 
         public override string ToString()
         {
-            return string.Format("Disconnect (Connection:0x{0:X2})", axjx.Handle);
+            return string.Format("Disconnect (Connection:0x{0:X2})", connection.Handle);
         }
     }
 }

@@ -12,15 +12,15 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
 {
     internal sealed class DiscoverServicesOperation : ConnectionTask
     {
-        private readonly IConnection axjx;
-        private List<ServiceWrapper> ffyp;
+        private readonly IConnection connection;
+        private List<ServiceWrapper> services;
 
         internal DiscoverServicesOperation(Local.Central parent, Peripheral2 connection) : base(parent, connection)
         {
-            axjx = Connection;
+            this.connection = Connection;
         }
 
-        public List<ServiceWrapper> Services { get => ffyp; private set => ffyp = value; }
+        public List<ServiceWrapper> Services { get => services; private set => services = value; }
 
         public override BleResult Run(IAdapter host, out Exception exception, int _, CancellationToken forcedCancellationToken = default)
         {
@@ -28,12 +28,12 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
             try
             {
                 // Returns before discovery, leaving Services as set by any earlier run.
-                if (axjx.IsDisconnected)
+                if (connection.IsDisconnected)
                 {
                     return BleResult.NotConnected;
                 }
 
-                var serviceTable = axjx.Gattc.ServiceDiscovery(forcedCancellationToken);
+                var serviceTable = connection.Gattc.ServiceDiscovery(forcedCancellationToken);
                 // Replaced only after discovery returns; a later throw leaves Services holding
                 // whatever was added before it.
                 Services = new List<ServiceWrapper>();
@@ -85,7 +85,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
 
         public override string ToString()
         {
-            return string.Format("Discover Services (Connection:{0})", axjx.Handle);
+            return string.Format("Discover Services (Connection:{0})", connection.Handle);
         }
     }
 }

@@ -31,12 +31,12 @@ namespace Talralor.BleLibrary.Nordic.S140v7.Remote
             {
                 // A link already down returns DISCONNECTED without reading, so Rssi keeps its
                 // earlier value.
-                if (this.axjx.IsDisconnected)
+                if (this.connection.IsDisconnected)
                 {
                     return BleResult.DISCONNECTED;
                 }
 
-                this.Rssi = this.axjx.ReadRssi(1000, cancellationToken);
+                this.Rssi = this.connection.ReadRssi(1000, cancellationToken);
                 return BleResult.SUCCESS;
             }
             catch (ConnectionLostException)
@@ -54,7 +54,7 @@ namespace Talralor.BleLibrary.Nordic.S140v7.Remote
 
         public override string ToString()
         {
-            return string.Format("Read RSSI (Connection:0x{0:X2})", this.axjx.Handle);
+            return string.Format("Read RSSI (Connection:0x{0:X2})", this.connection.Handle);
         }
     }
 }
