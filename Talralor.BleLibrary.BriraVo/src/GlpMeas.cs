@@ -9,13 +9,13 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 	/// </summary>
 	public class GlpMeas: IEncodable
 	{
-		private uint fdfd;
-		private short fdfe;
-		private uint fdff;
-		private ushort fdfg;
-		private byte fdfh;
-		private byte fdfi;
-		private byte fdfj;
+		private uint baseTime;
+		private short timeOffset;
+		private uint concentration;
+		private ushort status;
+		private byte type;
+		private byte location;
+		private byte flags;
 		public static int Alignment
 		{
 			get
@@ -28,77 +28,77 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 		{
 			get
 			{
-				return fdfd;
+				return baseTime;
 			}
 			private set
 			{
-				fdfd = value;
+				baseTime = value;
 			}
 		}
 		public short TimeOffset
 		{
 			get
 			{
-				return fdfe;
+				return timeOffset;
 			}
 			private set
 			{
-				fdfe = value;
+				timeOffset = value;
 			}
 		}
 		public uint Concentration
 		{
 			get
 			{
-				return fdff;
+				return concentration;
 			}
 			private set
 			{
-				fdff = value;
+				concentration = value;
 			}
 		}
 		public ushort Status
 		{
 			get
 			{
-				return fdfg;
+				return status;
 			}
 			private set
 			{
-				fdfg = value;
+				status = value;
 			}
 		}
 		public byte Type
 		{
 			get
 			{
-				return fdfh;
+				return type;
 			}
 			private set
 			{
-				fdfh = value;
+				type = value;
 			}
 		}
 		public byte Location
 		{
 			get
 			{
-				return fdfi;
+				return location;
 			}
 			private set
 			{
-				fdfi = value;
+				location = value;
 			}
 		}
 		public byte Flags
 		{
 			get
 			{
-				return fdfj;
+				return flags;
 			}
 			private set
 			{
-				fdfj = value;
+				flags = value;
 			}
 		}
 		public GlpMeas(uint baseTime, short timeOffset, uint concentration, ushort status, byte type, byte location, byte flags)

@@ -9,18 +9,18 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 	/// </summary>
 	public class GlpMeasCtx: IEncodable
 	{
-		private uint ryyo;
-		private ushort ryyp;
-		private uint ryyq;
-		private uint ryyr;
-		private byte ryys;
-		private byte ryyt;
-		private byte ryyu;
-		private byte ryyv;
-		private byte ryyw;
-		private byte ryyx;
-		private byte ryyy;
-		private byte ryyz;
+		private uint carboVal;
+		private ushort exerciseDur;
+		private uint medVal;
+		private uint hba1cVal;
+		private byte carboId;
+		private byte meal;
+		private byte tester;
+		private byte health;
+		private byte exerciseIntens;
+		private byte medId;
+		private byte flag;
+		private byte extFlags;
 		public static int Alignment
 		{
 			get
@@ -33,132 +33,132 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 		{
 			get
 			{
-				return ryyo;
+				return carboVal;
 			}
 			private set
 			{
-				ryyo = value;
+				carboVal = value;
 			}
 		}
 		public ushort ExerciseDur
 		{
 			get
 			{
-				return ryyp;
+				return exerciseDur;
 			}
 			private set
 			{
-				ryyp = value;
+				exerciseDur = value;
 			}
 		}
 		public uint MedVal
 		{
 			get
 			{
-				return ryyq;
+				return medVal;
 			}
 			private set
 			{
-				ryyq = value;
+				medVal = value;
 			}
 		}
 		public uint Hba1cVal
 		{
 			get
 			{
-				return ryyr;
+				return hba1cVal;
 			}
 			private set
 			{
-				ryyr = value;
+				hba1cVal = value;
 			}
 		}
 		public byte CarboId
 		{
 			get
 			{
-				return ryys;
+				return carboId;
 			}
 			private set
 			{
-				ryys = value;
+				carboId = value;
 			}
 		}
 		public byte Meal
 		{
 			get
 			{
-				return ryyt;
+				return meal;
 			}
 			private set
 			{
-				ryyt = value;
+				meal = value;
 			}
 		}
 		public byte Tester
 		{
 			get
 			{
-				return ryyu;
+				return tester;
 			}
 			private set
 			{
-				ryyu = value;
+				tester = value;
 			}
 		}
 		public byte Health
 		{
 			get
 			{
-				return ryyv;
+				return health;
 			}
 			private set
 			{
-				ryyv = value;
+				health = value;
 			}
 		}
 		public byte ExerciseIntens
 		{
 			get
 			{
-				return ryyw;
+				return exerciseIntens;
 			}
 			private set
 			{
-				ryyw = value;
+				exerciseIntens = value;
 			}
 		}
 		public byte MedId
 		{
 			get
 			{
-				return ryyx;
+				return medId;
 			}
 			private set
 			{
-				ryyx = value;
+				medId = value;
 			}
 		}
 		public byte Flag
 		{
 			get
 			{
-				return ryyy;
+				return flag;
 			}
 			private set
 			{
-				ryyy = value;
+				flag = value;
 			}
 		}
 		public byte ExtFlags
 		{
 			get
 			{
-				return ryyz;
+				return extFlags;
 			}
 			private set
 			{
-				ryyz = value;
+				extFlags = value;
 			}
 		}
 		public GlpMeasCtx(uint carboVal, ushort exerciseDur, uint medVal, uint hba1cVal, byte carboId, byte meal, byte tester, byte health, byte exerciseIntens, byte medId, byte flag, byte extFlags)

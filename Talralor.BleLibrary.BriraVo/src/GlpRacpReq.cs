@@ -7,8 +7,8 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 	/// </summary>
 	public class GlpRacpReq: IEncodable
 	{
-		private byte uofu;
-		private GlpFilter uofv;
+		private byte opCode;
+		private GlpFilter filter;
 		public static int Alignment
 		{
 			get
@@ -20,22 +20,22 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 		{
 			get
 			{
-				return uofu;
+				return opCode;
 			}
 			private set
 			{
-				uofu = value;
+				opCode = value;
 			}
 		}
 		public GlpFilter Filter
 		{
 			get
 			{
-				return uofv;
+				return filter;
 			}
 			private set
 			{
-				uofv = value;
+				filter = value;
 			}
 		}
 		public GlpRacpReq(byte opCode, GlpFilter filter)

@@ -8,9 +8,9 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 	/// </summary>
 	public class GlpRacpRsp: IEncodable
 	{
-		private byte vbpm;
-		private byte vbpn;
-		private GlpResponseOperand vbpo;
+		private byte opCode;
+		private byte respOperator;
+		private GlpResponseOperand operand;
 		public static int Alignment
 		{
 			get
@@ -22,33 +22,33 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 		{
 			get
 			{
-				return vbpm;
+				return opCode;
 			}
 			private set
 			{
-				vbpm = value;
+				opCode = value;
 			}
 		}
 		public byte RespOperator
 		{
 			get
 			{
-				return vbpn;
+				return respOperator;
 			}
 			private set
 			{
-				vbpn = value;
+				respOperator = value;
 			}
 		}
 		public GlpResponseOperand Operand
 		{
 			get
 			{
-				return vbpo;
+				return operand;
 			}
 			private set
 			{
-				vbpo = value;
+				operand = value;
 			}
 		}
 		public GlpRacpRsp(byte opCode, byte respOperator, GlpResponseOperand operand)

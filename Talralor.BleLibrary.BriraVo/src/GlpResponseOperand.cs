@@ -6,9 +6,9 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 	/// </summary>
 	public class GlpResponseOperand: IEncodable
 	{
-		private GlpResponseOperand.bsvb vxse;
-		private ushort vxsf;
-		private GlpCommandStatus vxsg;
+		private GlpResponseOperand.bsvb variant;
+		private ushort numOfRecord;
+		private GlpCommandStatus rsp;
 		public static int Alignment
 		{
 			get
@@ -21,33 +21,33 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 		{
 			get
 			{
-				return vxsf;
+				return numOfRecord;
 			}
 			private set
 			{
-				vxsf = value;
+				numOfRecord = value;
 			}
 		}
 		public GlpCommandStatus Rsp
 		{
 			get
 			{
-				return vxsg;
+				return rsp;
 			}
 			private set
 			{
-				vxsg = value;
+				rsp = value;
 			}
 		}
 		public GlpResponseOperand(ushort numOfRecord)
 		{
-			vxse = GlpResponseOperand.bsvb.itvd;
+			variant = GlpResponseOperand.bsvb.itvd;
 			NumOfRecord = numOfRecord;
 			Rsp = null;
 		}
 		public GlpResponseOperand(GlpCommandStatus rsp)
 		{
-			vxse = GlpResponseOperand.bsvb.itve;
+			variant = GlpResponseOperand.bsvb.itve;
 			Rsp = rsp;
 			NumOfRecord = 0;
 		}
@@ -81,7 +81,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 		{
 			DataBlock dataBlock = new DataBlock();
 			DataBlock dataBlock2 = new DataBlock();
-			GlpResponseOperand.bsvb bsvb = this.vxse;
+			GlpResponseOperand.bsvb bsvb = this.variant;
 			switch (bsvb)
 			{
 			case GlpResponseOperand.bsvb.itvd:

@@ -7,8 +7,8 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 	/// </summary>
 	public class GlpSeqNum: IEncodable
 	{
-		private ushort bghg;
-		private ushort bghh;
+		private ushort min;
+		private ushort max;
 		public static int Alignment
 		{
 			get
@@ -20,22 +20,22 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 		{
 			get
 			{
-				return bghg;
+				return min;
 			}
 			private set
 			{
-				bghg = value;
+				min = value;
 			}
 		}
 		public ushort Max
 		{
 			get
 			{
-				return bghh;
+				return max;
 			}
 			private set
 			{
-				bghh = value;
+				max = value;
 			}
 		}
 		public GlpSeqNum(ushort min, ushort max)

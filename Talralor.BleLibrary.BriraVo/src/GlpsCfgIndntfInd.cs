@@ -5,16 +5,16 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 	/// </summary>
 	public class GlpsCfgIndntfInd
 	{
-		private byte xqjs;
+		private byte evtCfg;
 		public byte EvtCfg
 		{
 			get
 			{
-				return xqjs;
+				return evtCfg;
 			}
 			private set
 			{
-				xqjs = value;
+				evtCfg = value;
 			}
 		}
 		public GlpsCfgIndntfInd(byte[] data, ref int offset)

@@ -6,28 +6,28 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 	/// </summary>
 	public class GlpsCmpEvt: IEncodable
 	{
-		private byte yrvq;
-		private byte yrvr;
+		private byte request;
+		private byte status;
 		public byte Request
 		{
 			get
 			{
-				return yrvq;
+				return request;
 			}
 			private set
 			{
-				yrvq = value;
+				request = value;
 			}
 		}
 		public byte Status
 		{
 			get
 			{
-				return yrvr;
+				return status;
 			}
 			private set
 			{
-				yrvr = value;
+				status = value;
 			}
 		}
 		public GlpsCmpEvt(byte request, byte status)

@@ -5,16 +5,16 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 	/// </summary>
 	public class GlpsEnableReq: IEncodable
 	{
-		private ushort gyty;
+		private ushort evtCfg;
 		public ushort EvtCfg
 		{
 			get
 			{
-				return gyty;
+				return evtCfg;
 			}
 			private set
 			{
-				gyty = value;
+				evtCfg = value;
 			}
 		}
 		public GlpsEnableReq(ushort evtCfg)

@@ -5,16 +5,16 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 	/// </summary>
 	public class GlpsEnableRsp
 	{
-		private byte yoxz;
+		private byte status;
 		public byte Status
 		{
 			get
 			{
-				return yoxz;
+				return status;
 			}
 			private set
 			{
-				yoxz = value;
+				status = value;
 			}
 		}
 		public GlpsEnableRsp(byte[] data, ref int offset)

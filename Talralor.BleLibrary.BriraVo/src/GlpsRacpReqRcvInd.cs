@@ -5,16 +5,16 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 	/// </summary>
 	public class GlpsRacpReqRcvInd
 	{
-		private GlpRacpReq yhwo;
+		private GlpRacpReq racpReq;
 		public GlpRacpReq RacpReq
 		{
 			get
 			{
-				return yhwo;
+				return racpReq;
 			}
 			private set
 			{
-				yhwo = value;
+				racpReq = value;
 			}
 		}
 		public GlpsRacpReqRcvInd(byte[] data, ref int offset)

@@ -6,40 +6,40 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 	/// </summary>
 	public class GlpsSendMeasWithCtxCmd: IEncodable
 	{
-		private ushort uenn;
-		private GlpMeas ueno;
-		private GlpMeasCtx uenp;
+		private ushort seqNum;
+		private GlpMeas meas;
+		private GlpMeasCtx ctx;
 		public ushort SeqNum
 		{
 			get
 			{
-				return uenn;
+				return seqNum;
 			}
 			private set
 			{
-				uenn = value;
+				seqNum = value;
 			}
 		}
 		public GlpMeas Meas
 		{
 			get
 			{
-				return ueno;
+				return meas;
 			}
 			private set
 			{
-				ueno = value;
+				meas = value;
 			}
 		}
 		public GlpMeasCtx Ctx
 		{
 			get
 			{
-				return uenp;
+				return ctx;
 			}
 			private set
 			{
-				uenp = value;
+				ctx = value;
 			}
 		}
 		public GlpsSendMeasWithCtxCmd(ushort seqNum, GlpMeas meas, GlpMeasCtx ctx)

@@ -5,28 +5,28 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 	/// </summary>
 	public class GlpsSendMeasWithoutCtxCmd: IEncodable
 	{
-		private ushort cxpj;
-		private GlpMeas cxpk;
+		private ushort seqNum;
+		private GlpMeas meas;
 		public ushort SeqNum
 		{
 			get
 			{
-				return cxpj;
+				return seqNum;
 			}
 			private set
 			{
-				cxpj = value;
+				seqNum = value;
 			}
 		}
 		public GlpMeas Meas
 		{
 			get
 			{
-				return cxpk;
+				return meas;
 			}
 			private set
 			{
-				cxpk = value;
+				meas = value;
 			}
 		}
 		public GlpsSendMeasWithoutCtxCmd(ushort seqNum, GlpMeas meas)

@@ -5,40 +5,40 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 	/// </summary>
 	public class GlpsSendRacpRspCmd: IEncodable
 	{
-		private ushort ttyr;
-		private byte ttys;
-		private byte ttyt;
+		private ushort numOfRecord;
+		private byte opCode;
+		private byte status;
 		public ushort NumOfRecord
 		{
 			get
 			{
-				return ttyr;
+				return numOfRecord;
 			}
 			private set
 			{
-				ttyr = value;
+				numOfRecord = value;
 			}
 		}
 		public byte OpCode
 		{
 			get
 			{
-				return ttys;
+				return opCode;
 			}
 			private set
 			{
-				ttys = value;
+				opCode = value;
 			}
 		}
 		public byte Status
 		{
 			get
 			{
-				return ttyt;
+				return status;
 			}
 			private set
 			{
-				ttyt = value;
+				status = value;
 			}
 		}
 		public GlpsSendRacpRspCmd(ushort numOfRecord, byte opCode, byte status)

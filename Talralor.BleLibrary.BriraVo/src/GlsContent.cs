@@ -8,9 +8,9 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 	/// </summary>
 	public class GlsContent: IEncodable
 	{
-		private PrfSvc osmo;
-		private Chars4Array osmp;
-		private Descs3Array osmq;
+		private PrfSvc svc;
+		private Chars4Array chars;
+		private Descs3Array descs;
 		public static int Alignment
 		{
 			get
@@ -22,33 +22,33 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 		{
 			get
 			{
-				return osmo;
+				return svc;
 			}
 			private set
 			{
-				osmo = value;
+				svc = value;
 			}
 		}
 		public Chars4Array Chars
 		{
 			get
 			{
-				return osmp;
+				return chars;
 			}
 			private set
 			{
-				osmp = value;
+				chars = value;
 			}
 		}
 		public Descs3Array Descs
 		{
 			get
 			{
-				return osmq;
+				return descs;
 			}
 			private set
 			{
-				osmq = value;
+				descs = value;
 			}
 		}
 		public GlsContent(PrfSvc svc, Chars4Array chars, Descs3Array descs)

@@ -6,7 +6,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 	public class HidsArray: IEncodable
 	{
 		public static readonly int ArrayLength = 2;
-		private HogpbhContent[] brju;
+		private HogpbhContent[] arrayInst;
 		public static int Alignment
 		{
 			get
@@ -18,11 +18,11 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 		{
 			get
 			{
-				return brju;
+				return arrayInst;
 			}
 			private set
 			{
-				brju = value;
+				arrayInst = value;
 			}
 		}
 		public HidsArray(HogpbhContent[] data)

@@ -15,8 +15,8 @@ namespace Talralor.BleLibrary.BriraVo.Service
 	/// </summary>
 	internal sealed class Characteristic : CharacteristicBase<Peripheral>
 	{
-		private ushort fninz;
-		private ushort fnjb;
+		private ushort handle;
+		private ushort descriptor;
 		public override byte[] Value
 		{
 			get
@@ -29,11 +29,11 @@ namespace Talralor.BleLibrary.BriraVo.Service
 		{
 			get
 			{
-				return fninz;
+				return handle;
 			}
 			private set
 			{
-				fninz = value;
+				handle = value;
 			}
 		}
 		/// <summary>
@@ -44,11 +44,11 @@ namespace Talralor.BleLibrary.BriraVo.Service
 		{
 			get
 			{
-				return fnjb;
+				return descriptor;
 			}
 			set
 			{
-				fnjb = value;
+				descriptor = value;
 			}
 		}
 		internal Characteristic(Peripheral Peripheral, CharacteristicProperties Properties, ushort Handle, Uuid Uuid) : base(Peripheral, Uuid, Properties, (CharacteristicPermissions)3, "Talralor.BleLibrary.BriraVo.Service.Characteristic")

@@ -11,7 +11,7 @@ namespace Talralor.BleLibrary.BriraVo.Service
 	/// </summary>
 	internal sealed class Descriptor : DescriptorBase<Characteristic, Peripheral>
 	{
-		private ushort hnxj;
+		private ushort handle;
 		public override byte[] Value
 		{
 			get
@@ -24,11 +24,11 @@ namespace Talralor.BleLibrary.BriraVo.Service
 		{
 			get
 			{
-				return hnxj;
+				return handle;
 			}
 			private set
 			{
-				hnxj = value;
+				handle = value;
 			}
 		}
 		internal Descriptor(Characteristic Characteristic, DescriptorType Type, ushort Handle) : base(Characteristic, Type, "Talralor.BleLibrary.BriraVo.Service.Descriptor")

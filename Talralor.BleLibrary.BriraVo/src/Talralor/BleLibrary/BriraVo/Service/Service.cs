@@ -8,28 +8,28 @@ namespace Talralor.BleLibrary.BriraVo.Service
 	/// </summary>
 	internal sealed class Service : ServiceBase
 	{
-		private ushort awbv;
-		private ushort awbw;
+		private ushort startHandle;
+		private ushort endHandle;
 		public ushort StartHandle
 		{
 			get
 			{
-				return awbv;
+				return startHandle;
 			}
 			private set
 			{
-				awbv = value;
+				startHandle = value;
 			}
 		}
 		public ushort EndHandle
 		{
 			get
 			{
-				return awbw;
+				return endHandle;
 			}
 			private set
 			{
-				awbw = value;
+				endHandle = value;
 			}
 		}
 		internal Service(Uuid Uuid, ushort StartHandle, ushort EndHandle) : base(Uuid, "Talralor.BleLibrary.BriraVo.Service.Service")
