@@ -26,14 +26,14 @@ namespace Talralor.BleLibrary.Tests
     /// The BLE library above a back end (004's peripheral manager and peripherals, 009's DFU
     /// controllers), run through the BriraVo back end's Central over its dongle stand-in.
     /// </summary>
-    public sealed class BriraVoJobTests : IDisposable
+    public sealed class BriraVoCentralTests : IDisposable
     {
         private const int Wait = 3000;
         private readonly List<IDisposable> owned = new List<IDisposable>();
         private readonly string bondFolder = Path.Combine(Path.GetTempPath(), "brvjobs_" + Guid.NewGuid().ToString("N"));
         private readonly BriraVoDongle dongle = new BriraVoDongle();
 
-        public BriraVoJobTests()
+        public BriraVoCentralTests()
         {
             Directory.CreateDirectory(bondFolder);
             owned.Add(dongle);

@@ -16,7 +16,7 @@ namespace Talralor.BleLibrary.BlueGiga.Tests
     /// <summary>
     /// The BlueGiga back end's operations, through Central over the BGAPI dongle stand-in.
     /// </summary>
-    public sealed class CentralJobTests : IDisposable
+    public sealed class CentralTests : IDisposable
     {
         internal const string PeripheralUuid = "00000000-0000-0000-0000-001122334455";
 
@@ -24,7 +24,7 @@ namespace Talralor.BleLibrary.BlueGiga.Tests
         private readonly Central central;
         private int systemInformationUpdated;
 
-        public CentralJobTests()
+        public CentralTests()
         {
             dongle = new Dongle();
             central = new Central(dongle.Connection);
