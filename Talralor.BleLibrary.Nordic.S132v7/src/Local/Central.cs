@@ -321,7 +321,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Local
             Byte[] address = new Byte[6];
             Array.Copy(uuid.GetData(Talralor.Bluetooth.Core.Endianness.BigEndian), 10, address, 0, 6);
 
-            Peripheral2 p = new Peripheral2( this, uuid, new BluetoothAddress( address, addressType ), name );
+            Peripheral p = new Peripheral( this, uuid, new BluetoothAddress( address, addressType ), name );
             return p;
         }
 
@@ -335,7 +335,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Local
             {
                 PeripheralDiscoveredEventArgs nordicDiscoveredEventArgs = discoveredEventArgs;
                 
-                return new Peripheral2(this, nordicDiscoveredEventArgs.Uuid, nordicDiscoveredEventArgs.Address,nordicDiscoveredEventArgs.Name);
+                return new Peripheral(this, nordicDiscoveredEventArgs.Uuid, nordicDiscoveredEventArgs.Address,nordicDiscoveredEventArgs.Name);
             }
             else
             {

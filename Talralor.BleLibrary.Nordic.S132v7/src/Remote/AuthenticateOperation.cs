@@ -21,7 +21,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
         /// <param name="mitm">Perform authentication with MITM.</param>
         /// <param name="secureConnectionsRequested">Perform authentication using secure connections.</param>
         /// <param name="ioCapability">Local IO capability.</param>
-        internal AuthenticateOperation(Central central, Peripheral2 connection, bool bond, bool mitm, bool secureConnectionsRequested, IoCapabilities ioCapability)
+        internal AuthenticateOperation(Central central, Peripheral connection, bool bond, bool mitm, bool secureConnectionsRequested, IoCapabilities ioCapability)
             : base(central, connection)
         {
             Bonding = bond;

@@ -16,7 +16,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
         /// <param name="connection">The remote connection to use in the execution of this remote command.</param>
         /// <param name="handle">The handle to the attribute to write to.</param>
         /// <param name="data">The raw data to write to the attribute.</param>
-        internal ChangeNotificationOperation(Central central, Peripheral2 connection, ushort handle, byte[] data)
+        internal ChangeNotificationOperation(Central central, Peripheral connection, ushort handle, byte[] data)
             : base(central, connection, handle, data, WriteType.WriteRequest)
         {
         }

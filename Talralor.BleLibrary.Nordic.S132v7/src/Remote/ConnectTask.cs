@@ -11,13 +11,13 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
 	sealed internal class ConnectTask : ITask
 	{
 		ILog Log => Peripheral.Log;
-		public Peripheral2 Peripheral => peripheral;
+		public Peripheral Peripheral => peripheral;
 		public Central Central => central;
 		public bool AutoConnect { get; private set; }
 		public IConnection Connection { get; private set; }
 		readonly Central central;
-		readonly Peripheral2 peripheral;
-		internal ConnectTask(Central central, Peripheral2 peripheral, bool autoConnect)
+		readonly Peripheral peripheral;
+		internal ConnectTask(Central central, Peripheral peripheral, bool autoConnect)
 		{
 			this.central = central;
 			this.peripheral = peripheral;

@@ -13,11 +13,11 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
 {
     internal abstract class ConnectionTask : ITask
     {
-        private readonly Peripheral2 peripheral;
+        private readonly Peripheral peripheral;
         private readonly Central central;
         private readonly IConnection connection;
 
-        internal ConnectionTask(Central central, Peripheral2 peripheral)
+        internal ConnectionTask(Central central, Peripheral peripheral)
         {
             this.central = central;
             this.peripheral = peripheral;
@@ -30,7 +30,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
                 throw new BleException(BleResult.NotConnected);
         }
 
-        public Peripheral2 Peripheral
+        public Peripheral Peripheral
         {
             get { return peripheral; }
         }
@@ -63,7 +63,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
     {
         private ushort maxTxOctets;
 
-        internal DataLengthUpdateTask(Central central, Peripheral2 peripheral, ushort maxTxOctets)
+        internal DataLengthUpdateTask(Central central, Peripheral peripheral, ushort maxTxOctets)
             : base(central, peripheral)
         {
             MaxTxOctets = maxTxOctets;
@@ -117,7 +117,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
     {
         private ParameterSet parameters;
 
-        internal ParameterUpdateTask(Central central, Peripheral2 peripheral, ParameterSet parameters)
+        internal ParameterUpdateTask(Central central, Peripheral peripheral, ParameterSet parameters)
             : base(central, peripheral)
         {
             Parameters = parameters;
@@ -170,7 +170,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
     {
         private PhySet phySettings;
 
-        internal PhyUpdateTask(Central central, Peripheral2 peripheral, PhySet phySettings)
+        internal PhyUpdateTask(Central central, Peripheral peripheral, PhySet phySettings)
             : base(central, peripheral)
         {
             PhySettings = phySettings;

@@ -10,7 +10,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
     {
         private readonly Talralor.Bluetooth.Adapter.IConnection connection;
 
-        internal DisconnectOperation(Local.Central parent, Peripheral2 connection) : base(parent, connection)
+        internal DisconnectOperation(Local.Central parent, Peripheral connection) : base(parent, connection)
         {
             this.connection = Connection;
         }

@@ -15,7 +15,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
         private readonly IConnection connection;
         private List<ServiceWrapper> services;
 
-        internal DiscoverServicesOperation(Local.Central parent, Peripheral2 connection) : base(parent, connection)
+        internal DiscoverServicesOperation(Local.Central parent, Peripheral connection) : base(parent, connection)
         {
             this.connection = Connection;
         }

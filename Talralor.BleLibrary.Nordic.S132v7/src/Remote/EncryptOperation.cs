@@ -18,7 +18,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
         /// <param name="central">The central owning this remote command.</param>
         /// <param name="connection">The remote connection to use in the execution of this remote command.</param>
         /// <param name="bond">The bond to use for encryption.</param>
-        internal EncryptOperation(Central central, Peripheral2 connection, Bond bond)
+        internal EncryptOperation(Central central, Peripheral connection, Bond bond)
             : base(central, connection)
         {
             Bond = bond;

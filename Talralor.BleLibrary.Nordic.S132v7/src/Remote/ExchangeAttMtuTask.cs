@@ -17,7 +17,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
 
         public int ResultMtu { get; private set; }
 
-        internal ExchangeAttMtuTask(Talralor.BleLibrary.Nordic.S132v7.Local.Central central, Peripheral2 peripheral, int attMtu)
+        internal ExchangeAttMtuTask(Talralor.BleLibrary.Nordic.S132v7.Local.Central central, Peripheral peripheral, int attMtu)
             : base(central, peripheral)
         {
             RequestedMtu = attMtu;

@@ -17,7 +17,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
         /// <param name="central">The central owning this remote command.</param>
         /// <param name="connection">The remote connection to use in the execution of this remote command.</param>
         /// <param name="handle">The handle to the attribute to read from.</param>
-        internal GattReadOperation(Central central, Peripheral2 connection, ushort handle)
+        internal GattReadOperation(Central central, Peripheral connection, ushort handle)
             : base(central, connection)
         {
             ReadHandle = handle;

@@ -19,7 +19,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
         /// <param name="handle">The handle to the attribute to write to.</param>
         /// <param name="data">The raw data to write to the attribute.</param>
         /// <param name="type">The type of write that must be preformed.</param>
-        internal GattWriteOperation(Central central, Peripheral2 connection, ushort handle, byte[] data, WriteType type)
+        internal GattWriteOperation(Central central, Peripheral connection, ushort handle, byte[] data, WriteType type)
             : base(central, connection)
         {
             WriteHandle = handle;

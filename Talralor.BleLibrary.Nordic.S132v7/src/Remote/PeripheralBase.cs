@@ -15,7 +15,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
     /// Base of the Nordic peripheral: the IPeripheral operations check the state, log and hand on
     /// to the protected procedures of the same name; the link properties are kept here and their
     /// events raised through the central's adapter. Written in the shape of the other back ends'
-    /// peripheral base (002's PeripheralBase), with the member names Peripheral2 uses.
+    /// peripheral base (002's PeripheralBase), with the member names Peripheral uses.
     /// </summary>
     internal abstract class PeripheralBase : IPeripheral
     {

@@ -14,7 +14,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
         sbyte rssi;
         public sbyte Rssi { get { return rssi; } private set { rssi = value; } }
 
-        internal ReadRssiOperation(Central client, Peripheral2 target) : base(client, target) {}
+        internal ReadRssiOperation(Central client, Peripheral target) : base(client, target) {}
         
         public override BleResult Run(IAdapter adapter, out Exception exception, int TimeoutMs, CancellationToken token = default(CancellationToken))
         {

@@ -9,7 +9,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Service
 	/// Wraps a native GATT client characteristic. It forwards the native notifications and
 	/// indications to the base events.
 	/// </summary>
-	internal sealed class Characteristic : CharacteristicBase<Peripheral2>
+	internal sealed class Characteristic : CharacteristicBase<Peripheral>
 	{
 		private readonly Talralor.Bluetooth.Connectivity.Adapter.S132v7.GattcCharacteristic nativeCharacteristic;
 
@@ -48,7 +48,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Service
 			}
 		}
 
-		internal Characteristic(Peripheral2 peripheral, Talralor.Bluetooth.Connectivity.Adapter.S132v7.GattcCharacteristic characteristic) : base(peripheral, BleTypeMapper.ToCoreUuid(characteristic.Uuid), BleTypeMapper.ToServiceCharacteristicProperties(characteristic.Properties), CharacteristicPermissions.Readable | CharacteristicPermissions.Writeable, "Talralor.BleLibrary.Nordic.S132v7.Service.Characteristic")
+		internal Characteristic(Peripheral peripheral, Talralor.Bluetooth.Connectivity.Adapter.S132v7.GattcCharacteristic characteristic) : base(peripheral, BleTypeMapper.ToCoreUuid(characteristic.Uuid), BleTypeMapper.ToServiceCharacteristicProperties(characteristic.Properties), CharacteristicPermissions.Readable | CharacteristicPermissions.Writeable, "Talralor.BleLibrary.Nordic.S132v7.Service.Characteristic")
 		{
 			this.nativeCharacteristic = characteristic;
 			// Native events are hooked here and unhooked in Dispose.

@@ -12,7 +12,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Service
     /// peripheral's sequential controller, so they queue behind any other operation already running
     /// on that peripheral.
     /// </summary>
-    internal sealed class NordicDescriptor : GattDescriptorBase<Characteristic, Peripheral2>
+    internal sealed class NordicDescriptor : GattDescriptorBase<Characteristic, Peripheral>
     {
         internal ushort Handle { get; private set; }
 

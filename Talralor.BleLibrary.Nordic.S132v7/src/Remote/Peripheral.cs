@@ -14,7 +14,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
     /// connection state and the published link properties are driven by that controller's start and
     /// completion events and by events from the live connection.
     /// </summary>
-    internal sealed class Peripheral2 : PeripheralBase
+    internal sealed class Peripheral : PeripheralBase
     {
         #region Fields
         TaskControllerSequential taskController;
@@ -74,7 +74,7 @@ namespace Talralor.BleLibrary.Nordic.S132v7.Remote
         #endregion
 
         #region Constructor, Destructor
-        internal Peripheral2(Local.Central central, Uuid uuid, BluetoothAddress bluetoothAddress, string name)
+        internal Peripheral(Local.Central central, Uuid uuid, BluetoothAddress bluetoothAddress, string name)
             : base(central, uuid, bluetoothAddress, name)
         {
             // An unconnected baseline of null and 0 is published before the first connection.
