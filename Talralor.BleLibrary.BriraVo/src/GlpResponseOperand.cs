@@ -81,8 +81,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 		{
 			DataBlock dataBlock = new DataBlock();
 			DataBlock dataBlock2 = new DataBlock();
-			GlpResponseOperand.bsvb bsvb = this.variant;
-			switch (bsvb)
+			switch (this.variant)
 			{
 			case GlpResponseOperand.bsvb.itvd:
 				dataBlock2.Add(this.NumOfRecord);
