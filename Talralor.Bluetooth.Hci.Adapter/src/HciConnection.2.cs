@@ -66,10 +66,10 @@ namespace Talralor.Bluetooth.Hci.Adapter
       remove { leCreditBasedConnectionRxHandler -= value; }
     }
 
-    private event EventHandler<AuthenticationParameterArgs> ConnectionUpdated
+    private event EventHandler<AuthenticationParameterArgs> AuthenticationParameterReplied
     {
-      add { authParameterHandler += value; }
-      remove { authParameterHandler -= value; }
+      add { authParameterReplyHandler += value; }
+      remove { authParameterReplyHandler -= value; }
     }
 
     private event EventHandler<SmpPairingFailedReason> PairingFailed
@@ -78,19 +78,16 @@ namespace Talralor.Bluetooth.Hci.Adapter
       remove { smpPairingFailedHandler -= value; }
     }
 
-    private event EventHandler<string> StatusMessage
+    private event EventHandler<string> PasskeyEntryReplied
     {
-      add { messageHandler += value; }
-      remove { messageHandler -= value; }
+      add { passkeyEntryReplyHandler += value; }
+      remove { passkeyEntryReplyHandler -= value; }
     }
 
-    /// <summary>
-    /// Backed by the field named displayMatchHandler, not a field named for encryption.
-    /// </summary>
-    private event EventHandler<bool> EncryptionChanged
+    private event EventHandler<bool> DisplayMatchReplied
     {
-      add { displayMatchHandler += value; }
-      remove { displayMatchHandler -= value; }
+      add { displayMatchReplyHandler += value; }
+      remove { displayMatchReplyHandler -= value; }
     }
 
     /// <summary>
@@ -113,10 +110,10 @@ namespace Talralor.Bluetooth.Hci.Adapter
       leCreditBasedConnectionCreditsReceivedHandler = delegate { };
       leCreditBasedConnectionClosedHandler = delegate { };
       leCreditBasedConnectionRxHandler = delegate { };
-      authParameterHandler = delegate { };
+      authParameterReplyHandler = delegate { };
       smpPairingFailedHandler = delegate { };
-      messageHandler = delegate { };
-      displayMatchHandler = delegate { };
+      passkeyEntryReplyHandler = delegate { };
+      displayMatchReplyHandler = delegate { };
 
       logger = LogManager.GetLogger(string.Format("Talralor.Bluetooth.Hci.Adapter.Connection({0}, {1})", peerAddress, role));
       random = new Random();

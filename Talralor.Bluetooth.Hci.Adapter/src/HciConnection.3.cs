@@ -404,7 +404,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
         {
             // The reply is handed straight to the stored handler; no state or role is checked
             // here, so it is only meaningful while a parameter request is waiting for it.
-            this.authParameterHandler(this, new AuthenticationParameterArgs(mitmProtectionRequired, oobDataPresent, bondingRequired, ioCapabilities));
+            this.authParameterReplyHandler(this, new AuthenticationParameterArgs(mitmProtectionRequired, oobDataPresent, bondingRequired, ioCapabilities));
         }
 
         /// <summary>
@@ -425,7 +425,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
         public void AuthenticationPasskeyEntryReply(string passKey)
         {
             // The passkey is passed on as given; its format is not checked here.
-            this.messageHandler(this, passKey);
+            this.passkeyEntryReplyHandler(this, passKey);
         }
 
         /// <summary>
@@ -435,7 +435,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
         public void AuthenticationDisplayMatchReply(bool match)
         {
             // Passes the user's decision on; false is the path for a cancelled comparison.
-            this.displayMatchHandler(this, match);
+            this.displayMatchReplyHandler(this, match);
         }
 
         /// <summary>

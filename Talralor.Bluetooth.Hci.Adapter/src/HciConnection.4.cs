@@ -478,7 +478,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 HostController.EventReceived += bleEventReceivedEventHandler;
                 // Both the application's accept and reject paths are subscribed before the request
                 // is raised, so a synchronous answer still sets a signal.
-                ConnectionUpdated += responseHandler;
+                AuthenticationParameterReplied += responseHandler;
                 PairingFailed += failureHandler;
 
                 EventHandler<AuthenticationParameterRequestEventArgs> handler = authParameterRequestHandler;
@@ -566,7 +566,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
             {
                 // Stop ble event monitoring
                 HostController.EventReceived -= bleEventReceivedEventHandler;
-                ConnectionUpdated -= responseHandler;
+                AuthenticationParameterReplied -= responseHandler;
                 PairingFailed -= failureHandler;
             }
         }
@@ -594,9 +594,9 @@ namespace Talralor.Bluetooth.Hci.Adapter
             {
                 // Prepare ble event monitoring
                 HostController.EventReceived += bleEventReceivedEventHandler;
-                // The typed passkey arrives through StatusMessage, so that subscription must be in
-                // place before the prompt is raised.
-                StatusMessage += passkeyEntryHandler;
+                // The typed passkey arrives through PasskeyEntryReplied, so that subscription must
+                // be in place before the prompt is raised.
+                PasskeyEntryReplied += passkeyEntryHandler;
 
                 // Handle passkey entry authentication
                 RaiseAsync(authenticationPasskeyEntryHandler, this, new AuthenticationPasskeyEntryEventArgs());
@@ -666,7 +666,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
             finally
             {
                 // Stop ble event monitoring
-                StatusMessage -= passkeyEntryHandler;
+                PasskeyEntryReplied -= passkeyEntryHandler;
                 HostController.EventReceived -= bleEventReceivedEventHandler;
             }
         }
@@ -694,9 +694,9 @@ namespace Talralor.Bluetooth.Hci.Adapter
             {
                 // Prepare ble event monitoring
                 HostController.EventReceived += bleEventReceivedEventHandler;
-                // The user's yes or no arrives through EncryptionChanged, subscribed before the
-                // display is raised.
-                EncryptionChanged += passkeyMatchConfirmHandler;
+                // The user's yes or no arrives through DisplayMatchReplied, subscribed before
+                // the display is raised.
+                DisplayMatchReplied += passkeyMatchConfirmHandler;
 
                 // Handle passkey match request
                 RaiseAsync(authenticationPasskeyDisplayHandler, this, new AuthenticationPasskeyDisplayEventArgs(matchingKey.ToString("D6"), true));
@@ -754,7 +754,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
             finally
             {
                 // Stop ble event monitoring
-                EncryptionChanged -= passkeyMatchConfirmHandler;
+                DisplayMatchReplied -= passkeyMatchConfirmHandler;
                 HostController.EventReceived -= bleEventReceivedEventHandler;
             }
         }

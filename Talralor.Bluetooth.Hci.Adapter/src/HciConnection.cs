@@ -74,10 +74,10 @@ namespace Talralor.Bluetooth.Hci.Adapter
 
 		private EventHandler<LeCreditBasedConnectionRxEventArgs> leCreditBasedConnectionRxHandler;
 
-		private EventHandler<AuthenticationParameterArgs> authParameterHandler;
+		private EventHandler<AuthenticationParameterArgs> authParameterReplyHandler;
 		private EventHandler<SmpPairingFailedReason> smpPairingFailedHandler;
-		private EventHandler<string> messageHandler;
-		private EventHandler<bool> displayMatchHandler;
+		private EventHandler<string> passkeyEntryReplyHandler;
+		private EventHandler<bool> displayMatchReplyHandler;
 		#endregion
 
 		#region public Connection Properties
