@@ -18,7 +18,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI {
             add {
                 // The field is read once before the loop. After that, each failed swap hands back
                 // the current value, so later attempts need no fresh read of the field.
-                ConnectionResponseHandler2 expected, current = this.lens;
+                ConnectionResponseHandler2 expected, current = this.getRssiResponseHandlers;
                 do {
                     expected = current;
                     // Combine with a null snapshot returns the new handler by itself, so the first
@@ -29,13 +29,13 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI {
                     // attempt. If another thread added or removed a handler in between, the
                     // returned value differs, the loop retries with that newer list, and neither
                     // thread's change is lost.
-                    current = Interlocked.CompareExchange(ref this.lens, updated, expected);
+                    current = Interlocked.CompareExchange(ref this.getRssiResponseHandlers, updated, expected);
                 } while ((object) current != (object) expected);
             }
             // Removal mirrors add. It computes the list without the handler from a snapshot and
             // retries the swap until no concurrent change has happened in between.
             remove {
-                ConnectionResponseHandler2 expected, current = this.lens;
+                ConnectionResponseHandler2 expected, current = this.getRssiResponseHandlers;
                 do {
                     expected = current;
                     // Remove takes out only the last occurrence of the handler. A handler
@@ -47,7 +47,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI {
                     // distinct delegate instances with identical invocation lists compare equal by
                     // value but are different objects, and only the exact snapshot tells whether
                     // the swap went through.
-                    current = Interlocked.CompareExchange(ref this.lens, updated, expected);
+                    current = Interlocked.CompareExchange(ref this.getRssiResponseHandlers, updated, expected);
                 } while ((object) current != (object) expected);
             }
         }
@@ -58,19 +58,19 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI {
         /// </summary>
         internal event ConnectionResponseHandler3 ConnectionEvent2 {
             add {
-                ConnectionResponseHandler3 expected, current = this.lent;
+                ConnectionResponseHandler3 expected, current = this.connectionUpdateResponseHandlers;
                 do {
                     expected = current;
                     ConnectionResponseHandler3 updated = (ConnectionResponseHandler3) Delegate.Combine(expected, value);
-                    current = Interlocked.CompareExchange(ref this.lent, updated, expected);
+                    current = Interlocked.CompareExchange(ref this.connectionUpdateResponseHandlers, updated, expected);
                 } while ((object) current != (object) expected);
             }
             remove {
-                ConnectionResponseHandler3 expected, current = this.lent;
+                ConnectionResponseHandler3 expected, current = this.connectionUpdateResponseHandlers;
                 do {
                     expected = current;
                     ConnectionResponseHandler3 updated = (ConnectionResponseHandler3) Delegate.Remove(expected, value);
-                    current = Interlocked.CompareExchange(ref this.lent, updated, expected);
+                    current = Interlocked.CompareExchange(ref this.connectionUpdateResponseHandlers, updated, expected);
                 } while ((object) current != (object) expected);
             }
         }
@@ -236,19 +236,19 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI {
         /// </summary>
         internal event AttClientResponseHandler2 AttClientEvent2 {
             add {
-                AttClientResponseHandler2 expected, current = this.leob;
+                AttClientResponseHandler2 expected, current = this.readByGroupTypeResponseHandlers;
                 do {
                     expected = current;
                     AttClientResponseHandler2 updated = (AttClientResponseHandler2) Delegate.Combine(expected, value);
-                    current = Interlocked.CompareExchange(ref this.leob, updated, expected);
+                    current = Interlocked.CompareExchange(ref this.readByGroupTypeResponseHandlers, updated, expected);
                 } while ((object) current != (object) expected);
             }
             remove {
-                AttClientResponseHandler2 expected, current = this.leob;
+                AttClientResponseHandler2 expected, current = this.readByGroupTypeResponseHandlers;
                 do {
                     expected = current;
                     AttClientResponseHandler2 updated = (AttClientResponseHandler2) Delegate.Remove(expected, value);
-                    current = Interlocked.CompareExchange(ref this.leob, updated, expected);
+                    current = Interlocked.CompareExchange(ref this.readByGroupTypeResponseHandlers, updated, expected);
                 } while ((object) current != (object) expected);
             }
         }
@@ -258,19 +258,19 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI {
         /// </summary>
         internal event AttClientResponseHandler3 AttClientEvent3 {
             add {
-                AttClientResponseHandler3 expected, current = this.leoc;
+                AttClientResponseHandler3 expected, current = this.readByTypeResponseHandlers;
                 do {
                     expected = current;
                     AttClientResponseHandler3 updated = (AttClientResponseHandler3) Delegate.Combine(expected, value);
-                    current = Interlocked.CompareExchange(ref this.leoc, updated, expected);
+                    current = Interlocked.CompareExchange(ref this.readByTypeResponseHandlers, updated, expected);
                 } while ((object) current != (object) expected);
             }
             remove {
-                AttClientResponseHandler3 expected, current = this.leoc;
+                AttClientResponseHandler3 expected, current = this.readByTypeResponseHandlers;
                 do {
                     expected = current;
                     AttClientResponseHandler3 updated = (AttClientResponseHandler3) Delegate.Remove(expected, value);
-                    current = Interlocked.CompareExchange(ref this.leoc, updated, expected);
+                    current = Interlocked.CompareExchange(ref this.readByTypeResponseHandlers, updated, expected);
                 } while ((object) current != (object) expected);
             }
         }
@@ -280,19 +280,19 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI {
         /// </summary>
         internal event AttClientResponseHandler4 AttClientEvent4 {
             add {
-                AttClientResponseHandler4 expected, current = this.leod;
+                AttClientResponseHandler4 expected, current = this.findInformationResponseHandlers;
                 do {
                     expected = current;
                     AttClientResponseHandler4 updated = (AttClientResponseHandler4) Delegate.Combine(expected, value);
-                    current = Interlocked.CompareExchange(ref this.leod, updated, expected);
+                    current = Interlocked.CompareExchange(ref this.findInformationResponseHandlers, updated, expected);
                 } while ((object) current != (object) expected);
             }
             remove {
-                AttClientResponseHandler4 expected, current = this.leod;
+                AttClientResponseHandler4 expected, current = this.findInformationResponseHandlers;
                 do {
                     expected = current;
                     AttClientResponseHandler4 updated = (AttClientResponseHandler4) Delegate.Remove(expected, value);
-                    current = Interlocked.CompareExchange(ref this.leod, updated, expected);
+                    current = Interlocked.CompareExchange(ref this.findInformationResponseHandlers, updated, expected);
                 } while ((object) current != (object) expected);
             }
         }
@@ -302,19 +302,19 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI {
         /// </summary>
         internal event AttClientResponseHandler5 AttClientEvent5 {
             add {
-                AttClientResponseHandler5 expected, current = this.leoe;
+                AttClientResponseHandler5 expected, current = this.readByHandleResponseHandlers;
                 do {
                     expected = current;
                     AttClientResponseHandler5 updated = (AttClientResponseHandler5) Delegate.Combine(expected, value);
-                    current = Interlocked.CompareExchange(ref this.leoe, updated, expected);
+                    current = Interlocked.CompareExchange(ref this.readByHandleResponseHandlers, updated, expected);
                 } while ((object) current != (object) expected);
             }
             remove {
-                AttClientResponseHandler5 expected, current = this.leoe;
+                AttClientResponseHandler5 expected, current = this.readByHandleResponseHandlers;
                 do {
                     expected = current;
                     AttClientResponseHandler5 updated = (AttClientResponseHandler5) Delegate.Remove(expected, value);
-                    current = Interlocked.CompareExchange(ref this.leoe, updated, expected);
+                    current = Interlocked.CompareExchange(ref this.readByHandleResponseHandlers, updated, expected);
                 } while ((object) current != (object) expected);
             }
         }
@@ -324,19 +324,19 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI {
         /// </summary>
         internal event AttClientResponseHandler6 AttClientEvent6 {
             add {
-                AttClientResponseHandler6 expected, current = this.leof;
+                AttClientResponseHandler6 expected, current = this.attributeWriteResponseHandlers;
                 do {
                     expected = current;
                     AttClientResponseHandler6 updated = (AttClientResponseHandler6) Delegate.Combine(expected, value);
-                    current = Interlocked.CompareExchange(ref this.leof, updated, expected);
+                    current = Interlocked.CompareExchange(ref this.attributeWriteResponseHandlers, updated, expected);
                 } while ((object) current != (object) expected);
             }
             remove {
-                AttClientResponseHandler6 expected, current = this.leof;
+                AttClientResponseHandler6 expected, current = this.attributeWriteResponseHandlers;
                 do {
                     expected = current;
                     AttClientResponseHandler6 updated = (AttClientResponseHandler6) Delegate.Remove(expected, value);
-                    current = Interlocked.CompareExchange(ref this.leof, updated, expected);
+                    current = Interlocked.CompareExchange(ref this.attributeWriteResponseHandlers, updated, expected);
                 } while ((object) current != (object) expected);
             }
         }
@@ -346,19 +346,19 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI {
         /// </summary>
         internal event AttClientResponseHandler7 AttClientEvent7 {
             add {
-                AttClientResponseHandler7 expected, current = this.leog;
+                AttClientResponseHandler7 expected, current = this.writeCommandResponseHandlers;
                 do {
                     expected = current;
                     AttClientResponseHandler7 updated = (AttClientResponseHandler7) Delegate.Combine(expected, value);
-                    current = Interlocked.CompareExchange(ref this.leog, updated, expected);
+                    current = Interlocked.CompareExchange(ref this.writeCommandResponseHandlers, updated, expected);
                 } while ((object) current != (object) expected);
             }
             remove {
-                AttClientResponseHandler7 expected, current = this.leog;
+                AttClientResponseHandler7 expected, current = this.writeCommandResponseHandlers;
                 do {
                     expected = current;
                     AttClientResponseHandler7 updated = (AttClientResponseHandler7) Delegate.Remove(expected, value);
-                    current = Interlocked.CompareExchange(ref this.leog, updated, expected);
+                    current = Interlocked.CompareExchange(ref this.writeCommandResponseHandlers, updated, expected);
                 } while ((object) current != (object) expected);
             }
         }
@@ -393,19 +393,19 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI {
         /// </summary>
         internal event AttClientResponseHandler9 AttClientEvent9 {
             add {
-                AttClientResponseHandler9 expected, current = this.attClientEvent9;
+                AttClientResponseHandler9 expected, current = this.readLongResponseHandlers;
                 do {
                     expected = current;
                     AttClientResponseHandler9 updated = (AttClientResponseHandler9) Delegate.Combine(expected, value);
-                    current = Interlocked.CompareExchange(ref this.attClientEvent9, updated, expected);
+                    current = Interlocked.CompareExchange(ref this.readLongResponseHandlers, updated, expected);
                 } while ((object) current != (object) expected);
             }
             remove {
-                AttClientResponseHandler9 expected, current = this.attClientEvent9;
+                AttClientResponseHandler9 expected, current = this.readLongResponseHandlers;
                 do {
                     expected = current;
                     AttClientResponseHandler9 updated = (AttClientResponseHandler9) Delegate.Remove(expected, value);
-                    current = Interlocked.CompareExchange(ref this.attClientEvent9, updated, expected);
+                    current = Interlocked.CompareExchange(ref this.readLongResponseHandlers, updated, expected);
                 } while ((object) current != (object) expected);
             }
         }

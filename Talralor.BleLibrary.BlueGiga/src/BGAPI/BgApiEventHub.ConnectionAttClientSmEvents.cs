@@ -71,8 +71,8 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
 
         internal event ConnectionEventHandler5 ConnectionVersionReceived
         {
-            add { AddHandler(ref connectionVersionHandler, value); }
-            remove { RemoveHandler(ref connectionVersionHandler, value); }
+            add { AddHandler(ref disconnectedHandlers, value); }
+            remove { RemoveHandler(ref disconnectedHandlers, value); }
         }
 
         internal event AttClientEventHandler1 AttClientFindInfoFound
@@ -83,14 +83,14 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
 
         internal event AttClientEventHandler2 AttClientGroupFound
         {
-            add { AddHandler(ref attClientGroupHandler, value); }
-            remove { RemoveHandler(ref attClientGroupHandler, value); }
+            add { AddHandler(ref procedureCompletedHandlers, value); }
+            remove { RemoveHandler(ref procedureCompletedHandlers, value); }
         }
 
         internal event AttClientEventHandler3 AttClientAttributeFound
         {
-            add { AddHandler(ref attClientAttributeHandler, value); }
-            remove { RemoveHandler(ref attClientAttributeHandler, value); }
+            add { AddHandler(ref groupFoundHandlers, value); }
+            remove { RemoveHandler(ref groupFoundHandlers, value); }
         }
 
         internal event AttClientEventHandler4 AttClientAttributeRead
@@ -101,14 +101,14 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
 
         internal event AttClientEventHandler5 AttClientAttributeWritten
         {
-            add { AddHandler(ref attClientWriteHandler, value); }
-            remove { RemoveHandler(ref attClientWriteHandler, value); }
+            add { AddHandler(ref findInformationFoundHandlers, value); }
+            remove { RemoveHandler(ref findInformationFoundHandlers, value); }
         }
 
         internal event AttClientEventHandler6 AttClientProcedureCompleted
         {
-            add { AddHandler(ref attClientProcedureHandler, value); }
-            remove { RemoveHandler(ref attClientProcedureHandler, value); }
+            add { AddHandler(ref attributeValueHandlers, value); }
+            remove { RemoveHandler(ref attributeValueHandlers, value); }
         }
 
         internal event AttClientEventHandler7 AttClientIndicationReceived
@@ -125,20 +125,20 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
 
         internal event SmEventHandler2 SmPasskeyRequested
         {
-            add { AddHandler(ref smPasskeyHandler, value); }
-            remove { RemoveHandler(ref smPasskeyHandler, value); }
+            add { AddHandler(ref bondingFailHandlers, value); }
+            remove { RemoveHandler(ref bondingFailHandlers, value); }
         }
 
         internal event SmEventHandler3 SmPairingCompleted
         {
-            add { AddHandler(ref smPairingHandler, value); }
-            remove { RemoveHandler(ref smPairingHandler, value); }
+            add { AddHandler(ref passkeyDisplayHandlers, value); }
+            remove { RemoveHandler(ref passkeyDisplayHandlers, value); }
         }
 
         internal event SmEventHandler4 SmSecurityRequested
         {
-            add { AddHandler(ref smSecurityHandler, value); }
-            remove { RemoveHandler(ref smSecurityHandler, value); }
+            add { AddHandler(ref passkeyRequestHandlers, value); }
+            remove { RemoveHandler(ref passkeyRequestHandlers, value); }
         }
     }
 }

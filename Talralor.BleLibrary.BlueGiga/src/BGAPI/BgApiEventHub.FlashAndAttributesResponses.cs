@@ -444,7 +444,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
 
         #region Class connection
         /// <summary>
-        /// The connection event follows the same pattern over lenr. Handlers may be attached and
+        /// The connection event follows the same pattern over disconnectResponseHandlers. Handlers may be attached and
         /// detached from any thread at any time, including while a reply is being raised. A list
         /// that is already being invoked is not affected by such changes.
         /// </summary>
@@ -456,9 +456,9 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
                 ConnectionResponseHandler1 origLog;
                 do
                 {
-                    origLog = lenr;
+                    origLog = disconnectResponseHandlers;
                     m = (ConnectionResponseHandler1) Delegate.Combine(origLog, value);
-                } while (System.Threading.Interlocked.CompareExchange(ref lenr, m, origLog) != origLog);
+                } while (System.Threading.Interlocked.CompareExchange(ref disconnectResponseHandlers, m, origLog) != origLog);
             }
             remove
             {
@@ -466,9 +466,9 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
                 ConnectionResponseHandler1 origLog;
                 do
                 {
-                    origLog = lenr;
+                    origLog = disconnectResponseHandlers;
                     m = (ConnectionResponseHandler1) Delegate.Remove(origLog, value);
-                } while (System.Threading.Interlocked.CompareExchange(ref lenr, m, origLog) != origLog);
+                } while (System.Threading.Interlocked.CompareExchange(ref disconnectResponseHandlers, m, origLog) != origLog);
             }
         }
 

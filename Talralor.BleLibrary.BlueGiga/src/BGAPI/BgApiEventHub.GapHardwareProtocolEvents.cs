@@ -19,7 +19,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
             {
                 // Lock-free subscribe: read the field once, build a new combined delegate, and
                 // publish it only if the field still holds the instance that was read.
-                SmEventHandler5 current = lera;
+                SmEventHandler5 current = bondStatusHandlers;
                 SmEventHandler5 previous;
                 do
                 {
@@ -27,7 +27,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
                     // CompareExchange returns what the field held; if another thread swapped in a
                     // different delegate meanwhile, the loop retries with that value so neither
                     // subscription is lost.
-                    current = Interlocked.CompareExchange(ref lera, (SmEventHandler5)Delegate.Combine(previous, value), previous);
+                    current = Interlocked.CompareExchange(ref bondStatusHandlers, (SmEventHandler5)Delegate.Combine(previous, value), previous);
                 } while ((object)current != (object)previous);
             }
             remove
@@ -35,14 +35,14 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
                 // Same compare-and-swap loop as add, but with Delegate.Remove; removing a handler
                 // that is not subscribed leaves the list unchanged and the exchange still
                 // succeeds.
-                SmEventHandler5 current = lera;
+                SmEventHandler5 current = bondStatusHandlers;
                 SmEventHandler5 previous;
                 do
                 {
                     previous = current;
                     // Remove takes out the last matching occurrence only, so a handler added twice
                     // must be removed twice; removing the only handler leaves the field null.
-                    current = Interlocked.CompareExchange(ref lera, (SmEventHandler5)Delegate.Remove(previous, value), previous);
+                    current = Interlocked.CompareExchange(ref bondStatusHandlers, (SmEventHandler5)Delegate.Remove(previous, value), previous);
                 } while ((object)current != (object)previous);
             }
         }
@@ -51,22 +51,22 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
         {
             add
             {
-                GapEventHandler1 current = lerb;
+                GapEventHandler1 current = scanResponseHandlers;
                 GapEventHandler1 previous;
                 do
                 {
                     previous = current;
-                    current = Interlocked.CompareExchange(ref lerb, (GapEventHandler1)Delegate.Combine(previous, value), previous);
+                    current = Interlocked.CompareExchange(ref scanResponseHandlers, (GapEventHandler1)Delegate.Combine(previous, value), previous);
                 } while ((object)current != (object)previous);
             }
             remove
             {
-                GapEventHandler1 current = lerb;
+                GapEventHandler1 current = scanResponseHandlers;
                 GapEventHandler1 previous;
                 do
                 {
                     previous = current;
-                    current = Interlocked.CompareExchange(ref lerb, (GapEventHandler1)Delegate.Remove(previous, value), previous);
+                    current = Interlocked.CompareExchange(ref scanResponseHandlers, (GapEventHandler1)Delegate.Remove(previous, value), previous);
                 } while ((object)current != (object)previous);
             }
         }
@@ -171,22 +171,22 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
         {
             add
             {
-                ProtocolHandler1 current = lerg;
+                ProtocolHandler1 current = packetReceivedHandlers;
                 ProtocolHandler1 previous;
                 do
                 {
                     previous = current;
-                    current = Interlocked.CompareExchange(ref lerg, (ProtocolHandler1)Delegate.Combine(previous, value), previous);
+                    current = Interlocked.CompareExchange(ref packetReceivedHandlers, (ProtocolHandler1)Delegate.Combine(previous, value), previous);
                 } while ((object)current != (object)previous);
             }
             remove
             {
-                ProtocolHandler1 current = lerg;
+                ProtocolHandler1 current = packetReceivedHandlers;
                 ProtocolHandler1 previous;
                 do
                 {
                     previous = current;
-                    current = Interlocked.CompareExchange(ref lerg, (ProtocolHandler1)Delegate.Remove(previous, value), previous);
+                    current = Interlocked.CompareExchange(ref packetReceivedHandlers, (ProtocolHandler1)Delegate.Remove(previous, value), previous);
                 } while ((object)current != (object)previous);
             }
         }
@@ -195,22 +195,22 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
         {
             add
             {
-                ProtocolHandler2 current = lerh;
+                ProtocolHandler2 current = packetSentHandlers;
                 ProtocolHandler2 previous;
                 do
                 {
                     previous = current;
-                    current = Interlocked.CompareExchange(ref lerh, (ProtocolHandler2)Delegate.Combine(previous, value), previous);
+                    current = Interlocked.CompareExchange(ref packetSentHandlers, (ProtocolHandler2)Delegate.Combine(previous, value), previous);
                 } while ((object)current != (object)previous);
             }
             remove
             {
-                ProtocolHandler2 current = lerh;
+                ProtocolHandler2 current = packetSentHandlers;
                 ProtocolHandler2 previous;
                 do
                 {
                     previous = current;
-                    current = Interlocked.CompareExchange(ref lerh, (ProtocolHandler2)Delegate.Remove(previous, value), previous);
+                    current = Interlocked.CompareExchange(ref packetSentHandlers, (ProtocolHandler2)Delegate.Remove(previous, value), previous);
                 } while ((object)current != (object)previous);
             }
         }
@@ -219,6 +219,6 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
         /// Plain write with no Interlocked or volatile; another thread may observe the new value
         /// only after a delay.
         /// </summary>
-        internal void SetEnabled(bool enabled) { lerl = enabled; }
+        internal void SetEnabled(bool enabled) { packetMode = enabled; }
     }
 }

@@ -42,7 +42,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
             byte[] bytes = receiveBuffer.ToArray();
             receiveBuffer.Clear();
             CommandPacket packet = new CommandPacket(bytes, 0, bytes.Length);
-            lerg?.Invoke(this, packet);
+            packetReceivedHandlers?.Invoke(this, packet);
             Dispatch(packet);
         }
 
@@ -54,105 +54,105 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
             {
                 // Responses
                 case 0x0002: // system address get: address
-                    lemr?.Invoke(this, new BluetoothAddressResponse(Bytes(p, 0, 6)));
+                    addressGetResponseHandlers?.Invoke(this, new BluetoothAddressResponse(Bytes(p, 0, 6)));
                     break;
                 case 0x0008: // system get info: major, minor, patch, build, link layer, protocol, hardware
-                    watchdogHandler?.Invoke(this, new ConnectionParamsEventArgs(U16(p, 0), U16(p, 2), U16(p, 4), U16(p, 6), U16(p, 8), p[10], p[11]));
+                    getInfoResponseHandlers?.Invoke(this, new ConnectionParamsEventArgs(U16(p, 0), U16(p, 2), U16(p, 4), U16(p, 6), U16(p, 8), p[10], p[11]));
                     break;
                 case 0x0300: // connection disconnect: connection, result
-                    lenr?.Invoke(this, new ConnectionInfoResponse(p[0], U16(p, 1)));
+                    disconnectResponseHandlers?.Invoke(this, new ConnectionInfoResponse(p[0], U16(p, 1)));
                     break;
                 case 0x0301: // connection get rssi: connection, rssi
-                    lens?.Invoke(this, new RssiResponse(p[0], (sbyte)p[1]));
+                    getRssiResponseHandlers?.Invoke(this, new RssiResponse(p[0], (sbyte)p[1]));
                     break;
                 case 0x0302: // connection update: connection, result
-                    lent?.Invoke(this, new ChannelMapResponse(p[0], U16(p, 1)));
+                    connectionUpdateResponseHandlers?.Invoke(this, new ChannelMapResponse(p[0], U16(p, 1)));
                     break;
                 case 0x0401: // attclient read by group type: connection, result
-                    leob?.Invoke(this, new WriteResponse(p[0], U16(p, 1)));
+                    readByGroupTypeResponseHandlers?.Invoke(this, new WriteResponse(p[0], U16(p, 1)));
                     break;
                 case 0x0402: // attclient read by type
-                    leoc?.Invoke(this, new FindInfoResponse(p[0], U16(p, 1)));
+                    readByTypeResponseHandlers?.Invoke(this, new FindInfoResponse(p[0], U16(p, 1)));
                     break;
                 case 0x0403: // attclient find information
-                    leod?.Invoke(this, new ReadByTypeResponse(p[0], U16(p, 1)));
+                    findInformationResponseHandlers?.Invoke(this, new ReadByTypeResponse(p[0], U16(p, 1)));
                     break;
                 case 0x0404: // attclient read by handle
-                    leoe?.Invoke(this, new ReadLongResponse(p[0], U16(p, 1)));
+                    readByHandleResponseHandlers?.Invoke(this, new ReadLongResponse(p[0], U16(p, 1)));
                     break;
                 case 0x0405: // attclient attribute write
-                    leof?.Invoke(this, new PrepareWriteResponse(p[0], U16(p, 1)));
+                    attributeWriteResponseHandlers?.Invoke(this, new PrepareWriteResponse(p[0], U16(p, 1)));
                     break;
                 case 0x0406: // attclient write command
-                    leog?.Invoke(this, new ExecuteWriteResponse(p[0], U16(p, 1)));
+                    writeCommandResponseHandlers?.Invoke(this, new ExecuteWriteResponse(p[0], U16(p, 1)));
                     break;
                 case 0x0408: // attclient read long
-                    attClientEvent9?.Invoke(this, new ReadMultipleResponse(p[0], U16(p, 1)));
+                    readLongResponseHandlers?.Invoke(this, new ReadMultipleResponse(p[0], U16(p, 1)));
                     break;
                 case 0x0409: // attclient prepare write
-                    attClientResponse1Handlers?.Invoke(this, new IndicateResponse(p[0], U16(p, 1)));
+                    prepareWriteResponseHandlers?.Invoke(this, new IndicateResponse(p[0], U16(p, 1)));
                     break;
                 case 0x040A: // attclient execute write
-                    leok?.Invoke(this, new NotifyResponse(p[0], U16(p, 1)));
+                    executeWriteResponseHandlers?.Invoke(this, new NotifyResponse(p[0], U16(p, 1)));
                     break;
                 case 0x0500: // sm encrypt start: handle, result
-                    leom?.Invoke(this, new PasskeyResponse(p[0], U16(p, 1)));
+                    encryptStartResponseHandlers?.Invoke(this, new PasskeyResponse(p[0], U16(p, 1)));
                     break;
                 case 0x0501: // sm set bondable mode
-                    leon?.Invoke(this, new PairingStartResponse());
+                    setBondableModeResponseHandlers?.Invoke(this, new PairingStartResponse());
                     break;
                 case 0x0502: // sm delete bonding: result
-                    leoo?.Invoke(this, new BondedDevicesResponse(U16(p, 0)));
+                    deleteBondingResponseHandlers?.Invoke(this, new BondedDevicesResponse(U16(p, 0)));
                     break;
                 case 0x0503: // sm set parameters
-                    leop?.Invoke(this, new BondClearResponse());
+                    setParametersResponseHandlers?.Invoke(this, new BondClearResponse());
                     break;
                 case 0x0603: // gap connect direct: result, connection handle
-                    leow?.Invoke(this, new ScanDataResponse(U16(p, 0), p[2]));
+                    connectDirectResponseHandlers?.Invoke(this, new ScanDataResponse(U16(p, 0), p[2]));
                     break;
 
                 // Events
                 case 0x10000: // system boot: major, minor, patch, build, link layer, protocol, hardware
-                    systemEventOneSubscribers?.Invoke(this, new BootEvent(U16(p, 0), U16(p, 2), U16(p, 4), U16(p, 6), U16(p, 8), p[10], p[11]));
+                    bootHandlers?.Invoke(this, new BootEvent(U16(p, 0), U16(p, 2), U16(p, 4), U16(p, 6), U16(p, 8), p[10], p[11]));
                     break;
                 case 0x10004: // system script failure: address, reason
-                    systemEventFiveSubscribers?.Invoke(this, new TimeoutEvent(U16(p, 0), U16(p, 2)));
+                    scriptFailureHandlers?.Invoke(this, new TimeoutEvent(U16(p, 0), U16(p, 2)));
                     break;
                 case 0x10006: // system protocol error: reason
-                    leqf?.Invoke(this, new ClockSyncEvent(U16(p, 0)));
+                    protocolErrorHandlers?.Invoke(this, new ClockSyncEvent(U16(p, 0)));
                     break;
                 case 0x10300: // connection status: connection, flags, address, address type, interval, timeout, latency, bonding
                     connectionStatusHandler?.Invoke(this, new ConnectionEstablishedEvent(p[0], p[1], Bytes(p, 2, 6), p[8], U16(p, 9), U16(p, 11), U16(p, 13), p[15]));
                     break;
                 case 0x10304: // connection disconnected: connection, reason
-                    connectionVersionHandler?.Invoke(this, new ConnectionUpdateEvent(p[0], U16(p, 1)));
+                    disconnectedHandlers?.Invoke(this, new ConnectionUpdateEvent(p[0], U16(p, 1)));
                     break;
                 case 0x10401: // attclient procedure completed: connection, result, characteristic handle
-                    attClientGroupHandler?.Invoke(this, new FindInformationFoundEvent(p[0], U16(p, 1), U16(p, 3)));
+                    procedureCompletedHandlers?.Invoke(this, new FindInformationFoundEvent(p[0], U16(p, 1), U16(p, 3)));
                     break;
                 case 0x10402: // attclient group found: connection, start, end, uuid
-                    attClientAttributeHandler?.Invoke(this, new AttributeReadEvent(p[0], U16(p, 1), U16(p, 3), Bytes(p, 6, p[5])));
+                    groupFoundHandlers?.Invoke(this, new AttributeReadEvent(p[0], U16(p, 1), U16(p, 3), Bytes(p, 6, p[5])));
                     break;
                 case 0x10404: // attclient find information found: connection, handle, uuid
-                    attClientWriteHandler?.Invoke(this, new AttributeNotificationEvent(p[0], U16(p, 1), Bytes(p, 4, p[3])));
+                    findInformationFoundHandlers?.Invoke(this, new AttributeNotificationEvent(p[0], U16(p, 1), Bytes(p, 4, p[3])));
                     break;
                 case 0x10405: // attclient attribute value: connection, handle, type, value
-                    attClientProcedureHandler?.Invoke(this, new AttributeIndicationEvent(p[0], U16(p, 1), p[3], Bytes(p, 5, p[4])));
+                    attributeValueHandlers?.Invoke(this, new AttributeIndicationEvent(p[0], U16(p, 1), p[3], Bytes(p, 5, p[4])));
                     break;
                 case 0x10501: // sm bonding fail: handle, result
-                    smPasskeyHandler?.Invoke(this, new PasskeyRequestEvent(p[0], U16(p, 1)));
+                    bondingFailHandlers?.Invoke(this, new PasskeyRequestEvent(p[0], U16(p, 1)));
                     break;
                 case 0x10502: // sm passkey display: handle, passkey
-                    smPairingHandler?.Invoke(this, new PasskeyDisplayEvent(p[0], BitConverter.ToUInt32(p, 1)));
+                    passkeyDisplayHandlers?.Invoke(this, new PasskeyDisplayEvent(p[0], BitConverter.ToUInt32(p, 1)));
                     break;
                 case 0x10503: // sm passkey request: handle
-                    smSecurityHandler?.Invoke(this, new EncryptionChangedEvent(p[0]));
+                    passkeyRequestHandlers?.Invoke(this, new EncryptionChangedEvent(p[0]));
                     break;
                 case 0x10504: // sm bond status: bond, key size, mitm, keys
-                    lera?.Invoke(this, new BondingResultEvent(p[0], p[1], p[2], p[3]));
+                    bondStatusHandlers?.Invoke(this, new BondingResultEvent(p[0], p[1], p[2], p[3]));
                     break;
                 case 0x10600: // gap scan response: rssi, packet type, sender, address type, bond, data
-                    lerb?.Invoke(this, new AdvertisementEvent((sbyte)p[0], p[1], Bytes(p, 2, 6), p[8], p[9], Bytes(p, 11, p[10])));
+                    scanResponseHandlers?.Invoke(this, new AdvertisementEvent((sbyte)p[0], p[1], Bytes(p, 2, 6), p[8], p[9], Bytes(p, 11, p[10])));
                     break;
             }
         }

@@ -10,7 +10,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
     {
         /// <summary>
         /// Sends one already-encoded packet to the module over the given connection, after first
-        /// announcing it to the lerh handler. The data array must hold exactly one whole packet,
+        /// announcing it to the packetSentHandlers. The data array must hold exactly one whole packet,
         /// header included, because it is both parsed and sent as a single unit.
         /// </summary>
         internal void WritePacket(IConnection connection, byte[] data)
@@ -18,10 +18,10 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
             // The packet is parsed before anything goes out, so a buffer shorter than 4 bytes or
             // with a length field that disagrees with its size throws here and nothing is
             // transmitted.
-            this.lerh.Invoke(this, new BLE.Protocol.ResponsePacket(data, 0, data.Length));
-            // When lerl is set, a single length byte goes ahead of the packet. The cast keeps only
+            this.packetSentHandlers.Invoke(this, new BLE.Protocol.ResponsePacket(data, 0, data.Length));
+            // When packetMode is set, a single length byte goes ahead of the packet. The cast keeps only
             // the low 8 bits, so a 300-byte packet would be prefixed with 44.
-            if (this.lerl)
+            if (this.packetMode)
             {
                 connection.TransmitData(new byte[]
 				{

@@ -15,14 +15,14 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
 		/// </summary>
 		internal event AttClientResponseHandler10 AttClientResponse1Received
 		{
-			add { CombineHandler(ref attClientResponse1Handlers, value); }
-			remove { RemoveHandler(ref attClientResponse1Handlers, value); }
+			add { CombineHandler(ref prepareWriteResponseHandlers, value); }
+			remove { RemoveHandler(ref prepareWriteResponseHandlers, value); }
 		}
 
 		internal event AttClientResponseHandler11 AttClientResponse2Received
 		{
-			add { CombineHandler(ref leok, value); }
-			remove { RemoveHandler(ref leok, value); }
+			add { CombineHandler(ref executeWriteResponseHandlers, value); }
+			remove { RemoveHandler(ref executeWriteResponseHandlers, value); }
 		}
 
 		internal event AttClientResponseHandler12 AttClientResponse3Received
@@ -33,26 +33,26 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
 
 		internal event SmResponseHandler1 SmResponse1Received
 		{
-			add { CombineHandler(ref leom, value); }
-			remove { RemoveHandler(ref leom, value); }
+			add { CombineHandler(ref encryptStartResponseHandlers, value); }
+			remove { RemoveHandler(ref encryptStartResponseHandlers, value); }
 		}
 
 		internal event SmResponseHandler2 SmResponse2Received
 		{
-			add { CombineHandler(ref leon, value); }
-			remove { RemoveHandler(ref leon, value); }
+			add { CombineHandler(ref setBondableModeResponseHandlers, value); }
+			remove { RemoveHandler(ref setBondableModeResponseHandlers, value); }
 		}
 
 		internal event SmResponseHandler3 SmResponse3Received
 		{
-			add { CombineHandler(ref leoo, value); }
-			remove { RemoveHandler(ref leoo, value); }
+			add { CombineHandler(ref deleteBondingResponseHandlers, value); }
+			remove { RemoveHandler(ref deleteBondingResponseHandlers, value); }
 		}
 
 		internal event SmResponseHandler4 SmResponse4Received
 		{
-			add { CombineHandler(ref leop, value); }
-			remove { RemoveHandler(ref leop, value); }
+			add { CombineHandler(ref setParametersResponseHandlers, value); }
+			remove { RemoveHandler(ref setParametersResponseHandlers, value); }
 		}
 
 		internal event SmResponseHandler5 SmResponse5Received
@@ -93,8 +93,8 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
 
 		internal event GapResponseHandler4 GapResponse4Received
 		{
-			add { CombineHandler(ref leow, value); }
-			remove { RemoveHandler(ref leow, value); }
+			add { CombineHandler(ref connectDirectResponseHandlers, value); }
+			remove { RemoveHandler(ref connectDirectResponseHandlers, value); }
 		}
 
 		internal event GapResponseHandler5 GapResponse5Received

@@ -246,7 +246,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
         }
                 
         /// <summary>
-        /// Same pattern, backed by systemEventOneSubscribers. Each system event has its own field,
+        /// Same pattern, backed by bootHandlers. Each system event has its own field,
         /// so subscribers of one never receive another.
         /// </summary>
         internal event SystemEventHandler1 SystemEventOne
@@ -257,9 +257,9 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
                 SystemEventHandler1 updated;
                 do
                 {
-                    snapshot = systemEventOneSubscribers;
+                    snapshot = bootHandlers;
                     updated = (SystemEventHandler1)Delegate.Combine(snapshot, value);
-                } while (System.Threading.Interlocked.CompareExchange<SystemEventHandler1>(ref systemEventOneSubscribers, updated, snapshot) != snapshot);
+                } while (System.Threading.Interlocked.CompareExchange<SystemEventHandler1>(ref bootHandlers, updated, snapshot) != snapshot);
             }
             remove
             {
@@ -267,9 +267,9 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
                 SystemEventHandler1 updated;
                 do
                 {
-                    snapshot = systemEventOneSubscribers;
+                    snapshot = bootHandlers;
                     updated = (SystemEventHandler1)Delegate.Remove(snapshot, value);
-                } while (System.Threading.Interlocked.CompareExchange<SystemEventHandler1>(ref systemEventOneSubscribers, updated, snapshot) != snapshot);
+                } while (System.Threading.Interlocked.CompareExchange<SystemEventHandler1>(ref bootHandlers, updated, snapshot) != snapshot);
             }
         }
         
@@ -355,7 +355,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
         }
         
         /// <summary>
-        /// Same pattern, backed by systemEventFiveSubscribers.
+        /// Same pattern, backed by scriptFailureHandlers.
         /// </summary>
         internal event SystemEventHandler5 SystemEventFive
         {
@@ -365,9 +365,9 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
                 SystemEventHandler5 updated;
                 do
                 {
-                    snapshot = systemEventFiveSubscribers;
+                    snapshot = scriptFailureHandlers;
                     updated = (SystemEventHandler5)Delegate.Combine(snapshot, value);
-                } while (System.Threading.Interlocked.CompareExchange<SystemEventHandler5>(ref systemEventFiveSubscribers, updated, snapshot) != snapshot);
+                } while (System.Threading.Interlocked.CompareExchange<SystemEventHandler5>(ref scriptFailureHandlers, updated, snapshot) != snapshot);
             }
             remove
             {
@@ -375,9 +375,9 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
                 SystemEventHandler5 updated;
                 do
                 {
-                    snapshot = systemEventFiveSubscribers;
+                    snapshot = scriptFailureHandlers;
                     updated = (SystemEventHandler5)Delegate.Remove(snapshot, value);
-                } while (System.Threading.Interlocked.CompareExchange<SystemEventHandler5>(ref systemEventFiveSubscribers, updated, snapshot) != snapshot);
+                } while (System.Threading.Interlocked.CompareExchange<SystemEventHandler5>(ref scriptFailureHandlers, updated, snapshot) != snapshot);
             }
         }
         
@@ -409,7 +409,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
         }
         
         /// <summary>
-        /// Same pattern, backed by leqf.
+        /// Same pattern, backed by protocolErrorHandlers.
         /// </summary>
         internal event SystemEventHandler7 SystemEventSeven
         {
@@ -419,9 +419,9 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
                 SystemEventHandler7 updated;
                 do
                 {
-                    snapshot = leqf;
+                    snapshot = protocolErrorHandlers;
                     updated = (SystemEventHandler7)Delegate.Combine(snapshot, value);
-                } while (System.Threading.Interlocked.CompareExchange<SystemEventHandler7>(ref leqf, updated, snapshot) != snapshot);
+                } while (System.Threading.Interlocked.CompareExchange<SystemEventHandler7>(ref protocolErrorHandlers, updated, snapshot) != snapshot);
             }
             remove
             {
@@ -429,9 +429,9 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
                 SystemEventHandler7 updated;
                 do
                 {
-                    snapshot = leqf;
+                    snapshot = protocolErrorHandlers;
                     updated = (SystemEventHandler7)Delegate.Remove(snapshot, value);
-                } while (System.Threading.Interlocked.CompareExchange<SystemEventHandler7>(ref leqf, updated, snapshot) != snapshot);
+                } while (System.Threading.Interlocked.CompareExchange<SystemEventHandler7>(ref protocolErrorHandlers, updated, snapshot) != snapshot);
             }
         }
         

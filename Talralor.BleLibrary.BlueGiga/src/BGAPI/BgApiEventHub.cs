@@ -95,23 +95,23 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
             add
             {
                 BLE.Responses.System.SystemResponseHandler12 _newSystem_Response;
-                BLE.Responses.System.SystemResponseHandler12 _oldSystem_Response = lemr;
+                BLE.Responses.System.SystemResponseHandler12 _oldSystem_Response = addressGetResponseHandlers;
                 do
                 {
                     _newSystem_Response = _oldSystem_Response;
                     BLE.Responses.System.SystemResponseHandler12 _tmpSystem_Response = (BLE.Responses.System.SystemResponseHandler12)Delegate.Combine(_newSystem_Response, value);
-                    _oldSystem_Response = System.Threading.Interlocked.CompareExchange<BLE.Responses.System.SystemResponseHandler12>(ref lemr, _tmpSystem_Response, _newSystem_Response);
+                    _oldSystem_Response = System.Threading.Interlocked.CompareExchange<BLE.Responses.System.SystemResponseHandler12>(ref addressGetResponseHandlers, _tmpSystem_Response, _newSystem_Response);
                 } while ((object)_oldSystem_Response != (object)_newSystem_Response);
             }
             remove
             {
                 BLE.Responses.System.SystemResponseHandler12 _newSystem_Response;
-                BLE.Responses.System.SystemResponseHandler12 _oldSystem_Response = lemr;
+                BLE.Responses.System.SystemResponseHandler12 _oldSystem_Response = addressGetResponseHandlers;
                 do
                 {
                     _newSystem_Response = _oldSystem_Response;
                     BLE.Responses.System.SystemResponseHandler12 _tmpSystem_Response = (BLE.Responses.System.SystemResponseHandler12)Delegate.Remove(_newSystem_Response, value);
-                    _oldSystem_Response = System.Threading.Interlocked.CompareExchange<BLE.Responses.System.SystemResponseHandler12>(ref lemr, _tmpSystem_Response, _newSystem_Response);
+                    _oldSystem_Response = System.Threading.Interlocked.CompareExchange<BLE.Responses.System.SystemResponseHandler12>(ref addressGetResponseHandlers, _tmpSystem_Response, _newSystem_Response);
                 } while ((object)_oldSystem_Response != (object)_newSystem_Response);
             }
         }
@@ -269,23 +269,23 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
             add
             {
                 BLE.Responses.System.SystemResponseHandler7 _newSystem_Response;
-                BLE.Responses.System.SystemResponseHandler7 _oldSystem_Response = watchdogHandler;
+                BLE.Responses.System.SystemResponseHandler7 _oldSystem_Response = getInfoResponseHandlers;
                 do
                 {
                     _newSystem_Response = _oldSystem_Response;
                     BLE.Responses.System.SystemResponseHandler7 _tmpSystem_Response = (BLE.Responses.System.SystemResponseHandler7)Delegate.Combine(_newSystem_Response, value);
-                    _oldSystem_Response = System.Threading.Interlocked.CompareExchange<BLE.Responses.System.SystemResponseHandler7>(ref watchdogHandler, _tmpSystem_Response, _newSystem_Response);
+                    _oldSystem_Response = System.Threading.Interlocked.CompareExchange<BLE.Responses.System.SystemResponseHandler7>(ref getInfoResponseHandlers, _tmpSystem_Response, _newSystem_Response);
                 } while ((object)_oldSystem_Response != (object)_newSystem_Response);
             }
             remove
             {
                 BLE.Responses.System.SystemResponseHandler7 _newSystem_Response;
-                BLE.Responses.System.SystemResponseHandler7 _oldSystem_Response = watchdogHandler;
+                BLE.Responses.System.SystemResponseHandler7 _oldSystem_Response = getInfoResponseHandlers;
                 do
                 {
                     _newSystem_Response = _oldSystem_Response;
                     BLE.Responses.System.SystemResponseHandler7 _tmpSystem_Response = (BLE.Responses.System.SystemResponseHandler7)Delegate.Remove(_newSystem_Response, value);
-                    _oldSystem_Response = System.Threading.Interlocked.CompareExchange<BLE.Responses.System.SystemResponseHandler7>(ref watchdogHandler, _tmpSystem_Response, _newSystem_Response);
+                    _oldSystem_Response = System.Threading.Interlocked.CompareExchange<BLE.Responses.System.SystemResponseHandler7>(ref getInfoResponseHandlers, _tmpSystem_Response, _newSystem_Response);
                 } while ((object)_oldSystem_Response != (object)_newSystem_Response);
             }
         }
