@@ -743,7 +743,7 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
                             this.Connections.Add(connection);
                             this.Connected(this, new ConnectedEventArgs(connection));
 
-                            (connection as BleConnection).vghd();
+                            (connection as BleConnection).StartEventHandling();
                             Log.Info(String.Format("Connected to {0}", address));
 
                             return connection;
@@ -1189,7 +1189,7 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
                 this.Connections.Add(connection);
                 this.Connected(this, new ConnectedEventArgs(connection));
 
-                connection.vghd();
+                connection.StartEventHandling();
 
                 Log.Info(String.Format("Connected from {0}", ble_gap_evt_connected.PeerAddress));
             }

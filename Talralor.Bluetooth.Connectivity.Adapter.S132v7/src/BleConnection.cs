@@ -17,7 +17,7 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
     /// <summary>
     /// One link of the softdevice (the IConnection of this adapter). Every procedure is a softdevice
     /// command followed by the event that completes it; the events of this connection handle are
-    /// taken from Softdevice.EventReceived once the adapter has listed the connection (vghd).
+    /// taken from Softdevice.EventReceived once the adapter has listed the connection (StartEventHandling).
     /// The softdevice's serialization carries no L2CAP commands, so credit-based channels are not
     /// supported here.
     /// </summary>
@@ -109,7 +109,7 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
         /// Starts taking this handle's softdevice events; the adapter calls it once the connection
         /// is listed and Connected has been raised.
         /// </summary>
-        internal void vghd()
+        internal void StartEventHandling()
         {
             lock (this.syncRoot)
             {
