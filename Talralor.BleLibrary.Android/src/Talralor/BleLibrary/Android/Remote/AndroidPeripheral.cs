@@ -383,7 +383,7 @@ namespace Talralor.BleLibrary.Android.Remote
                         // the ATT MTU to 23. These values hold until a PHY update or an MTU
                         // exchange reports something else.
                         SetPhy(new PhySet(BleLibrary.Remote.Phy.Le1MPhyBit, BleLibrary.Remote.Phy.Le1MPhyBit));
-                        SetAttMtu(23);
+                        SetAttMtu(Constants.AttMtuDefault);
                         SetState(State.Connected);
                         break;
                     case ProfileState.Connecting:

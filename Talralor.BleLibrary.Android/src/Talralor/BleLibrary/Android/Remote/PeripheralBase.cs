@@ -216,7 +216,7 @@ namespace Talralor.BleLibrary.Android.Remote
         /// DiscoverServicesCore. The log walks the whole tree, so the service, characteristic and
         /// descriptor collections must not be null.
         /// </summary>
-        public List<IService> DiscoverServices(IReadOnlyList<Uuid> serviceUuids, int timeout = 15000, CancellationToken cancellationToken = default)
+        public List<IService> DiscoverServices(IReadOnlyList<Uuid> serviceUuids, int timeout = Constants.DiscoverServicesTimeout, CancellationToken cancellationToken = default)
         {
             this.ThrowIfDisposed();
             LicenseProvider.GetValidator().CheckActivation();
@@ -295,7 +295,7 @@ namespace Talralor.BleLibrary.Android.Remote
             }
         }
 
-        public void Authenticate(bool enableBonding, bool enableMitm, bool enableLesc, IoCapabilities io, int timeout = 35000, CancellationToken cancellationToken = default)
+        public void Authenticate(bool enableBonding, bool enableMitm, bool enableLesc, IoCapabilities io, int timeout = Constants.AuthenticateTimeout, CancellationToken cancellationToken = default)
         {
             this.ThrowIfDisposed();
             LicenseProvider.GetValidator().CheckActivation();
@@ -327,7 +327,7 @@ namespace Talralor.BleLibrary.Android.Remote
             }
         }
 
-        public void Encrypt(IBond bond, int timeout = 5000, CancellationToken cancellationToken = default)
+        public void Encrypt(IBond bond, int timeout = Constants.EncryptTimeout, CancellationToken cancellationToken = default)
         {
             this.ThrowIfDisposed();
             LicenseProvider.GetValidator().CheckActivation();
@@ -359,7 +359,7 @@ namespace Talralor.BleLibrary.Android.Remote
             }
         }
 
-        public void UpdateParameter(ParameterSet parameter, int timeout = 2000, CancellationToken cancellationToken = default)
+        public void UpdateParameter(ParameterSet parameter, int timeout = Constants.UpdateParameterTimeout, CancellationToken cancellationToken = default)
         {
             this.ThrowIfDisposed();
             LicenseProvider.GetValidator().CheckActivation();
@@ -391,7 +391,7 @@ namespace Talralor.BleLibrary.Android.Remote
             }
         }
 
-        public void UpdateDataLength(DataLengthSet dataLength, int timeout = 2000, CancellationToken cancellationToken = default)
+        public void UpdateDataLength(DataLengthSet dataLength, int timeout = Constants.UpdateDataLengthTimeout, CancellationToken cancellationToken = default)
         {
             this.ThrowIfDisposed();
             LicenseProvider.GetValidator().CheckActivation();
@@ -423,7 +423,7 @@ namespace Talralor.BleLibrary.Android.Remote
             }
         }
 
-        public void UpdatePhy(PhySet phy, int timeout = 2000, CancellationToken cancellationToken = default)
+        public void UpdatePhy(PhySet phy, int timeout = Constants.UpdatePhyTimeout, CancellationToken cancellationToken = default)
         {
             this.ThrowIfDisposed();
             LicenseProvider.GetValidator().CheckActivation();
@@ -455,7 +455,7 @@ namespace Talralor.BleLibrary.Android.Remote
             }
         }
 
-        public int ExchangeAttMtu(int clientRxMtu, int timeout = 2000, CancellationToken cancellationToken = default)
+        public int ExchangeAttMtu(int clientRxMtu, int timeout = Constants.ExchangeAttMtuTimeout, CancellationToken cancellationToken = default)
         {
             this.ThrowIfDisposed();
             LicenseProvider.GetValidator().CheckActivation();
@@ -525,42 +525,42 @@ namespace Talralor.BleLibrary.Android.Remote
 
         }
 
-        public Task AuthenticateAsync(bool enableBonding, bool enableMitm, bool enableLesc, IoCapabilities io, int timeout = 35000, CancellationToken cancellationToken = default)
+        public Task AuthenticateAsync(bool enableBonding, bool enableMitm, bool enableLesc, IoCapabilities io, int timeout = Constants.AuthenticateTimeout, CancellationToken cancellationToken = default)
         {
             this.ThrowIfDisposed();
 
             return Task.Run(() => this.Authenticate(enableBonding, enableMitm, enableLesc, io, timeout, cancellationToken), cancellationToken);
         }
 
-        public Task EncryptAsync(IBond bond, int timeout = 5000, CancellationToken cancellationToken = default)
+        public Task EncryptAsync(IBond bond, int timeout = Constants.EncryptTimeout, CancellationToken cancellationToken = default)
         {
             this.ThrowIfDisposed();
 
             return Task.Run(() => this.Encrypt(bond, timeout, cancellationToken), cancellationToken);
         }
 
-        public Task UpdateParameterAsync(ParameterSet parameter, int timeout = 2000, CancellationToken cancellationToken = default)
+        public Task UpdateParameterAsync(ParameterSet parameter, int timeout = Constants.UpdateParameterTimeout, CancellationToken cancellationToken = default)
         {
             this.ThrowIfDisposed();
 
             return Task.Run(() => this.UpdateParameter(parameter, timeout, cancellationToken), cancellationToken);
         }
 
-        public Task UpdateDataLengthAsync(DataLengthSet dataLength, int timeout = 2000, CancellationToken cancellationToken = default)
+        public Task UpdateDataLengthAsync(DataLengthSet dataLength, int timeout = Constants.UpdateDataLengthTimeout, CancellationToken cancellationToken = default)
         {
             this.ThrowIfDisposed();
 
             return Task.Run(() => this.UpdateDataLength(dataLength, timeout, cancellationToken), cancellationToken);
         }
 
-        public Task UpdatePhyAsync(PhySet phy, int timeout = 2000, CancellationToken cancellationToken = default)
+        public Task UpdatePhyAsync(PhySet phy, int timeout = Constants.UpdatePhyTimeout, CancellationToken cancellationToken = default)
         {
             this.ThrowIfDisposed();
 
             return Task.Run(() => this.UpdatePhy(phy, timeout, cancellationToken), cancellationToken);
         }
 
-        public Task<int> ExchangeAttMtuAsync(int clientRxMtu, int timeout = 2000, CancellationToken cancellationToken = default)
+        public Task<int> ExchangeAttMtuAsync(int clientRxMtu, int timeout = Constants.ExchangeAttMtuTimeout, CancellationToken cancellationToken = default)
         {
             this.ThrowIfDisposed();
 
