@@ -66,7 +66,7 @@ namespace Talralor.BleLibrary.Extension
                                     {
                                         // Negotiation failures only log. The link stays usable
                                         // with default settings, so establishing goes on.
-                                        nativePeripheral.UpdateDataLength(Peripheral.EstablishDataLength, 2000, ct);
+                                        nativePeripheral.UpdateDataLength(Peripheral.EstablishDataLength, Constants.UpdateDataLengthTimeout, ct);
                                     }
                                     catch (Exception ex)
                                     {
@@ -91,12 +91,12 @@ namespace Talralor.BleLibrary.Extension
                             case EstablishSteps.AttMtu:
                                 // 23 is the ATT default MTU, so asking for 23 or less skips the
                                 // exchange.
-                                if (Peripheral.EstablishAttMtu > 23)
+                                if (Peripheral.EstablishAttMtu > Constants.AttMtuDefault)
                                 {
                                     Peripheral.State = PeripheralState.Negotiations;
                                     try
                                     {
-                                        nativePeripheral.ExchangeAttMtu(Peripheral.EstablishAttMtu, 2000, ct);
+                                        nativePeripheral.ExchangeAttMtu(Peripheral.EstablishAttMtu, Constants.ExchangeAttMtuTimeout, ct);
                                     }
                                     catch (Exception ex)
                                     {
@@ -124,7 +124,7 @@ namespace Talralor.BleLibrary.Extension
                                     Peripheral.State = PeripheralState.Negotiations;
                                     try
                                     {
-                                        nativePeripheral.UpdatePhy(Peripheral.EstablishPhy, 2000, ct);
+                                        nativePeripheral.UpdatePhy(Peripheral.EstablishPhy, Constants.UpdatePhyTimeout, ct);
                                     }
                                     catch (Exception ex)
                                     {
@@ -153,7 +153,7 @@ namespace Talralor.BleLibrary.Extension
                                 {
                                     try
                                     {
-                                        nativePeripheral.UpdateParameter(Peripheral.EstablishParameter, 2000, ct);
+                                        nativePeripheral.UpdateParameter(Peripheral.EstablishParameter, Constants.UpdateParameterTimeout, ct);
                                     }
                                     catch (Exception ex)
                                     {

@@ -327,9 +327,9 @@ namespace Talralor.BleLibrary.Extension
 
 			this.state = PeripheralState.Idle;
 			this.connectionRssi = RssiNotAvailable;
-			this.ConnectTimeout = 5000;
-			this.DiscoverServicesTimeout = 15000;
-			this.DisconnectTimeout = 3000;
+			this.ConnectTimeout = Constants.ConnectTimeout;
+			this.DiscoverServicesTimeout = Constants.DiscoverServicesTimeout;
+			this.DisconnectTimeout = Constants.DisconnectTimeout;
 			this.ConnectionRssiInterval = this.ConnectionRssiIntervalDefault;
 
 			this.EstablishServiceDiscovery = true;
@@ -672,7 +672,7 @@ namespace Talralor.BleLibrary.Extension
 				{
 					// Each read is limited to 2000 ms and stops on cancellation, so a hung read
 					// cannot hold the loop past shutdown for long.
-					var rssi = this.Peripheral.ReadRssi(2000, cancelToken);
+					var rssi = this.Peripheral.ReadRssi(Constants.ReadRssiTimeout, cancelToken);
 					if (this.Log.Level >= LogLevel.Debug)
 					{
 						this.Log.Debug($"{this.ToString()} - Read RSSI done (RSSI:{rssi})");
