@@ -64,7 +64,7 @@ namespace Talralor.BleLibrary.Hci.Remote
         public SecuritySet Security { get; private set; }
         public DataLengthSet DataLength { get; private set; }
         public PhySet Phy { get; private set; }
-        public int AttMtu { get; private set; } = 23;
+        public int AttMtu { get; private set; } = Talralor.BleLibrary.Constants.AttMtuDefault;
         public IEnumerable<IService> ServiceList => services;
         public ILog Log => log;
         public bool IsDisposed { get; private set; }
