@@ -140,7 +140,7 @@ namespace Talralor.BleLibrary.Service.DFU.Signed
                 }
                 // 23 is the default ATT MTU, so an exchange is only requested when a larger value
                 // is asked for.
-                if (options.EstablishAttMtu > 23)
+                if (options.EstablishAttMtu > Constants.AttMtuDefault)
                 {
                     try
                     {
