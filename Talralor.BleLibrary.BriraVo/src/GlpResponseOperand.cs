@@ -6,7 +6,7 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 	/// </summary>
 	public class GlpResponseOperand: IEncodable
 	{
-		private GlpResponseOperand.bsvb variant;
+		private GlpResponseOperand.Variant variant;
 		private ushort numOfRecord;
 		private GlpCommandStatus rsp;
 		public static int Alignment
@@ -41,13 +41,13 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 		}
 		public GlpResponseOperand(ushort numOfRecord)
 		{
-			variant = GlpResponseOperand.bsvb.itvd;
+			variant = GlpResponseOperand.Variant.RecordCount;
 			NumOfRecord = numOfRecord;
 			Rsp = null;
 		}
 		public GlpResponseOperand(GlpCommandStatus rsp)
 		{
-			variant = GlpResponseOperand.bsvb.itve;
+			variant = GlpResponseOperand.Variant.CommandStatus;
 			Rsp = rsp;
 			NumOfRecord = 0;
 		}
@@ -83,10 +83,10 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 			DataBlock dataBlock2 = new DataBlock();
 			switch (this.variant)
 			{
-			case GlpResponseOperand.bsvb.itvd:
+			case GlpResponseOperand.Variant.RecordCount:
 				dataBlock2.Add(this.NumOfRecord);
 				break;
-			case GlpResponseOperand.bsvb.itve:
+			case GlpResponseOperand.Variant.CommandStatus:
 				dataBlock2 = this.Rsp.Encode();
 				break;
 			}
@@ -97,10 +97,10 @@ namespace Talralor.BleLibrary.BriraVo.Driver.Ceva
 			}
 			return dataBlock;
 		}
-		private enum bsvb
+		private enum Variant
 		{
-			itvd,
-			itve
+			RecordCount,
+			CommandStatus
 		}
 	}
 }
