@@ -53,7 +53,7 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
         internal CharacteristicWriteEventArgs(WriteType writeType, byte[] data)
         {
             // Holds the array passed in without copying it, so Data is the same array that
-            // GattsCharacteristic2.Value now refers to.
+            // GattsCharacteristicValue.Value now refers to.
             this.writeType = writeType;
             this.data = data;
         }

@@ -33,7 +33,7 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
         /// <summary>
         /// The characteristic value
         /// </summary>
-        private List<GattsCharacteristic2> characteristicValue;
+        private List<GattsCharacteristicValue> characteristicValue;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="Gatts"/> class.
@@ -44,7 +44,7 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
             this.adapter = adapter;
             this.services = new List<IGattsService>();
             // The log field is never assigned in this class, so Log returns null.
-            this.CharacteristicValue = new List<GattsCharacteristic2>();
+            this.CharacteristicValue = new List<GattsCharacteristicValue>();
         }
 
         /// <summary>
@@ -95,7 +95,7 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
         /// <value>
         /// The characteristic value.
         /// </value>
-        private List<GattsCharacteristic2> CharacteristicValue
+        private List<GattsCharacteristicValue> CharacteristicValue
         {
             get
             {
@@ -148,7 +148,7 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
         /// </summary>
         /// <param name="hvalue">The handle value.</param>
         /// <returns></returns>
-        private GattsCharacteristic2 FindCharacteristic(ushort hvalue)
+        private GattsCharacteristicValue FindCharacteristic(ushort hvalue)
         {
             // Linear search by value handle; returns the first match, or null when no entry has
             // that handle.

@@ -8,7 +8,7 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
     /// Characteristic model with no permissions. LocalHandle starts at 0 until a handle is
     /// assigned.
     /// </summary>
-    internal class LocalCharacteristic : GattsCharacteristic2
+    internal class LocalCharacteristic : GattsCharacteristicValue
     {
         public ushort LocalHandle
         {

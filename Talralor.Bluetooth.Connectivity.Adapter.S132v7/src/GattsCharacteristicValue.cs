@@ -10,7 +10,7 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
     /// <summary>
     /// CharacteristicValue
     /// </summary>
-    internal class GattsCharacteristic2
+    internal class GattsCharacteristicValue
     {
         /// <summary>
         /// The handle value
@@ -48,7 +48,7 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
         public event EventHandler<CharacteristicWriteEventArgs> Written;
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="GattsCharacteristic2" /> class.
+        /// Initializes a new instance of the <see cref="GattsCharacteristicValue" /> class.
         /// </summary>
         /// <param name="hValue">The h value.</param>
         /// <param name="uuid">The UUID.</param>
@@ -56,7 +56,7 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
         /// <param name="properties">The properties.</param>
         /// <param name="securityr">The r.</param>
         /// <param name="securityw">The w.</param>
-        public GattsCharacteristic2(ushort hValue, Uuid uuid, byte[] value, CharacteristicProperties properties, ConnectionSecurity securityr, ConnectionSecurity securityw)
+        public GattsCharacteristicValue(ushort hValue, Uuid uuid, byte[] value, CharacteristicProperties properties, ConnectionSecurity securityr, ConnectionSecurity securityw)
         {
             // Starting with an empty delegate keeps Written non-null, so WriteValue can raise it
             // without a null check.
