@@ -27,7 +27,7 @@ namespace Talralor.BleLibrary.BlueGiga.Tests
         {
             var hub = new BgApiEventHub();
             var events = new List<ConnectionUpdateEvent>();
-            hub.ConnectionVersionReceived += (s, e) => events.Add(e);
+            hub.Disconnected += (s, e) => events.Add(e);
             // Two disconnected events (connection 1, reason 0x0213; connection 2, reason 0x0216) back to back.
             byte[] bytes = { 0x80, 0x03, 0x03, 0x04, 0x01, 0x13, 0x02, 0x80, 0x03, 0x03, 0x04, 0x02, 0x16, 0x02 };
             for (int i = 0; i < bytes.Length; i++)

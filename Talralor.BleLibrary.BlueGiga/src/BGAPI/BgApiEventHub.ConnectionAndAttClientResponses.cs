@@ -14,7 +14,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI {
         /// the backing field. Every other event in this hub repeats the same pattern on its own
         /// field.
         /// </summary>
-        internal event ConnectionResponseHandler2 ConnectionEvent1 {
+        internal event ConnectionResponseHandler2 GetRssiResponse {
             add {
                 // The field is read once before the loop. After that, each failed swap hands back
                 // the current value, so later attempts need no fresh read of the field.
@@ -53,10 +53,10 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI {
         }
 
         /// <summary>
-        /// Same lock-free add/remove pattern as ConnectionEvent1, applied to its own backing field.
+        /// Same lock-free add/remove pattern as GetRssiResponse, applied to its own backing field.
         /// Each event's list changes on its own, so subscribing to one never delays another.
         /// </summary>
-        internal event ConnectionResponseHandler3 ConnectionEvent2 {
+        internal event ConnectionResponseHandler3 ConnectionUpdateResponse {
             add {
                 ConnectionResponseHandler3 expected, current = this.connectionUpdateResponseHandlers;
                 do {
@@ -234,7 +234,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI {
         /// <summary>
         /// Same compare-and-swap subscription pattern as above, on this event's own field.
         /// </summary>
-        internal event AttClientResponseHandler2 AttClientEvent2 {
+        internal event AttClientResponseHandler2 ReadByGroupTypeResponse {
             add {
                 AttClientResponseHandler2 expected, current = this.readByGroupTypeResponseHandlers;
                 do {
@@ -256,7 +256,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI {
         /// <summary>
         /// Same compare-and-swap subscription pattern as above, on this event's own field.
         /// </summary>
-        internal event AttClientResponseHandler3 AttClientEvent3 {
+        internal event AttClientResponseHandler3 ReadByTypeResponse {
             add {
                 AttClientResponseHandler3 expected, current = this.readByTypeResponseHandlers;
                 do {
@@ -278,7 +278,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI {
         /// <summary>
         /// Same compare-and-swap subscription pattern as above, on this event's own field.
         /// </summary>
-        internal event AttClientResponseHandler4 AttClientEvent4 {
+        internal event AttClientResponseHandler4 FindInformationResponse {
             add {
                 AttClientResponseHandler4 expected, current = this.findInformationResponseHandlers;
                 do {
@@ -300,7 +300,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI {
         /// <summary>
         /// Same compare-and-swap subscription pattern as above, on this event's own field.
         /// </summary>
-        internal event AttClientResponseHandler5 AttClientEvent5 {
+        internal event AttClientResponseHandler5 ReadByHandleResponse {
             add {
                 AttClientResponseHandler5 expected, current = this.readByHandleResponseHandlers;
                 do {
@@ -322,7 +322,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI {
         /// <summary>
         /// Same compare-and-swap subscription pattern as above, on this event's own field.
         /// </summary>
-        internal event AttClientResponseHandler6 AttClientEvent6 {
+        internal event AttClientResponseHandler6 AttributeWriteResponse {
             add {
                 AttClientResponseHandler6 expected, current = this.attributeWriteResponseHandlers;
                 do {
@@ -344,7 +344,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI {
         /// <summary>
         /// Same compare-and-swap subscription pattern as above, on this event's own field.
         /// </summary>
-        internal event AttClientResponseHandler7 AttClientEvent7 {
+        internal event AttClientResponseHandler7 WriteCommandResponse {
             add {
                 AttClientResponseHandler7 expected, current = this.writeCommandResponseHandlers;
                 do {
@@ -391,7 +391,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI {
         /// Same compare-and-swap subscription pattern as above. This backing field is also named
         /// after its event.
         /// </summary>
-        internal event AttClientResponseHandler9 AttClientEvent9 {
+        internal event AttClientResponseHandler9 ReadLongResponse {
             add {
                 AttClientResponseHandler9 expected, current = this.readLongResponseHandlers;
                 do {

@@ -69,7 +69,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
             remove { RemoveHandler(ref connectionUpdatedHandler, value); }
         }
 
-        internal event ConnectionEventHandler5 ConnectionVersionReceived
+        internal event ConnectionEventHandler5 Disconnected
         {
             add { AddHandler(ref disconnectedHandlers, value); }
             remove { RemoveHandler(ref disconnectedHandlers, value); }
@@ -81,13 +81,13 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
             remove { RemoveHandler(ref attClientFindInfoHandler, value); }
         }
 
-        internal event AttClientEventHandler2 AttClientGroupFound
+        internal event AttClientEventHandler2 ProcedureCompleted
         {
             add { AddHandler(ref procedureCompletedHandlers, value); }
             remove { RemoveHandler(ref procedureCompletedHandlers, value); }
         }
 
-        internal event AttClientEventHandler3 AttClientAttributeFound
+        internal event AttClientEventHandler3 GroupFound
         {
             add { AddHandler(ref groupFoundHandlers, value); }
             remove { RemoveHandler(ref groupFoundHandlers, value); }
@@ -99,13 +99,13 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
             remove { RemoveHandler(ref attClientReadHandler, value); }
         }
 
-        internal event AttClientEventHandler5 AttClientAttributeWritten
+        internal event AttClientEventHandler5 FindInformationFound
         {
             add { AddHandler(ref findInformationFoundHandlers, value); }
             remove { RemoveHandler(ref findInformationFoundHandlers, value); }
         }
 
-        internal event AttClientEventHandler6 AttClientProcedureCompleted
+        internal event AttClientEventHandler6 AttributeValue
         {
             add { AddHandler(ref attributeValueHandlers, value); }
             remove { RemoveHandler(ref attributeValueHandlers, value); }
@@ -123,19 +123,19 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
             remove { RemoveHandler(ref smBondingStatusHandler, value); }
         }
 
-        internal event SmEventHandler2 SmPasskeyRequested
+        internal event SmEventHandler2 BondingFail
         {
             add { AddHandler(ref bondingFailHandlers, value); }
             remove { RemoveHandler(ref bondingFailHandlers, value); }
         }
 
-        internal event SmEventHandler3 SmPairingCompleted
+        internal event SmEventHandler3 PasskeyDisplay
         {
             add { AddHandler(ref passkeyDisplayHandlers, value); }
             remove { RemoveHandler(ref passkeyDisplayHandlers, value); }
         }
 
-        internal event SmEventHandler4 SmSecurityRequested
+        internal event SmEventHandler4 PasskeyRequest
         {
             add { AddHandler(ref passkeyRequestHandlers, value); }
             remove { RemoveHandler(ref passkeyRequestHandlers, value); }

@@ -448,7 +448,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
         /// detached from any thread at any time, including while a reply is being raised. A list
         /// that is already being invoked is not affected by such changes.
         /// </summary>
-        internal event ConnectionResponseHandler1 ConnectionResponse1Received
+        internal event ConnectionResponseHandler1 DisconnectResponse
         {
             add
             {

@@ -13,7 +13,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
         /// Every event below uses the same add/remove pattern against its own backing field, so
         /// subscribers on different events never contend with each other.
         /// </summary>
-        internal event SmEventHandler5 SmEvent
+        internal event SmEventHandler5 BondStatus
         {
             add
             {
@@ -47,7 +47,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
             }
         }
 
-        internal event GapEventHandler1 GapEventB
+        internal event GapEventHandler1 ScanResponse
         {
             add
             {
@@ -167,7 +167,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
             }
         }
 
-        internal event ProtocolHandler1 ProtocolEventR
+        internal event ProtocolHandler1 PacketReceived
         {
             add
             {
@@ -191,7 +191,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
             }
         }
 
-        internal event ProtocolHandler2 ProtocolEventT
+        internal event ProtocolHandler2 PacketSent
         {
             add
             {

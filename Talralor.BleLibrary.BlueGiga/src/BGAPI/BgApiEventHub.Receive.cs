@@ -17,7 +17,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
     /// <summary>
     /// Receive side of the hub: collects the bytes from the port into BGAPI packets (4-byte
     /// header, 11-bit payload length in the low bits of byte 0 and in byte 1), reports each packet
-    /// on ProtocolEventR and raises the response or event it carries. Also the command builders
+    /// on PacketReceived and raises the response or event it carries. Also the command builders
     /// the tasks use that the builder region does not hold.
     /// </summary>
     internal sealed partial class BgApiEventHub

@@ -10,7 +10,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
     {
         /// <summary>
         /// Sends one already-encoded packet to the module over the given connection, after first
-        /// announcing it to the packetSentHandlers. The data array must hold exactly one whole packet,
+        /// announcing it to the PacketSent handlers. The data array must hold exactly one whole packet,
         /// header included, because it is both parsed and sent as a single unit.
         /// </summary>
         internal void WritePacket(IConnection connection, byte[] data)

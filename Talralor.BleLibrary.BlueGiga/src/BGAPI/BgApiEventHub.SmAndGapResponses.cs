@@ -13,13 +13,13 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
 		/// Each event stores its own delegate field and routes add/remove through the lock-free
 		/// helpers, so subscribers on different threads never lose each other's handlers.
 		/// </summary>
-		internal event AttClientResponseHandler10 AttClientResponse1Received
+		internal event AttClientResponseHandler10 PrepareWriteResponse
 		{
 			add { CombineHandler(ref prepareWriteResponseHandlers, value); }
 			remove { RemoveHandler(ref prepareWriteResponseHandlers, value); }
 		}
 
-		internal event AttClientResponseHandler11 AttClientResponse2Received
+		internal event AttClientResponseHandler11 ExecuteWriteResponse
 		{
 			add { CombineHandler(ref executeWriteResponseHandlers, value); }
 			remove { RemoveHandler(ref executeWriteResponseHandlers, value); }
@@ -31,25 +31,25 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
 			remove { RemoveHandler(ref leol, value); }
 		}
 
-		internal event SmResponseHandler1 SmResponse1Received
+		internal event SmResponseHandler1 EncryptStartResponse
 		{
 			add { CombineHandler(ref encryptStartResponseHandlers, value); }
 			remove { RemoveHandler(ref encryptStartResponseHandlers, value); }
 		}
 
-		internal event SmResponseHandler2 SmResponse2Received
+		internal event SmResponseHandler2 SetBondableModeResponse
 		{
 			add { CombineHandler(ref setBondableModeResponseHandlers, value); }
 			remove { RemoveHandler(ref setBondableModeResponseHandlers, value); }
 		}
 
-		internal event SmResponseHandler3 SmResponse3Received
+		internal event SmResponseHandler3 DeleteBondingResponse
 		{
 			add { CombineHandler(ref deleteBondingResponseHandlers, value); }
 			remove { RemoveHandler(ref deleteBondingResponseHandlers, value); }
 		}
 
-		internal event SmResponseHandler4 SmResponse4Received
+		internal event SmResponseHandler4 SetParametersResponse
 		{
 			add { CombineHandler(ref setParametersResponseHandlers, value); }
 			remove { RemoveHandler(ref setParametersResponseHandlers, value); }
@@ -91,7 +91,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
 			remove { RemoveHandler(ref leov, value); }
 		}
 
-		internal event GapResponseHandler4 GapResponse4Received
+		internal event GapResponseHandler4 ConnectDirectResponse
 		{
 			add { CombineHandler(ref connectDirectResponseHandlers, value); }
 			remove { RemoveHandler(ref connectDirectResponseHandlers, value); }

@@ -249,7 +249,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
         /// Same pattern, backed by bootHandlers. Each system event has its own field,
         /// so subscribers of one never receive another.
         /// </summary>
-        internal event SystemEventHandler1 SystemEventOne
+        internal event SystemEventHandler1 Boot
         {
             add
             {
@@ -357,7 +357,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
         /// <summary>
         /// Same pattern, backed by scriptFailureHandlers.
         /// </summary>
-        internal event SystemEventHandler5 SystemEventFive
+        internal event SystemEventHandler5 ScriptFailure
         {
             add
             {
@@ -411,7 +411,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
         /// <summary>
         /// Same pattern, backed by protocolErrorHandlers.
         /// </summary>
-        internal event SystemEventHandler7 SystemEventSeven
+        internal event SystemEventHandler7 ProtocolError
         {
             add
             {

@@ -90,7 +90,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
         /// <summary>
         /// Same lock-free add and remove as Booted, using its own backing field.
         /// </summary>
-        internal event BLE.Responses.System.SystemResponseHandler12 EndpointStatusChanged
+        internal event BLE.Responses.System.SystemResponseHandler12 AddressGetResponse
         {
             add
             {
@@ -264,7 +264,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
         /// <summary>
         /// Same lock-free add and remove as Booted, using its own backing field.
         /// </summary>
-        internal event BLE.Responses.System.SystemResponseHandler7 WatchdogFired
+        internal event BLE.Responses.System.SystemResponseHandler7 GetInfoResponse
         {
             add
             {

@@ -174,12 +174,12 @@ namespace Talralor.BleLibrary.BlueGiga.Local
             BGAPIDispatcher = new FifoExecution(ThreadPriority.Normal);
             // Hub handlers are attached before the port is opened so that the boot event and early
             // replies are not lost.
-            BGAPIHostInternal.GapEventB += ScanResponse;
-            BGAPIHostInternal.SystemEventOne += BootHandler;
-            BGAPIHostInternal.SystemEventFive += ScriptFailureHandler;
-            BGAPIHostInternal.SystemEventSeven += ProtocolErrorHandler;
-            BGAPIHostInternal.ProtocolEventR += MessageRx;
-            BGAPIHostInternal.ProtocolEventT += MessageTx;
+            BGAPIHostInternal.ScanResponse += ScanResponse;
+            BGAPIHostInternal.Boot += BootHandler;
+            BGAPIHostInternal.ScriptFailure += ScriptFailureHandler;
+            BGAPIHostInternal.ProtocolError += ProtocolErrorHandler;
+            BGAPIHostInternal.PacketReceived += MessageRx;
+            BGAPIHostInternal.PacketSent += MessageTx;
             Connection.Closed += ConnectionClosed;
             Connection.Open();
             // Bytes from the port are passed to the hub one at a time; the hub parses the packets
@@ -609,7 +609,7 @@ namespace Talralor.BleLibrary.BlueGiga.Local
                             // The handler is attached before the packet is written, so a reply
                             // that arrives very quickly is still seen; the finally block detaches
                             // it on every path so handlers never pile up on the hub.
-                            BGAPIHostInternal.ProtocolEventR += handler;
+                            BGAPIHostInternal.PacketReceived += handler;
 
                             // Send the data
                             BGAPIHostInternal.WritePacket(Connection, packet.Data);
@@ -626,7 +626,7 @@ namespace Talralor.BleLibrary.BlueGiga.Local
                         }
                         finally
                         {
-                            BGAPIHostInternal.ProtocolEventR -= handler;
+                            BGAPIHostInternal.PacketReceived -= handler;
                         }
                     } // Normal flow control
                     else
@@ -699,12 +699,12 @@ namespace Talralor.BleLibrary.BlueGiga.Local
 
             // Remove callbacks
             Connection.DataReceived -= ConnectionDataReceived;
-            BGAPIHostInternal.GapEventB -= ScanResponse;
-            BGAPIHostInternal.SystemEventOne -= BootHandler;
-            BGAPIHostInternal.SystemEventFive -= ScriptFailureHandler;
-            BGAPIHostInternal.SystemEventSeven -= ProtocolErrorHandler;
-            BGAPIHostInternal.ProtocolEventR -= MessageRx;
-            BGAPIHostInternal.ProtocolEventT -= MessageTx;
+            BGAPIHostInternal.ScanResponse -= ScanResponse;
+            BGAPIHostInternal.Boot -= BootHandler;
+            BGAPIHostInternal.ScriptFailure -= ScriptFailureHandler;
+            BGAPIHostInternal.ProtocolError -= ProtocolErrorHandler;
+            BGAPIHostInternal.PacketReceived -= MessageRx;
+            BGAPIHostInternal.PacketSent -= MessageTx;
 
             // Release communication
             if (BGAPIHelper != null)

@@ -67,8 +67,8 @@ namespace Talralor.BleLibrary.BlueGiga.Local
             try
             {
                 //register for events
-                Central.BGAPIHostInternal.WatchdogFired += helloLambda;
-                Central.BGAPIHostInternal.EndpointStatusChanged += addressLambda;
+                Central.BGAPIHostInternal.GetInfoResponse += helloLambda;
+                Central.BGAPIHostInternal.AddressGetResponse += addressLambda;
 
                 //send command to get local information
                 Central.EnqueuePacket(Central.BGAPIHostInternal.BuildGetInfoCommand(), true);
@@ -99,8 +99,8 @@ namespace Talralor.BleLibrary.BlueGiga.Local
             finally
             {
                 //unregister for events
-                Central.BGAPIHostInternal.WatchdogFired -= helloLambda;
-                Central.BGAPIHostInternal.EndpointStatusChanged -= addressLambda;
+                Central.BGAPIHostInternal.GetInfoResponse -= helloLambda;
+                Central.BGAPIHostInternal.AddressGetResponse -= addressLambda;
             }
         }
 

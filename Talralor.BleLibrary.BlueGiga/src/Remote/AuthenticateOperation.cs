@@ -98,15 +98,15 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 			// returns.
 			try
 			{
-				CentralManager.BGAPIHostInternal.SmResponse4Received += bondClearResponse;
-				CentralManager.BGAPIHostInternal.SmResponse2Received += pairingStartResponse;
-				CentralManager.BGAPIHostInternal.SmResponse3Received += bondedDevicesResponse;
-				CentralManager.BGAPIHostInternal.SmResponse1Received += passkeyResponse;
+				CentralManager.BGAPIHostInternal.SetParametersResponse += bondClearResponse;
+				CentralManager.BGAPIHostInternal.SetBondableModeResponse += pairingStartResponse;
+				CentralManager.BGAPIHostInternal.DeleteBondingResponse += bondedDevicesResponse;
+				CentralManager.BGAPIHostInternal.EncryptStartResponse += passkeyResponse;
 				CentralManager.BGAPIHostInternal.ConnectionStatusChanged += OnConnectionEstablished;
-				CentralManager.BGAPIHostInternal.ConnectionVersionReceived += OnConnectionUpdate;
-				CentralManager.BGAPIHostInternal.SmPasskeyRequested += OnPasskeyRequest;
-				CentralManager.BGAPIHostInternal.SmSecurityRequested += OnEncryptionChanged;
-				CentralManager.BGAPIHostInternal.SmPairingCompleted += OnPasskeyDisplay;
+				CentralManager.BGAPIHostInternal.Disconnected += OnConnectionUpdate;
+				CentralManager.BGAPIHostInternal.BondingFail += OnPasskeyRequest;
+				CentralManager.BGAPIHostInternal.PasskeyRequest += OnEncryptionChanged;
+				CentralManager.BGAPIHostInternal.PasskeyDisplay += OnPasskeyDisplay;
 
 				signal.Reset();
 				// Each step waits 500 ms for its response. A timeout or any non-success result
@@ -172,10 +172,10 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 			}
 			finally
 			{
-				CentralManager.BGAPIHostInternal.SmResponse4Received -= bondClearResponse;
-				CentralManager.BGAPIHostInternal.SmResponse2Received -= pairingStartResponse;
-				CentralManager.BGAPIHostInternal.SmResponse3Received -= bondedDevicesResponse;
-				CentralManager.BGAPIHostInternal.SmResponse1Received -= passkeyResponse;
+				CentralManager.BGAPIHostInternal.SetParametersResponse -= bondClearResponse;
+				CentralManager.BGAPIHostInternal.SetBondableModeResponse -= pairingStartResponse;
+				CentralManager.BGAPIHostInternal.DeleteBondingResponse -= bondedDevicesResponse;
+				CentralManager.BGAPIHostInternal.EncryptStartResponse -= passkeyResponse;
 			}
 		}
 
@@ -279,10 +279,10 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 		protected override void Cleanup()
 		{
 			CentralManager.BGAPIHostInternal.ConnectionStatusChanged -= OnConnectionEstablished;
-			CentralManager.BGAPIHostInternal.ConnectionVersionReceived -= OnConnectionUpdate;
-			CentralManager.BGAPIHostInternal.SmPasskeyRequested -= OnPasskeyRequest;
-			CentralManager.BGAPIHostInternal.SmSecurityRequested -= OnEncryptionChanged;
-			CentralManager.BGAPIHostInternal.SmPairingCompleted -= OnPasskeyDisplay;
+			CentralManager.BGAPIHostInternal.Disconnected -= OnConnectionUpdate;
+			CentralManager.BGAPIHostInternal.BondingFail -= OnPasskeyRequest;
+			CentralManager.BGAPIHostInternal.PasskeyRequest -= OnEncryptionChanged;
+			CentralManager.BGAPIHostInternal.PasskeyDisplay -= OnPasskeyDisplay;
 			base.Cleanup();
 		}
 

@@ -50,9 +50,9 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
             {
                 // Handlers are attached before the command is queued so a fast response or event
                 // cannot be missed.
-                CentralManager.BGAPIHostInternal.GapResponse4Received += connectResponseCallback;
+                CentralManager.BGAPIHostInternal.ConnectDirectResponse += connectResponseCallback;
                 CentralManager.BGAPIHostInternal.ConnectionStatusChanged += Bglib_BLEEventConnectionStatus;
-                CentralManager.BGAPIHostInternal.ConnectionVersionReceived += Bglib_BLEEventConnectionDisconnectedEvent;
+                CentralManager.BGAPIHostInternal.Disconnected += Bglib_BLEEventConnectionDisconnectedEvent;
 
                 // Version as major*10+minor, so 1.4 gives 14; older versions skip the scan
                 // parameter command.
@@ -80,7 +80,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
             {
                 // Only the response handler is removed here; the event handlers stay attached
                 // until Cleanup because success is reported asynchronously.
-                CentralManager.BGAPIHostInternal.GapResponse4Received -= connectResponseCallback;
+                CentralManager.BGAPIHostInternal.ConnectDirectResponse -= connectResponseCallback;
             }
 
             // On success the task stays pending until a matching status event or disconnect
@@ -145,7 +145,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
         protected override void Cleanup()
         {
             CentralManager.BGAPIHostInternal.ConnectionStatusChanged -= Bglib_BLEEventConnectionStatus;
-            CentralManager.BGAPIHostInternal.ConnectionVersionReceived -= Bglib_BLEEventConnectionDisconnectedEvent;
+            CentralManager.BGAPIHostInternal.Disconnected -= Bglib_BLEEventConnectionDisconnectedEvent;
 
             base.Cleanup();
         }

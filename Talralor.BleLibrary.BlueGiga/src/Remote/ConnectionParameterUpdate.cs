@@ -45,7 +45,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 
             try
             {
-                CentralManager.BGAPIHostInternal.ConnectionEvent2 += onUpdateResponse;
+                CentralManager.BGAPIHostInternal.ConnectionUpdateResponse += onUpdateResponse;
                 // Interval is sent as both minimum and maximum, so only that exact interval is
                 // acceptable.
                 CentralManager.EnqueuePacket(CentralManager.BGAPIHostInternal.BuildConnectionUpdateCommand(ConnectionHandle, (ushort)Parameters.Interval, (ushort)Parameters.Interval, (ushort)Parameters.SlaveLatency, (ushort)Parameters.SupervisionTimeout), true);
@@ -62,7 +62,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
             {
                 // The response handler is removed even when enqueueing throws, so later replies
                 // cannot reach a finished task.
-                CentralManager.BGAPIHostInternal.ConnectionEvent2 -= onUpdateResponse;
+                CentralManager.BGAPIHostInternal.ConnectionUpdateResponse -= onUpdateResponse;
             }
         }
 

@@ -43,10 +43,10 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 
             try
             {
-                CentralManager.BGAPIHostInternal.ConnectionResponse1Received += disconnectResponse;
+                CentralManager.BGAPIHostInternal.DisconnectResponse += disconnectResponse;
                 // Subscribed before sending and kept until Cleanup, since the disconnect event
                 // arrives after the response.
-                CentralManager.BGAPIHostInternal.ConnectionVersionReceived += Bglib_BLEEventConnectionDisconnectedEvent;
+                CentralManager.BGAPIHostInternal.Disconnected += Bglib_BLEEventConnectionDisconnectedEvent;
 
                 var BGLibPacket = CentralManager.BGAPIHostInternal.BuildDisconnectCommand(connectionHandle);
 
@@ -66,7 +66,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
             }
             finally
             {
-                CentralManager.BGAPIHostInternal.ConnectionResponse1Received -= disconnectResponse;
+                CentralManager.BGAPIHostInternal.DisconnectResponse -= disconnectResponse;
             }
         }
 
@@ -82,7 +82,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 
         protected override void Cleanup()
         {
-            CentralManager.BGAPIHostInternal.ConnectionVersionReceived -= Bglib_BLEEventConnectionDisconnectedEvent;
+            CentralManager.BGAPIHostInternal.Disconnected -= Bglib_BLEEventConnectionDisconnectedEvent;
 
             base.Cleanup();
         }

@@ -51,9 +51,9 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
       };
       try
       {
-        CentralManager.BGAPIHostInternal.SmResponse1Received += encryptStartCommandResponse;
+        CentralManager.BGAPIHostInternal.EncryptStartResponse += encryptStartCommandResponse;
         CentralManager.BGAPIHostInternal.ConnectionStatusChanged += StatusReceived;
-        CentralManager.BGAPIHostInternal.ConnectionVersionReceived += Disconnected;
+        CentralManager.BGAPIHostInternal.Disconnected += Disconnected;
 
         // Send encrypt start command
         byte[] command = CentralManager.BGAPIHostInternal.BuildTwoByteCommand(Peripheral.ConnectionHandle, 1);
@@ -71,7 +71,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
       }
       finally
       {
-        CentralManager.BGAPIHostInternal.SmResponse1Received -= encryptStartCommandResponse;
+        CentralManager.BGAPIHostInternal.EncryptStartResponse -= encryptStartCommandResponse;
       }
     }
 
@@ -99,7 +99,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
     protected override void Cleanup()
     {
       CentralManager.BGAPIHostInternal.ConnectionStatusChanged -= StatusReceived;
-      CentralManager.BGAPIHostInternal.ConnectionVersionReceived -= Disconnected;
+      CentralManager.BGAPIHostInternal.Disconnected -= Disconnected;
       base.Cleanup();
     }
 

@@ -72,10 +72,10 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 					// The value and completion handlers are attached before the request is queued,
 					// so a fast reply cannot arrive before anyone is listening; Cleanup detaches
 					// them, while the response handler is removed in the finally below.
-					base.CentralManager.BGAPIHostInternal.AttClientEvent9 += onReadLongResponse;
-					base.CentralManager.BGAPIHostInternal.AttClientGroupFound += this.BglibOnBleEventAttClientProcedureCompleted;
-					base.CentralManager.BGAPIHostInternal.AttClientProcedureCompleted += this.BglibOnBleEventAttClientAttributeValue;
-					base.CentralManager.BGAPIHostInternal.ConnectionVersionReceived += this.BglibOnBleEventConnectionDisconnected;
+					base.CentralManager.BGAPIHostInternal.ReadLongResponse += onReadLongResponse;
+					base.CentralManager.BGAPIHostInternal.ProcedureCompleted += this.BglibOnBleEventAttClientProcedureCompleted;
+					base.CentralManager.BGAPIHostInternal.AttributeValue += this.BglibOnBleEventAttClientAttributeValue;
+					base.CentralManager.BGAPIHostInternal.Disconnected += this.BglibOnBleEventConnectionDisconnected;
 					base.CentralManager.EnqueuePacket(base.CentralManager.BGAPIHostInternal.BuildHandleQueryCommand(this.ConnectionHandle, this.HandleValue), true);
 					// A timeout reports TimeoutError, but result stays Failure, so Completed is
 					// then called a second time with Failure.
@@ -94,7 +94,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				}
 				finally
 				{
-					base.CentralManager.BGAPIHostInternal.AttClientEvent9 -= onReadLongResponse;
+					base.CentralManager.BGAPIHostInternal.ReadLongResponse -= onReadLongResponse;
 				}
 			}
 			else
@@ -115,10 +115,10 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				};
 				try
 				{
-					base.CentralManager.BGAPIHostInternal.AttClientEvent5 += onReadByHandleResponse;
-					base.CentralManager.BGAPIHostInternal.AttClientGroupFound += this.BglibOnBleEventAttClientProcedureCompleted;
-					base.CentralManager.BGAPIHostInternal.AttClientProcedureCompleted += this.BglibOnBleEventAttClientAttributeValue;
-					base.CentralManager.BGAPIHostInternal.ConnectionVersionReceived += this.BglibOnBleEventConnectionDisconnected;
+					base.CentralManager.BGAPIHostInternal.ReadByHandleResponse += onReadByHandleResponse;
+					base.CentralManager.BGAPIHostInternal.ProcedureCompleted += this.BglibOnBleEventAttClientProcedureCompleted;
+					base.CentralManager.BGAPIHostInternal.AttributeValue += this.BglibOnBleEventAttClientAttributeValue;
+					base.CentralManager.BGAPIHostInternal.Disconnected += this.BglibOnBleEventConnectionDisconnected;
 					base.CentralManager.EnqueuePacket(base.CentralManager.BGAPIHostInternal.BuildHandleValueCommand(this.ConnectionHandle, this.HandleValue), true);
 					if (!responseReceived.WaitOne(500))
 					{
@@ -132,16 +132,16 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				}
 				finally
 				{
-					base.CentralManager.BGAPIHostInternal.AttClientEvent5 -= onReadByHandleResponse;
+					base.CentralManager.BGAPIHostInternal.ReadByHandleResponse -= onReadByHandleResponse;
 				}
 			}
 		}
 
 		protected override void Cleanup()
 		{
-			base.CentralManager.BGAPIHostInternal.AttClientGroupFound -= this.BglibOnBleEventAttClientProcedureCompleted;
-			base.CentralManager.BGAPIHostInternal.AttClientProcedureCompleted -= this.BglibOnBleEventAttClientAttributeValue;
-			base.CentralManager.BGAPIHostInternal.ConnectionVersionReceived -= this.BglibOnBleEventConnectionDisconnected;
+			base.CentralManager.BGAPIHostInternal.ProcedureCompleted -= this.BglibOnBleEventAttClientProcedureCompleted;
+			base.CentralManager.BGAPIHostInternal.AttributeValue -= this.BglibOnBleEventAttClientAttributeValue;
+			base.CentralManager.BGAPIHostInternal.Disconnected -= this.BglibOnBleEventConnectionDisconnected;
 			base.Cleanup();
 		}
 

@@ -67,8 +67,8 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				// gives 18-byte segments, so a 40-byte value goes out at offsets 0, 18 and 36.
 				this.PrepareWriteSegmentLength = base.Peripheral.MaxWriteLength - 2;
 			}
-			base.CentralManager.BGAPIHostInternal.ConnectionVersionReceived += this.BglibOnBleEventConnectionDisconnected;
-			base.CentralManager.BGAPIHostInternal.AttClientGroupFound += this.BglibOnBleEventAttClientProcedureCompleted;
+			base.CentralManager.BGAPIHostInternal.Disconnected += this.BglibOnBleEventConnectionDisconnected;
+			base.CentralManager.BGAPIHostInternal.ProcedureCompleted += this.BglibOnBleEventAttClientProcedureCompleted;
 			// BglibStart runs again for every prepared segment, while these two handlers stay
 			// attached until Cleanup.
 			this.BglibStart();
@@ -98,7 +98,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				};
 				try
 				{
-					base.CentralManager.BGAPIHostInternal.AttClientEvent7 += onWriteHandleResponse;
+					base.CentralManager.BGAPIHostInternal.WriteCommandResponse += onWriteHandleResponse;
 					base.CentralManager.EnqueuePacket(base.CentralManager.BGAPIHostInternal.BuildNotifyWithDataCommand(this.ConnectionHandle, this.HandleValue, this.WriteValue), true);
 					if (!responseReceived.WaitOne(500))
 					{
@@ -111,7 +111,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				}
 				finally
 				{
-					base.CentralManager.BGAPIHostInternal.AttClientEvent7 -= onWriteHandleResponse;
+					base.CentralManager.BGAPIHostInternal.WriteCommandResponse -= onWriteHandleResponse;
 				}
 				break;
 			}
@@ -132,7 +132,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				};
 				try
 				{
-					base.CentralManager.BGAPIHostInternal.AttClientEvent6 += onWriteHandleResponse2;
+					base.CentralManager.BGAPIHostInternal.AttributeWriteResponse += onWriteHandleResponse2;
 					base.CentralManager.EnqueuePacket(base.CentralManager.BGAPIHostInternal.BuildWriteWithDataCommand(this.ConnectionHandle, this.HandleValue, this.WriteValue), true);
 					if (!responseReceived.WaitOne(500))
 					{
@@ -147,7 +147,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				}
 				finally
 				{
-					base.CentralManager.BGAPIHostInternal.AttClientEvent6 -= onWriteHandleResponse2;
+					base.CentralManager.BGAPIHostInternal.AttributeWriteResponse -= onWriteHandleResponse2;
 				}
 				break;
 			}
@@ -177,7 +177,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 						int num = Math.Min(this.PrepareWriteSegmentLength, this.WriteValue.Length - this.PrepareWriteHandleOffset);
 						byte[] array = new byte[num];
 						Array.Copy(this.WriteValue, (int)this.PrepareWriteHandleOffset, array, 0, num);
-						base.CentralManager.BGAPIHostInternal.AttClientResponse1Received += onPrepareWriteHandleResponse;
+						base.CentralManager.BGAPIHostInternal.PrepareWriteResponse += onPrepareWriteHandleResponse;
 						base.CentralManager.EnqueuePacket(base.CentralManager.BGAPIHostInternal.BuildHandleRangeWithDataCommand(this.ConnectionHandle, this.HandleValue, this.PrepareWriteHandleOffset, array), true);
 						if (!responseReceived.WaitOne(500))
 						{
@@ -194,7 +194,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 					}
 					finally
 					{
-						base.CentralManager.BGAPIHostInternal.AttClientResponse1Received -= onPrepareWriteHandleResponse;
+						base.CentralManager.BGAPIHostInternal.PrepareWriteResponse -= onPrepareWriteHandleResponse;
 					}
 				}
 				else
@@ -215,7 +215,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 					};
 					try
 					{
-						base.CentralManager.BGAPIHostInternal.AttClientResponse2Received += onExecuteWriteHandleResponse;
+						base.CentralManager.BGAPIHostInternal.ExecuteWriteResponse += onExecuteWriteHandleResponse;
 						// The flag value 1 is passed with the execute write request.
 						base.CentralManager.EnqueuePacket(base.CentralManager.BGAPIHostInternal.BuildBytePairCommand(this.ConnectionHandle, 1), true);
 						if (!responseReceived.WaitOne(500))
@@ -230,7 +230,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 					}
 					finally
 					{
-						base.CentralManager.BGAPIHostInternal.AttClientResponse2Received -= onExecuteWriteHandleResponse;
+						base.CentralManager.BGAPIHostInternal.ExecuteWriteResponse -= onExecuteWriteHandleResponse;
 					}
 				}
 				break;
@@ -241,8 +241,8 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 
 		protected override void Cleanup()
 		{
-			base.CentralManager.BGAPIHostInternal.AttClientGroupFound -= this.BglibOnBleEventAttClientProcedureCompleted;
-			base.CentralManager.BGAPIHostInternal.ConnectionVersionReceived -= this.BglibOnBleEventConnectionDisconnected;
+			base.CentralManager.BGAPIHostInternal.ProcedureCompleted -= this.BglibOnBleEventAttClientProcedureCompleted;
+			base.CentralManager.BGAPIHostInternal.Disconnected -= this.BglibOnBleEventConnectionDisconnected;
 			base.Cleanup();
 		}
 

@@ -248,12 +248,12 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
                 private void SubscribeConnectionEvents()
 				{
                     Adapter.BGAPIHostInternal.ConnectionStatusChanged += new ConnectionEventHandler1(HandleConnectionStatus);
-                    Adapter.BGAPIHostInternal.ConnectionVersionReceived += new ConnectionEventHandler5(HandleDisconnected);
+                    Adapter.BGAPIHostInternal.Disconnected += new ConnectionEventHandler5(HandleDisconnected);
                 }
                 private void UnsubscribeConnectionEvents()
 				{
 					Adapter.BGAPIHostInternal.ConnectionStatusChanged -= new ConnectionEventHandler1(HandleConnectionStatus);
-					Adapter.BGAPIHostInternal.ConnectionVersionReceived -= new ConnectionEventHandler5(HandleDisconnected);
+					Adapter.BGAPIHostInternal.Disconnected -= new ConnectionEventHandler5(HandleDisconnected);
                 }
 
 			#endregion

@@ -40,7 +40,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 			{
 				// Subscribe before sending the request so a reply that arrives quickly is not
 				// missed.
-				CentralManager.BGAPIHostInternal.ConnectionEvent1 += handler;
+				CentralManager.BGAPIHostInternal.GetRssiResponse += handler;
 				CentralManager.EnqueuePacket(CentralManager.BGAPIHostInternal.BuildGetRssiCommand(ConnectionHandle), true);
 
 				// On timeout, Rssi keeps the last value read.
@@ -56,7 +56,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 			{
 				// Removed on every path, so a reply arriving after a timeout no longer updates
 				// Rssi.
-				CentralManager.BGAPIHostInternal.ConnectionEvent1 -= handler;
+				CentralManager.BGAPIHostInternal.GetRssiResponse -= handler;
 			}
 		}
 		public override String ToString()

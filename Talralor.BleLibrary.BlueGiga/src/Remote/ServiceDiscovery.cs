@@ -89,15 +89,15 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
       mSearchState = DiscoveryPhase.Idle;
       try
       {
-        CentralManager.BGAPIHostInternal.AttClientEvent2 +=
+        CentralManager.BGAPIHostInternal.ReadByGroupTypeResponse +=
           findAllServicesCommandCompleted;
         // These handlers are attached before the command is queued so no early event for this
         // connection is missed.
-        CentralManager.BGAPIHostInternal.AttClientAttributeFound += ServiceFound;
-        CentralManager.BGAPIHostInternal.AttClientProcedureCompleted += CharacteristicFound;
-        CentralManager.BGAPIHostInternal.AttClientAttributeWritten += DescriptorFound;
-        CentralManager.BGAPIHostInternal.AttClientGroupFound += ProcedureCompleted;
-        CentralManager.BGAPIHostInternal.ConnectionVersionReceived += Disconnected;
+        CentralManager.BGAPIHostInternal.GroupFound += ServiceFound;
+        CentralManager.BGAPIHostInternal.AttributeValue += CharacteristicFound;
+        CentralManager.BGAPIHostInternal.FindInformationFound += DescriptorFound;
+        CentralManager.BGAPIHostInternal.ProcedureCompleted += ProcedureCompleted;
+        CentralManager.BGAPIHostInternal.Disconnected += Disconnected;
         CentralManager.Log.Debug("Service discovery...");
         // Queries the whole handle range 0x0001 to 0xFFFF for group type 0x2800, sent
         // little-endian as 00 28.
@@ -119,18 +119,18 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
       {
         // Only the one-shot response handler is removed here; the event handlers are removed in
         // Cleanup.
-        CentralManager.BGAPIHostInternal.AttClientEvent2 -=
+        CentralManager.BGAPIHostInternal.ReadByGroupTypeResponse -=
           findAllServicesCommandCompleted;
       }
     }
 
     protected override void Cleanup()
     {
-      CentralManager.BGAPIHostInternal.AttClientAttributeFound -= ServiceFound;
-      CentralManager.BGAPIHostInternal.AttClientProcedureCompleted -= CharacteristicFound;
-      CentralManager.BGAPIHostInternal.AttClientAttributeWritten -= DescriptorFound;
-      CentralManager.BGAPIHostInternal.AttClientGroupFound -= ProcedureCompleted;
-      CentralManager.BGAPIHostInternal.ConnectionVersionReceived -= Disconnected;
+      CentralManager.BGAPIHostInternal.GroupFound -= ServiceFound;
+      CentralManager.BGAPIHostInternal.AttributeValue -= CharacteristicFound;
+      CentralManager.BGAPIHostInternal.FindInformationFound -= DescriptorFound;
+      CentralManager.BGAPIHostInternal.ProcedureCompleted -= ProcedureCompleted;
+      CentralManager.BGAPIHostInternal.Disconnected -= Disconnected;
       base.Cleanup();
     }
 
@@ -393,7 +393,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
         );
       try
       {
-        CentralManager.BGAPIHostInternal.AttClientEvent3 +=
+        CentralManager.BGAPIHostInternal.ReadByTypeResponse +=
           findInformationCommandCompleted;
         CentralManager.Log.Debug
         (
@@ -419,7 +419,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
       }
       finally
       {
-        CentralManager.BGAPIHostInternal.AttClientEvent3 -=
+        CentralManager.BGAPIHostInternal.ReadByTypeResponse -=
           findInformationCommandCompleted;
       }
     }
@@ -451,7 +451,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
         );
       try
       {
-        CentralManager.BGAPIHostInternal.AttClientEvent4 +=
+        CentralManager.BGAPIHostInternal.FindInformationResponse +=
           findDescriptorsCommandCompleted;
         CentralManager.EnqueuePacket(CentralManager.BGAPIHostInternal.BuildFindInformationCommand(mConnection,
           Services[mCurrentServiceIndex].ServiceStartHandle, Services[mCurrentServiceIndex].ServiceEndHandle), true);
@@ -468,7 +468,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
       }
       finally
       {
-        CentralManager.BGAPIHostInternal.AttClientEvent4 -=
+        CentralManager.BGAPIHostInternal.FindInformationResponse -=
           findDescriptorsCommandCompleted;
       }
     }

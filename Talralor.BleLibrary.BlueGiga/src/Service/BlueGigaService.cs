@@ -227,11 +227,11 @@ namespace Talralor.BleLibrary.BlueGiga.Service
                 subscribed = wanted;
                 if (wanted)
                 {
-                    TypedPeripheral.Adapter.BGAPIHostInternal.AttClientProcedureCompleted += OnAttributeValue;
+                    TypedPeripheral.Adapter.BGAPIHostInternal.AttributeValue += OnAttributeValue;
                 }
                 else
                 {
-                    TypedPeripheral.Adapter.BGAPIHostInternal.AttClientProcedureCompleted -= OnAttributeValue;
+                    TypedPeripheral.Adapter.BGAPIHostInternal.AttributeValue -= OnAttributeValue;
                 }
             }
         }
@@ -273,7 +273,7 @@ namespace Talralor.BleLibrary.BlueGiga.Service
         {
             if (subscribed)
             {
-                TypedPeripheral.Adapter.BGAPIHostInternal.AttClientProcedureCompleted -= OnAttributeValue;
+                TypedPeripheral.Adapter.BGAPIHostInternal.AttributeValue -= OnAttributeValue;
                 subscribed = false;
             }
             foreach (IDescriptor descriptor in Descriptors.Values)
