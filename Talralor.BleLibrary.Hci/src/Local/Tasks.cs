@@ -243,7 +243,7 @@ namespace Talralor.BleLibrary.Hci.Local
 
         public override string ToString()
         {
-            return string.Format("Start scan for devices");
+            return "Start scan for devices";
         }
 
     }
