@@ -69,8 +69,8 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
         ushort endHandle = (ushort)0;
         GattcServiceTable gattcServiceTable = new GattcServiceTable(this.connection);
         List<BleGattcService> bleGattcServiceList = new List<BleGattcService>();
-        bool flag1 = false;
-        while (!flag1)
+        bool servicesDone = false;
+        while (!servicesDone)
         {
           // The lambda captures startHandle by reference, so each pass requests from the value
           // updated at the end of the previous pass.
@@ -84,7 +84,7 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
           // discovery normally; it is not treated as an error.
           if (((BleGattcEvtStatus)eventToConfirm).GattStatus != BleGattStatus.Success || eventToConfirm.Services.Count == 0)
           {
-            flag1 = true;
+            servicesDone = true;
           }
           else
           {
@@ -93,9 +93,9 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
               this.Log.Debug((object)string.Format("Service discovered - (UUID:{0} Start:{1} End:{2})", (object)bleGattcService.Uuid, (object)bleGattcService.HandleRange.StartHandle, (object)bleGattcService.HandleRange.EndHandle));
             // A service ending at 0xFFFF covers the last handle. Stopping here also keeps
             // EndHandle + 1 from wrapping to 0 in the ushort cast.
-            flag1 = bleGattcServiceList.Last<BleGattcService>().HandleRange.EndHandle == ushort.MaxValue;
+            servicesDone = bleGattcServiceList.Last<BleGattcService>().HandleRange.EndHandle == ushort.MaxValue;
           }
-          if (!flag1)
+          if (!servicesDone)
             startHandle = (ushort)((uint)bleGattcServiceList.Last<BleGattcService>().HandleRange.EndHandle + 1U);
         }
         foreach (BleGattcService service in bleGattcServiceList)
@@ -109,8 +109,8 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
             startHandle = service.HandleRange.StartHandle;
             endHandle = service.HandleRange.EndHandle;
             List<BleGattcChar> bleGattcCharList = new List<BleGattcChar>();
-            bool flag2 = false;
-            while (!flag2)
+            bool characteristicsDone = false;
+            while (!characteristicsDone)
             {
               BleGattcEvtCharDiscRsp eventToConfirm = ((BleConnection)this.Connection).WaitForEventToConfirm<BleGattcEvtCharDiscRsp>((Action)(() =>
               {
@@ -120,7 +120,7 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
               }), BleEventId.GattcEvtCharDiscRsp, cancellationToken);
               if (((BleGattcEvtStatus)eventToConfirm).GattStatus != BleGattStatus.Success || eventToConfirm.Chars.Count == 0)
               {
-                flag2 = true;
+                characteristicsDone = true;
               }
               else
               {
@@ -129,27 +129,27 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
                   this.Log.Debug((object)string.Format("Characteristic detected - UUID:{0} Value Handle:{1} Declaration Handle:{2}", (object)bleGattcChar.Uuid, (object)bleGattcChar.HandleValue, (object)bleGattcChar.HandleDeclaration));
                 // Paging resumes one past the last value handle. It stops once that handle reaches
                 // the service end.
-                flag2 = (int)bleGattcCharList.Last<BleGattcChar>().HandleValue >= (int)endHandle;
+                characteristicsDone = (int)bleGattcCharList.Last<BleGattcChar>().HandleValue >= (int)endHandle;
               }
-              if (!flag2)
+              if (!characteristicsDone)
                 startHandle = (ushort)((uint)bleGattcCharList.Last<BleGattcChar>().HandleValue + 1U);
             }
-            for (int index1 = 0; index1 < bleGattcCharList.Count; ++index1)
+            for (int index = 0; index < bleGattcCharList.Count; ++index)
             {
-              BleGattcChar bleGattcChar = bleGattcCharList[index1];
-              Uuid uuid1 = ((Adapter)this.Connection.Adapter).FromSoftdeviceUuid(bleGattcChar.Uuid);
-              if (uuid1 != (Uuid)null)
+              BleGattcChar bleGattcChar = bleGattcCharList[index];
+              Uuid characteristicUuid = ((Adapter)this.Connection.Adapter).FromSoftdeviceUuid(bleGattcChar.Uuid);
+              if (characteristicUuid != (Uuid)null)
               {
-                GattcCharacteristic gattcCharacteristic = new GattcCharacteristic(gattcService, uuid1, this.ToCharacteristicProperties(bleGattcChar.CharProps), bleGattcChar.HandleDeclaration, bleGattcChar.HandleValue);
-                List<BleGattcDesc> bleGattcDescList1 = new List<BleGattcDesc>();
+                GattcCharacteristic gattcCharacteristic = new GattcCharacteristic(gattcService, characteristicUuid, this.ToCharacteristicProperties(bleGattcChar.CharProps), bleGattcChar.HandleDeclaration, bleGattcChar.HandleValue);
+                List<BleGattcDesc> descriptors = new List<BleGattcDesc>();
                 startHandle = (ushort)((uint)bleGattcChar.HandleValue + 1U);
                 // Descriptors of a characteristic lie between its value handle and the next
                 // characteristic's declaration. For the last characteristic, they run to the end
                 // of the service. Example: value 0x0012 and next declaration 0x0015 give the range
                 // 0x0013–0x0014.
-                endHandle = index1 + 1 < bleGattcCharList.Count ? (ushort)((int)bleGattcCharList[index1 + 1].HandleDeclaration - 1) : service.HandleRange.EndHandle;
-                bool flag3 = (int)bleGattcChar.HandleValue >= (int)endHandle;
-                while (!flag3)
+                endHandle = index + 1 < bleGattcCharList.Count ? (ushort)((int)bleGattcCharList[index + 1].HandleDeclaration - 1) : service.HandleRange.EndHandle;
+                bool descriptorsDone = (int)bleGattcChar.HandleValue >= (int)endHandle;
+                while (!descriptorsDone)
                 {
                   BleGattcEvtDescDiscRsp eventToConfirm = ((BleConnection)this.Connection).WaitForEventToConfirm<BleGattcEvtDescDiscRsp>((Action)(() =>
                   {
@@ -159,22 +159,22 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
                   }), BleEventId.GattcEvtDescDiscRsp, cancellationToken);
                   if (((BleGattcEvtStatus)eventToConfirm).GattStatus != BleGattStatus.Success || eventToConfirm.Descriptors.Count == 0)
                   {
-                    flag3 = true;
+                    descriptorsDone = true;
                   }
                   else
                   {
-                    bleGattcDescList1.AddRange((IEnumerable<BleGattcDesc>)eventToConfirm.Descriptors);
+                    descriptors.AddRange((IEnumerable<BleGattcDesc>)eventToConfirm.Descriptors);
                     foreach (BleGattcDesc bleGattcDesc in eventToConfirm.Descriptors)
                       this.Log.Debug((object)string.Format("Descriptor discovered: UUID:{0} Handle:{1}", (object)bleGattcDesc.Uuid, (object)bleGattcDesc.Handle));
                     // Unlike the loops above, this test uses only the last descriptor of the
                     // current page. It ends the same way because pages arrive in ascending handle
                     // order.
-                    flag3 = (int)eventToConfirm.Descriptors.Last<BleGattcDesc>().Handle >= (int)endHandle;
+                    descriptorsDone = (int)eventToConfirm.Descriptors.Last<BleGattcDesc>().Handle >= (int)endHandle;
                   }
-                  if (!flag3)
-                    startHandle = (ushort)((uint)bleGattcDescList1.Last<BleGattcDesc>().Handle + 1U);
+                  if (!descriptorsDone)
+                    startHandle = (ushort)((uint)descriptors.Last<BleGattcDesc>().Handle + 1U);
                 }
-                foreach (BleGattcDesc bleGattcDesc in bleGattcDescList1)
+                foreach (BleGattcDesc bleGattcDesc in descriptors)
                 {
                   // 10498 is 0x2902, the 16-bit UUID of the Client Characteristic Configuration
                   // descriptor. If several match, the last one found wins.
@@ -295,56 +295,56 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
               // GattcWrite only waits when the softdevice has no free buffers.
               if (data.Length > this.Connection.AttMtu - 3)
                 throw new Exception(string.Format("Write Command length of {0} not supported", (object)data.Length));
-              BleGattcWriteParams gattcWriteParams1 = new BleGattcWriteParams();
-              gattcWriteParams1.Data = data;
-              gattcWriteParams1.Handle = handle;
-              gattcWriteParams1.WriteOperation = BleGattOp.WriteCmd;
-              this.GattcWrite(this.Connection.Handle, gattcWriteParams1);
+              BleGattcWriteParams writeParams = new BleGattcWriteParams();
+              writeParams.Data = data;
+              writeParams.Handle = handle;
+              writeParams.WriteOperation = BleGattOp.WriteCmd;
+              this.GattcWrite(this.Connection.Handle, writeParams);
               break;
             case WriteType.WithResponse:
               if (data.Length > this.Connection.AttMtu - 3)
                 throw new Exception(string.Format("Write Request length of {0} not supported", (object)data.Length));
-              BleGattcEvtWriteRsp eventToConfirm1 = ((BleConnection)this.Connection).WaitForEventToConfirm<BleGattcEvtWriteRsp>((Action)(() => this.GattcWrite(this.Connection.Handle, new BleGattcWriteParams()
+              BleGattcEvtWriteRsp writeResponse = ((BleConnection)this.Connection).WaitForEventToConfirm<BleGattcEvtWriteRsp>((Action)(() => this.GattcWrite(this.Connection.Handle, new BleGattcWriteParams()
               {
                 Data = data,
                 Handle = handle,
                 WriteOperation = BleGattOp.WriteReq
               })), BleEventId.GattcEvtWriteRsp, cancellationToken);
-              this.ThrowOnGattError(((BleGattcEvtStatus)eventToConfirm1).GattStatus, "Write");
+              this.ThrowOnGattError(((BleGattcEvtStatus)writeResponse).GattStatus, "Write");
               break;
             case WriteType.WithResponseLongWrite:
               ushort offset = (ushort)0;
               // A prepare-write request carries 5 header bytes (opcode, handle, offset), so each
               // chunk holds MTU - 5 bytes. Example: at MTU 23, 40 bytes go out as chunks of 18, 18
               // and 4 at offsets 0, 18 and 36.
-              int num2 = this.Connection.AttMtu - 5;
+              int maxChunkLength = this.Connection.AttMtu - 5;
               while ((int)offset < data.Length)
               {
-                int length = Math.Min(num2, data.Length - (int)offset);
+                int length = Math.Min(maxChunkLength, data.Length - (int)offset);
                 byte[] chunk = new byte[length];
                 Array.Copy((Array)data, (int)offset, (Array)chunk, 0, length);
                 // The call completes before offset is advanced, so the captured offset and the
                 // per-iteration chunk match the request. Each prepared chunk must be acknowledged
                 // before the next one is sent.
-                BleGattcEvtWriteRsp eventToConfirm2 = ((BleConnection)this.Connection).WaitForEventToConfirm<BleGattcEvtWriteRsp>((Action)(() => this.GattcWrite(this.Connection.Handle, new BleGattcWriteParams()
+                BleGattcEvtWriteRsp prepareWriteResponse = ((BleConnection)this.Connection).WaitForEventToConfirm<BleGattcEvtWriteRsp>((Action)(() => this.GattcWrite(this.Connection.Handle, new BleGattcWriteParams()
                 {
                   Data = chunk,
                   Handle = handle,
                   Offset = offset,
                   WriteOperation = BleGattOp.PrepWriteReq
                 })), BleEventId.GattcEvtWriteRsp, cancellationToken);
-                this.ThrowOnGattError(((BleGattcEvtStatus)eventToConfirm2).GattStatus, "Write");
+                this.ThrowOnGattError(((BleGattcEvtStatus)prepareWriteResponse).GattStatus, "Write");
                 offset = (ushort)((uint)offset + (uint)(ushort)length);
               }
               // The execute request commits every queued prepared write at once. It is sent after
               // all prepare responses succeed, and also when data is empty, in which case no chunk
               // was queued.
-              BleGattcEvtWriteRsp eventToConfirm3 = ((BleConnection)this.Connection).WaitForEventToConfirm<BleGattcEvtWriteRsp>((Action)(() => this.GattcWrite(this.Connection.Handle, new BleGattcWriteParams()
+              BleGattcEvtWriteRsp executeWriteResponse = ((BleConnection)this.Connection).WaitForEventToConfirm<BleGattcEvtWriteRsp>((Action)(() => this.GattcWrite(this.Connection.Handle, new BleGattcWriteParams()
               {
                 WriteOperation = BleGattOp.ExecWriteReq,
                 Flags = BleGattExecWriteFlag.PreparedWrite
               })), BleEventId.GattcEvtWriteRsp, cancellationToken);
-              this.ThrowOnGattError(((BleGattcEvtStatus)eventToConfirm3).GattStatus, "Write");
+              this.ThrowOnGattError(((BleGattcEvtStatus)executeWriteResponse).GattStatus, "Write");
               break;
             default:
               throw new ArgumentOutOfRangeException("writeType", (object)writeType, (string)null);
