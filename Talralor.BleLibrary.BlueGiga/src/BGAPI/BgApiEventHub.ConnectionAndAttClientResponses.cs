@@ -14,17 +14,17 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI {
         /// the backing field. Every other event in this hub repeats the same pattern on its own
         /// field.
         /// </summary>
-        internal event ConnectionResponseHandler2 GetRssiResponse {
+        internal event GetRssiResponseHandler GetRssiResponse {
             add {
                 // The field is read once before the loop. After that, each failed swap hands back
                 // the current value, so later attempts need no fresh read of the field.
-                ConnectionResponseHandler2 expected, current = this.getRssiResponseHandlers;
+                GetRssiResponseHandler expected, current = this.getRssiResponseHandlers;
                 do {
                     expected = current;
                     // Combine with a null snapshot returns the new handler by itself, so the first
                     // subscriber needs no special case. Combining with a null handler returns the
                     // snapshot unchanged, so the swap then leaves the field as it was.
-                    ConnectionResponseHandler2 updated = (ConnectionResponseHandler2) Delegate.Combine(expected, value);
+                    GetRssiResponseHandler updated = (GetRssiResponseHandler) Delegate.Combine(expected, value);
                     // The swap succeeds only if the field still holds the snapshot taken for this
                     // attempt. If another thread added or removed a handler in between, the
                     // returned value differs, the loop retries with that newer list, and neither
@@ -35,14 +35,14 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI {
             // Removal mirrors add. It computes the list without the handler from a snapshot and
             // retries the swap until no concurrent change has happened in between.
             remove {
-                ConnectionResponseHandler2 expected, current = this.getRssiResponseHandlers;
+                GetRssiResponseHandler expected, current = this.getRssiResponseHandlers;
                 do {
                     expected = current;
                     // Remove takes out only the last occurrence of the handler. A handler
                     // subscribed twice stays subscribed once. Removing a handler that is not in
                     // the list returns the snapshot unchanged. Removing the only handler yields
                     // null, so readers of the field must allow for an empty event.
-                    ConnectionResponseHandler2 updated = (ConnectionResponseHandler2) Delegate.Remove(expected, value);
+                    GetRssiResponseHandler updated = (GetRssiResponseHandler) Delegate.Remove(expected, value);
                     // The loop test compares object references, not delegate equality. Two
                     // distinct delegate instances with identical invocation lists compare equal by
                     // value but are different objects, and only the exact snapshot tells whether
@@ -56,20 +56,20 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI {
         /// Same lock-free add/remove pattern as GetRssiResponse, applied to its own backing field.
         /// Each event's list changes on its own, so subscribing to one never delays another.
         /// </summary>
-        internal event ConnectionResponseHandler3 ConnectionUpdateResponse {
+        internal event ConnectionUpdateResponseHandler ConnectionUpdateResponse {
             add {
-                ConnectionResponseHandler3 expected, current = this.connectionUpdateResponseHandlers;
+                ConnectionUpdateResponseHandler expected, current = this.connectionUpdateResponseHandlers;
                 do {
                     expected = current;
-                    ConnectionResponseHandler3 updated = (ConnectionResponseHandler3) Delegate.Combine(expected, value);
+                    ConnectionUpdateResponseHandler updated = (ConnectionUpdateResponseHandler) Delegate.Combine(expected, value);
                     current = Interlocked.CompareExchange(ref this.connectionUpdateResponseHandlers, updated, expected);
                 } while ((object) current != (object) expected);
             }
             remove {
-                ConnectionResponseHandler3 expected, current = this.connectionUpdateResponseHandlers;
+                ConnectionUpdateResponseHandler expected, current = this.connectionUpdateResponseHandlers;
                 do {
                     expected = current;
-                    ConnectionResponseHandler3 updated = (ConnectionResponseHandler3) Delegate.Remove(expected, value);
+                    ConnectionUpdateResponseHandler updated = (ConnectionUpdateResponseHandler) Delegate.Remove(expected, value);
                     current = Interlocked.CompareExchange(ref this.connectionUpdateResponseHandlers, updated, expected);
                 } while ((object) current != (object) expected);
             }
@@ -234,20 +234,20 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI {
         /// <summary>
         /// Same compare-and-swap subscription pattern as above, on this event's own field.
         /// </summary>
-        internal event AttClientResponseHandler2 ReadByGroupTypeResponse {
+        internal event ReadByGroupTypeResponseHandler ReadByGroupTypeResponse {
             add {
-                AttClientResponseHandler2 expected, current = this.readByGroupTypeResponseHandlers;
+                ReadByGroupTypeResponseHandler expected, current = this.readByGroupTypeResponseHandlers;
                 do {
                     expected = current;
-                    AttClientResponseHandler2 updated = (AttClientResponseHandler2) Delegate.Combine(expected, value);
+                    ReadByGroupTypeResponseHandler updated = (ReadByGroupTypeResponseHandler) Delegate.Combine(expected, value);
                     current = Interlocked.CompareExchange(ref this.readByGroupTypeResponseHandlers, updated, expected);
                 } while ((object) current != (object) expected);
             }
             remove {
-                AttClientResponseHandler2 expected, current = this.readByGroupTypeResponseHandlers;
+                ReadByGroupTypeResponseHandler expected, current = this.readByGroupTypeResponseHandlers;
                 do {
                     expected = current;
-                    AttClientResponseHandler2 updated = (AttClientResponseHandler2) Delegate.Remove(expected, value);
+                    ReadByGroupTypeResponseHandler updated = (ReadByGroupTypeResponseHandler) Delegate.Remove(expected, value);
                     current = Interlocked.CompareExchange(ref this.readByGroupTypeResponseHandlers, updated, expected);
                 } while ((object) current != (object) expected);
             }
@@ -256,20 +256,20 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI {
         /// <summary>
         /// Same compare-and-swap subscription pattern as above, on this event's own field.
         /// </summary>
-        internal event AttClientResponseHandler3 ReadByTypeResponse {
+        internal event ReadByTypeResponseHandler ReadByTypeResponse {
             add {
-                AttClientResponseHandler3 expected, current = this.readByTypeResponseHandlers;
+                ReadByTypeResponseHandler expected, current = this.readByTypeResponseHandlers;
                 do {
                     expected = current;
-                    AttClientResponseHandler3 updated = (AttClientResponseHandler3) Delegate.Combine(expected, value);
+                    ReadByTypeResponseHandler updated = (ReadByTypeResponseHandler) Delegate.Combine(expected, value);
                     current = Interlocked.CompareExchange(ref this.readByTypeResponseHandlers, updated, expected);
                 } while ((object) current != (object) expected);
             }
             remove {
-                AttClientResponseHandler3 expected, current = this.readByTypeResponseHandlers;
+                ReadByTypeResponseHandler expected, current = this.readByTypeResponseHandlers;
                 do {
                     expected = current;
-                    AttClientResponseHandler3 updated = (AttClientResponseHandler3) Delegate.Remove(expected, value);
+                    ReadByTypeResponseHandler updated = (ReadByTypeResponseHandler) Delegate.Remove(expected, value);
                     current = Interlocked.CompareExchange(ref this.readByTypeResponseHandlers, updated, expected);
                 } while ((object) current != (object) expected);
             }
@@ -278,20 +278,20 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI {
         /// <summary>
         /// Same compare-and-swap subscription pattern as above, on this event's own field.
         /// </summary>
-        internal event AttClientResponseHandler4 FindInformationResponse {
+        internal event FindInformationResponseHandler FindInformationResponse {
             add {
-                AttClientResponseHandler4 expected, current = this.findInformationResponseHandlers;
+                FindInformationResponseHandler expected, current = this.findInformationResponseHandlers;
                 do {
                     expected = current;
-                    AttClientResponseHandler4 updated = (AttClientResponseHandler4) Delegate.Combine(expected, value);
+                    FindInformationResponseHandler updated = (FindInformationResponseHandler) Delegate.Combine(expected, value);
                     current = Interlocked.CompareExchange(ref this.findInformationResponseHandlers, updated, expected);
                 } while ((object) current != (object) expected);
             }
             remove {
-                AttClientResponseHandler4 expected, current = this.findInformationResponseHandlers;
+                FindInformationResponseHandler expected, current = this.findInformationResponseHandlers;
                 do {
                     expected = current;
-                    AttClientResponseHandler4 updated = (AttClientResponseHandler4) Delegate.Remove(expected, value);
+                    FindInformationResponseHandler updated = (FindInformationResponseHandler) Delegate.Remove(expected, value);
                     current = Interlocked.CompareExchange(ref this.findInformationResponseHandlers, updated, expected);
                 } while ((object) current != (object) expected);
             }
@@ -300,20 +300,20 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI {
         /// <summary>
         /// Same compare-and-swap subscription pattern as above, on this event's own field.
         /// </summary>
-        internal event AttClientResponseHandler5 ReadByHandleResponse {
+        internal event ReadByHandleResponseHandler ReadByHandleResponse {
             add {
-                AttClientResponseHandler5 expected, current = this.readByHandleResponseHandlers;
+                ReadByHandleResponseHandler expected, current = this.readByHandleResponseHandlers;
                 do {
                     expected = current;
-                    AttClientResponseHandler5 updated = (AttClientResponseHandler5) Delegate.Combine(expected, value);
+                    ReadByHandleResponseHandler updated = (ReadByHandleResponseHandler) Delegate.Combine(expected, value);
                     current = Interlocked.CompareExchange(ref this.readByHandleResponseHandlers, updated, expected);
                 } while ((object) current != (object) expected);
             }
             remove {
-                AttClientResponseHandler5 expected, current = this.readByHandleResponseHandlers;
+                ReadByHandleResponseHandler expected, current = this.readByHandleResponseHandlers;
                 do {
                     expected = current;
-                    AttClientResponseHandler5 updated = (AttClientResponseHandler5) Delegate.Remove(expected, value);
+                    ReadByHandleResponseHandler updated = (ReadByHandleResponseHandler) Delegate.Remove(expected, value);
                     current = Interlocked.CompareExchange(ref this.readByHandleResponseHandlers, updated, expected);
                 } while ((object) current != (object) expected);
             }
@@ -322,20 +322,20 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI {
         /// <summary>
         /// Same compare-and-swap subscription pattern as above, on this event's own field.
         /// </summary>
-        internal event AttClientResponseHandler6 AttributeWriteResponse {
+        internal event AttributeWriteResponseHandler AttributeWriteResponse {
             add {
-                AttClientResponseHandler6 expected, current = this.attributeWriteResponseHandlers;
+                AttributeWriteResponseHandler expected, current = this.attributeWriteResponseHandlers;
                 do {
                     expected = current;
-                    AttClientResponseHandler6 updated = (AttClientResponseHandler6) Delegate.Combine(expected, value);
+                    AttributeWriteResponseHandler updated = (AttributeWriteResponseHandler) Delegate.Combine(expected, value);
                     current = Interlocked.CompareExchange(ref this.attributeWriteResponseHandlers, updated, expected);
                 } while ((object) current != (object) expected);
             }
             remove {
-                AttClientResponseHandler6 expected, current = this.attributeWriteResponseHandlers;
+                AttributeWriteResponseHandler expected, current = this.attributeWriteResponseHandlers;
                 do {
                     expected = current;
-                    AttClientResponseHandler6 updated = (AttClientResponseHandler6) Delegate.Remove(expected, value);
+                    AttributeWriteResponseHandler updated = (AttributeWriteResponseHandler) Delegate.Remove(expected, value);
                     current = Interlocked.CompareExchange(ref this.attributeWriteResponseHandlers, updated, expected);
                 } while ((object) current != (object) expected);
             }
@@ -344,20 +344,20 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI {
         /// <summary>
         /// Same compare-and-swap subscription pattern as above, on this event's own field.
         /// </summary>
-        internal event AttClientResponseHandler7 WriteCommandResponse {
+        internal event WriteCommandResponseHandler WriteCommandResponse {
             add {
-                AttClientResponseHandler7 expected, current = this.writeCommandResponseHandlers;
+                WriteCommandResponseHandler expected, current = this.writeCommandResponseHandlers;
                 do {
                     expected = current;
-                    AttClientResponseHandler7 updated = (AttClientResponseHandler7) Delegate.Combine(expected, value);
+                    WriteCommandResponseHandler updated = (WriteCommandResponseHandler) Delegate.Combine(expected, value);
                     current = Interlocked.CompareExchange(ref this.writeCommandResponseHandlers, updated, expected);
                 } while ((object) current != (object) expected);
             }
             remove {
-                AttClientResponseHandler7 expected, current = this.writeCommandResponseHandlers;
+                WriteCommandResponseHandler expected, current = this.writeCommandResponseHandlers;
                 do {
                     expected = current;
-                    AttClientResponseHandler7 updated = (AttClientResponseHandler7) Delegate.Remove(expected, value);
+                    WriteCommandResponseHandler updated = (WriteCommandResponseHandler) Delegate.Remove(expected, value);
                     current = Interlocked.CompareExchange(ref this.writeCommandResponseHandlers, updated, expected);
                 } while ((object) current != (object) expected);
             }
@@ -391,20 +391,20 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI {
         /// Same compare-and-swap subscription pattern as above. This backing field is also named
         /// after its event.
         /// </summary>
-        internal event AttClientResponseHandler9 ReadLongResponse {
+        internal event ReadLongResponseHandler ReadLongResponse {
             add {
-                AttClientResponseHandler9 expected, current = this.readLongResponseHandlers;
+                ReadLongResponseHandler expected, current = this.readLongResponseHandlers;
                 do {
                     expected = current;
-                    AttClientResponseHandler9 updated = (AttClientResponseHandler9) Delegate.Combine(expected, value);
+                    ReadLongResponseHandler updated = (ReadLongResponseHandler) Delegate.Combine(expected, value);
                     current = Interlocked.CompareExchange(ref this.readLongResponseHandlers, updated, expected);
                 } while ((object) current != (object) expected);
             }
             remove {
-                AttClientResponseHandler9 expected, current = this.readLongResponseHandlers;
+                ReadLongResponseHandler expected, current = this.readLongResponseHandlers;
                 do {
                     expected = current;
-                    AttClientResponseHandler9 updated = (AttClientResponseHandler9) Delegate.Remove(expected, value);
+                    ReadLongResponseHandler updated = (ReadLongResponseHandler) Delegate.Remove(expected, value);
                     current = Interlocked.CompareExchange(ref this.readLongResponseHandlers, updated, expected);
                 } while ((object) current != (object) expected);
             }

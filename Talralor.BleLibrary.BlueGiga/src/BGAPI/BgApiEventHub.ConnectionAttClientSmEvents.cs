@@ -45,7 +45,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
             remove { RemoveHandler(ref attributeReceivedHandler, value); }
         }
 
-        internal event ConnectionEventHandler1 ConnectionStatusChanged
+        internal event ConnectionStatusEventHandler ConnectionStatusChanged
         {
             add { AddHandler(ref connectionStatusHandler, value); }
             remove { RemoveHandler(ref connectionStatusHandler, value); }
@@ -69,7 +69,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
             remove { RemoveHandler(ref connectionUpdatedHandler, value); }
         }
 
-        internal event ConnectionEventHandler5 Disconnected
+        internal event DisconnectedEventHandler Disconnected
         {
             add { AddHandler(ref disconnectedHandlers, value); }
             remove { RemoveHandler(ref disconnectedHandlers, value); }
@@ -81,13 +81,13 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
             remove { RemoveHandler(ref attClientFindInfoHandler, value); }
         }
 
-        internal event AttClientEventHandler2 ProcedureCompleted
+        internal event ProcedureCompletedEventHandler ProcedureCompleted
         {
             add { AddHandler(ref procedureCompletedHandlers, value); }
             remove { RemoveHandler(ref procedureCompletedHandlers, value); }
         }
 
-        internal event AttClientEventHandler3 GroupFound
+        internal event GroupFoundEventHandler GroupFound
         {
             add { AddHandler(ref groupFoundHandlers, value); }
             remove { RemoveHandler(ref groupFoundHandlers, value); }
@@ -99,13 +99,13 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
             remove { RemoveHandler(ref attClientReadHandler, value); }
         }
 
-        internal event AttClientEventHandler5 FindInformationFound
+        internal event FindInformationFoundEventHandler FindInformationFound
         {
             add { AddHandler(ref findInformationFoundHandlers, value); }
             remove { RemoveHandler(ref findInformationFoundHandlers, value); }
         }
 
-        internal event AttClientEventHandler6 AttributeValue
+        internal event AttributeValueEventHandler AttributeValue
         {
             add { AddHandler(ref attributeValueHandlers, value); }
             remove { RemoveHandler(ref attributeValueHandlers, value); }
@@ -123,19 +123,19 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
             remove { RemoveHandler(ref smBondingStatusHandler, value); }
         }
 
-        internal event SmEventHandler2 BondingFail
+        internal event BondingFailEventHandler BondingFail
         {
             add { AddHandler(ref bondingFailHandlers, value); }
             remove { RemoveHandler(ref bondingFailHandlers, value); }
         }
 
-        internal event SmEventHandler3 PasskeyDisplay
+        internal event PasskeyDisplayEventHandler PasskeyDisplay
         {
             add { AddHandler(ref passkeyDisplayHandlers, value); }
             remove { RemoveHandler(ref passkeyDisplayHandlers, value); }
         }
 
-        internal event SmEventHandler4 PasskeyRequest
+        internal event PasskeyRequestEventHandler PasskeyRequest
         {
             add { AddHandler(ref passkeyRequestHandlers, value); }
             remove { RemoveHandler(ref passkeyRequestHandlers, value); }

@@ -448,26 +448,26 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
         /// detached from any thread at any time, including while a reply is being raised. A list
         /// that is already being invoked is not affected by such changes.
         /// </summary>
-        internal event ConnectionResponseHandler1 DisconnectResponse
+        internal event DisconnectResponseHandler DisconnectResponse
         {
             add
             {
-                ConnectionResponseHandler1 m;
-                ConnectionResponseHandler1 origLog;
+                DisconnectResponseHandler m;
+                DisconnectResponseHandler origLog;
                 do
                 {
                     origLog = disconnectResponseHandlers;
-                    m = (ConnectionResponseHandler1) Delegate.Combine(origLog, value);
+                    m = (DisconnectResponseHandler) Delegate.Combine(origLog, value);
                 } while (System.Threading.Interlocked.CompareExchange(ref disconnectResponseHandlers, m, origLog) != origLog);
             }
             remove
             {
-                ConnectionResponseHandler1 m;
-                ConnectionResponseHandler1 origLog;
+                DisconnectResponseHandler m;
+                DisconnectResponseHandler origLog;
                 do
                 {
                     origLog = disconnectResponseHandlers;
-                    m = (ConnectionResponseHandler1) Delegate.Remove(origLog, value);
+                    m = (DisconnectResponseHandler) Delegate.Remove(origLog, value);
                 } while (System.Threading.Interlocked.CompareExchange(ref disconnectResponseHandlers, m, origLog) != origLog);
             }
         }

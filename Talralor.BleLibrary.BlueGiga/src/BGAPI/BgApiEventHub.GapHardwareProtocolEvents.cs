@@ -13,21 +13,21 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
         /// Every event below uses the same add/remove pattern against its own backing field, so
         /// subscribers on different events never contend with each other.
         /// </summary>
-        internal event SmEventHandler5 BondStatus
+        internal event BondStatusEventHandler BondStatus
         {
             add
             {
                 // Lock-free subscribe: read the field once, build a new combined delegate, and
                 // publish it only if the field still holds the instance that was read.
-                SmEventHandler5 current = bondStatusHandlers;
-                SmEventHandler5 previous;
+                BondStatusEventHandler current = bondStatusHandlers;
+                BondStatusEventHandler previous;
                 do
                 {
                     previous = current;
                     // CompareExchange returns what the field held; if another thread swapped in a
                     // different delegate meanwhile, the loop retries with that value so neither
                     // subscription is lost.
-                    current = Interlocked.CompareExchange(ref bondStatusHandlers, (SmEventHandler5)Delegate.Combine(previous, value), previous);
+                    current = Interlocked.CompareExchange(ref bondStatusHandlers, (BondStatusEventHandler)Delegate.Combine(previous, value), previous);
                 } while ((object)current != (object)previous);
             }
             remove
@@ -35,38 +35,38 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
                 // Same compare-and-swap loop as add, but with Delegate.Remove; removing a handler
                 // that is not subscribed leaves the list unchanged and the exchange still
                 // succeeds.
-                SmEventHandler5 current = bondStatusHandlers;
-                SmEventHandler5 previous;
+                BondStatusEventHandler current = bondStatusHandlers;
+                BondStatusEventHandler previous;
                 do
                 {
                     previous = current;
                     // Remove takes out the last matching occurrence only, so a handler added twice
                     // must be removed twice; removing the only handler leaves the field null.
-                    current = Interlocked.CompareExchange(ref bondStatusHandlers, (SmEventHandler5)Delegate.Remove(previous, value), previous);
+                    current = Interlocked.CompareExchange(ref bondStatusHandlers, (BondStatusEventHandler)Delegate.Remove(previous, value), previous);
                 } while ((object)current != (object)previous);
             }
         }
 
-        internal event GapEventHandler1 ScanResponse
+        internal event ScanResponseEventHandler ScanResponse
         {
             add
             {
-                GapEventHandler1 current = scanResponseHandlers;
-                GapEventHandler1 previous;
+                ScanResponseEventHandler current = scanResponseHandlers;
+                ScanResponseEventHandler previous;
                 do
                 {
                     previous = current;
-                    current = Interlocked.CompareExchange(ref scanResponseHandlers, (GapEventHandler1)Delegate.Combine(previous, value), previous);
+                    current = Interlocked.CompareExchange(ref scanResponseHandlers, (ScanResponseEventHandler)Delegate.Combine(previous, value), previous);
                 } while ((object)current != (object)previous);
             }
             remove
             {
-                GapEventHandler1 current = scanResponseHandlers;
-                GapEventHandler1 previous;
+                ScanResponseEventHandler current = scanResponseHandlers;
+                ScanResponseEventHandler previous;
                 do
                 {
                     previous = current;
-                    current = Interlocked.CompareExchange(ref scanResponseHandlers, (GapEventHandler1)Delegate.Remove(previous, value), previous);
+                    current = Interlocked.CompareExchange(ref scanResponseHandlers, (ScanResponseEventHandler)Delegate.Remove(previous, value), previous);
                 } while ((object)current != (object)previous);
             }
         }
@@ -167,50 +167,50 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
             }
         }
 
-        internal event ProtocolHandler1 PacketReceived
+        internal event PacketReceivedHandler PacketReceived
         {
             add
             {
-                ProtocolHandler1 current = packetReceivedHandlers;
-                ProtocolHandler1 previous;
+                PacketReceivedHandler current = packetReceivedHandlers;
+                PacketReceivedHandler previous;
                 do
                 {
                     previous = current;
-                    current = Interlocked.CompareExchange(ref packetReceivedHandlers, (ProtocolHandler1)Delegate.Combine(previous, value), previous);
+                    current = Interlocked.CompareExchange(ref packetReceivedHandlers, (PacketReceivedHandler)Delegate.Combine(previous, value), previous);
                 } while ((object)current != (object)previous);
             }
             remove
             {
-                ProtocolHandler1 current = packetReceivedHandlers;
-                ProtocolHandler1 previous;
+                PacketReceivedHandler current = packetReceivedHandlers;
+                PacketReceivedHandler previous;
                 do
                 {
                     previous = current;
-                    current = Interlocked.CompareExchange(ref packetReceivedHandlers, (ProtocolHandler1)Delegate.Remove(previous, value), previous);
+                    current = Interlocked.CompareExchange(ref packetReceivedHandlers, (PacketReceivedHandler)Delegate.Remove(previous, value), previous);
                 } while ((object)current != (object)previous);
             }
         }
 
-        internal event ProtocolHandler2 PacketSent
+        internal event PacketSentHandler PacketSent
         {
             add
             {
-                ProtocolHandler2 current = packetSentHandlers;
-                ProtocolHandler2 previous;
+                PacketSentHandler current = packetSentHandlers;
+                PacketSentHandler previous;
                 do
                 {
                     previous = current;
-                    current = Interlocked.CompareExchange(ref packetSentHandlers, (ProtocolHandler2)Delegate.Combine(previous, value), previous);
+                    current = Interlocked.CompareExchange(ref packetSentHandlers, (PacketSentHandler)Delegate.Combine(previous, value), previous);
                 } while ((object)current != (object)previous);
             }
             remove
             {
-                ProtocolHandler2 current = packetSentHandlers;
-                ProtocolHandler2 previous;
+                PacketSentHandler current = packetSentHandlers;
+                PacketSentHandler previous;
                 do
                 {
                     previous = current;
-                    current = Interlocked.CompareExchange(ref packetSentHandlers, (ProtocolHandler2)Delegate.Remove(previous, value), previous);
+                    current = Interlocked.CompareExchange(ref packetSentHandlers, (PacketSentHandler)Delegate.Remove(previous, value), previous);
                 } while ((object)current != (object)previous);
             }
         }

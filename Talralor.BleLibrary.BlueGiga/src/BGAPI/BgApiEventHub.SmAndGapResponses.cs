@@ -13,13 +13,13 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
 		/// Each event stores its own delegate field and routes add/remove through the lock-free
 		/// helpers, so subscribers on different threads never lose each other's handlers.
 		/// </summary>
-		internal event AttClientResponseHandler10 PrepareWriteResponse
+		internal event PrepareWriteResponseHandler PrepareWriteResponse
 		{
 			add { CombineHandler(ref prepareWriteResponseHandlers, value); }
 			remove { RemoveHandler(ref prepareWriteResponseHandlers, value); }
 		}
 
-		internal event AttClientResponseHandler11 ExecuteWriteResponse
+		internal event ExecuteWriteResponseHandler ExecuteWriteResponse
 		{
 			add { CombineHandler(ref executeWriteResponseHandlers, value); }
 			remove { RemoveHandler(ref executeWriteResponseHandlers, value); }
@@ -31,25 +31,25 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
 			remove { RemoveHandler(ref leol, value); }
 		}
 
-		internal event SmResponseHandler1 EncryptStartResponse
+		internal event EncryptStartResponseHandler EncryptStartResponse
 		{
 			add { CombineHandler(ref encryptStartResponseHandlers, value); }
 			remove { RemoveHandler(ref encryptStartResponseHandlers, value); }
 		}
 
-		internal event SmResponseHandler2 SetBondableModeResponse
+		internal event SetBondableModeResponseHandler SetBondableModeResponse
 		{
 			add { CombineHandler(ref setBondableModeResponseHandlers, value); }
 			remove { RemoveHandler(ref setBondableModeResponseHandlers, value); }
 		}
 
-		internal event SmResponseHandler3 DeleteBondingResponse
+		internal event DeleteBondingResponseHandler DeleteBondingResponse
 		{
 			add { CombineHandler(ref deleteBondingResponseHandlers, value); }
 			remove { RemoveHandler(ref deleteBondingResponseHandlers, value); }
 		}
 
-		internal event SmResponseHandler4 SetParametersResponse
+		internal event SetParametersResponseHandler SetParametersResponse
 		{
 			add { CombineHandler(ref setParametersResponseHandlers, value); }
 			remove { RemoveHandler(ref setParametersResponseHandlers, value); }
@@ -91,7 +91,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
 			remove { RemoveHandler(ref leov, value); }
 		}
 
-		internal event GapResponseHandler4 ConnectDirectResponse
+		internal event ConnectDirectResponseHandler ConnectDirectResponse
 		{
 			add { CombineHandler(ref connectDirectResponseHandlers, value); }
 			remove { RemoveHandler(ref connectDirectResponseHandlers, value); }

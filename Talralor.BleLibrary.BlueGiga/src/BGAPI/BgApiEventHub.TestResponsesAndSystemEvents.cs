@@ -249,27 +249,27 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
         /// Same pattern, backed by bootHandlers. Each system event has its own field,
         /// so subscribers of one never receive another.
         /// </summary>
-        internal event SystemEventHandler1 Boot
+        internal event BootEventHandler Boot
         {
             add
             {
-                SystemEventHandler1 snapshot;
-                SystemEventHandler1 updated;
+                BootEventHandler snapshot;
+                BootEventHandler updated;
                 do
                 {
                     snapshot = bootHandlers;
-                    updated = (SystemEventHandler1)Delegate.Combine(snapshot, value);
-                } while (System.Threading.Interlocked.CompareExchange<SystemEventHandler1>(ref bootHandlers, updated, snapshot) != snapshot);
+                    updated = (BootEventHandler)Delegate.Combine(snapshot, value);
+                } while (System.Threading.Interlocked.CompareExchange<BootEventHandler>(ref bootHandlers, updated, snapshot) != snapshot);
             }
             remove
             {
-                SystemEventHandler1 snapshot;
-                SystemEventHandler1 updated;
+                BootEventHandler snapshot;
+                BootEventHandler updated;
                 do
                 {
                     snapshot = bootHandlers;
-                    updated = (SystemEventHandler1)Delegate.Remove(snapshot, value);
-                } while (System.Threading.Interlocked.CompareExchange<SystemEventHandler1>(ref bootHandlers, updated, snapshot) != snapshot);
+                    updated = (BootEventHandler)Delegate.Remove(snapshot, value);
+                } while (System.Threading.Interlocked.CompareExchange<BootEventHandler>(ref bootHandlers, updated, snapshot) != snapshot);
             }
         }
         
@@ -357,27 +357,27 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
         /// <summary>
         /// Same pattern, backed by scriptFailureHandlers.
         /// </summary>
-        internal event SystemEventHandler5 ScriptFailure
+        internal event ScriptFailureEventHandler ScriptFailure
         {
             add
             {
-                SystemEventHandler5 snapshot;
-                SystemEventHandler5 updated;
+                ScriptFailureEventHandler snapshot;
+                ScriptFailureEventHandler updated;
                 do
                 {
                     snapshot = scriptFailureHandlers;
-                    updated = (SystemEventHandler5)Delegate.Combine(snapshot, value);
-                } while (System.Threading.Interlocked.CompareExchange<SystemEventHandler5>(ref scriptFailureHandlers, updated, snapshot) != snapshot);
+                    updated = (ScriptFailureEventHandler)Delegate.Combine(snapshot, value);
+                } while (System.Threading.Interlocked.CompareExchange<ScriptFailureEventHandler>(ref scriptFailureHandlers, updated, snapshot) != snapshot);
             }
             remove
             {
-                SystemEventHandler5 snapshot;
-                SystemEventHandler5 updated;
+                ScriptFailureEventHandler snapshot;
+                ScriptFailureEventHandler updated;
                 do
                 {
                     snapshot = scriptFailureHandlers;
-                    updated = (SystemEventHandler5)Delegate.Remove(snapshot, value);
-                } while (System.Threading.Interlocked.CompareExchange<SystemEventHandler5>(ref scriptFailureHandlers, updated, snapshot) != snapshot);
+                    updated = (ScriptFailureEventHandler)Delegate.Remove(snapshot, value);
+                } while (System.Threading.Interlocked.CompareExchange<ScriptFailureEventHandler>(ref scriptFailureHandlers, updated, snapshot) != snapshot);
             }
         }
         
@@ -411,27 +411,27 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
         /// <summary>
         /// Same pattern, backed by protocolErrorHandlers.
         /// </summary>
-        internal event SystemEventHandler7 ProtocolError
+        internal event ProtocolErrorEventHandler ProtocolError
         {
             add
             {
-                SystemEventHandler7 snapshot;
-                SystemEventHandler7 updated;
+                ProtocolErrorEventHandler snapshot;
+                ProtocolErrorEventHandler updated;
                 do
                 {
                     snapshot = protocolErrorHandlers;
-                    updated = (SystemEventHandler7)Delegate.Combine(snapshot, value);
-                } while (System.Threading.Interlocked.CompareExchange<SystemEventHandler7>(ref protocolErrorHandlers, updated, snapshot) != snapshot);
+                    updated = (ProtocolErrorEventHandler)Delegate.Combine(snapshot, value);
+                } while (System.Threading.Interlocked.CompareExchange<ProtocolErrorEventHandler>(ref protocolErrorHandlers, updated, snapshot) != snapshot);
             }
             remove
             {
-                SystemEventHandler7 snapshot;
-                SystemEventHandler7 updated;
+                ProtocolErrorEventHandler snapshot;
+                ProtocolErrorEventHandler updated;
                 do
                 {
                     snapshot = protocolErrorHandlers;
-                    updated = (SystemEventHandler7)Delegate.Remove(snapshot, value);
-                } while (System.Threading.Interlocked.CompareExchange<SystemEventHandler7>(ref protocolErrorHandlers, updated, snapshot) != snapshot);
+                    updated = (ProtocolErrorEventHandler)Delegate.Remove(snapshot, value);
+                } while (System.Threading.Interlocked.CompareExchange<ProtocolErrorEventHandler>(ref protocolErrorHandlers, updated, snapshot) != snapshot);
             }
         }
         

@@ -90,28 +90,28 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
         /// <summary>
         /// Same lock-free add and remove as Booted, using its own backing field.
         /// </summary>
-        internal event BLE.Responses.System.SystemResponseHandler12 AddressGetResponse
+        internal event BLE.Responses.System.AddressGetResponseHandler AddressGetResponse
         {
             add
             {
-                BLE.Responses.System.SystemResponseHandler12 _newSystem_Response;
-                BLE.Responses.System.SystemResponseHandler12 _oldSystem_Response = addressGetResponseHandlers;
+                BLE.Responses.System.AddressGetResponseHandler _newSystem_Response;
+                BLE.Responses.System.AddressGetResponseHandler _oldSystem_Response = addressGetResponseHandlers;
                 do
                 {
                     _newSystem_Response = _oldSystem_Response;
-                    BLE.Responses.System.SystemResponseHandler12 _tmpSystem_Response = (BLE.Responses.System.SystemResponseHandler12)Delegate.Combine(_newSystem_Response, value);
-                    _oldSystem_Response = System.Threading.Interlocked.CompareExchange<BLE.Responses.System.SystemResponseHandler12>(ref addressGetResponseHandlers, _tmpSystem_Response, _newSystem_Response);
+                    BLE.Responses.System.AddressGetResponseHandler _tmpSystem_Response = (BLE.Responses.System.AddressGetResponseHandler)Delegate.Combine(_newSystem_Response, value);
+                    _oldSystem_Response = System.Threading.Interlocked.CompareExchange<BLE.Responses.System.AddressGetResponseHandler>(ref addressGetResponseHandlers, _tmpSystem_Response, _newSystem_Response);
                 } while ((object)_oldSystem_Response != (object)_newSystem_Response);
             }
             remove
             {
-                BLE.Responses.System.SystemResponseHandler12 _newSystem_Response;
-                BLE.Responses.System.SystemResponseHandler12 _oldSystem_Response = addressGetResponseHandlers;
+                BLE.Responses.System.AddressGetResponseHandler _newSystem_Response;
+                BLE.Responses.System.AddressGetResponseHandler _oldSystem_Response = addressGetResponseHandlers;
                 do
                 {
                     _newSystem_Response = _oldSystem_Response;
-                    BLE.Responses.System.SystemResponseHandler12 _tmpSystem_Response = (BLE.Responses.System.SystemResponseHandler12)Delegate.Remove(_newSystem_Response, value);
-                    _oldSystem_Response = System.Threading.Interlocked.CompareExchange<BLE.Responses.System.SystemResponseHandler12>(ref addressGetResponseHandlers, _tmpSystem_Response, _newSystem_Response);
+                    BLE.Responses.System.AddressGetResponseHandler _tmpSystem_Response = (BLE.Responses.System.AddressGetResponseHandler)Delegate.Remove(_newSystem_Response, value);
+                    _oldSystem_Response = System.Threading.Interlocked.CompareExchange<BLE.Responses.System.AddressGetResponseHandler>(ref addressGetResponseHandlers, _tmpSystem_Response, _newSystem_Response);
                 } while ((object)_oldSystem_Response != (object)_newSystem_Response);
             }
         }
@@ -264,28 +264,28 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
         /// <summary>
         /// Same lock-free add and remove as Booted, using its own backing field.
         /// </summary>
-        internal event BLE.Responses.System.SystemResponseHandler7 GetInfoResponse
+        internal event BLE.Responses.System.GetInfoResponseHandler GetInfoResponse
         {
             add
             {
-                BLE.Responses.System.SystemResponseHandler7 _newSystem_Response;
-                BLE.Responses.System.SystemResponseHandler7 _oldSystem_Response = getInfoResponseHandlers;
+                BLE.Responses.System.GetInfoResponseHandler _newSystem_Response;
+                BLE.Responses.System.GetInfoResponseHandler _oldSystem_Response = getInfoResponseHandlers;
                 do
                 {
                     _newSystem_Response = _oldSystem_Response;
-                    BLE.Responses.System.SystemResponseHandler7 _tmpSystem_Response = (BLE.Responses.System.SystemResponseHandler7)Delegate.Combine(_newSystem_Response, value);
-                    _oldSystem_Response = System.Threading.Interlocked.CompareExchange<BLE.Responses.System.SystemResponseHandler7>(ref getInfoResponseHandlers, _tmpSystem_Response, _newSystem_Response);
+                    BLE.Responses.System.GetInfoResponseHandler _tmpSystem_Response = (BLE.Responses.System.GetInfoResponseHandler)Delegate.Combine(_newSystem_Response, value);
+                    _oldSystem_Response = System.Threading.Interlocked.CompareExchange<BLE.Responses.System.GetInfoResponseHandler>(ref getInfoResponseHandlers, _tmpSystem_Response, _newSystem_Response);
                 } while ((object)_oldSystem_Response != (object)_newSystem_Response);
             }
             remove
             {
-                BLE.Responses.System.SystemResponseHandler7 _newSystem_Response;
-                BLE.Responses.System.SystemResponseHandler7 _oldSystem_Response = getInfoResponseHandlers;
+                BLE.Responses.System.GetInfoResponseHandler _newSystem_Response;
+                BLE.Responses.System.GetInfoResponseHandler _oldSystem_Response = getInfoResponseHandlers;
                 do
                 {
                     _newSystem_Response = _oldSystem_Response;
-                    BLE.Responses.System.SystemResponseHandler7 _tmpSystem_Response = (BLE.Responses.System.SystemResponseHandler7)Delegate.Remove(_newSystem_Response, value);
-                    _oldSystem_Response = System.Threading.Interlocked.CompareExchange<BLE.Responses.System.SystemResponseHandler7>(ref getInfoResponseHandlers, _tmpSystem_Response, _newSystem_Response);
+                    BLE.Responses.System.GetInfoResponseHandler _tmpSystem_Response = (BLE.Responses.System.GetInfoResponseHandler)Delegate.Remove(_newSystem_Response, value);
+                    _oldSystem_Response = System.Threading.Interlocked.CompareExchange<BLE.Responses.System.GetInfoResponseHandler>(ref getInfoResponseHandlers, _tmpSystem_Response, _newSystem_Response);
                 } while ((object)_oldSystem_Response != (object)_newSystem_Response);
             }
         }

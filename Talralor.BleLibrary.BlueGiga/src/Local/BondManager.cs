@@ -52,7 +52,7 @@ namespace Talralor.BleLibrary.BlueGiga.Local
 			mBondList = new List<Bond>();
 			// Subscribed before requesting stored bonds, so each stored record reported back goes
 			// through OnBonded and is added.
-			Central.BGAPIHostInternal.BondStatus += new SmEventHandler5(OnBonded);
+			Central.BGAPIHostInternal.BondStatus += new BondStatusEventHandler(OnBonded);
 
 			//get list of already-stored bonds
 			Central.EnqueuePacket(Central.BGAPIHostInternal.BuildEmptyCommand(), true);
@@ -86,7 +86,7 @@ namespace Talralor.BleLibrary.BlueGiga.Local
 
 		public void Dispose()
 		{
-			Central.BGAPIHostInternal.BondStatus -= new SmEventHandler5(OnBonded);
+			Central.BGAPIHostInternal.BondStatus -= new BondStatusEventHandler(OnBonded);
 		}
 
 		/// <summary>

@@ -587,7 +587,7 @@ namespace Talralor.BleLibrary.BlueGiga.Local
                         response = new AutoResetEvent(false);
 
                         // Wait for response to this command is received
-                        ProtocolHandler1 handler = delegate(object sender, CommandPacket e)
+                        PacketReceivedHandler handler = delegate(object sender, CommandPacket e)
                         {
                             if (e.MessageType != 0 || e.Group != 0)
                             {

@@ -38,7 +38,7 @@ namespace Talralor.BleLibrary.BlueGiga.Local
 
             // The response fields carry the hello data under these names; they map to major,
             // minor, build, revision, link layer, protocol and hardware.
-            BGAPI.BLE.Responses.System.SystemResponseHandler7 helloLambda = (a, b) =>
+            BGAPI.BLE.Responses.System.GetInfoResponseHandler helloLambda = (a, b) =>
             {
                 Log.InfoFormat("Firmware Version: {0}.{1}.{2}.{3}", b.MinInterval, b.MaxInterval, b.Latency, b.Timeout);
                 Log.InfoFormat("Link Layer Version: {0}", b.Handle);
@@ -54,7 +54,7 @@ namespace Talralor.BleLibrary.BlueGiga.Local
                 firmwareReady.Set();
             };
 
-            BGAPI.BLE.Responses.System.SystemResponseHandler12 addressLambda = (a, b) =>
+            BGAPI.BLE.Responses.System.AddressGetResponseHandler addressLambda = (a, b) =>
             {
                 // The address bytes arrive in reverse order to the one BluetoothAddress is built
                 // from, so they are flipped first.

@@ -54,19 +54,19 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 			// connections are ignored.
 			_connectionHandle = Peripheral.ConnectionHandle;
 
-			BLE.Responses.SM.SmResponseHandler4 bondClearResponse = (object sender, BLE.Responses.SM.BondClearResponse e) =>
+			BLE.Responses.SM.SetParametersResponseHandler bondClearResponse = (object sender, BLE.Responses.SM.BondClearResponse e) =>
 			{
 				result = BleResult.Success;
 				signal.Set();
 			};
 
-			BLE.Responses.SM.SmResponseHandler2 pairingStartResponse = (object sender, BLE.Responses.SM.PairingStartResponse e) =>
+			BLE.Responses.SM.SetBondableModeResponseHandler pairingStartResponse = (object sender, BLE.Responses.SM.PairingStartResponse e) =>
 			{
 				result = BleResult.Success;
 				signal.Set();
 			};
 
-			BLE.Responses.SM.SmResponseHandler3 bondedDevicesResponse = (object sender, BLE.Responses.SM.BondedDevicesResponse e) =>
+			BLE.Responses.SM.DeleteBondingResponseHandler bondedDevicesResponse = (object sender, BLE.Responses.SM.BondedDevicesResponse e) =>
 			{
 				result = BlueGiga.Local.Central.ToBleResult(e.Count);
 				if (e.Count != 0)
@@ -77,7 +77,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				signal.Set();
 			};
 
-			BLE.Responses.SM.SmResponseHandler1 passkeyResponse = (object sender, BLE.Responses.SM.PasskeyResponse e) =>
+			BLE.Responses.SM.EncryptStartResponseHandler passkeyResponse = (object sender, BLE.Responses.SM.PasskeyResponse e) =>
 			{
 				if (e.Handle != Peripheral.ConnectionHandle)
 				{

@@ -28,7 +28,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 
             var waitHandle = new AutoResetEvent(false);
 
-            var connectResponseCallback = new GapResponseHandler4(
+            var connectResponseCallback = new ConnectDirectResponseHandler(
                 (s, e) =>
                 {
                     result = Central.ToBleResult(e.Interval);

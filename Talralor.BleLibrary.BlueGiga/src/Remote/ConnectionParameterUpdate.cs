@@ -32,7 +32,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
             // Subscribed before the command is sent so a status event arriving quickly is not
             // missed; Cleanup removes it.
             CentralManager.BGAPIHostInternal.ConnectionStatusChanged += OnConnectionStatus;
-            ConnectionResponseHandler3 onUpdateResponse = (object sender, ChannelMapResponse response) =>
+            ConnectionUpdateResponseHandler onUpdateResponse = (object sender, ChannelMapResponse response) =>
             {
                 // Replies for other connections on the same dongle are ignored so they cannot
                 // release this wait.

@@ -28,7 +28,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
             // Captured once so the response and event filters compare against the same handle.
             connectionHandle = Peripheral.ConnectionHandle;
 
-            var disconnectResponse = new ConnectionResponseHandler1(
+            var disconnectResponse = new DisconnectResponseHandler(
                 (s, e) =>
                 {
                     // Responses for other connections are ignored and do not release the wait.

@@ -39,7 +39,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
       // Ensure connected
       if (!Peripheral.IsConnected) { Completed(BleResult.NotConnected, null); return; }
       mConnection = Peripheral.ConnectionHandle;
-      SmResponseHandler1 encryptStartCommandResponse = delegate (object s, PasskeyResponse e)
+      EncryptStartResponseHandler encryptStartCommandResponse = delegate (object s, PasskeyResponse e)
       {
         if (e.Handle != Peripheral.ConnectionHandle) { return; }
         registeredResult = Central.ToBleResult(e.Passkey);

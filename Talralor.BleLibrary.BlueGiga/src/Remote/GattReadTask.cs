@@ -51,7 +51,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 			this.ConnectionHandle = base.Peripheral.ConnectionHandle;
 			if (this.UseLongRead)
 			{
-				AttClientResponseHandler9 onReadLongResponse = delegate(object sender, ReadMultipleResponse e)
+				ReadLongResponseHandler onReadLongResponse = delegate(object sender, ReadMultipleResponse e)
 				{
 					// Responses for other connections share the same event, so only this
 					// connection's response may release the wait.
@@ -99,7 +99,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 			}
 			else
 			{
-				AttClientResponseHandler5 onReadByHandleResponse = delegate(object sender, ReadLongResponse e)
+				ReadByHandleResponseHandler onReadByHandleResponse = delegate(object sender, ReadLongResponse e)
 				{
 					if (e.Connection != this.ConnectionHandle)
 					{

@@ -82,7 +82,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 			{
 			case RemoteMode.Primary:
 			{
-				AttClientResponseHandler7 onWriteHandleResponse = delegate(object sender, ExecuteWriteResponse e)
+				WriteCommandResponseHandler onWriteHandleResponse = delegate(object sender, ExecuteWriteResponse e)
 				{
 					if (e.Connection != this.ConnectionHandle)
 					{
@@ -117,7 +117,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 			}
 			case RemoteMode.Secondary:
 			{
-				AttClientResponseHandler6 onWriteHandleResponse2 = delegate(object sender, PrepareWriteResponse e)
+				AttributeWriteResponseHandler onWriteHandleResponse2 = delegate(object sender, PrepareWriteResponse e)
 				{
 					if (e.Connection != this.ConnectionHandle)
 					{
@@ -157,7 +157,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				if (this.PrepareWriteHandleOffset < this.WriteValue.Length)
 				{
 					this.ExecuteWrite = false;
-					AttClientResponseHandler10 onPrepareWriteHandleResponse = delegate(object sender, IndicateResponse e)
+					PrepareWriteResponseHandler onPrepareWriteHandleResponse = delegate(object sender, IndicateResponse e)
 					{
 						if (e.Connection != this.ConnectionHandle)
 						{
@@ -200,7 +200,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				else
 				{
 					this.ExecuteWrite = true;
-					AttClientResponseHandler11 onExecuteWriteHandleResponse = delegate(object sender, NotifyResponse e)
+					ExecuteWriteResponseHandler onExecuteWriteHandleResponse = delegate(object sender, NotifyResponse e)
 					{
 						if (e.Connection != this.ConnectionHandle)
 						{

@@ -247,13 +247,13 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				}
                 private void SubscribeConnectionEvents()
 				{
-                    Adapter.BGAPIHostInternal.ConnectionStatusChanged += new ConnectionEventHandler1(HandleConnectionStatus);
-                    Adapter.BGAPIHostInternal.Disconnected += new ConnectionEventHandler5(HandleDisconnected);
+                    Adapter.BGAPIHostInternal.ConnectionStatusChanged += new ConnectionStatusEventHandler(HandleConnectionStatus);
+                    Adapter.BGAPIHostInternal.Disconnected += new DisconnectedEventHandler(HandleDisconnected);
                 }
                 private void UnsubscribeConnectionEvents()
 				{
-					Adapter.BGAPIHostInternal.ConnectionStatusChanged -= new ConnectionEventHandler1(HandleConnectionStatus);
-					Adapter.BGAPIHostInternal.Disconnected -= new ConnectionEventHandler5(HandleDisconnected);
+					Adapter.BGAPIHostInternal.ConnectionStatusChanged -= new ConnectionStatusEventHandler(HandleConnectionStatus);
+					Adapter.BGAPIHostInternal.Disconnected -= new DisconnectedEventHandler(HandleDisconnected);
                 }
 
 			#endregion

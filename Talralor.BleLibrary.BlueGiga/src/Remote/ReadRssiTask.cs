@@ -35,7 +35,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 			// Replies are matched against the handle the request was sent for.
 			ConnectionHandle = Peripheral.ConnectionHandle;
 
-			var handler = new ConnectionResponseHandler2(state.OnRssiResponse);
+			var handler = new GetRssiResponseHandler(state.OnRssiResponse);
 			try
 			{
 				// Subscribe before sending the request so a reply that arrives quickly is not

@@ -70,8 +70,8 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
       mConnection = Peripheral.ConnectionHandle;
       // Reports only whether the adapter accepted the command; the discovered services arrive
       // later through ServiceFound.
-      AttClientResponseHandler2 findAllServicesCommandCompleted =
-        new AttClientResponseHandler2
+      ReadByGroupTypeResponseHandler findAllServicesCommandCompleted =
+        new ReadByGroupTypeResponseHandler
         (
           delegate (object s, WriteResponse e)
           {
@@ -374,8 +374,8 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
     {
       BleResult registeredResult = BleResult.GeneralError;
       AutoResetEvent responseWaitHandle = new AutoResetEvent(false);
-      AttClientResponseHandler3 findInformationCommandCompleted =
-        new AttClientResponseHandler3
+      ReadByTypeResponseHandler findInformationCommandCompleted =
+        new ReadByTypeResponseHandler
         (
           delegate (object s, FindInfoResponse e)
           {
@@ -432,8 +432,8 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
     {
       BleResult registeredResult = BleResult.GeneralError;
       AutoResetEvent responseWaitHandle = new AutoResetEvent(false);
-      AttClientResponseHandler4 findDescriptorsCommandCompleted =
-        new AttClientResponseHandler4
+      FindInformationResponseHandler findDescriptorsCommandCompleted =
+        new FindInformationResponseHandler
         (
           delegate (object s, ReadByTypeResponse e)
           {

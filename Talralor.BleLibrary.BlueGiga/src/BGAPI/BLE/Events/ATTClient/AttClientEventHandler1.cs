@@ -7,10 +7,10 @@ using Talralor.BleLibrary.BlueGiga.BGAPI.BLE.Responses.ATTClient;
 
 namespace Talralor.BleLibrary.BlueGiga.BGAPI.BLE.Events.ATTClient {
 	internal delegate void AttClientEventHandler1(object sender, ProcedureCompletedEvent e);
-	internal delegate void AttClientEventHandler2(object sender, FindInformationFoundEvent e);
-	internal delegate void AttClientEventHandler3(object sender, AttributeReadEvent e);
+	internal delegate void ProcedureCompletedEventHandler(object sender, FindInformationFoundEvent e);
+	internal delegate void GroupFoundEventHandler(object sender, AttributeReadEvent e);
 	internal delegate void AttClientEventHandler4(object sender, GroupFoundEvent e);
-	internal delegate void AttClientEventHandler5(object sender, AttributeNotificationEvent e);
-	internal delegate void AttClientEventHandler6(object sender, AttributeIndicationEvent e);
+	internal delegate void FindInformationFoundEventHandler(object sender, AttributeNotificationEvent e);
+	internal delegate void AttributeValueEventHandler(object sender, AttributeIndicationEvent e);
 	internal delegate void AttClientEventHandler7(object sender, AttributeWriteEvent e);
 }

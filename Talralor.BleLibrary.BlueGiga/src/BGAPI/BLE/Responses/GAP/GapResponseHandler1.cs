@@ -8,7 +8,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI.BLE.Responses.GAP {
 	internal delegate void GapResponseHandler1(object sender, DiscoverableResponse e);
 	internal delegate void GapResponseHandler2(object sender, ConnectableResponse e);
 	internal delegate void GapResponseHandler3(object sender, ScanResponse e);
-	internal delegate void GapResponseHandler4(object sender, ScanDataResponse e);
+	internal delegate void ConnectDirectResponseHandler(object sender, ScanDataResponse e);
 	internal delegate void GapResponseHandler5(object sender, ConnectStartResponse e);
 	internal delegate void GapResponseHandler6(object sender, AdvertisingResponse e);
 	internal delegate void GapResponseHandler7(object sender, PrivacyResponse e);

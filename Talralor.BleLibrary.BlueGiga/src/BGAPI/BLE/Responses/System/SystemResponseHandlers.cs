@@ -6,7 +6,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI.BLE.Responses.System
     /// Every delegate here uses the (sender, e) shape of .NET events, so handlers can be attached
     /// with += to events declared with these types; the numeric suffixes carry no ordering.
     /// </summary>
-    internal delegate void SystemResponseHandler12(object sender, BluetoothAddressResponse e);
+    internal delegate void AddressGetResponseHandler(object sender, BluetoothAddressResponse e);
 
     internal delegate void SystemResponseHandler22(object sender, ClockResponse e);
 
@@ -22,7 +22,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI.BLE.Responses.System
     /// Unlike the handlers above, this one and those after it take event-args types rather than
     /// response types.
     /// </summary>
-    internal delegate void SystemResponseHandler7(object sender, ConnectionParamsEventArgs e);
+    internal delegate void GetInfoResponseHandler(object sender, ConnectionParamsEventArgs e);
 
     internal delegate void SystemResponseHandler8(object sender, StatusDataEventArgs e);
 

@@ -12,12 +12,12 @@ using Talralor.BleLibrary.BlueGiga.BGAPI.BLE.Events.SM;
 using Talralor.BleLibrary.BlueGiga.BGAPI.BLE.Events.System;
 
 namespace Talralor.BleLibrary.BlueGiga.BGAPI.BLE.Protocol {
-	internal delegate void ProtocolHandler1(object sender, CommandPacket e);
+	internal delegate void PacketReceivedHandler(object sender, CommandPacket e);
 	internal enum ProtocolFlagA : int {
 		Off = 0,
 		On = 1
     }
-	internal delegate void ProtocolHandler2(object sender, ResponsePacket e);
+	internal delegate void PacketSentHandler(object sender, ResponsePacket e);
 	internal enum ProtocolFlagB : int {
 		Inactive = 0,
 		Active = 1

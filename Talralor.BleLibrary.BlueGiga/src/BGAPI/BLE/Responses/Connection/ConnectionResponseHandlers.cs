@@ -5,9 +5,9 @@ using Talralor.BleLibrary.BlueGiga.BGAPI.BLE;
 using Talralor.BleLibrary.BlueGiga.BGAPI.BLE.Responses.Connection;
 
 namespace Talralor.BleLibrary.BlueGiga.BGAPI.BLE.Responses.Connection {
-	internal delegate void ConnectionResponseHandler1(object sender, ConnectionInfoResponse e);
-	internal delegate void ConnectionResponseHandler2(object sender, RssiResponse e);
-	internal delegate void ConnectionResponseHandler3(object sender, ChannelMapResponse e);
+	internal delegate void DisconnectResponseHandler(object sender, ConnectionInfoResponse e);
+	internal delegate void GetRssiResponseHandler(object sender, RssiResponse e);
+	internal delegate void ConnectionUpdateResponseHandler(object sender, ChannelMapResponse e);
 	internal delegate void ConnectionResponseHandler4(object sender, DisconnectResponse e);
 	internal delegate void ConnectionResponseHandler5(object sender, EncryptResponse e);
 	internal delegate void ConnectionResponseHandler6(object sender, ReadChannelMapResponse e);

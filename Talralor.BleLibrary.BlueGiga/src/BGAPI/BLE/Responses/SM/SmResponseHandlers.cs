@@ -5,10 +5,10 @@ using Talralor.BleLibrary.BlueGiga.BGAPI.BLE;
 using Talralor.BleLibrary.BlueGiga.BGAPI.BLE.Responses.SM;
 
 namespace Talralor.BleLibrary.BlueGiga.BGAPI.BLE.Responses.SM {
-	internal delegate void SmResponseHandler1(object sender, PasskeyResponse e);
-	internal delegate void SmResponseHandler2(object sender, PairingStartResponse e);
-	internal delegate void SmResponseHandler3(object sender, BondedDevicesResponse e);
-	internal delegate void SmResponseHandler4(object sender, BondClearResponse e);
+	internal delegate void EncryptStartResponseHandler(object sender, PasskeyResponse e);
+	internal delegate void SetBondableModeResponseHandler(object sender, PairingStartResponse e);
+	internal delegate void DeleteBondingResponseHandler(object sender, BondedDevicesResponse e);
+	internal delegate void SetParametersResponseHandler(object sender, BondClearResponse e);
 	internal delegate void SmResponseHandler5(object sender, EncryptionKeyResponse e);
 	internal delegate void SmResponseHandler6(object sender, SecurityResetResponse e);
 	internal delegate void SmResponseHandler7(object sender, LocalKeysResponse e);

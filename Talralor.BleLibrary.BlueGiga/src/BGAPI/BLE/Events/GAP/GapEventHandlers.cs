@@ -6,6 +6,6 @@ using Talralor.BleLibrary.BlueGiga.BGAPI.BLE.Events.GAP;
 using Talralor.BleLibrary.BlueGiga.BGAPI.BLE.Responses.GAP;
 
 namespace Talralor.BleLibrary.BlueGiga.BGAPI.BLE.Events.GAP {
-	internal delegate void GapEventHandler1(object sender, AdvertisementEvent e);
+	internal delegate void ScanResponseEventHandler(object sender, AdvertisementEvent e);
 	internal delegate void GapEventHandler2(object sender, DiscoveryModeEvent e);
 }
