@@ -47,14 +47,14 @@ namespace Talralor.BleLibrary.BriraVo.Local {
 
       // A fresh 16-byte random key is generated on every run and passed to the dongle as the
       // GapSecKey.
-      var instk1 = new byte[16];
+      var key = new byte[16];
       using(var instrandom = RandomNumberGenerator.Create()) {
-        instrandom.GetBytes(instk1);
+        instrandom.GetBytes(key);
       }
 
       // The octet-time argument follows from the max TX octets: 8 bits per byte over 14 framing
       // bytes plus payload, e.g. 251 octets gives 8 * (14 + 251) = 2120.
-      Central.Dongle.TransmitFrame(new Frame(MessageId.GAPM_CMD, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GAPM), new GapmSetDevConfigCmd(GapmOperationFlags.GAPM_SET_DEV_CONFIG, GapRole.GAP_ROLE_CENTRAL, 15000, new BdAddr(new byte[6]), new GapSecKey(instk1), GapmAddrType.GAPM_CFG_ADDR_PUBLIC, (BleConfiguration.SupportLesc ? GapmPairingMode.GAPM_PAIRING_LEGACY | GapmPairingMode.GAPM_PAIRING_SEC_CON : GapmPairingMode.GAPM_PAIRING_LEGACY), 0, 0, new GapmAttCfgFlag(GapmWriteAttPerm.GAPM_WRITE_DISABLE, GapmWriteAttPerm.GAPM_WRITE_DISABLE, false, true, false), BleConfiguration.SuggestedMaxTxOctets, (ushort)(8 * (14 + BleConfiguration.SuggestedMaxTxOctets)), BleConfiguration.MaxAttMtu, BleConfiguration.MaxAttMtu, 0, new GapmAudioCfgFlag(true), GapRate.GAP_RATE_ANY, GapRate.GAP_RATE_ANY)));
+      Central.Dongle.TransmitFrame(new Frame(MessageId.GAPM_CMD, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GAPM), new GapmSetDevConfigCmd(GapmOperationFlags.GAPM_SET_DEV_CONFIG, GapRole.GAP_ROLE_CENTRAL, 15000, new BdAddr(new byte[6]), new GapSecKey(key), GapmAddrType.GAPM_CFG_ADDR_PUBLIC, (BleConfiguration.SupportLesc ? GapmPairingMode.GAPM_PAIRING_LEGACY | GapmPairingMode.GAPM_PAIRING_SEC_CON : GapmPairingMode.GAPM_PAIRING_LEGACY), 0, 0, new GapmAttCfgFlag(GapmWriteAttPerm.GAPM_WRITE_DISABLE, GapmWriteAttPerm.GAPM_WRITE_DISABLE, false, true, false), BleConfiguration.SuggestedMaxTxOctets, (ushort)(8 * (14 + BleConfiguration.SuggestedMaxTxOctets)), BleConfiguration.MaxAttMtu, BleConfiguration.MaxAttMtu, 0, new GapmAudioCfgFlag(true), GapRate.GAP_RATE_ANY, GapRate.GAP_RATE_ANY)));
     }
     /// <summary>
     /// Must not overlap a reset, since the reset would discard the configuration being applied.

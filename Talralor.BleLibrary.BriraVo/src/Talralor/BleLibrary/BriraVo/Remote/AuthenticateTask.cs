@@ -133,12 +133,12 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 					}
 				case MessageId.GAPC_BOND_REQ_IND:
 					{
-						GapcBondReqInd val2 = args.Frame.ParameterObject as GapcBondReqInd;
-						if (val2 == null)
+						GapcBondReqInd bondRequest = args.Frame.ParameterObject as GapcBondReqInd;
+						if (bondRequest == null)
 						{
 							throw new Exception($"Unexpected object type for message {args.Frame.Id}");
 						}
-						switch (val2.Request)
+						switch (bondRequest.Request)
 						{
 							case GapcBond.GAPC_PAIRING_REQ:
 							case GapcBond.GAPC_PAIRING_RSP:
@@ -147,7 +147,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 							case GapcBond.GAPC_IRK_EXCH:
 							case GapcBond.GAPC_REPEATED_ATTEMPT:
 							case GapcBond.GAPC_OOB_EXCH:
-								Log.Debug($"GAPC_BOND_REQ_IND (Request:{val2.Request})");
+								Log.Debug($"GAPC_BOND_REQ_IND (Request:{bondRequest.Request})");
 								break;
 							case GapcBond.GAPC_NC_EXCH:
 								{
@@ -155,18 +155,18 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 									// The numeric comparison value arrives as four little-endian
 									// bytes and is shown unpadded, then echoed back as the
 									// accepted passkey.
-									uint value = BufferAccess.ReadUInt32LittleEndian(val2.Data.NcData.ArrayInst, 0);
+									uint value = BufferAccess.ReadUInt32LittleEndian(bondRequest.Data.NcData.ArrayInst, 0);
 									string numericDisplayCode = value.ToString();
 									passkeyDialogShown = true;
 									Connection.DisplayPassword(numericDisplayCode, true);
 									// The confirmation is sent straight after the code is
 									// displayed, so the match is accepted without waiting for the
 									// user.
-									Central.Dongle.TransmitFrame(new Frame(MessageId.GAPC_BOND_CFM, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GAPC, (byte)ConnectionHandle), new GapcBondCfm(val2.Request, 1, new GapcBondCfmData(new GapSecKey(Utilities.GetByteArrayAsUInt128(numericDisplayCode))))));
+									Central.Dongle.TransmitFrame(new Frame(MessageId.GAPC_BOND_CFM, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GAPC, (byte)ConnectionHandle), new GapcBondCfm(bondRequest.Request, 1, new GapcBondCfmData(new GapSecKey(Utilities.GetByteArrayAsUInt128(numericDisplayCode))))));
 									break;
 								}
 							case GapcBond.GAPC_TK_EXCH:
-								switch (val2.Data.TkType)
+								switch (bondRequest.Data.TkType)
 								{
 									case GapTkType.GAP_TK_OOB:
 										Log.Warn("OOB TK requested, but OOB not supported by BleLibrary");
@@ -186,7 +186,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 											string text = passkey.ToString("D6");
 											passkeyDialogShown = true;
 											Connection.DisplayPassword(text, false);
-											Central.Dongle.TransmitFrame(new Frame(MessageId.GAPC_BOND_CFM, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GAPC, (byte)ConnectionHandle), new GapcBondCfm(val2.Request, 1, new GapcBondCfmData(new GapSecKey(Utilities.GetByteArrayAsUInt128(text))))));
+											Central.Dongle.TransmitFrame(new Frame(MessageId.GAPC_BOND_CFM, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GAPC, (byte)ConnectionHandle), new GapcBondCfm(bondRequest.Request, 1, new GapcBondCfmData(new GapSecKey(Utilities.GetByteArrayAsUInt128(text))))));
 											break;
 										}
 									case GapTkType.GAP_TK_KEY_ENTRY:
@@ -205,7 +205,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 										// Only a key already received in an earlier GAPC_BOND_IND
 										// can be returned; without one the request is only logged
 										// and left unanswered.
-										Central.Dongle.TransmitFrame(new Frame(MessageId.GAPC_BOND_CFM, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GAPC, (byte)ConnectionHandle), new GapcBondCfm(val2.Request, 1, new GapcBondCfmData(ltk))));
+										Central.Dongle.TransmitFrame(new Frame(MessageId.GAPC_BOND_CFM, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GAPC, (byte)ConnectionHandle), new GapcBondCfm(bondRequest.Request, 1, new GapcBondCfmData(ltk))));
 									}
 									else
 									{
@@ -217,7 +217,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 								{
 									if (csrk != null)
 									{
-										Central.Dongle.TransmitFrame(new Frame(MessageId.GAPC_BOND_CFM, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GAPC, (byte)ConnectionHandle), new GapcBondCfm(val2.Request, 1, new GapcBondCfmData(csrk))));
+										Central.Dongle.TransmitFrame(new Frame(MessageId.GAPC_BOND_CFM, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GAPC, (byte)ConnectionHandle), new GapcBondCfm(bondRequest.Request, 1, new GapcBondCfmData(csrk))));
 									}
 									else
 									{
@@ -234,12 +234,12 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 					}
 				case MessageId.GAPC_BOND_IND:
 					{
-						GapcBondInd val3 = args.Frame.ParameterObject as GapcBondInd;
-						if (val3 == null)
+						GapcBondInd bondIndication = args.Frame.ParameterObject as GapcBondInd;
+						if (bondIndication == null)
 						{
 							throw new Exception($"Unexpected object type for message {args.Frame.Id}");
 						}
-						switch (val3.Info)
+						switch (bondIndication.Info)
 						{
 							case GapcBond.GAPC_PAIRING_REQ:
 							case GapcBond.GAPC_PAIRING_RSP:
@@ -247,27 +247,27 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 							case GapcBond.GAPC_REPEATED_ATTEMPT:
 							case GapcBond.GAPC_OOB_EXCH:
 							case GapcBond.GAPC_NC_EXCH:
-								Log.Debug($"GAPC_BOND_IND (Info:{val3.Info})");
+								Log.Debug($"GAPC_BOND_IND (Info:{bondIndication.Info})");
 								break;
 							case GapcBond.GAPC_LTK_EXCH:
-								ltk = val3.Data.Ltk;
+								ltk = bondIndication.Data.Ltk;
 								break;
 							case GapcBond.GAPC_IRK_EXCH:
-								irk = val3.Data.Irk;
+								irk = bondIndication.Data.Irk;
 								break;
 							case GapcBond.GAPC_CSRK_EXCH:
-								csrk = val3.Data.Csrk;
+								csrk = bondIndication.Data.Csrk;
 								break;
 							case GapcBond.GAPC_PAIRING_SUCCEED:
 								// Success is only recorded here; the task completes when
 								// GAPC_CMP_EVT for the bond operation arrives.
 								ErrorCode = HostStackErrorCode.GAP_ERR_NO_ERROR;
-								Auth = val3.Data.Auth.Info;
-								Log.Debug($"GAPC_BOND_IND (Info:{val3.Info} Auth:{val3.Data.Auth.Info} LTK Present:{val3.Data.Auth.LtkPresent})");
+								Auth = bondIndication.Data.Auth.Info;
+								Log.Debug($"GAPC_BOND_IND (Info:{bondIndication.Info} Auth:{bondIndication.Data.Auth.Info} LTK Present:{bondIndication.Data.Auth.LtkPresent})");
 								break;
 							case GapcBond.GAPC_PAIRING_FAILED:
-								ErrorCode = val3.Data.Reason;
-								Log.Debug($"GAPC_BOND_IND (Info:{val3.Info} Reason:{val3.Data.Reason})");
+								ErrorCode = bondIndication.Data.Reason;
+								Log.Debug($"GAPC_BOND_IND (Info:{bondIndication.Info} Reason:{bondIndication.Data.Reason})");
 								break;
 							default:
 								throw new ArgumentOutOfRangeException();
@@ -276,12 +276,12 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 					}
 				case MessageId.GAPC_CMP_EVT:
 					{
-						GapcCmpEvt val4 = args.Frame.ParameterObject as GapcCmpEvt;
-						if (val4 == null)
+						GapcCmpEvt completeEvent = args.Frame.ParameterObject as GapcCmpEvt;
+						if (completeEvent == null)
 						{
 							throw new Exception($"Unexpected object type for message {args.Frame.Id}");
 						}
-						if (val4.Operation == GapcOperation.GAPC_BOND)
+						if (completeEvent.Operation == GapcOperation.GAPC_BOND)
 						{
 							if (!ErrorCode.HasValue)
 							{
@@ -331,7 +331,7 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 		private void SendBondCommand()
 		{
 			GapIoCap pairingPreferences = CevaConverter.ToGapIoCap(IoCapabilities);
-			GapSecReq authReq3 = GapSecReq.GAP_NO_SEC;
+			GapSecReq securityRequirement = GapSecReq.GAP_NO_SEC;
 			byte authMask = 0;
 			// Authentication request bits: 1 asks for bonding, 4 for MITM protection and 8 for
 			// secure connections. For example, bonding with MITM gives a mask of 5.
@@ -347,10 +347,10 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 			{
 				authMask |= 8;
 			}
-			GapAuth authReq2 = (GapAuth)authMask;
+			GapAuth authRequest = (GapAuth)authMask;
 			// Asks for a 16-byte maximum key size and offers the encryption, identity and link
 			// keys in both directions, with no OOB data.
-			Central.Dongle.TransmitFrame(new Frame(MessageId.GAPC_BOND_CMD, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GAPC, (byte)ConnectionHandle), new GapcBondCmd(GapcOperation.GAPC_BOND, new GapcPairing(pairingPreferences, GapOob.GAP_OOB_AUTH_DATA_NOT_PRESENT, authReq2, 16, GapKdist.GAP_KDIST_ENCKEY | GapKdist.GAP_KDIST_IDKEY | GapKdist.GAP_KDIST_LINKKEY, GapKdist.GAP_KDIST_ENCKEY | GapKdist.GAP_KDIST_IDKEY | GapKdist.GAP_KDIST_LINKKEY, authReq3))));
+			Central.Dongle.TransmitFrame(new Frame(MessageId.GAPC_BOND_CMD, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GAPC, (byte)ConnectionHandle), new GapcBondCmd(GapcOperation.GAPC_BOND, new GapcPairing(pairingPreferences, GapOob.GAP_OOB_AUTH_DATA_NOT_PRESENT, authRequest, 16, GapKdist.GAP_KDIST_ENCKEY | GapKdist.GAP_KDIST_IDKEY | GapKdist.GAP_KDIST_LINKKEY, GapKdist.GAP_KDIST_ENCKEY | GapKdist.GAP_KDIST_IDKEY | GapKdist.GAP_KDIST_LINKKEY, securityRequirement))));
 		}
 
 		protected override void OnCompleted(BleResult result)
