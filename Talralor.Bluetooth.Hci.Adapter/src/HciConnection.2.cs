@@ -131,7 +131,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
       parameter = connectionParameter;
       bleEvents = new List<BleEvent>();
       eventLock = new object();
-      eventLock2 = new object();
+      procedureLock = new object();
       attMtuLock = new object();
       pendingLock = new object();
       creditLock = new object();
@@ -184,7 +184,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
       // Held for the whole wait, so parameter updates, data length updates and peer request
       // replies on this connection run one at a time; a reply from another thread blocks until the
       // wait ends.
-      lock (eventLock2)
+      lock (procedureLock)
       {
         EnsureUsable();
 
@@ -278,7 +278,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
 
     public void ParameterUpdateRequestReply(byte identifier, bool accept)
     {
-      lock (eventLock2)
+      lock (procedureLock)
       {
         // Replies only to the request that is still pending with a matching identifier; stale or
         // duplicate replies, and replies after disconnect or dispose, are dropped silently.
@@ -288,8 +288,8 @@ namespace Talralor.Bluetooth.Hci.Adapter
           if (accept)
           {
             Log.Info($"Update connection parameter request accepted (Interval:{Utility.TimeunitToMs(pendingParameterUpdateRequest.MinInterval, Timeunit.ConnectionEvents)}ms/{Utility.TimeunitToMs(pendingParameterUpdateRequest.MaxInterval, Timeunit.ConnectionEvents)}ms Latency:{pendingParameterUpdateRequest.SlaveLatency} Timeout:{Utility.TimeunitToMs(pendingParameterUpdateRequest.SupervisionTimeout, Timeunit.PollInterval)}ms)");
-            // Started without awaiting, because this method holds eventLock2 and the update would
-            // block on it; the update runs once the lock is released, and its failure goes
+            // Started without awaiting, because this method holds procedureLock and the update
+            // would block on it; the update runs once the lock is released, and its failure goes
             // unobserved.
             UpdateParametersAsync(pendingParameterUpdateRequest.MinInterval, pendingParameterUpdateRequest.MaxInterval, pendingParameterUpdateRequest.SlaveLatency, pendingParameterUpdateRequest.SupervisionTimeout);
           }
@@ -306,7 +306,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
 
     public void RemoteParameterUpdateRequestAccept(int minInterval, int maxInterval, int slaveLatency, int supervisionTimeout)
     {
-      lock (eventLock2)
+      lock (procedureLock)
       {
         // Replies on a disposed or disconnected connection are ignored rather than sent to the
         // controller.
@@ -319,7 +319,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
 
     public void RemoteParameterUpdateRequestReject(HciErrorCode reason)
     {
-      lock (eventLock2)
+      lock (procedureLock)
       {
         if (!disposed && !IsDisconnected)
         {
@@ -337,7 +337,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
       var state = new DataLengthUpdateState();
       state.Connection = this;
 
-      lock (eventLock2)
+      lock (procedureLock)
       {
         EnsureUsable();
 

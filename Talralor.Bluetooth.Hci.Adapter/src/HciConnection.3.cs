@@ -159,7 +159,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
         {
             // Phy updates and RSSI reads share one lock, so an RSSI read waits until a phy update
             // in progress has finished or failed.
-            lock (this.eventLock2)
+            lock (this.procedureLock)
             {
                 this.EnsureUsable();
 
@@ -291,7 +291,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
         {
             // Timeout and token are not used by the read; the call blocks for as long as the
             // controller read takes.
-            lock (this.eventLock2)
+            lock (this.procedureLock)
             {
                 this.EnsureUsable();
 

@@ -32,7 +32,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
 		/// does not block credit handling on the same connection.
 		/// </summary>
 		internal readonly object eventLock;
-		internal readonly object eventLock2;
+		internal readonly object procedureLock;
 		internal readonly object attMtuLock;
 		internal readonly object pendingLock;
 		internal readonly object creditLock;
