@@ -176,9 +176,8 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
                 }
                 foreach (BleGattcDesc bleGattcDesc in descriptors)
                 {
-                  // 10498 is 0x2902, the 16-bit UUID of the Client Characteristic Configuration
-                  // descriptor. If several match, the last one found wins.
-                  if (bleGattcDesc.Uuid.Uuid == (ushort)10498)
+                  // If several match, the last one found wins.
+                  if (bleGattcDesc.Uuid.Uuid == Constants.BLE_UUID_DESCRIPTOR_CLIENT_CHAR_CONFIG)
                     gattcCharacteristic.HandleCccd = bleGattcDesc.Handle;
                 }
                 gattcService.AddCharacteristic((IGattcCharacteristic)gattcCharacteristic);
