@@ -35,7 +35,7 @@ namespace Talralor.BleLibrary.BlueGiga.Tests
                 hub.ReceiveByte(bytes[i]);
                 Assert.Equal(i < 6 ? 0 : i < 13 ? 1 : 2, events.Count);
             }
-            Assert.Equal(0x0213, events[0].Interval);
+            Assert.Equal(0x0213, events[0].Reason);
             Assert.Equal(2, events[1].Connection);
         }
     }

@@ -805,17 +805,17 @@ namespace Talralor.BleLibrary.BlueGiga.Local
 
         private void BootHandler(object sender, BootEvent e)
         {
-            Log.InfoFormat("Dongle Boot (Version:{0}.{1}.{2}.{3} Protocol:{4} LinkLayer:{5} Hw:{6})", e.Major, e.Minor, e.Patch, e.Build, e.Hardware, e.Capabilities, e.ProtocolVersion);
+            Log.InfoFormat("Dongle Boot (Version:{0}.{1}.{2}.{3} Protocol:{4} LinkLayer:{5} Hw:{6})", e.Major, e.Minor, e.Patch, e.Build, e.ProtocolVersion, e.LinkLayerVersion, e.Hardware);
         }
 
         private void ScriptFailureHandler(object sender, TimeoutEvent e)
         {
-            Log.ErrorFormat("BGAPI Script Failure (Address:0x{0:X4} Reason:0x{1:X4})", e.Seconds, e.Count);
+            Log.ErrorFormat("BGAPI Script Failure (Address:0x{0:X4} Reason:0x{1:X4})", e.Address, e.Reason);
         }
 
         private void ProtocolErrorHandler(object sender, ClockSyncEvent e)
         {
-            Log.ErrorFormat("BGAPI Protocol Error {0}", string.Format("0x{0:X4}", e.Ticks));
+            Log.ErrorFormat("BGAPI Protocol Error {0}", string.Format("0x{0:X4}", e.Reason));
         }
 
         // Called when a message is transmitted

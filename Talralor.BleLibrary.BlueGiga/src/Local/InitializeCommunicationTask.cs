@@ -36,21 +36,19 @@ namespace Talralor.BleLibrary.BlueGiga.Local
             var firmwareReady = new AutoResetEvent(false);
             var addressReady = new AutoResetEvent(false);
 
-            // The response fields carry the hello data under these names; they map to major,
-            // minor, build, revision, link layer, protocol and hardware.
             BGAPI.BLE.Responses.System.GetInfoResponseHandler helloLambda = (a, b) =>
             {
-                Log.InfoFormat("Firmware Version: {0}.{1}.{2}.{3}", b.MinInterval, b.MaxInterval, b.Latency, b.Timeout);
-                Log.InfoFormat("Link Layer Version: {0}", b.Handle);
-                Log.InfoFormat("BGAPI Protocol Version: {0}", b.Flags);
-                Log.InfoFormat("Hardware Version: {0}", b.Mode);
+                Log.InfoFormat("Firmware Version: {0}.{1}.{2}.{3}", b.Major, b.Minor, b.Patch, b.Build);
+                Log.InfoFormat("Link Layer Version: {0}", b.LinkLayerVersion);
+                Log.InfoFormat("BGAPI Protocol Version: {0}", b.ProtocolVersion);
+                Log.InfoFormat("Hardware Version: {0}", b.Hardware);
 
-                Information.Add("Firmware Version", string.Format("{0}.{1}.{2}.{3}", b.MinInterval, b.MaxInterval, b.Latency, b.Timeout));
-                Information.Add("Link Layer Version", b.Handle.ToString());
-                Information.Add("BGAPI Protocol Version", b.Flags.ToString());
-                Information.Add("Hardware Version", b.Mode.ToString());
+                Information.Add("Firmware Version", string.Format("{0}.{1}.{2}.{3}", b.Major, b.Minor, b.Patch, b.Build));
+                Information.Add("Link Layer Version", b.LinkLayerVersion.ToString());
+                Information.Add("BGAPI Protocol Version", b.ProtocolVersion.ToString());
+                Information.Add("Hardware Version", b.Hardware.ToString());
 
-                Version = new FirmwareVersion(b.MinInterval, b.MaxInterval, b.Latency, b.Timeout);
+                Version = new FirmwareVersion(b.Major, b.Minor, b.Patch, b.Build);
                 firmwareReady.Set();
             };
 

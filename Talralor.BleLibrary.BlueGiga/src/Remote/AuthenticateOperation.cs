@@ -68,10 +68,10 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 
 			BLE.Responses.SM.DeleteBondingResponseHandler bondedDevicesResponse = (object sender, BLE.Responses.SM.BondedDevicesResponse e) =>
 			{
-				result = BlueGiga.Local.Central.ToBleResult(e.Count);
-				if (e.Count != 0)
+				result = BlueGiga.Local.Central.ToBleResult(e.Result);
+				if (e.Result != 0)
 				{
-					_authenticationResultCode = e.Count;
+					_authenticationResultCode = e.Result;
 				}
 
 				signal.Set();
@@ -84,10 +84,10 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 					return;
 				}
 
-				result = BlueGiga.Local.Central.ToBleResult(e.Passkey);
-				if (e.Passkey != 0)
+				result = BlueGiga.Local.Central.ToBleResult(e.Result);
+				if (e.Result != 0)
 				{
-					_authenticationResultCode = e.Passkey;
+					_authenticationResultCode = e.Result;
 				}
 
 				signal.Set();
@@ -214,11 +214,11 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				return;
 			}
 
-			_authenticationResultCode = e.Code;
-			Log.Info($"Peripheral bonding failed (Connection: 0x{e.Handle:X2} Result: 0x{e.Code:X4})");
+			_authenticationResultCode = e.Result;
+			Log.Info($"Peripheral bonding failed (Connection: 0x{e.Handle:X2} Result: 0x{e.Result:X4})");
 			CentralManager.BGAPIDispatcher.QueueUserWorkItem((state) =>
 			{
-				Completed(BlueGiga.Local.Central.ToBleResult(e.Code), null);
+				Completed(BlueGiga.Local.Central.ToBleResult(e.Result), null);
 			}, null);
 		}
 

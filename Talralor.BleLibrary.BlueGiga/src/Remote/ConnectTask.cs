@@ -31,16 +31,16 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
             var connectResponseCallback = new ConnectDirectResponseHandler(
                 (s, e) =>
                 {
-                    result = Central.ToBleResult(e.Interval);
+                    result = Central.ToBleResult(e.Result);
 
-                    if (e.Interval != 0)
+                    if (e.Result != 0)
                     {
-                        Log.WarnFormat("Connect failed with result 0x{0:X4}", e.Interval);
+                        Log.WarnFormat("Connect failed with result 0x{0:X4}", e.Result);
                     }
 
                     if (result == BleResult.Success)
                     {
-                        ConnectionHandle = e.Status;
+                        ConnectionHandle = e.ConnectionHandle;
                     }
 
                     waitHandle.Set();

@@ -42,10 +42,10 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
       EncryptStartResponseHandler encryptStartCommandResponse = delegate (object s, PasskeyResponse e)
       {
         if (e.Handle != Peripheral.ConnectionHandle) { return; }
-        registeredResult = Central.ToBleResult(e.Passkey);
-        if (e.Passkey != 0)
+        registeredResult = Central.ToBleResult(e.Result);
+        if (e.Result != 0)
         {
-          mRegisteredResult = e.Passkey;
+          mRegisteredResult = e.Result;
         }
         responseWaitHandle.Set();
       };

@@ -154,16 +154,14 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 		{
 			// Both the connection and the characteristic handle must match, because other tasks on
 			// the same connection raise the same event.
-			if (e.Connection != this.ConnectionHandle || e.End != this.HandleValue)
+			if (e.Connection != this.ConnectionHandle || e.CharacteristicHandle != this.HandleValue)
 			{
 				return;
 			}
-			base.Log.Debug(string.Format("BglibOnBleEventAttClientProcedureCompleted (Connection:0x{0:X2} Handle:0x{1:X4}", e.Connection, e.End));
+			base.Log.Debug(string.Format("BglibOnBleEventAttClientProcedureCompleted (Connection:0x{0:X2} Handle:0x{1:X4}", e.Connection, e.CharacteristicHandle));
 			base.CentralManager.BGAPIDispatcher.QueueUserWorkItem(delegate(object state)
 			{
-				// The Start field of this event is passed as the status code here, as the shown
-				// code does.
-				this.Completed(Central.ToBleResult(e.Start), null);
+				this.Completed(Central.ToBleResult(e.Result), null);
 			}, null);
 		}
 
@@ -177,7 +175,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 			{
 				e.Connection,
 				e.Handle,
-				e.Flags,
+				e.Type,
 				TextConverter.GetText(e.Value)
 			}));
 			base.CentralManager.BGAPIDispatcher.QueueUserWorkItem(delegate(object state)

@@ -281,7 +281,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 			{
 				return;
 			}
-			base.Log.Debug(string.Format("BglibOnBleEventAttClientProcedureCompleted (Connection:0x{0:X2} Handle:0x{1:X4})", e.Connection, e.End));
+			base.Log.Debug(string.Format("BglibOnBleEventAttClientProcedureCompleted (Connection:0x{0:X2} Handle:0x{1:X4})", e.Connection, e.CharacteristicHandle));
 			base.CentralManager.BGAPIDispatcher.QueueUserWorkItem(delegate(object state)
 			{
 				if (this.UseQueuedWrite)
@@ -289,13 +289,13 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 					// While segments are still being prepared, completion events for other handles
 					// are ignored; once the execute step has started, any event on this connection
 					// is taken as its completion.
-					if (e.End != this.HandleValue && !this.ExecuteWrite)
+					if (e.CharacteristicHandle != this.HandleValue && !this.ExecuteWrite)
 					{
 						return;
 					}
 					// A zero status after a segment sends the next one; after the execute step it
 					// ends the task with success.
-					if (e.Start == 0)
+					if (e.Result == 0)
 					{
 						if (!this.ExecuteWrite)
 						{
@@ -305,11 +305,11 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 						this.Completed(BleResult.Success, null);
 						return;
 					}
-					this.Completed(Central.ToBleResult(e.Start), null);
+					this.Completed(Central.ToBleResult(e.Result), null);
 				}
-				else if (e.End == this.HandleValue)
+				else if (e.CharacteristicHandle == this.HandleValue)
 				{
-					this.Completed(Central.ToBleResult(e.Start), null);
+					this.Completed(Central.ToBleResult(e.Result), null);
 				}
 			}, null);
 		}

@@ -484,16 +484,14 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 					// Process the disconnection in another thread
 					Adapter.BGAPIDispatcher.QueueUserWorkItem((context) =>
 					{
-						// The disconnect reason code is carried in the Interval field of this
-						// event.
-						Log.Debug(string.Format("Peripheral disconnected (Connection:0x{0:X2} Reason:0x{1:X2})", args.Connection, args.Interval));
+						Log.Debug(string.Format("Peripheral disconnected (Connection:0x{0:X2} Reason:0x{1:X2})", args.Connection, args.Reason));
 
 						// Remove service and characteristic handles for the connection
 						ResetConnection();
 
 						// Map the error code to a disconnect reason
 						DisconnectReason reason;
-						switch (args.Interval)
+						switch (args.Reason)
 						{
 							case 0x0208: reason = DisconnectReason.TimedOut; break;
 							case 0x0216: reason = DisconnectReason.ControlDisconnect; break;

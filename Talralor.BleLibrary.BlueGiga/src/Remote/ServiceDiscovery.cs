@@ -134,10 +134,6 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
       base.Cleanup();
     }
 
-    /// <summary>
-    /// Handle and Offset carry the service's start and end handles, used later to bound the
-    /// per-service queries.
-    /// </summary>
     private void ServiceFound
     (
       object sender,
@@ -147,27 +143,27 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
       if (args.Connection != mConnection) { return; }
       // The adapter delivers the UUID little-endian; it is reversed in place before building the
       // Uuid.
-      Array.Reverse(args.Value);
-      Uuid uuid = new Uuid(args.Value);
+      Array.Reverse(args.Uuid);
+      Uuid uuid = new Uuid(args.Uuid);
       CentralManager.Log.Debug
       (
         string.Format
         (
           "Service discovered (Connection:0x{0:X2} UUID:{1} Start:0x{2:X4} End:0x{3:X4})",
-          args.Connection, uuid, args.Handle, args.Offset
+          args.Connection, uuid, args.Start, args.End
         )
       );
-      Services.Add(new BlueGigaService(uuid, args.Handle, args.Offset));
+      Services.Add(new BlueGigaService(uuid, args.Start, args.End));
     }
 
     /// <summary>
-    /// Flag value 0x03 marks a value from the read-by-type procedure; other attribute values are
+    /// Type 0x03 marks a value from the read-by-type procedure; other attribute values are
     /// ignored here.
     /// </summary>
     private void CharacteristicFound(object sender, AttributeIndicationEvent args)
     {
       if (args.Connection != mConnection) { return; }
-      if (args.Flags == 0x03)
+      if (args.Type == 0x03)
       {
         byte[] data = args.Value;
         // Value is 1 property byte, 2 handle bytes, then a 2 or 16 byte UUID, giving 5 or 19
@@ -203,8 +199,8 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
     private void DescriptorFound(object sender, AttributeNotificationEvent args)
     {
       if (args.Connection != mConnection) { return; }
-      Array.Reverse(args.Value);
-      Uuid uuid = new Uuid(args.Value);
+      Array.Reverse(args.Uuid);
+      Uuid uuid = new Uuid(args.Uuid);
       CentralManager.Log.Debug
       (
         string.Format
@@ -276,7 +272,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
       // event thread.
       CentralManager.BGAPIDispatcher.QueueUserWorkItem(delegate
       {
-        BleResult bleResult = Central.ToBleResult(args.Start);
+        BleResult bleResult = Central.ToBleResult(args.Result);
         if (mSearchState == DiscoveryPhase.Idle)
         {
           if (bleResult == BleResult.Success)
@@ -285,7 +281,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
           }
           else
           {
-            CentralManager.Log.Warn(string.Format("Service discovery failed (Connection:0x{0:X2} Result:0x{1:X4})", args.Connection, args.Start));
+            CentralManager.Log.Warn(string.Format("Service discovery failed (Connection:0x{0:X2} Result:0x{1:X4})", args.Connection, args.Result));
           }
           // A service query that completes with no services still counts as success, and the later
           // phases are skipped.
@@ -326,7 +322,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
               string.Format
               (
                 "Characteristic discovery failed (Connection:0x{0:X2} Handle:0x{1:X4} Result:0x{2:X4})",
-                args.Connection, args.End, args.Start
+                args.Connection, args.CharacteristicHandle, args.Result
               )
             );
             Completed(bleResult, null);
@@ -341,7 +337,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
               string.Format
               (
                 "Descriptor discovery failed (Connection:0x{0:X2} Handle:0x{1:X4} Result:0x{2:X4})",
-                args.Connection, args.End, args.Start
+                args.Connection, args.CharacteristicHandle, args.Result
               )
             );
             Completed(bleResult, null);

@@ -243,12 +243,12 @@ namespace Talralor.BleLibrary.BlueGiga.Service
             {
                 return;
             }
-            if (e.Flags == 1 && notifying)
+            if (e.Type == 1 && notifying)
             {
                 value = e.Value;
                 Peripheral.Central.Adapter.TriggerEvent(NotificationReceived, this, new NotificationReceivedEventArgs(e.Value));
             }
-            else if (e.Flags == 2 && indicating)
+            else if (e.Type == 2 && indicating)
             {
                 value = e.Value;
                 Peripheral.Central.Adapter.TriggerEvent(IndicationReceived, this, new IndicationReceivedEventArgs(e.Value));

@@ -192,11 +192,11 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI.BLE.Events.SM
     internal sealed class PasskeyRequestEvent : EventArgs
     {
         internal readonly byte Handle;
-        internal readonly ushort Code;
-        internal PasskeyRequestEvent(byte handle, ushort code)
+        internal readonly ushort Result;
+        internal PasskeyRequestEvent(byte handle, ushort result)
         {
             Handle = handle;
-            Code = code;
+            Result = result;
         }
     }
     internal sealed class PasskeyDisplayEvent : EventArgs
@@ -247,31 +247,30 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI.BLE.Events.ATTClient
     internal sealed class FindInformationFoundEvent : EventArgs
     {
         internal readonly byte Connection;
-        internal readonly ushort Start;
-        internal readonly ushort End;
-        internal FindInformationFoundEvent(byte connection, ushort start, ushort end)
+        internal readonly ushort Result;
+        internal readonly ushort CharacteristicHandle;
+        internal FindInformationFoundEvent(byte connection, ushort result, ushort characteristicHandle)
         {
             Connection = connection;
-            Start = start;
-            End = end;
+            Result = result;
+            CharacteristicHandle = characteristicHandle;
         }
     }
     /// <summary>
-    /// Holds the values of an attribute read. Value keeps the caller's array as given, and Offset
-    /// places it within the attribute.
+    /// Holds the values of an attribute read. Uuid keeps the caller's array as given.
     /// </summary>
     internal sealed class AttributeReadEvent : EventArgs
     {
         internal readonly byte Connection;
-        internal readonly ushort Handle;
-        internal readonly ushort Offset;
-        internal readonly byte[] Value;
-        internal AttributeReadEvent(byte connection, ushort handle, ushort offset, byte[] value)
+        internal readonly ushort Start;
+        internal readonly ushort End;
+        internal readonly byte[] Uuid;
+        internal AttributeReadEvent(byte connection, ushort start, ushort end, byte[] uuid)
         {
             Connection = connection;
-            Handle = handle;
-            Offset = offset;
-            Value = value;
+            Start = start;
+            End = end;
+            Uuid = uuid;
         }
     }
     internal sealed class GroupFoundEvent : EventArgs
@@ -294,25 +293,25 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI.BLE.Events.ATTClient
     {
         internal readonly byte Connection;
         internal readonly ushort Handle;
-        internal readonly byte[] Value;
-        internal AttributeNotificationEvent(byte connection, ushort handle, byte[] value)
+        internal readonly byte[] Uuid;
+        internal AttributeNotificationEvent(byte connection, ushort handle, byte[] uuid)
         {
             Connection = connection;
             Handle = handle;
-            Value = value;
+            Uuid = uuid;
         }
     }
     internal sealed class AttributeIndicationEvent : EventArgs
     {
         internal readonly byte Connection;
         internal readonly ushort Handle;
-        internal readonly byte Flags;
+        internal readonly byte Type;
         internal readonly byte[] Value;
-        internal AttributeIndicationEvent(byte connection, ushort handle, byte flags, byte[] value)
+        internal AttributeIndicationEvent(byte connection, ushort handle, byte type, byte[] value)
         {
             Connection = connection;
             Handle = handle;
-            Flags = flags;
+            Type = type;
             Value = value;
         }
     }
@@ -391,11 +390,11 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI.BLE.Events.Connection
     internal sealed class ConnectionUpdateEvent : EventArgs
     {
         internal readonly byte Connection;
-        internal readonly ushort Interval;
-        internal ConnectionUpdateEvent(byte connection, ushort interval)
+        internal readonly ushort Reason;
+        internal ConnectionUpdateEvent(byte connection, ushort reason)
         {
             Connection = connection;
-            Interval = interval;
+            Reason = reason;
         }
     }
 }
@@ -461,8 +460,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI.BLE.Events.Flash
 namespace Talralor.BleLibrary.BlueGiga.BGAPI.BLE.Events.System
 {
     /// <summary>
-    /// Holds the version and capability values reported at boot. All of them are stored exactly as
-    /// passed in.
+    /// Holds the version values reported at boot. All of them are stored exactly as passed in.
     /// </summary>
     internal sealed class BootEvent : EventArgs
     {
@@ -470,18 +468,18 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI.BLE.Events.System
         internal readonly ushort Minor;
         internal readonly ushort Patch;
         internal readonly ushort Build;
-        internal readonly ushort Capabilities;
-        internal readonly byte Hardware;
+        internal readonly ushort LinkLayerVersion;
         internal readonly byte ProtocolVersion;
-        internal BootEvent(ushort major, ushort minor, ushort patch, ushort build, ushort capabilities, byte hardware, byte protocolVersion)
+        internal readonly byte Hardware;
+        internal BootEvent(ushort major, ushort minor, ushort patch, ushort build, ushort linkLayerVersion, byte protocolVersion, byte hardware)
         {
             Major = major;
             Minor = minor;
             Patch = patch;
             Build = build;
-            Capabilities = capabilities;
-            Hardware = hardware;
+            LinkLayerVersion = linkLayerVersion;
             ProtocolVersion = protocolVersion;
+            Hardware = hardware;
         }
     }
     internal sealed class DebugOutputEvent : EventArgs
@@ -514,12 +512,12 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI.BLE.Events.System
     }
     internal sealed class TimeoutEvent : EventArgs
     {
-        internal readonly ushort Seconds;
-        internal readonly ushort Count;
-        internal TimeoutEvent(ushort seconds, ushort count)
+        internal readonly ushort Address;
+        internal readonly ushort Reason;
+        internal TimeoutEvent(ushort address, ushort reason)
         {
-            Seconds = seconds;
-            Count = count;
+            Address = address;
+            Reason = reason;
         }
     }
     /// <summary>
@@ -534,10 +532,10 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI.BLE.Events.System
     }
     internal sealed class ClockSyncEvent : EventArgs
     {
-        internal readonly ushort Ticks;
-        internal ClockSyncEvent(ushort ticks)
+        internal readonly ushort Reason;
+        internal ClockSyncEvent(ushort reason)
         {
-            Ticks = ticks;
+            Reason = reason;
         }
     }
 }
@@ -789,12 +787,12 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI.BLE.Responses.GAP
     }
     internal sealed class ScanDataResponse : EventArgs
     {
-        internal readonly ushort Interval;
-        internal readonly byte Status;
-        internal ScanDataResponse(ushort interval, byte status)
+        internal readonly ushort Result;
+        internal readonly byte ConnectionHandle;
+        internal ScanDataResponse(ushort result, byte connectionHandle)
         {
-            Interval = interval;
-            Status = status;
+            Result = result;
+            ConnectionHandle = connectionHandle;
         }
     }
     internal sealed class ConnectStartResponse : EventArgs
@@ -883,11 +881,11 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI.BLE.Responses.SM
     internal sealed class PasskeyResponse : EventArgs
     {
         internal readonly byte Handle;
-        internal readonly ushort Passkey;
-        internal PasskeyResponse(byte handle, ushort passkey)
+        internal readonly ushort Result;
+        internal PasskeyResponse(byte handle, ushort result)
         {
             Handle = handle;
-            Passkey = passkey;
+            Result = result;
         }
     }
     internal sealed class PairingStartResponse : EventArgs
@@ -898,10 +896,10 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI.BLE.Responses.SM
     }
     internal sealed class BondedDevicesResponse : EventArgs
     {
-        internal readonly ushort Count;
-        internal BondedDevicesResponse(ushort count)
+        internal readonly ushort Result;
+        internal BondedDevicesResponse(ushort result)
         {
-            Count = count;
+            Result = result;
         }
     }
     internal sealed class BondClearResponse : EventArgs

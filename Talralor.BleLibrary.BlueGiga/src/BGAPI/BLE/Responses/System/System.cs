@@ -3,35 +3,35 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI.BLE.Responses.System
     using global::System;
 
     /// <summary>
-    /// Immutable carrier for connection parameters; the fields are readonly, so handlers see the
-    /// values exactly as given to the constructor and cannot change them.
+    /// Immutable carrier for the version values of a get info reply; the fields are readonly, so
+    /// handlers see the values exactly as given to the constructor and cannot change them.
     /// </summary>
     internal sealed class ConnectionParamsEventArgs : EventArgs
     {
-        internal ConnectionParamsEventArgs(ushort minInterval, ushort maxInterval, ushort latency, ushort timeout, ushort handle, byte flags, byte mode)
+        internal ConnectionParamsEventArgs(ushort major, ushort minor, ushort patch, ushort build, ushort linkLayerVersion, byte protocolVersion, byte hardware)
         {
-            MinInterval = minInterval;
-            MaxInterval = maxInterval;
-            Latency = latency;
-            Timeout = timeout;
-            Handle = handle;
-            Flags = flags;
-            Mode = mode;
+            Major = major;
+            Minor = minor;
+            Patch = patch;
+            Build = build;
+            LinkLayerVersion = linkLayerVersion;
+            ProtocolVersion = protocolVersion;
+            Hardware = hardware;
         }
 
-        internal readonly ushort MinInterval;
+        internal readonly ushort Major;
 
-        internal readonly ushort MaxInterval;
+        internal readonly ushort Minor;
 
-        internal readonly ushort Latency;
+        internal readonly ushort Patch;
 
-        internal readonly ushort Timeout;
+        internal readonly ushort Build;
 
-        internal readonly ushort Handle;
+        internal readonly ushort LinkLayerVersion;
 
-        internal readonly byte Flags;
+        internal readonly byte ProtocolVersion;
 
-        internal readonly byte Mode;
+        internal readonly byte Hardware;
     }
 
     internal sealed class StatusDataEventArgs : EventArgs
