@@ -67,14 +67,14 @@ namespace Talralor.Bluetooth.Hci.Adapter
                         // the pairing failed before the exception is thrown.
                         var pubKeyCompleteEvent =
                             Connection.WaitForEvent<ReadLocalP256PublicKeyCompleteEvent>(
-                                Callback2 ?? (Callback2 = ScheduleP256Read),
+                                ScheduleP256ReadAction ?? (ScheduleP256ReadAction = ScheduleP256Read),
                                 BleEventId.ReadLocalP256PublicKeyComplete,
                                 exchange.Request.TimeoutSource.Token.WaitHandle, CancellationToken);
                         if (pubKeyCompleteEvent.Status != HciErrorCode.Success) {
                             Connection.Log.Warn(string.Format("Read P256 public key failed with reason '{0}'", pubKeyCompleteEvent.Status));
                             // Handlers are cached in fields (the ?? assignments) so each one is
                             // allocated only once.
-                            HciAdapter.InvokeAndTranslate(Callback3 ?? (Callback3 = FailPublicKey), false);
+                            HciAdapter.InvokeAndTranslate(FailPublicKeyAction ?? (FailPublicKeyAction = FailPublicKey), false);
                             throw new SmpPairingFailedException(SmpPairingFailedReason.UnspecifiedReason);
                         }
                         exchange.LocalPublicKey = pubKeyCompleteEvent.PublicKey;
@@ -124,7 +124,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
 
                                 if (!cb.SequenceEqual(cbCheck)) {
                                     Connection.Log.Warn("Confirm check failed");
-                                    HciAdapter.InvokeAndTranslate(Callback4 ?? (Callback4 = FailConfirm), false);
+                                    HciAdapter.InvokeAndTranslate(FailConfirmAction ?? (FailConfirmAction = FailConfirm), false);
                                     throw new SmpPairingFailedException(SmpPairingFailedReason.ConfirmValueFailed);
                                 }
                                 Connection.Log.Info("Confirm check passed");
@@ -175,7 +175,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
 
                         if (dhKeyCompleteEvent.Status != HciErrorCode.Success) {
                             Connection.Log.Warn(string.Format("DHKey generation failed with reason '{0}'", dhKeyCompleteEvent.Status));
-                            HciAdapter.InvokeAndTranslate(Callback5 ?? (Callback5 = FailDhKey), false);
+                            HciAdapter.InvokeAndTranslate(FailDhKeyAction ?? (FailDhKeyAction = FailDhKey), false);
                             throw new SmpPairingFailedException(SmpPairingFailedReason.UnspecifiedReason);
                         }
 
@@ -218,7 +218,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                         byte[] ea = CryptographicToolbox.Function_f6(mackey, remoteRandom, exchange.LocalNonce, r, payload2, a1, a2);
                         if (!ea.SequenceEqual(remoteAuthenticationTag)) {
                             Connection.Log.Warn("DHKey check failed");
-                            HciAdapter.InvokeAndTranslate(Callback6 ?? (Callback6 = FailDhKeyCheck), false);
+                            HciAdapter.InvokeAndTranslate(FailDhKeyCheckAction ?? (FailDhKeyCheckAction = FailDhKeyCheck), false);
                             throw new SmpPairingFailedException(SmpPairingFailedReason.DhKeyCheckFailed);
                         }
                         Connection.Log.Info("DHKey check passed");
@@ -295,7 +295,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                         // while the peer confirm is awaited; otherwise c1 gets null.
                         if (!remoteSecurityConfirm.SequenceEqual(localSecurityConfirm)) {
                             Connection.Log.Warn("Confirm check failed");
-                            HciAdapter.InvokeAndTranslate(Callback7 ?? (Callback7 = FailSlaveConfirm), false);
+                            HciAdapter.InvokeAndTranslate(FailSlaveConfirmAction ?? (FailSlaveConfirmAction = FailSlaveConfirm), false);
                             throw new SmpPairingFailedException(SmpPairingFailedReason.ConfirmValueFailed);
                         }
 
@@ -367,7 +367,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
             }
 
             internal void ScheduleP256Read() {
-                HciAdapter.InvokeAndTranslate(Callback1 ?? (Callback1 = ReadLocalP256Key), true);
+                HciAdapter.InvokeAndTranslate(ReadLocalP256KeyAction ?? (ReadLocalP256KeyAction = ReadLocalP256Key), true);
             }
 
             internal void ReadLocalP256Key() {

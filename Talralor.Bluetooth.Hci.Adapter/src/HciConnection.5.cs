@@ -705,14 +705,14 @@ namespace Talralor.Bluetooth.Hci.Adapter
             public SecurityParameter SecurityParameter;
             public HciConnection Connection;
             public CancellationToken CancellationToken;
-            public Action Callback1;
-            public Action Callback2;
-            public Action Callback3;
-            public Action Callback4;
-            public Action Callback5;
-            public Action Callback6;
-            public Action Callback7;
-            public Action Callback8;
+            public Action ReadLocalP256KeyAction;
+            public Action ScheduleP256ReadAction;
+            public Action FailPublicKeyAction;
+            public Action FailConfirmAction;
+            public Action FailDhKeyAction;
+            public Action FailDhKeyCheckAction;
+            public Action FailSlaveConfirmAction;
+            public Action FailPasskeyEntryAction;
         }
     }
 }

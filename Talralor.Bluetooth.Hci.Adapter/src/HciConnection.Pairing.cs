@@ -177,7 +177,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                     {
                         // The failure action is queued without the flag used elsewhere before the
                         // exception reports the method as unsupported.
-                        var failAction = Request.Context.Callback8 ?? (Request.Context.Callback8 = new Action(Request.Context.FailPasskeyEntry));
+                        var failAction = Request.Context.FailPasskeyEntryAction ?? (Request.Context.FailPasskeyEntryAction = new Action(Request.Context.FailPasskeyEntry));
                         Talralor.Bluetooth.Hci.Adapter.Adapter.InvokeAndTranslate(failAction, false);
                         throw new SmpPairingFailedException(SmpPairingFailedReason.PairingNotSupported);
                     }
