@@ -18,7 +18,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
         /// retries its Send method while the adapter is busy, and the Send methods read the fields,
         /// so those fields must be set before the requests.
         /// </summary>
-        private sealed class KeyExchangeState2
+        private sealed class InitiatorKeyExchangeState
         {
             public byte[] LocalPublicKey;
             public ReadLocalP256PublicKeyCompleteEvent LocalPublicKeyEvent;
@@ -27,7 +27,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
             public Action OnComplete;
             public byte[] DhKeyCheck;
             public byte[] EncryptionKey;
-            public PairingContext2 Session;
+            public PairingSessionContext Session;
             public Action SendPublicKeyAction;
             public Action OnPublicKeyReceived;
             public Action SendPairingRandomAction;
@@ -160,7 +160,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
         private sealed class ConfirmState
         {
             public byte[] ConfirmValue;
-            public KeyExchangeState2 KeyExchange;
+            public InitiatorKeyExchangeState KeyExchange;
             public Action SendConfirmAction;
 
             internal void RequestSendConfirm()
@@ -183,7 +183,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
             public byte[] ConfirmValue;
             public byte[] RandomValue;
             public byte[] ShortTermKey;
-            public PairingContext2 Context;
+            public PairingSessionContext Context;
             public Action SendConfirmAction;
             public Action SendRandomAction;
             public Action StartEncryptionAction;

@@ -40,7 +40,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
 			{
 				// Holds what the later key distribution needs: the local parameters, the chosen
 				// method and the keys handed to the peer.
-				var context = new PairingContext2();
+				var context = new PairingSessionContext();
 				context.Parent = this;
 				// The 30000 ms timeout covers the whole pairing run, not each step; every wait
 				// below uses this same token.
@@ -77,7 +77,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
 					Action additionalCustomAction = null;
 					if (lescMode)
 					{
-						var keyExchange = new KeyExchangeState2();
+						var keyExchange = new InitiatorKeyExchangeState();
 						keyExchange.Session = context;
 						byte[] peerRandom = null;
 						byte[] macKey = null;
@@ -451,7 +451,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
 			}
 		}
 
-		private sealed class PairingContext2
+		private sealed class PairingSessionContext
 		{
 			public CancellationTokenSource TimeoutSource;
 			public SecurityParameter LocalParameters;
