@@ -172,9 +172,9 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
         /// <summary>
         /// GAP end procedure; the argument is not part of the command.
         /// </summary>
-        internal byte[] GAPEndProcedureBuild(byte procedure)
+        internal byte[] BuildEndProcedureCommand(byte procedure)
         {
-            return BuildResetCommand();
+            return BuildEndProcedureCommand();
         }
 
         internal byte[] BuildAddressGetCommand()

@@ -387,14 +387,14 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
         /// only the bytes after the header, so it must change whenever a parameter is added or
         /// removed. Multi-byte values are written low byte first.
         /// </summary>
-        internal byte[] BuildHandleValueCommand(byte connection, ushort handle)
+        internal byte[] BuildReadByHandleCommand(byte connection, ushort handle)
         {
             // A handle of 0x1234 is sent as 0x34 then 0x12. The payload is 3 bytes: the connection
             // byte plus the 2-byte handle.
             return new byte[] { 0x00, 0x03, 0x04, 0x04, connection, (byte)handle, (byte)(handle >> 8) };
         }
 
-        internal byte[] BuildWriteWithDataCommand(byte connection, ushort handle, byte[] data)
+        internal byte[] BuildAttributeWriteCommand(byte connection, ushort handle, byte[] data)
         {
             // The frame is 8 header and fixed bytes plus the data. A null data array throws here,
             // before anything is built.
@@ -409,10 +409,10 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
             return _message;
         }
 
-        internal byte[] BuildNotifyWithDataCommand(byte connection, ushort handle, byte[] data)
+        internal byte[] BuildWriteCommandCommand(byte connection, ushort handle, byte[] data)
         {
             byte[] _message = new byte[8 + data.Length];
-            // The layout matches BuildWriteWithDataCommand and differs only in command byte 0x06.
+            // The layout matches BuildAttributeWriteCommand and differs only in command byte 0x06.
             Array.Copy(new byte[] { 0x00, (byte)(4 + data.Length), 0x04, 0x06, connection, (byte)handle, (byte)(handle >> 8), (byte)data.Length }, 0, _message, 0, 8);
             Array.Copy(data, 0, _message, 8, data.Length);
             return _message;
@@ -424,7 +424,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
             return new byte[] { 0x00, 0x01, 0x04, 0x07, connection };
         }
 
-        internal byte[] BuildHandleQueryCommand(byte connection, ushort handle)
+        internal byte[] BuildReadLongCommand(byte connection, ushort handle)
         {
             return new byte[] { 0x00, 0x03, 0x04, 0x08, connection, (byte)handle, (byte)(handle >> 8) };
         }
@@ -434,7 +434,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
         /// data bytes byte 1 is 8 and the frame is 12 bytes long. Data must stay at most 249 bytes
         /// for byte 1 to hold the count.
         /// </summary>
-        internal byte[] BuildHandleRangeWithDataCommand(byte connection, ushort handle, ushort offset, byte[] data)
+        internal byte[] BuildPrepareWriteCommand(byte connection, ushort handle, ushort offset, byte[] data)
         {
             byte[] _message = new byte[10 + data.Length];
             Array.Copy(new byte[] { 0x00, (byte)(6 + data.Length), 0x04, 0x09, connection, (byte)handle, (byte)(handle >> 8), (byte)offset, (byte)(offset >> 8), (byte)data.Length }, 0, _message, 0, 10);
@@ -442,7 +442,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
             return _message;
         }
 
-        internal byte[] BuildBytePairCommand(byte connection, byte commit)
+        internal byte[] BuildExecuteWriteCommand(byte connection, byte commit)
         {
             return new byte[] { 0x00, 0x02, 0x04, 0x0A, connection, commit };
         }
@@ -460,22 +460,22 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
             return _message;
         }
 
-        internal byte[] BuildTwoByteCommand(byte handle, byte bonding)
+        internal byte[] BuildEncryptStartCommand(byte handle, byte bonding)
         {
             return new byte[] { 0x00, 0x02, 0x05, 0x00, handle, bonding };
         }
 
-        internal byte[] BuildOneByteCommand(byte bondable)
+        internal byte[] BuildSetBondableModeCommand(byte bondable)
         {
             return new byte[] { 0x00, 0x01, 0x05, 0x01, bondable };
         }
 
-        internal byte[] BuildOneByteQueryCommand(byte handle)
+        internal byte[] BuildDeleteBondingCommand(byte handle)
         {
             return new byte[] { 0x00, 0x01, 0x05, 0x02, handle };
         }
 
-        internal byte[] BuildThreeByteCommand(byte mitm, byte minKeySize, byte ioCapabilities)
+        internal byte[] BuildSetParametersCommand(byte mitm, byte minKeySize, byte ioCapabilities)
         {
             return new byte[] { 0x00, 0x03, 0x05, 0x03, mitm, minKeySize, ioCapabilities };
         }
@@ -484,7 +484,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
         /// The passkey goes out as 4 bytes, low byte first. For example, 123456 (0x0001E240)
         /// becomes 0x40, 0xE2, 0x01, 0x00. The payload is 5 bytes including the handle byte.
         /// </summary>
-        internal byte[] BuildUintValueCommand(byte handle, uint passkey)
+        internal byte[] BuildPasskeyEntryCommand(byte handle, uint passkey)
         {
             return new byte[] { 0x00, 0x05, 0x05, 0x04, handle, (byte)passkey, (byte)(passkey >> 8), (byte)(passkey >> 16), (byte)(passkey >> 24) };
         }
@@ -492,7 +492,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
         /// <summary>
         /// A command with no parameters is just the 4-byte header with length 0.
         /// </summary>
-        internal byte[] BuildEmptyCommand()
+        internal byte[] BuildGetBondsCommand()
         {
             return new byte[] { 0x00, 0x00, 0x05, 0x05 };
         }
@@ -519,7 +519,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
             return new byte[] { 0x00, 0x02, 0x06, 0x01, discoverMode, connectMode };
         }
 
-        internal byte[] BuildSingleHandleCommand(byte mode)
+        internal byte[] BuildDiscoverCommand(byte mode)
         {
             return new byte[] { 0x00, 0x01, 0x06, 0x02, mode };
         }
@@ -528,7 +528,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
         /// The address must have at least 6 bytes. Only the first 6 are sent, and a shorter array
         /// makes Array.Copy throw.
         /// </summary>
-        internal byte[] BuildConnectionSetupCommand(byte[] address, byte addressType, ushort intervalMin, ushort intervalMax, ushort timeout, ushort latency)
+        internal byte[] BuildConnectDirectCommand(byte[] address, byte addressType, ushort intervalMin, ushort intervalMax, ushort timeout, ushort latency)
         {
             // Bytes 4 to 9 are zero placeholders that the address then overwrites. The payload of
             // 0x0F (15) is 6 address bytes, 1 type byte and four 2-byte values, each written low
@@ -540,7 +540,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
             return _message;
         }
 
-        internal byte[] BuildResetCommand()
+        internal byte[] BuildEndProcedureCommand()
         {
             return new byte[] { 0x00, 0x00, 0x06, 0x04 };
         }
@@ -557,7 +557,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
             return new byte[] { 0x00, 0x03, 0x06, 0x06, scanPolicy, advertisingPolicy, duplicateFiltering };
         }
 
-        internal byte[] BuildUshortByteCommand(ushort scanInterval, ushort scanWindow, byte active)
+        internal byte[] BuildSetScanParametersCommand(ushort scanInterval, ushort scanWindow, byte active)
         {
             // The payload is two 2-byte values followed by one byte, for 5 bytes in total.
             return new byte[] { 0x00, 0x05, 0x06, 0x07, (byte)scanInterval, (byte)(scanInterval >> 8), (byte)scanWindow, (byte)(scanWindow >> 8), active };
@@ -592,7 +592,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI
             return _message;
         }
 
-        internal byte[] BuildUshortPairCommand(ushort scanInterval, ushort scanWindow)
+        internal byte[] BuildSetInitiatingConParametersCommand(ushort scanInterval, ushort scanWindow)
         {
             return new byte[] { 0x00, 0x04, 0x06, 0x0B, (byte)scanInterval, (byte)(scanInterval >> 8), (byte)scanWindow, (byte)(scanWindow >> 8) };
         }

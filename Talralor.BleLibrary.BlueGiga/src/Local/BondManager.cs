@@ -55,7 +55,7 @@ namespace Talralor.BleLibrary.BlueGiga.Local
 			Central.BGAPIHostInternal.BondStatus += new BondStatusEventHandler(OnBonded);
 
 			//get list of already-stored bonds
-			Central.EnqueuePacket(Central.BGAPIHostInternal.BuildEmptyCommand(), true);
+			Central.EnqueuePacket(Central.BGAPIHostInternal.BuildGetBondsCommand(), true);
 		}
 
 		public void DeleteBond(IBond bond)
@@ -70,7 +70,7 @@ namespace Talralor.BleLibrary.BlueGiga.Local
 				}
 			}
 			// Sent outside the lock; the record is gone from the list before the dongle confirms.
-			Central.EnqueuePacket(Central.BGAPIHostInternal.BuildOneByteQueryCommand(((Bond) bond).Index), true);
+			Central.EnqueuePacket(Central.BGAPIHostInternal.BuildDeleteBondingCommand(((Bond) bond).Index), true);
 			Central.Adapter.TriggerEvent(BondRemoved, this, new BondRemovedEventArgs(bond));
 		}
 

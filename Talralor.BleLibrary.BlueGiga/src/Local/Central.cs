@@ -682,13 +682,13 @@ namespace Talralor.BleLibrary.BlueGiga.Local
             }
 
             // Stop scanning
-            EnqueuePacket(BGAPIHostInternal.GAPEndProcedureBuild(0));
-            EnqueuePacket(BGAPIHostInternal.GAPEndProcedureBuild(1));
-            EnqueuePacket(BGAPIHostInternal.GAPEndProcedureBuild(2));
-            EnqueuePacket(BGAPIHostInternal.GAPEndProcedureBuild(3));
-            EnqueuePacket(BGAPIHostInternal.GAPEndProcedureBuild(4));
-            EnqueuePacket(BGAPIHostInternal.GAPEndProcedureBuild(5));
-            EnqueuePacket(BGAPIHostInternal.GAPEndProcedureBuild(6));
+            EnqueuePacket(BGAPIHostInternal.BuildEndProcedureCommand(0));
+            EnqueuePacket(BGAPIHostInternal.BuildEndProcedureCommand(1));
+            EnqueuePacket(BGAPIHostInternal.BuildEndProcedureCommand(2));
+            EnqueuePacket(BGAPIHostInternal.BuildEndProcedureCommand(3));
+            EnqueuePacket(BGAPIHostInternal.BuildEndProcedureCommand(4));
+            EnqueuePacket(BGAPIHostInternal.BuildEndProcedureCommand(5));
+            EnqueuePacket(BGAPIHostInternal.BuildEndProcedureCommand(6));
 
             // Stop send thread
             sendThreadExitRequest = true;

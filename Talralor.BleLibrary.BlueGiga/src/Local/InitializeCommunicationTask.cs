@@ -73,7 +73,7 @@ namespace Talralor.BleLibrary.BlueGiga.Local
                 Central.EnqueuePacket(Central.BGAPIHostInternal.BuildAddressGetCommand(), true);
                 // Ends any procedure still running, such as a scan left over from an earlier
                 // session.
-                Central.EnqueuePacket(Central.BGAPIHostInternal.BuildResetCommand(), true);
+                Central.EnqueuePacket(Central.BGAPIHostInternal.BuildEndProcedureCommand(), true);
                 // Handles zero to six are all disconnected, whether open or not, so no old link
                 // survives a restart.
                 Central.EnqueuePacket(Central.BGAPIHostInternal.BuildDisconnectCommand(0), true);

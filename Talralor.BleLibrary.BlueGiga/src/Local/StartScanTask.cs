@@ -22,8 +22,8 @@ namespace Talralor.BleLibrary.BlueGiga.Local
         {
             // Scan timing comes from BleConfiguration; the discover command is queued before the
             // mode change.
-            Central.EnqueuePacket(Central.BGAPIHostInternal.BuildUshortByteCommand(BleConfiguration.SearchScanInterval, BleConfiguration.SearchScanWindow, DISCARD_DUPLICATES), true);
-            Central.EnqueuePacket(Central.BGAPIHostInternal.BuildSingleHandleCommand(1), true);
+            Central.EnqueuePacket(Central.BGAPIHostInternal.BuildSetScanParametersCommand(BleConfiguration.SearchScanInterval, BleConfiguration.SearchScanWindow, DISCARD_DUPLICATES), true);
+            Central.EnqueuePacket(Central.BGAPIHostInternal.BuildDiscoverCommand(1), true);
 
             // Success is reported once the packets are queued, without waiting for any response.
             Completed(BleResult.Success);

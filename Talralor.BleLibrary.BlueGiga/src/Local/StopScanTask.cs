@@ -19,7 +19,7 @@ namespace Talralor.BleLibrary.BlueGiga.Local
 
         protected override void Start(CancellationToken cancellationToken = new CancellationToken())
         {
-            Central.EnqueuePacket(Central.BGAPIHostInternal.BuildResetCommand(), true);
+            Central.EnqueuePacket(Central.BGAPIHostInternal.BuildEndProcedureCommand(), true);
             // Completes at once after queuing; it does not wait for the dongle to confirm the
             // stop.
             Completed(BleResult.Success);

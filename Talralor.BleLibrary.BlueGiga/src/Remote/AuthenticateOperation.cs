@@ -111,7 +111,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				signal.Reset();
 				// Each step waits 500 ms for its response. A timeout or any non-success result
 				// completes the task and skips the remaining steps.
-				var setParametersCommandBytes = CentralManager.BGAPIHostInternal.BuildThreeByteCommand(Mitm ? (byte)0x01 : (byte)0x00, (byte)BleConfiguration.MinKeySize, (byte)IoCapabilities);
+				var setParametersCommandBytes = CentralManager.BGAPIHostInternal.BuildSetParametersCommand(Mitm ? (byte)0x01 : (byte)0x00, (byte)BleConfiguration.MinKeySize, (byte)IoCapabilities);
 				CentralManager.EnqueuePacket(setParametersCommandBytes, true);
 				if (!signal.WaitOne(500))
 				{
@@ -124,7 +124,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				}
 
 				signal.Reset();
-				var setBondableModeCommandBytes = CentralManager.BGAPIHostInternal.BuildOneByteCommand(Bonding ? (byte)0x01 : (byte)0x00);
+				var setBondableModeCommandBytes = CentralManager.BGAPIHostInternal.BuildSetBondableModeCommand(Bonding ? (byte)0x01 : (byte)0x00);
 				CentralManager.EnqueuePacket(setBondableModeCommandBytes, true);
 				if (!signal.WaitOne(500))
 				{
@@ -142,7 +142,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				if (bond != null)
 				{
 					signal.Reset();
-					var replaceBondingCommandBytes = CentralManager.BGAPIHostInternal.BuildOneByteQueryCommand(bond.Index);
+					var replaceBondingCommandBytes = CentralManager.BGAPIHostInternal.BuildDeleteBondingCommand(bond.Index);
 					CentralManager.EnqueuePacket(replaceBondingCommandBytes, true);
 					if (!signal.WaitOne(500))
 					{
@@ -158,7 +158,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				// A successful response here does not complete the task. Completion comes later
 				// from an event handler, or from a connection loss.
 				signal.Reset();
-				var encryptStartCommandBytes = CentralManager.BGAPIHostInternal.BuildTwoByteCommand(Peripheral.ConnectionHandle, 0x01);
+				var encryptStartCommandBytes = CentralManager.BGAPIHostInternal.BuildEncryptStartCommand(Peripheral.ConnectionHandle, 0x01);
 				CentralManager.EnqueuePacket(encryptStartCommandBytes, true);
 				if (!signal.WaitOne(500))
 				{

@@ -58,13 +58,13 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
                 // parameter command.
                 if (CentralManager.BootEvent.Major * 10 + CentralManager.BootEvent.Minor >= 14)
                 {
-                    var BleCommandGAPSetScanParameters = CentralManager.BGAPIHostInternal.BuildUshortPairCommand(BleConfiguration.ConnectScanInterval, BleConfiguration.ConnectScanWindow);
-                    CentralManager.EnqueuePacket(BleCommandGAPSetScanParameters, true);
+                    var setInitiatingParameters = CentralManager.BGAPIHostInternal.BuildSetInitiatingConParametersCommand(BleConfiguration.ConnectScanInterval, BleConfiguration.ConnectScanWindow);
+                    CentralManager.EnqueuePacket(setInitiatingParameters, true);
                 }
 
                 // The address bytes are reversed before sending; address type is 1 for random, 0
                 // otherwise.
-                var BGLibPacket = CentralManager.BGAPIHostInternal.BuildConnectionSetupCommand(Peripheral.Address.Address.Reverse().ToArray(), Peripheral.Address.IsRandom ? (byte)1 : (byte)0, BleConfiguration.ConnectMinInterval, BleConfiguration.ConnectMaxInterval, BleConfiguration.ConnectSupervisionTimeout, BleConfiguration.ConnectSlaveLatency);
+                var BGLibPacket = CentralManager.BGAPIHostInternal.BuildConnectDirectCommand(Peripheral.Address.Address.Reverse().ToArray(), Peripheral.Address.IsRandom ? (byte)1 : (byte)0, BleConfiguration.ConnectMinInterval, BleConfiguration.ConnectMaxInterval, BleConfiguration.ConnectSupervisionTimeout, BleConfiguration.ConnectSlaveLatency);
 
                 CentralManager.EnqueuePacket(BGLibPacket, true);
 
@@ -135,7 +135,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
                     break;
 
                 default:
-                    var bgPacket = CentralManager.BGAPIHostInternal.BuildResetCommand();
+                    var bgPacket = CentralManager.BGAPIHostInternal.BuildEndProcedureCommand();
 
                     CentralManager.EnqueuePacket(bgPacket, true);
                     break;

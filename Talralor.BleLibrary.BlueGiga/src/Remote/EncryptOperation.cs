@@ -56,7 +56,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
         CentralManager.BGAPIHostInternal.Disconnected += Disconnected;
 
         // Send encrypt start command
-        byte[] command = CentralManager.BGAPIHostInternal.BuildTwoByteCommand(Peripheral.ConnectionHandle, 1);
+        byte[] command = CentralManager.BGAPIHostInternal.BuildEncryptStartCommand(Peripheral.ConnectionHandle, 1);
         CentralManager.EnqueuePacket(command, true);
         // A timeout sets the result rather than completing directly, so Completed is called once
         // on this path.

@@ -76,7 +76,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 					base.CentralManager.BGAPIHostInternal.ProcedureCompleted += this.BglibOnBleEventAttClientProcedureCompleted;
 					base.CentralManager.BGAPIHostInternal.AttributeValue += this.BglibOnBleEventAttClientAttributeValue;
 					base.CentralManager.BGAPIHostInternal.Disconnected += this.BglibOnBleEventConnectionDisconnected;
-					base.CentralManager.EnqueuePacket(base.CentralManager.BGAPIHostInternal.BuildHandleQueryCommand(this.ConnectionHandle, this.HandleValue), true);
+					base.CentralManager.EnqueuePacket(base.CentralManager.BGAPIHostInternal.BuildReadLongCommand(this.ConnectionHandle, this.HandleValue), true);
 					// A timeout reports TimeoutError, but result stays Failure, so Completed is
 					// then called a second time with Failure.
 					if (!responseReceived.WaitOne(500))
@@ -119,7 +119,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 					base.CentralManager.BGAPIHostInternal.ProcedureCompleted += this.BglibOnBleEventAttClientProcedureCompleted;
 					base.CentralManager.BGAPIHostInternal.AttributeValue += this.BglibOnBleEventAttClientAttributeValue;
 					base.CentralManager.BGAPIHostInternal.Disconnected += this.BglibOnBleEventConnectionDisconnected;
-					base.CentralManager.EnqueuePacket(base.CentralManager.BGAPIHostInternal.BuildHandleValueCommand(this.ConnectionHandle, this.HandleValue), true);
+					base.CentralManager.EnqueuePacket(base.CentralManager.BGAPIHostInternal.BuildReadByHandleCommand(this.ConnectionHandle, this.HandleValue), true);
 					if (!responseReceived.WaitOne(500))
 					{
 						base.Log.DebugFormat("Read by handle response timeout", new object[0]);

@@ -99,7 +99,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				try
 				{
 					base.CentralManager.BGAPIHostInternal.WriteCommandResponse += onWriteHandleResponse;
-					base.CentralManager.EnqueuePacket(base.CentralManager.BGAPIHostInternal.BuildNotifyWithDataCommand(this.ConnectionHandle, this.HandleValue, this.WriteValue), true);
+					base.CentralManager.EnqueuePacket(base.CentralManager.BGAPIHostInternal.BuildWriteCommandCommand(this.ConnectionHandle, this.HandleValue, this.WriteValue), true);
 					if (!responseReceived.WaitOne(500))
 					{
 						base.Log.InfoFormat("Write handle response timeout", new object[0]);
@@ -133,7 +133,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				try
 				{
 					base.CentralManager.BGAPIHostInternal.AttributeWriteResponse += onWriteHandleResponse2;
-					base.CentralManager.EnqueuePacket(base.CentralManager.BGAPIHostInternal.BuildWriteWithDataCommand(this.ConnectionHandle, this.HandleValue, this.WriteValue), true);
+					base.CentralManager.EnqueuePacket(base.CentralManager.BGAPIHostInternal.BuildAttributeWriteCommand(this.ConnectionHandle, this.HandleValue, this.WriteValue), true);
 					if (!responseReceived.WaitOne(500))
 					{
 						base.Log.DebugFormat("Write handle response timeout", new object[0]);
@@ -178,7 +178,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 						byte[] array = new byte[num];
 						Array.Copy(this.WriteValue, (int)this.PrepareWriteHandleOffset, array, 0, num);
 						base.CentralManager.BGAPIHostInternal.PrepareWriteResponse += onPrepareWriteHandleResponse;
-						base.CentralManager.EnqueuePacket(base.CentralManager.BGAPIHostInternal.BuildHandleRangeWithDataCommand(this.ConnectionHandle, this.HandleValue, this.PrepareWriteHandleOffset, array), true);
+						base.CentralManager.EnqueuePacket(base.CentralManager.BGAPIHostInternal.BuildPrepareWriteCommand(this.ConnectionHandle, this.HandleValue, this.PrepareWriteHandleOffset, array), true);
 						if (!responseReceived.WaitOne(500))
 						{
 							base.Log.DebugFormat("Write prepare response timeout", new object[0]);
@@ -217,7 +217,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 					{
 						base.CentralManager.BGAPIHostInternal.ExecuteWriteResponse += onExecuteWriteHandleResponse;
 						// The flag value 1 is passed with the execute write request.
-						base.CentralManager.EnqueuePacket(base.CentralManager.BGAPIHostInternal.BuildBytePairCommand(this.ConnectionHandle, 1), true);
+						base.CentralManager.EnqueuePacket(base.CentralManager.BGAPIHostInternal.BuildExecuteWriteCommand(this.ConnectionHandle, 1), true);
 						if (!responseReceived.WaitOne(500))
 						{
 							base.Log.DebugFormat("Execute write response timeout", new object[0]);

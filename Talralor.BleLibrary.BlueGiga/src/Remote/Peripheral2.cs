@@ -217,7 +217,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 					uint value;
 					// Non-numeric passkeys are ignored without a response.
 					if (uint.TryParse(passkey, out value)) {
-						Adapter.EnqueuePacket(Adapter.BGAPIHostInternal.BuildUintValueCommand(ConnectionHandle, value), true);
+						Adapter.EnqueuePacket(Adapter.BGAPIHostInternal.BuildPasskeyEntryCommand(ConnectionHandle, value), true);
 					}
 				}
 
