@@ -314,9 +314,9 @@ namespace Talralor.BleLibrary.BriraVo.Remote
                     Connection = connectTask.ConnectionHandle;
                     SetConnectionParameter(connectTask.ConnectionParameters);
                     SetSecurity(new SecuritySet(1, 1));
-                    SetDataLength(new DataLengthSet(27, 27));
+                    SetDataLength(new DataLengthSet(Constants.DataLengthDefault, Constants.DataLengthDefault));
                     SetPhy(new PhySet(BleLibrary.Remote.Phy.Le1Mbps, BleLibrary.Remote.Phy.Le1Mbps));
-                    SetAttMtu(23);
+                    SetAttMtu(Constants.AttMtuDefault);
                     OnStateChanged(State.Connected);
                 }
                 else if (e.Result == BleResult.AlreadyConnected)
