@@ -495,20 +495,20 @@ namespace Talralor.BleLibrary.BlueGiga.Local
             if (uuids != null)
             {
                 bool found = false;
-                AdvertiseInfoUuid128List info128 = list.Find(AdvertiseInfoType.Uuid128CompleteList) as AdvertiseInfoUuid128List;
-                AdvertiseInfoUuid32List info32 = list.Find(AdvertiseInfoType.Uuid32CompleteList) as AdvertiseInfoUuid32List;
-                AdvertiseInfoUuid16List info16 = list.Find(AdvertiseInfoType.Uuid16CompleteList) as AdvertiseInfoUuid16List;
-                AdvertiseInfoUuid128List infoM128 = list.Find(AdvertiseInfoType.Uuid128PartialList) as AdvertiseInfoUuid128List;
-                AdvertiseInfoUuid32List infoM32 = list.Find(AdvertiseInfoType.Uuid32PartialList) as AdvertiseInfoUuid32List;
-                AdvertiseInfoUuid16List infoM16 = list.Find(AdvertiseInfoType.Uuid16PartialList) as AdvertiseInfoUuid16List;
+                AdvertiseInfoUuid128List complete128 = list.Find(AdvertiseInfoType.Uuid128CompleteList) as AdvertiseInfoUuid128List;
+                AdvertiseInfoUuid32List complete32 = list.Find(AdvertiseInfoType.Uuid32CompleteList) as AdvertiseInfoUuid32List;
+                AdvertiseInfoUuid16List complete16 = list.Find(AdvertiseInfoType.Uuid16CompleteList) as AdvertiseInfoUuid16List;
+                AdvertiseInfoUuid128List partial128 = list.Find(AdvertiseInfoType.Uuid128PartialList) as AdvertiseInfoUuid128List;
+                AdvertiseInfoUuid32List partial32 = list.Find(AdvertiseInfoType.Uuid32PartialList) as AdvertiseInfoUuid32List;
+                AdvertiseInfoUuid16List partial16 = list.Find(AdvertiseInfoType.Uuid16PartialList) as AdvertiseInfoUuid16List;
                 foreach (Uuid e in uuids)
                 {
-                    if (info128 != null && info128.Contains(e) == true) { found = true; }
-                    if (info32 != null && info32.Contains(e) == true) { found = true; }
-                    if (info16 != null && info16.Contains(e) == true) { found = true; }
-                    if (infoM128 != null && infoM128.Contains(e) == true) { found = true; }
-                    if (infoM32 != null && infoM32.Contains(e) == true) { found = true; }
-                    if (infoM16 != null && infoM16.Contains(e) == true) { found = true; }
+                    if (complete128 != null && complete128.Contains(e) == true) { found = true; }
+                    if (complete32 != null && complete32.Contains(e) == true) { found = true; }
+                    if (complete16 != null && complete16.Contains(e) == true) { found = true; }
+                    if (partial128 != null && partial128.Contains(e) == true) { found = true; }
+                    if (partial32 != null && partial32.Contains(e) == true) { found = true; }
+                    if (partial16 != null && partial16.Contains(e) == true) { found = true; }
 
                     // Break if found
                     if (found == true)

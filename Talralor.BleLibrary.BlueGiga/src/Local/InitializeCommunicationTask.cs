@@ -36,27 +36,27 @@ namespace Talralor.BleLibrary.BlueGiga.Local
             var firmwareReady = new AutoResetEvent(false);
             var addressReady = new AutoResetEvent(false);
 
-            BGAPI.BLE.Responses.System.GetInfoResponseHandler helloLambda = (a, b) =>
+            BGAPI.BLE.Responses.System.GetInfoResponseHandler getInfoHandler = (sender, e) =>
             {
-                Log.InfoFormat("Firmware Version: {0}.{1}.{2}.{3}", b.Major, b.Minor, b.Patch, b.Build);
-                Log.InfoFormat("Link Layer Version: {0}", b.LinkLayerVersion);
-                Log.InfoFormat("BGAPI Protocol Version: {0}", b.ProtocolVersion);
-                Log.InfoFormat("Hardware Version: {0}", b.Hardware);
+                Log.InfoFormat("Firmware Version: {0}.{1}.{2}.{3}", e.Major, e.Minor, e.Patch, e.Build);
+                Log.InfoFormat("Link Layer Version: {0}", e.LinkLayerVersion);
+                Log.InfoFormat("BGAPI Protocol Version: {0}", e.ProtocolVersion);
+                Log.InfoFormat("Hardware Version: {0}", e.Hardware);
 
-                Information.Add("Firmware Version", string.Format("{0}.{1}.{2}.{3}", b.Major, b.Minor, b.Patch, b.Build));
-                Information.Add("Link Layer Version", b.LinkLayerVersion.ToString());
-                Information.Add("BGAPI Protocol Version", b.ProtocolVersion.ToString());
-                Information.Add("Hardware Version", b.Hardware.ToString());
+                Information.Add("Firmware Version", string.Format("{0}.{1}.{2}.{3}", e.Major, e.Minor, e.Patch, e.Build));
+                Information.Add("Link Layer Version", e.LinkLayerVersion.ToString());
+                Information.Add("BGAPI Protocol Version", e.ProtocolVersion.ToString());
+                Information.Add("Hardware Version", e.Hardware.ToString());
 
-                Version = new FirmwareVersion(b.Major, b.Minor, b.Patch, b.Build);
+                Version = new FirmwareVersion(e.Major, e.Minor, e.Patch, e.Build);
                 firmwareReady.Set();
             };
 
-            BGAPI.BLE.Responses.System.AddressGetResponseHandler addressLambda = (a, b) =>
+            BGAPI.BLE.Responses.System.AddressGetResponseHandler addressHandler = (sender, e) =>
             {
                 // The address bytes arrive in reverse order to the one BluetoothAddress is built
                 // from, so they are flipped first.
-                BluetoothAddress = new BluetoothAddress(b.Address.Reverse().ToArray(), BluetoothAddressType.Public);
+                BluetoothAddress = new BluetoothAddress(e.Address.Reverse().ToArray(), BluetoothAddressType.Public);
                 Log.InfoFormat("Local Address: {0}", BluetoothAddress.ToExtendedString());
                 Information.Add("Local Address", BluetoothAddress.ToExtendedString());
                 addressReady.Set();
@@ -65,8 +65,8 @@ namespace Talralor.BleLibrary.BlueGiga.Local
             try
             {
                 //register for events
-                Central.BGAPIHostInternal.GetInfoResponse += helloLambda;
-                Central.BGAPIHostInternal.AddressGetResponse += addressLambda;
+                Central.BGAPIHostInternal.GetInfoResponse += getInfoHandler;
+                Central.BGAPIHostInternal.AddressGetResponse += addressHandler;
 
                 //send command to get local information
                 Central.EnqueuePacket(Central.BGAPIHostInternal.BuildGetInfoCommand(), true);
@@ -97,8 +97,8 @@ namespace Talralor.BleLibrary.BlueGiga.Local
             finally
             {
                 //unregister for events
-                Central.BGAPIHostInternal.GetInfoResponse -= helloLambda;
-                Central.BGAPIHostInternal.AddressGetResponse -= addressLambda;
+                Central.BGAPIHostInternal.GetInfoResponse -= getInfoHandler;
+                Central.BGAPIHostInternal.AddressGetResponse -= addressHandler;
             }
         }
 

@@ -54,19 +54,19 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 			// connections are ignored.
 			_connectionHandle = Peripheral.ConnectionHandle;
 
-			BLE.Responses.SM.SetParametersResponseHandler bondClearResponse = (object sender, BLE.Responses.SM.BondClearResponse e) =>
+			BLE.Responses.SM.SetParametersResponseHandler setParametersResponse = (object sender, BLE.Responses.SM.BondClearResponse e) =>
 			{
 				result = BleResult.Success;
 				signal.Set();
 			};
 
-			BLE.Responses.SM.SetBondableModeResponseHandler pairingStartResponse = (object sender, BLE.Responses.SM.PairingStartResponse e) =>
+			BLE.Responses.SM.SetBondableModeResponseHandler setBondableModeResponse = (object sender, BLE.Responses.SM.PairingStartResponse e) =>
 			{
 				result = BleResult.Success;
 				signal.Set();
 			};
 
-			BLE.Responses.SM.DeleteBondingResponseHandler bondedDevicesResponse = (object sender, BLE.Responses.SM.BondedDevicesResponse e) =>
+			BLE.Responses.SM.DeleteBondingResponseHandler deleteBondingResponse = (object sender, BLE.Responses.SM.BondedDevicesResponse e) =>
 			{
 				result = BlueGiga.Local.Central.ToBleResult(e.Result);
 				if (e.Result != 0)
@@ -77,7 +77,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				signal.Set();
 			};
 
-			BLE.Responses.SM.EncryptStartResponseHandler passkeyResponse = (object sender, BLE.Responses.SM.PasskeyResponse e) =>
+			BLE.Responses.SM.EncryptStartResponseHandler encryptStartResponse = (object sender, BLE.Responses.SM.PasskeyResponse e) =>
 			{
 				if (e.Handle != Peripheral.ConnectionHandle)
 				{
@@ -98,14 +98,14 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 			// returns.
 			try
 			{
-				CentralManager.BGAPIHostInternal.SetParametersResponse += bondClearResponse;
-				CentralManager.BGAPIHostInternal.SetBondableModeResponse += pairingStartResponse;
-				CentralManager.BGAPIHostInternal.DeleteBondingResponse += bondedDevicesResponse;
-				CentralManager.BGAPIHostInternal.EncryptStartResponse += passkeyResponse;
+				CentralManager.BGAPIHostInternal.SetParametersResponse += setParametersResponse;
+				CentralManager.BGAPIHostInternal.SetBondableModeResponse += setBondableModeResponse;
+				CentralManager.BGAPIHostInternal.DeleteBondingResponse += deleteBondingResponse;
+				CentralManager.BGAPIHostInternal.EncryptStartResponse += encryptStartResponse;
 				CentralManager.BGAPIHostInternal.ConnectionStatusChanged += OnConnectionEstablished;
-				CentralManager.BGAPIHostInternal.Disconnected += OnConnectionUpdate;
-				CentralManager.BGAPIHostInternal.BondingFail += OnPasskeyRequest;
-				CentralManager.BGAPIHostInternal.PasskeyRequest += OnEncryptionChanged;
+				CentralManager.BGAPIHostInternal.Disconnected += OnDisconnected;
+				CentralManager.BGAPIHostInternal.BondingFail += OnBondingFail;
+				CentralManager.BGAPIHostInternal.PasskeyRequest += OnPasskeyRequest;
 				CentralManager.BGAPIHostInternal.PasskeyDisplay += OnPasskeyDisplay;
 
 				signal.Reset();
@@ -172,14 +172,14 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 			}
 			finally
 			{
-				CentralManager.BGAPIHostInternal.SetParametersResponse -= bondClearResponse;
-				CentralManager.BGAPIHostInternal.SetBondableModeResponse -= pairingStartResponse;
-				CentralManager.BGAPIHostInternal.DeleteBondingResponse -= bondedDevicesResponse;
-				CentralManager.BGAPIHostInternal.EncryptStartResponse -= passkeyResponse;
+				CentralManager.BGAPIHostInternal.SetParametersResponse -= setParametersResponse;
+				CentralManager.BGAPIHostInternal.SetBondableModeResponse -= setBondableModeResponse;
+				CentralManager.BGAPIHostInternal.DeleteBondingResponse -= deleteBondingResponse;
+				CentralManager.BGAPIHostInternal.EncryptStartResponse -= encryptStartResponse;
 			}
 		}
 
-		private void OnEncryptionChanged(object sender, BLE.Events.SM.EncryptionChangedEvent e)
+		private void OnPasskeyRequest(object sender, BLE.Events.SM.EncryptionChangedEvent e)
 		{
 			if (e.Handle != _connectionHandle)
 			{
@@ -207,7 +207,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 			}, null);
 		}
 
-		private void OnPasskeyRequest(object sender, BLE.Events.SM.PasskeyRequestEvent e)
+		private void OnBondingFail(object sender, BLE.Events.SM.PasskeyRequestEvent e)
 		{
 			if (e.Handle != _connectionHandle)
 			{
@@ -222,11 +222,11 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 			}, null);
 		}
 
-		private void OnConnectionUpdate(object sender, BLE.Events.Connection.ConnectionUpdateEvent e)
+		private void OnDisconnected(object sender, BLE.Events.Connection.ConnectionUpdateEvent e)
 		{
 			CentralManager.BGAPIDispatcher.QueueUserWorkItem((state) =>
 			{
-				// While the handle is still 0xFF, an update for any connection completes the task.
+				// While the handle is still 0xFF, a disconnection of any connection completes the task.
 				if (_connectionHandle != 0xFF && e.Connection != _connectionHandle)
 				{
 					return;
@@ -279,9 +279,9 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 		protected override void Cleanup()
 		{
 			CentralManager.BGAPIHostInternal.ConnectionStatusChanged -= OnConnectionEstablished;
-			CentralManager.BGAPIHostInternal.Disconnected -= OnConnectionUpdate;
-			CentralManager.BGAPIHostInternal.BondingFail -= OnPasskeyRequest;
-			CentralManager.BGAPIHostInternal.PasskeyRequest -= OnEncryptionChanged;
+			CentralManager.BGAPIHostInternal.Disconnected -= OnDisconnected;
+			CentralManager.BGAPIHostInternal.BondingFail -= OnBondingFail;
+			CentralManager.BGAPIHostInternal.PasskeyRequest -= OnPasskeyRequest;
 			CentralManager.BGAPIHostInternal.PasskeyDisplay -= OnPasskeyDisplay;
 			base.Cleanup();
 		}

@@ -82,7 +82,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 			{
 			case RemoteMode.Primary:
 			{
-				WriteCommandResponseHandler onWriteHandleResponse = delegate(object sender, ExecuteWriteResponse e)
+				WriteCommandResponseHandler onWriteCommandResponse = delegate(object sender, ExecuteWriteResponse e)
 				{
 					if (e.Connection != this.ConnectionHandle)
 					{
@@ -98,7 +98,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				};
 				try
 				{
-					base.CentralManager.BGAPIHostInternal.WriteCommandResponse += onWriteHandleResponse;
+					base.CentralManager.BGAPIHostInternal.WriteCommandResponse += onWriteCommandResponse;
 					base.CentralManager.EnqueuePacket(base.CentralManager.BGAPIHostInternal.BuildWriteCommandCommand(this.ConnectionHandle, this.HandleValue, this.WriteValue), true);
 					if (!responseReceived.WaitOne(500))
 					{
@@ -111,13 +111,13 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				}
 				finally
 				{
-					base.CentralManager.BGAPIHostInternal.WriteCommandResponse -= onWriteHandleResponse;
+					base.CentralManager.BGAPIHostInternal.WriteCommandResponse -= onWriteCommandResponse;
 				}
 				break;
 			}
 			case RemoteMode.Secondary:
 			{
-				AttributeWriteResponseHandler onWriteHandleResponse2 = delegate(object sender, PrepareWriteResponse e)
+				AttributeWriteResponseHandler onAttributeWriteResponse = delegate(object sender, PrepareWriteResponse e)
 				{
 					if (e.Connection != this.ConnectionHandle)
 					{
@@ -132,7 +132,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				};
 				try
 				{
-					base.CentralManager.BGAPIHostInternal.AttributeWriteResponse += onWriteHandleResponse2;
+					base.CentralManager.BGAPIHostInternal.AttributeWriteResponse += onAttributeWriteResponse;
 					base.CentralManager.EnqueuePacket(base.CentralManager.BGAPIHostInternal.BuildAttributeWriteCommand(this.ConnectionHandle, this.HandleValue, this.WriteValue), true);
 					if (!responseReceived.WaitOne(500))
 					{
@@ -147,7 +147,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 				}
 				finally
 				{
-					base.CentralManager.BGAPIHostInternal.AttributeWriteResponse -= onWriteHandleResponse2;
+					base.CentralManager.BGAPIHostInternal.AttributeWriteResponse -= onAttributeWriteResponse;
 				}
 				break;
 			}

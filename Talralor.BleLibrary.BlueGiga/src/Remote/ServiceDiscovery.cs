@@ -370,7 +370,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
     {
       BleResult registeredResult = BleResult.GeneralError;
       AutoResetEvent responseWaitHandle = new AutoResetEvent(false);
-      ReadByTypeResponseHandler findInformationCommandCompleted =
+      ReadByTypeResponseHandler findCharacteristicsCommandCompleted =
         new ReadByTypeResponseHandler
         (
           delegate (object s, FindInfoResponse e)
@@ -390,7 +390,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
       try
       {
         CentralManager.BGAPIHostInternal.ReadByTypeResponse +=
-          findInformationCommandCompleted;
+          findCharacteristicsCommandCompleted;
         CentralManager.Log.Debug
         (
           string.Format
@@ -416,7 +416,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
       finally
       {
         CentralManager.BGAPIHostInternal.ReadByTypeResponse -=
-          findInformationCommandCompleted;
+          findCharacteristicsCommandCompleted;
       }
     }
 
