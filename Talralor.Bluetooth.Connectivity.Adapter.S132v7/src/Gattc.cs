@@ -56,7 +56,7 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
 
     internal Gattc(BleConnection connection)
     {
-      this.log = LogManager.GetLogger(string.Format("Talralor.Bluetooth.Connectivity.Adapter.S132v7.Gattc({0}, {1})", (object)connection.Address, (object)connection.Role));
+      this.log = LogManager.GetLogger(string.Format("Talralor.Bluetooth.Connectivity.Adapter.S132v7.Gattc({0}, {1})", connection.Address, connection.Role));
       this.connection = connection;
     }
 
@@ -65,8 +65,8 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
       lock (this.connection.SyncRoot)
       {
         Result result;
-        ushort startHandle = (ushort)1;
-        ushort endHandle = (ushort)0;
+        ushort startHandle = 1;
+        ushort endHandle = 0;
         GattcServiceTable gattcServiceTable = new GattcServiceTable(this.connection);
         List<BleGattcService> bleGattcServiceList = new List<BleGattcService>();
         bool servicesDone = false;
@@ -74,36 +74,36 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
         {
           // The lambda captures startHandle by reference, so each pass requests from the value
           // updated at the end of the previous pass.
-          BleGattcEvtPrimSrvcDiscRsp eventToConfirm = ((BleConnection)this.Connection).WaitForEventToConfirm<BleGattcEvtPrimSrvcDiscRsp>((Action)(() =>
+          BleGattcEvtPrimSrvcDiscRsp eventToConfirm = ((BleConnection)this.Connection).WaitForEventToConfirm<BleGattcEvtPrimSrvcDiscRsp>(() =>
           {
-            result = this.Softdevice.BleGattcPrimaryServicesDiscover(this.Connection.Handle, startHandle, (BleUuid)null);
+            result = this.Softdevice.BleGattcPrimaryServicesDiscover(this.Connection.Handle, startHandle, null);
             if (result != Result.Success)
               throw new SoftdeviceException("BleGattcPrimaryServicesDiscover", result);
-          }), BleEventId.GattcEvtPrimServDiscRsp, cancellationToken);
+          }, BleEventId.GattcEvtPrimServDiscRsp, cancellationToken);
           // An unsuccessful GATT status (typically Attribute Not Found) or an empty page ends
           // discovery normally; it is not treated as an error.
-          if (((BleGattcEvtStatus)eventToConfirm).GattStatus != BleGattStatus.Success || eventToConfirm.Services.Count == 0)
+          if (eventToConfirm.GattStatus != BleGattStatus.Success || eventToConfirm.Services.Count == 0)
           {
             servicesDone = true;
           }
           else
           {
-            bleGattcServiceList.AddRange((IEnumerable<BleGattcService>)eventToConfirm.Services);
+            bleGattcServiceList.AddRange(eventToConfirm.Services);
             foreach (BleGattcService bleGattcService in eventToConfirm.Services)
-              this.Log.Debug((object)string.Format("Service discovered - (UUID:{0} Start:{1} End:{2})", (object)bleGattcService.Uuid, (object)bleGattcService.HandleRange.StartHandle, (object)bleGattcService.HandleRange.EndHandle));
+              this.Log.Debug(string.Format("Service discovered - (UUID:{0} Start:{1} End:{2})", bleGattcService.Uuid, bleGattcService.HandleRange.StartHandle, bleGattcService.HandleRange.EndHandle));
             // A service ending at 0xFFFF covers the last handle. Stopping here also keeps
             // EndHandle + 1 from wrapping to 0 in the ushort cast.
-            servicesDone = bleGattcServiceList.Last<BleGattcService>().HandleRange.EndHandle == ushort.MaxValue;
+            servicesDone = bleGattcServiceList.Last().HandleRange.EndHandle == ushort.MaxValue;
           }
           if (!servicesDone)
-            startHandle = (ushort)((uint)bleGattcServiceList.Last<BleGattcService>().HandleRange.EndHandle + 1U);
+            startHandle = (ushort)(bleGattcServiceList.Last().HandleRange.EndHandle + 1);
         }
         foreach (BleGattcService service in bleGattcServiceList)
         {
           // Services whose UUID the adapter cannot map are skipped together with their
           // characteristics. Unmapped characteristics are skipped the same way below.
           Uuid uuid = ((Adapter)this.Connection.Adapter).FromSoftdeviceUuid(service.Uuid);
-          if (uuid != (Uuid)null)
+          if (uuid != null)
           {
             GattcService gattcService = new GattcService(this.connection, uuid, service.HandleRange.StartHandle, service.HandleRange.EndHandle);
             startHandle = service.HandleRange.StartHandle;
@@ -112,67 +112,67 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
             bool characteristicsDone = false;
             while (!characteristicsDone)
             {
-              BleGattcEvtCharDiscRsp eventToConfirm = ((BleConnection)this.Connection).WaitForEventToConfirm<BleGattcEvtCharDiscRsp>((Action)(() =>
+              BleGattcEvtCharDiscRsp eventToConfirm = ((BleConnection)this.Connection).WaitForEventToConfirm<BleGattcEvtCharDiscRsp>(() =>
               {
                 result = this.Softdevice.BleGattcCharacteristicsDiscover(this.Connection.Handle, new BleGattcHandleRange(startHandle, endHandle));
                 if (result != Result.Success)
                   throw new SoftdeviceException("BleGattcCharacteristicsDiscover", result);
-              }), BleEventId.GattcEvtCharDiscRsp, cancellationToken);
-              if (((BleGattcEvtStatus)eventToConfirm).GattStatus != BleGattStatus.Success || eventToConfirm.Chars.Count == 0)
+              }, BleEventId.GattcEvtCharDiscRsp, cancellationToken);
+              if (eventToConfirm.GattStatus != BleGattStatus.Success || eventToConfirm.Chars.Count == 0)
               {
                 characteristicsDone = true;
               }
               else
               {
-                bleGattcCharList.AddRange((IEnumerable<BleGattcChar>)eventToConfirm.Chars);
+                bleGattcCharList.AddRange(eventToConfirm.Chars);
                 foreach (BleGattcChar bleGattcChar in eventToConfirm.Chars)
-                  this.Log.Debug((object)string.Format("Characteristic detected - UUID:{0} Value Handle:{1} Declaration Handle:{2}", (object)bleGattcChar.Uuid, (object)bleGattcChar.HandleValue, (object)bleGattcChar.HandleDeclaration));
+                  this.Log.Debug(string.Format("Characteristic detected - UUID:{0} Value Handle:{1} Declaration Handle:{2}", bleGattcChar.Uuid, bleGattcChar.HandleValue, bleGattcChar.HandleDeclaration));
                 // Paging resumes one past the last value handle. It stops once that handle reaches
                 // the service end.
-                characteristicsDone = (int)bleGattcCharList.Last<BleGattcChar>().HandleValue >= (int)endHandle;
+                characteristicsDone = bleGattcCharList.Last().HandleValue >= endHandle;
               }
               if (!characteristicsDone)
-                startHandle = (ushort)((uint)bleGattcCharList.Last<BleGattcChar>().HandleValue + 1U);
+                startHandle = (ushort)(bleGattcCharList.Last().HandleValue + 1);
             }
             for (int index = 0; index < bleGattcCharList.Count; ++index)
             {
               BleGattcChar bleGattcChar = bleGattcCharList[index];
               Uuid characteristicUuid = ((Adapter)this.Connection.Adapter).FromSoftdeviceUuid(bleGattcChar.Uuid);
-              if (characteristicUuid != (Uuid)null)
+              if (characteristicUuid != null)
               {
                 GattcCharacteristic gattcCharacteristic = new GattcCharacteristic(gattcService, characteristicUuid, this.ToCharacteristicProperties(bleGattcChar.CharProps), bleGattcChar.HandleDeclaration, bleGattcChar.HandleValue);
                 List<BleGattcDesc> descriptors = new List<BleGattcDesc>();
-                startHandle = (ushort)((uint)bleGattcChar.HandleValue + 1U);
+                startHandle = (ushort)(bleGattcChar.HandleValue + 1);
                 // Descriptors of a characteristic lie between its value handle and the next
                 // characteristic's declaration. For the last characteristic, they run to the end
                 // of the service. Example: value 0x0012 and next declaration 0x0015 give the range
                 // 0x0013–0x0014.
-                endHandle = index + 1 < bleGattcCharList.Count ? (ushort)((int)bleGattcCharList[index + 1].HandleDeclaration - 1) : service.HandleRange.EndHandle;
-                bool descriptorsDone = (int)bleGattcChar.HandleValue >= (int)endHandle;
+                endHandle = index + 1 < bleGattcCharList.Count ? (ushort)(bleGattcCharList[index + 1].HandleDeclaration - 1) : service.HandleRange.EndHandle;
+                bool descriptorsDone = bleGattcChar.HandleValue >= endHandle;
                 while (!descriptorsDone)
                 {
-                  BleGattcEvtDescDiscRsp eventToConfirm = ((BleConnection)this.Connection).WaitForEventToConfirm<BleGattcEvtDescDiscRsp>((Action)(() =>
+                  BleGattcEvtDescDiscRsp eventToConfirm = ((BleConnection)this.Connection).WaitForEventToConfirm<BleGattcEvtDescDiscRsp>(() =>
                   {
                     result = this.Softdevice.BleGattcDescriptorsDiscover(this.Connection.Handle, new BleGattcHandleRange(startHandle, endHandle));
                     if (result != Result.Success)
                       throw new SoftdeviceException("BleGattcDescriptorsDiscover", result);
-                  }), BleEventId.GattcEvtDescDiscRsp, cancellationToken);
-                  if (((BleGattcEvtStatus)eventToConfirm).GattStatus != BleGattStatus.Success || eventToConfirm.Descriptors.Count == 0)
+                  }, BleEventId.GattcEvtDescDiscRsp, cancellationToken);
+                  if (eventToConfirm.GattStatus != BleGattStatus.Success || eventToConfirm.Descriptors.Count == 0)
                   {
                     descriptorsDone = true;
                   }
                   else
                   {
-                    descriptors.AddRange((IEnumerable<BleGattcDesc>)eventToConfirm.Descriptors);
+                    descriptors.AddRange(eventToConfirm.Descriptors);
                     foreach (BleGattcDesc bleGattcDesc in eventToConfirm.Descriptors)
-                      this.Log.Debug((object)string.Format("Descriptor discovered: UUID:{0} Handle:{1}", (object)bleGattcDesc.Uuid, (object)bleGattcDesc.Handle));
+                      this.Log.Debug(string.Format("Descriptor discovered: UUID:{0} Handle:{1}", bleGattcDesc.Uuid, bleGattcDesc.Handle));
                     // Unlike the loops above, this test uses only the last descriptor of the
                     // current page. It ends the same way because pages arrive in ascending handle
                     // order.
-                    descriptorsDone = (int)eventToConfirm.Descriptors.Last<BleGattcDesc>().Handle >= (int)endHandle;
+                    descriptorsDone = eventToConfirm.Descriptors.Last().Handle >= endHandle;
                   }
                   if (!descriptorsDone)
-                    startHandle = (ushort)((uint)descriptors.Last<BleGattcDesc>().Handle + 1U);
+                    startHandle = (ushort)(descriptors.Last().Handle + 1);
                 }
                 foreach (BleGattcDesc bleGattcDesc in descriptors)
                 {
@@ -180,13 +180,13 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
                   if (bleGattcDesc.Uuid.Uuid == Constants.BLE_UUID_DESCRIPTOR_CLIENT_CHAR_CONFIG)
                     gattcCharacteristic.HandleCccd = bleGattcDesc.Handle;
                 }
-                gattcService.AddCharacteristic((IGattcCharacteristic)gattcCharacteristic);
+                gattcService.AddCharacteristic(gattcCharacteristic);
               }
             }
-            gattcServiceTable.AddService((IGattcService)gattcService);
+            gattcServiceTable.AddService(gattcService);
           }
         }
-        return (IGattcServiceTable)gattcServiceTable;
+        return gattcServiceTable;
       }
     }
 
@@ -196,7 +196,7 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
     /// </summary>
     public Task<IGattcServiceTable> ServiceDiscoveryAsync(CancellationToken cancellationToken = new CancellationToken())
     {
-      return Task.Run<IGattcServiceTable>((Func<IGattcServiceTable>)(() => this.ServiceDiscovery(cancellationToken)), cancellationToken);
+      return Task.Run<IGattcServiceTable>(() => this.ServiceDiscovery(cancellationToken), cancellationToken);
     }
 
     public byte[] ReadAttribute(ushort handle, CancellationToken cancellationToken = new CancellationToken())
@@ -205,20 +205,20 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
       {
         try
         {
-          byte[] data = (byte[])null;
-          byte[] buffer = (byte[])null;
+          byte[] data = null;
+          byte[] buffer = null;
           if (this.Log.Level >= LogLevel.Debug)
           {
-            string str = string.Format("Read attribute - Handle:{0}", (object)handle);
-            this.Log.Debug((object)str);
+            string str = string.Format("Read attribute - Handle:{0}", handle);
+            this.Log.Debug(str);
           }
-          BleGattcEvtReadRsp eventToConfirm = ((BleConnection)this.Connection).WaitForEventToConfirm<BleGattcEvtReadRsp>((Action)(() =>
+          BleGattcEvtReadRsp eventToConfirm = ((BleConnection)this.Connection).WaitForEventToConfirm<BleGattcEvtReadRsp>(() =>
           {
-            Result result = this.Softdevice.BleGattcRead(this.Connection.Handle, handle, (ushort)0);
+            Result result = this.Softdevice.BleGattcRead(this.Connection.Handle, handle, 0);
             if (result != Result.Success)
               throw new SoftdeviceException("BleGattcRead", result);
-          }), BleEventId.GattcEvtReadRsp, cancellationToken);
-          this.ThrowOnGattError(((BleGattcEvtStatus)eventToConfirm).GattStatus, "Read");
+          }, BleEventId.GattcEvtReadRsp, cancellationToken);
+          this.ThrowOnGattError(eventToConfirm.GattStatus, "Read");
           buffer = eventToConfirm.Data;
           // Long read. A response that fills the whole ATT payload (MTU - 1 bytes, e.g. 22 at MTU
           // 23) may have more data behind it, so the next read starts at offset = bytes collected
@@ -233,28 +233,28 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
             else
             {
               byte[] numArray = new byte[data.Length + buffer.Length];
-              data.CopyTo((Array)numArray, 0);
-              buffer.CopyTo((Array)numArray, data.Length);
+              data.CopyTo(numArray, 0);
+              buffer.CopyTo(numArray, data.Length);
               data = numArray;
             }
             if (buffer.Length < this.Connection.AttMtu - 1)
             {
               if (this.Log.Level >= LogLevel.Debug)
               {
-                string str = string.Format("Read attribute success - Handle:{0} Data:0x{1}", (object)handle, (object)BinaryString.ToString(data));
-                this.Log.Debug((object)str);
+                string str = string.Format("Read attribute success - Handle:{0} Data:0x{1}", handle, BinaryString.ToString(data));
+                this.Log.Debug(str);
               }
               return data;
             }
-            eventToConfirm = ((BleConnection)this.Connection).WaitForEventToConfirm<BleGattcEvtReadRsp>((Action)(() =>
+            eventToConfirm = ((BleConnection)this.Connection).WaitForEventToConfirm<BleGattcEvtReadRsp>(() =>
             {
               // data.Length is read when the lambda runs, which is after the concatenation above,
               // so the offset covers all chunks received.
               Result result = this.Softdevice.BleGattcRead(this.Connection.Handle, handle, (ushort)data.Length);
               if (result != Result.Success)
                 throw new SoftdeviceException("BleGattcRead", result);
-            }), BleEventId.GattcEvtReadRsp, cancellationToken);
-            this.ThrowOnGattError(((BleGattcEvtStatus)eventToConfirm).GattStatus, "Read");
+            }, BleEventId.GattcEvtReadRsp, cancellationToken);
+            this.ThrowOnGattError(eventToConfirm.GattStatus, "Read");
             buffer = eventToConfirm.Data;
           }
         }
@@ -262,8 +262,8 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
         {
           if (this.Log.Level >= LogLevel.Debug)
           {
-            string str = string.Format("Read attribute failed - Handle:{0} Error:{1}", (object)handle, (object)(ex.Message ?? ex.GetType().ToString()));
-            this.Log.Debug((object)str);
+            string str = string.Format("Read attribute failed - Handle:{0} Error:{1}", handle, ex.Message ?? ex.GetType().ToString());
+            this.Log.Debug(str);
           }
           throw;
         }
@@ -272,7 +272,7 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
 
     public Task<byte[]> ReadAttributeAsync(ushort handle, CancellationToken cancellationToken = new CancellationToken())
     {
-      return Task.Run<byte[]>((Func<byte[]>)(() => this.ReadAttribute(handle, cancellationToken)), cancellationToken);
+      return Task.Run<byte[]>(() => this.ReadAttribute(handle, cancellationToken), cancellationToken);
     }
 
     public void WriteAttribute(ushort handle, byte[] data, WriteType writeType, CancellationToken cancellationToken = new CancellationToken())
@@ -283,8 +283,8 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
         {
           if (this.Log.Level >= LogLevel.Debug)
           {
-            string str = string.Format("Write attribute - Handle:{0}, Type:{1}, Data:0x{2}", (object)handle, (object)writeType, (object)BinaryString.ToString(data));
-            this.Log.Debug((object)str);
+            string str = string.Format("Write attribute - Handle:{0}, Type:{1}, Data:0x{2}", handle, writeType, BinaryString.ToString(data));
+            this.Log.Debug(str);
           }
           switch (writeType)
           {
@@ -293,7 +293,7 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
               // MTU - 3 data bytes fit, e.g. 20 at MTU 23. No response arrives for WriteCmd;
               // GattcWrite only waits when the softdevice has no free buffers.
               if (data.Length > this.Connection.AttMtu - 3)
-                throw new Exception(string.Format("Write Command length of {0} not supported", (object)data.Length));
+                throw new Exception(string.Format("Write Command length of {0} not supported", data.Length));
               BleGattcWriteParams writeParams = new BleGattcWriteParams();
               writeParams.Data = data;
               writeParams.Handle = handle;
@@ -302,64 +302,64 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
               break;
             case WriteType.WithResponse:
               if (data.Length > this.Connection.AttMtu - 3)
-                throw new Exception(string.Format("Write Request length of {0} not supported", (object)data.Length));
-              BleGattcEvtWriteRsp writeResponse = ((BleConnection)this.Connection).WaitForEventToConfirm<BleGattcEvtWriteRsp>((Action)(() => this.GattcWrite(this.Connection.Handle, new BleGattcWriteParams()
+                throw new Exception(string.Format("Write Request length of {0} not supported", data.Length));
+              BleGattcEvtWriteRsp writeResponse = ((BleConnection)this.Connection).WaitForEventToConfirm<BleGattcEvtWriteRsp>(() => this.GattcWrite(this.Connection.Handle, new BleGattcWriteParams()
               {
                 Data = data,
                 Handle = handle,
                 WriteOperation = BleGattOp.WriteReq
-              })), BleEventId.GattcEvtWriteRsp, cancellationToken);
-              this.ThrowOnGattError(((BleGattcEvtStatus)writeResponse).GattStatus, "Write");
+              }), BleEventId.GattcEvtWriteRsp, cancellationToken);
+              this.ThrowOnGattError(writeResponse.GattStatus, "Write");
               break;
             case WriteType.WithResponseLongWrite:
-              ushort offset = (ushort)0;
+              ushort offset = 0;
               // A prepare-write request carries 5 header bytes (opcode, handle, offset), so each
               // chunk holds MTU - 5 bytes. Example: at MTU 23, 40 bytes go out as chunks of 18, 18
               // and 4 at offsets 0, 18 and 36.
               int maxChunkLength = this.Connection.AttMtu - 5;
-              while ((int)offset < data.Length)
+              while (offset < data.Length)
               {
-                int length = Math.Min(maxChunkLength, data.Length - (int)offset);
+                int length = Math.Min(maxChunkLength, data.Length - offset);
                 byte[] chunk = new byte[length];
-                Array.Copy((Array)data, (int)offset, (Array)chunk, 0, length);
+                Array.Copy(data, offset, chunk, 0, length);
                 // The call completes before offset is advanced, so the captured offset and the
                 // per-iteration chunk match the request. Each prepared chunk must be acknowledged
                 // before the next one is sent.
-                BleGattcEvtWriteRsp prepareWriteResponse = ((BleConnection)this.Connection).WaitForEventToConfirm<BleGattcEvtWriteRsp>((Action)(() => this.GattcWrite(this.Connection.Handle, new BleGattcWriteParams()
+                BleGattcEvtWriteRsp prepareWriteResponse = ((BleConnection)this.Connection).WaitForEventToConfirm<BleGattcEvtWriteRsp>(() => this.GattcWrite(this.Connection.Handle, new BleGattcWriteParams()
                 {
                   Data = chunk,
                   Handle = handle,
                   Offset = offset,
                   WriteOperation = BleGattOp.PrepWriteReq
-                })), BleEventId.GattcEvtWriteRsp, cancellationToken);
-                this.ThrowOnGattError(((BleGattcEvtStatus)prepareWriteResponse).GattStatus, "Write");
+                }), BleEventId.GattcEvtWriteRsp, cancellationToken);
+                this.ThrowOnGattError(prepareWriteResponse.GattStatus, "Write");
                 offset = (ushort)((uint)offset + (uint)(ushort)length);
               }
               // The execute request commits every queued prepared write at once. It is sent after
               // all prepare responses succeed, and also when data is empty, in which case no chunk
               // was queued.
-              BleGattcEvtWriteRsp executeWriteResponse = ((BleConnection)this.Connection).WaitForEventToConfirm<BleGattcEvtWriteRsp>((Action)(() => this.GattcWrite(this.Connection.Handle, new BleGattcWriteParams()
+              BleGattcEvtWriteRsp executeWriteResponse = ((BleConnection)this.Connection).WaitForEventToConfirm<BleGattcEvtWriteRsp>(() => this.GattcWrite(this.Connection.Handle, new BleGattcWriteParams()
               {
                 WriteOperation = BleGattOp.ExecWriteReq,
                 Flags = BleGattExecWriteFlag.PreparedWrite
-              })), BleEventId.GattcEvtWriteRsp, cancellationToken);
-              this.ThrowOnGattError(((BleGattcEvtStatus)executeWriteResponse).GattStatus, "Write");
+              }), BleEventId.GattcEvtWriteRsp, cancellationToken);
+              this.ThrowOnGattError(executeWriteResponse.GattStatus, "Write");
               break;
             default:
-              throw new ArgumentOutOfRangeException("writeType", (object)writeType, (string)null);
+              throw new ArgumentOutOfRangeException("writeType", writeType, null);
           }
           if (this.Log.Level >= LogLevel.Debug)
           {
-            string str = string.Format("Write attribute success - Handle:{0}", (object)handle);
-            this.Log.Debug((object)str);
+            string str = string.Format("Write attribute success - Handle:{0}", handle);
+            this.Log.Debug(str);
           }
         }
         catch (Exception ex)
         {
           if (this.Log.Level >= LogLevel.Debug)
           {
-            string str = string.Format("Write attribute failed - Handle:{0} Error:{1}", (object)handle, (object)(ex.Message ?? ex.GetType().ToString()));
-            this.Log.Debug((object)str);
+            string str = string.Format("Write attribute failed - Handle:{0} Error:{1}", handle, ex.Message ?? ex.GetType().ToString());
+            this.Log.Debug(str);
           }
           throw;
         }
@@ -368,7 +368,7 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
 
     public Task WriteAttributeAsync(ushort handle, byte[] data, WriteType writeType, CancellationToken cancellationToken = new CancellationToken())
     {
-      return Task.Run((Action)(() => this.WriteAttribute(handle, data, writeType, cancellationToken)), cancellationToken);
+      return Task.Run(() => this.WriteAttribute(handle, data, writeType, cancellationToken), cancellationToken);
     }
 
     /// <summary>
@@ -379,15 +379,15 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
     {
       if (this.Log.Level >= LogLevel.Debug)
       {
-        string str = string.Format("Confirm indication - Handle:{0}", (object)handle);
-        this.Log.Debug((object)str);
+        string str = string.Format("Confirm indication - Handle:{0}", handle);
+        this.Log.Debug(str);
       }
       this.Softdevice.BleGattcHvConfirm(this.Connection.Handle, handle);
     }
 
     public Task ConfirmIndicationAsync(ushort handle, CancellationToken cancellationToken = new CancellationToken())
     {
-      return Task.Run((Action)(() => this.ConfirmIndication(handle, cancellationToken)), cancellationToken);
+      return Task.Run(() => this.ConfirmIndication(handle, cancellationToken), cancellationToken);
     }
 
     /// <summary>
@@ -399,7 +399,7 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
       if (status != BleGattStatus.Success)
       {
         if ((int)status > 256)
-          throw new AttErrorException((AttErrorCode)((int)status - 256), operation + " failed with with ATT error " + (object)status);
+          throw new AttErrorException((AttErrorCode)((int)status - 256), operation + " failed with with ATT error " + status);
         throw new Exception(operation + " failed with with unexpected error " + status.ToString());
       }
     }
@@ -473,8 +473,8 @@ namespace Talralor.Bluetooth.Connectivity.Adapter.S132v7
             throw new SoftdeviceException("BleGattcWrite", result);
           waitHandleArray = new WaitHandle[2]
           {
-            (WaitHandle)disconnected,
-            (WaitHandle)txComplete
+            disconnected,
+            txComplete
           };
           // A timeout (WaitTimeout) or TX-complete both lead to another write attempt. Only the
           // disconnected handle ends the loop.
