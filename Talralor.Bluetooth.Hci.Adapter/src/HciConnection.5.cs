@@ -166,7 +166,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 // this link; events without one, such as global adapter events, fall through and
                 // are still inspected.
                 ConnectionEvent connectionEvent = e.Event as ConnectionEvent;
-                if ((object)connectionEvent != null && connectionEvent.ConnectionHandle != Connection.Handle)
+                if (connectionEvent != null && connectionEvent.ConnectionHandle != Connection.Handle)
                 {
                     return;
                 }
@@ -182,7 +182,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                     // The event id alone is not trusted; the payload is stored and the signal set
                     // only when the event has the expected type, so the waiting thread never reads
                     // a null response after the signal.
-                    if ((object)l2capSignalingConnectionParameterUpdateResponseEvent != null)
+                    if (l2capSignalingConnectionParameterUpdateResponseEvent != null)
                     {
                         // The response is stored before the signal is set, so the waiting thread
                         // sees it as soon as it wakes.
@@ -193,7 +193,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 if (e.Event.EventId == BleEventId.ConnectionParameterUpdate)
                 {
                     ConnectionParameterUpdateEvent eventConnectionParameterUpdateEvent = e.Event as ConnectionParameterUpdateEvent;
-                    if ((object)eventConnectionParameterUpdateEvent != null)
+                    if (eventConnectionParameterUpdateEvent != null)
                     {
                         UpdateEvent = eventConnectionParameterUpdateEvent;
                         UpdateEventSignal.Set();
@@ -223,7 +223,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
             internal void OnBleEventReceived(object sender, BleEventReceivedEventArgs e)
             {
                 ConnectionEvent connectionEvent = e.Event as ConnectionEvent;
-                if ((object)connectionEvent != null && connectionEvent.ConnectionHandle != Connection.Handle)
+                if (connectionEvent != null && connectionEvent.ConnectionHandle != Connection.Handle)
                 {
                     return;
                 }
@@ -233,7 +233,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 }
                 // Both the id and the runtime type must match before the data length signal is
                 // set; an id paired with another event type is ignored.
-                if (e.Event.EventId == BleEventId.DataLengthUpdate && (object)e.Event is DataLengthUpdateEvent)
+                if (e.Event.EventId == BleEventId.DataLengthUpdate && e.Event is DataLengthUpdateEvent)
                 {
                     DataLengthSignal.Set();
                 }
@@ -270,7 +270,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 ConnectionEvent connectionEvent = e.Event as ConnectionEvent;
                 // The handle is read through the pending request's connection, so Request must be
                 // assigned before this handler is subscribed.
-                if ((object)connectionEvent != null && connectionEvent.ConnectionHandle != Request.Connection.Handle)
+                if (connectionEvent != null && connectionEvent.ConnectionHandle != Request.Connection.Handle)
                 {
                     return;
                 }
@@ -281,7 +281,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 if (e.Event.EventId == BleEventId.AttExchangeMtuResponse)
                 {
                     AttExchangeMtuResponseEvent attExchangeMtuResponseEvent = e.Event as AttExchangeMtuResponseEvent;
-                    if ((object)attExchangeMtuResponseEvent != null)
+                    if (attExchangeMtuResponseEvent != null)
                     {
                         // The server value is stored before the signal so the woken caller reads
                         // the negotiated size and not the default zero.
@@ -310,7 +310,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
             internal void OnBleEventReceived(object sender, BleEventReceivedEventArgs e)
             {
                 ConnectionEvent connectionEvent = e.Event as ConnectionEvent;
-                if ((object)connectionEvent != null && connectionEvent.ConnectionHandle != Connection.Handle)
+                if (connectionEvent != null && connectionEvent.ConnectionHandle != Connection.Handle)
                 {
                     return;
                 }
@@ -320,7 +320,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 }
                 // Only a PhyUpdateEvent with the matching id releases the waiter; other events
                 // with that id are ignored.
-                if (e.Event.EventId == BleEventId.PhyUpdate && (object)e.Event is PhyUpdateEvent)
+                if (e.Event.EventId == BleEventId.PhyUpdate && e.Event is PhyUpdateEvent)
                 {
                     PhyUpdateSignal.Set();
                 }
@@ -372,7 +372,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
             internal void OnBleEventReceived(object sender, BleEventReceivedEventArgs e)
             {
                 ConnectionEvent connectionEvent = e.Event as ConnectionEvent;
-                if ((object)connectionEvent != null && connectionEvent.ConnectionHandle != Connection.Handle)
+                if (connectionEvent != null && connectionEvent.ConnectionHandle != Connection.Handle)
                 {
                     return;
                 }
@@ -381,7 +381,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 if (e.Event.EventId == BleEventId.Disconnected)
                 {
                     DisconnectedEvent disconnectedEvent = e.Event as DisconnectedEvent;
-                    if ((object)disconnectedEvent != null && disconnectedEvent.Status == HciErrorCode.Success)
+                    if (disconnectedEvent != null && disconnectedEvent.Status == HciErrorCode.Success)
                     {
                         // The reason is stored before the signal, so the caller reads the remote
                         // or local reason only after it wakes.
@@ -392,7 +392,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 if (e.Event.EventId == BleEventId.EncryptionChange)
                 {
                     EncryptionChangeEvent encryptionChangeEvent = e.Event as EncryptionChangeEvent;
-                    if ((object)encryptionChangeEvent != null)
+                    if (encryptionChangeEvent != null)
                     {
                         EncryptionChange = encryptionChangeEvent;
                         EncryptionChangeSignal.Set();
@@ -437,7 +437,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
             internal void OnBleEventReceived(object sender, BleEventReceivedEventArgs e)
             {
                 ConnectionEvent connectionEvent = e.Event as ConnectionEvent;
-                if ((object)connectionEvent != null && connectionEvent.ConnectionHandle != Connection.Handle)
+                if (connectionEvent != null && connectionEvent.ConnectionHandle != Connection.Handle)
                 {
                     return;
                 }
@@ -448,7 +448,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                 if (e.Event.EventId == BleEventId.L2capSignalingLeCreditBasedConnectionResponse)
                 {
                     L2capSignalingLeCreditBasedConnectionResponseEvent l2capSignalingLeCreditBasedConnectionResponseEvent = e.Event as L2capSignalingLeCreditBasedConnectionResponseEvent;
-                    if ((object)l2capSignalingLeCreditBasedConnectionResponseEvent != null)
+                    if (l2capSignalingLeCreditBasedConnectionResponseEvent != null)
                     {
                         Response = l2capSignalingLeCreditBasedConnectionResponseEvent;
                         ResponseSignal.Set();
@@ -493,7 +493,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
             internal void OnBleEventReceived(object sender, BleEventReceivedEventArgs e)
             {
                 ConnectionEvent connectionEvent = e.Event as ConnectionEvent;
-                if ((object)connectionEvent != null && connectionEvent.ConnectionHandle != Connection.Handle)
+                if (connectionEvent != null && connectionEvent.ConnectionHandle != Connection.Handle)
                 {
                     return;
                 }
@@ -506,7 +506,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                     L2capSignalingDisconnectionResponseEvent l2capSignalingDisconnectionResponseEvent = e.Event as L2capSignalingDisconnectionResponseEvent;
                     // A disconnection response is matched on both channel ids, so a response for
                     // another channel on the same link does not release this waiter.
-                    if ((object)l2capSignalingDisconnectionResponseEvent != null && l2capSignalingDisconnectionResponseEvent.DestinationCid == DestinationCid.Cid && l2capSignalingDisconnectionResponseEvent.SourceCid == SourceCid)
+                    if (l2capSignalingDisconnectionResponseEvent != null && l2capSignalingDisconnectionResponseEvent.DestinationCid == DestinationCid.Cid && l2capSignalingDisconnectionResponseEvent.SourceCid == SourceCid)
                     {
                         DisconnectionResponse = l2capSignalingDisconnectionResponseEvent;
                         DisconnectionResponseSignal.Set();
