@@ -80,12 +80,12 @@ namespace Talralor.Bluetooth.Connectivity.S132v5.Gap
             if (obj == null || obj.GetType() != typeof(BleGapConnParams))
                 return false;
 
-            var btobj = (BleGapConnParams)obj;
+            var other = (BleGapConnParams)obj;
 
-            return this.MinInterval == btobj.MinInterval &&
-                   this.MaxInterval == btobj.MaxInterval &&
-                   this.SlaveLatency == btobj.SlaveLatency &&
-                   this.SupervisionTimeout == btobj.SupervisionTimeout;
+            return this.MinInterval == other.MinInterval &&
+                   this.MaxInterval == other.MaxInterval &&
+                   this.SlaveLatency == other.SlaveLatency &&
+                   this.SupervisionTimeout == other.SupervisionTimeout;
         }
 
         public override int GetHashCode()
