@@ -70,7 +70,7 @@ namespace Talralor.BleLibrary.BriraVo.Local {
       base.Cleanup();
     }
     public override string ToString() {
-      return string.Format("Configure dongle");
+      return "Configure dongle";
     }
     #endregion TaskBase
   }

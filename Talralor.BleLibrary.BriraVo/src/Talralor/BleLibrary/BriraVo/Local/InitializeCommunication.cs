@@ -105,7 +105,7 @@ namespace Talralor.BleLibrary.BriraVo.Local {
       base.Cleanup();
     }
     public override string ToString() {
-      return string.Format("Initialize communication");
+      return "Initialize communication";
     }
     #endregion TaskBase
   }

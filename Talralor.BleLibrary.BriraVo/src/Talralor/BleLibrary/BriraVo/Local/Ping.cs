@@ -47,7 +47,7 @@ namespace Talralor.BleLibrary.BriraVo.Local {
       base.Cleanup();
     }
     public override string ToString() {
-      return string.Format("Ping");
+      return "Ping";
     }
     #endregion TaskBase
   }

@@ -103,7 +103,7 @@ namespace Talralor.BleLibrary.BriraVo.Local {
       base.Cleanup();
     }
     public override string ToString() {
-      return string.Format("Set TX power");
+      return "Set TX power";
     }
     #endregion TaskBase
   }

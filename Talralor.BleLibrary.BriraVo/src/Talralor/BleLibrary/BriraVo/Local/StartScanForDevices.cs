@@ -58,7 +58,7 @@ namespace Talralor.BleLibrary.BriraVo.Local {
       base.Cleanup();
     }
     public override string ToString() {
-      return string.Format("Start scan for devices");
+      return "Start scan for devices";
     }
     #endregion TaskBase
   }

@@ -57,7 +57,7 @@ namespace Talralor.BleLibrary.BriraVo.Local {
       base.Cleanup();
     }
     public override string ToString() {
-      return string.Format("Stop scan for devices");
+      return "Stop scan for devices";
     }
     #endregion TaskBase
   }
