@@ -315,7 +315,7 @@ namespace Talralor.BleLibrary.BlueGiga.Local
 
             // 0xff is passed as the bond handle because a peripheral created from a UUID carries
             // no bonding information from an advertisement.
-            return (new Remote.Peripheral2(this, uuid, address, name, 0xff));
+            return (new Remote.Peripheral(this, uuid, address, name, 0xff));
         }
 
         /// <summary>
@@ -326,7 +326,7 @@ namespace Talralor.BleLibrary.BlueGiga.Local
             PeripheralDiscoveredBlueGigaEventArgs e = discoveredEventArgs as PeripheralDiscoveredBlueGigaEventArgs;
             if (e != null)
             {
-                return (new Remote.Peripheral2(this, e.Uuid, e.Address, e.Name, e.BondHandle));
+                return (new Remote.Peripheral(this, e.Uuid, e.Address, e.Name, e.BondHandle));
             }
             else
             {

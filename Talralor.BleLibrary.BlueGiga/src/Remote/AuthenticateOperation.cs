@@ -22,7 +22,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 		private ushort? _authenticationResultCode;
 		private bool _authenticated;
 
-		internal AuthenticateOperation(BlueGiga.Local.Central central, Peripheral2 peripheral, bool bonding, bool mitm, IoCapabilities ioCapabilities) :
+		internal AuthenticateOperation(BlueGiga.Local.Central central, Peripheral peripheral, bool bonding, bool mitm, IoCapabilities ioCapabilities) :
 			base(central, peripheral)
 		{
 			this.Bonding = bonding;

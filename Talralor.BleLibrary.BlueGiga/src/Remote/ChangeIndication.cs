@@ -5,7 +5,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 	/// </summary>
 	internal sealed class ChangeIndication : GattWriteTask
 	{
-		internal ChangeIndication(BlueGiga.Local.Central central, Peripheral2 peripheral, ushort characteristicHandle, byte[] value) :
+		internal ChangeIndication(BlueGiga.Local.Central central, Peripheral peripheral, ushort characteristicHandle, byte[] value) :
 			base(central, peripheral, characteristicHandle, value, RemoteMode.Secondary)
 		{ }
 

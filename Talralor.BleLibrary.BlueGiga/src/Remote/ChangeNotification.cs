@@ -6,7 +6,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 	/// </summary>
 	internal sealed class ChangeNotification : GattWriteTask
 	{
-		internal ChangeNotification(BlueGiga.Local.Central central, Peripheral2 peripheral, ushort characteristicHandle, byte[] value) :
+		internal ChangeNotification(BlueGiga.Local.Central central, Peripheral peripheral, ushort characteristicHandle, byte[] value) :
 			base(central, peripheral, characteristicHandle, value, RemoteMode.Secondary)
 		{ }
 

@@ -12,7 +12,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
         public byte ConnectionHandle { get; private set; }
         public Talralor.BleLibrary.Remote.ParameterSet ParameterSet { get; private set; }
 
-        internal ConnectTask(Central bleCentral, Peripheral2 bleDevice) : base(bleCentral, bleDevice)
+        internal ConnectTask(Central bleCentral, Peripheral bleDevice) : base(bleCentral, bleDevice)
         {
         }
 
@@ -115,7 +115,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
                 {
                     // Interval is in 1.25 ms units and timeout in 10 ms units, so 24 logs as 30ms
                     // and 100 as 1000ms; ParameterSet keeps the raw units.
-                    Log.Debug($"Connected (Connection:0x{e.Handle:X2} Flags:{Peripheral2.FormatFlags(e.Flags)} Interval:{1.25f * e.Interval}ms Latency:{e.Latency} Timeout:{10 * e.Timeout}ms Bond Handle:0x{e.Bonding:X2})");
+                    Log.Debug($"Connected (Connection:0x{e.Handle:X2} Flags:{Peripheral.FormatFlags(e.Flags)} Interval:{1.25f * e.Interval}ms Latency:{e.Latency} Timeout:{10 * e.Timeout}ms Bond Handle:0x{e.Bonding:X2})");
                     ParameterSet = new Talralor.BleLibrary.Remote.ParameterSet((int)e.Interval, (int)e.Latency, (int)e.Timeout);
                     Completed(BleResult.Success, null);
                 }

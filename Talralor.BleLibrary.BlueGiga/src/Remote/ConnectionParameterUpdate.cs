@@ -14,7 +14,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 
         private byte ConnectionHandle { get; set; }
 
-        internal ConnectionParameterUpdate(Central central, Peripheral2 peripheral, ParameterSet parameters)
+        internal ConnectionParameterUpdate(Central central, Peripheral peripheral, ParameterSet parameters)
             : base(central, peripheral)
         {
             Parameters = parameters;

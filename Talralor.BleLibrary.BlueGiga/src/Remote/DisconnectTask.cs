@@ -9,7 +9,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
     {
         private byte connectionHandle;
 
-        internal DisconnectTask(Central bleCentral, Peripheral2 bleDevice) : base(bleCentral, bleDevice)
+        internal DisconnectTask(Central bleCentral, Peripheral bleDevice) : base(bleCentral, bleDevice)
         {
         }
 

@@ -24,7 +24,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
     /// </summary>
     private ushort? mRegisteredResult;
 
-    internal EncryptOperation(Central central, Peripheral2 peripheral, Bond bond) : base(central, peripheral)
+    internal EncryptOperation(Central central, Peripheral peripheral, Bond bond) : base(central, peripheral)
     {
       Bond = bond;
     }

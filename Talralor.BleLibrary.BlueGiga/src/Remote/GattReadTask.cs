@@ -15,7 +15,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 	/// </summary>
 	internal sealed class GattReadTask : GattTaskBase
 	{
-		internal GattReadTask(Central central, Peripheral2 peripheral, ushort handle) : base(central, peripheral)
+		internal GattReadTask(Central central, Peripheral peripheral, ushort handle) : base(central, peripheral)
 		{
 			this.HandleValue = handle;
 			this.ReadValue = null;

@@ -9,13 +9,13 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 	/// </summary>
 	internal abstract class GattTaskBase : TaskBase
 	{
-		internal GattTaskBase(Central central, Peripheral2 peripheral)
+		internal GattTaskBase(Central central, Peripheral peripheral)
 		{
 			this.CentralManager = central;
 			this.Peripheral = peripheral;
 		}
 
-		public Peripheral2 Peripheral { get; private set; }
+		public Peripheral Peripheral { get; private set; }
 
 		public Central CentralManager { get; private set; }
 

@@ -17,7 +17,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 	{
 		private readonly RemoteMode operationValue;
 
-		internal GattWriteTask(Central central, Peripheral2 peripheral, ushort handle, byte[] value, RemoteMode operation) : base(central, peripheral)
+		internal GattWriteTask(Central central, Peripheral peripheral, ushort handle, byte[] value, RemoteMode operation) : base(central, peripheral)
 		{
 			this.HandleValue = handle;
 			this.WriteValue = value;

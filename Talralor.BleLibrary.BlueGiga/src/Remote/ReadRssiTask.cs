@@ -15,7 +15,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 
 		private byte ConnectionHandle { get => connectionHandle; set => connectionHandle = value; }
 
-		internal ReadRssiTask(Central central, Peripheral2 peripheral) : base(central, peripheral)
+		internal ReadRssiTask(Central central, Peripheral peripheral) : base(central, peripheral)
 		{
 		}
 

@@ -15,7 +15,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
     /// Base of the BlueGiga peripheral: the public IPeripheral operations check the state, log and
     /// hand on to the *Core methods; the link properties and events are kept here and raised
     /// through the central's adapter. Written in the shape of the other back ends' peripheral
-    /// base (002's PeripheralBase), with the member names Peripheral2 uses.
+    /// base (002's PeripheralBase), with the member names Peripheral uses.
     /// </summary>
     internal abstract class RemoteDeviceBase : IPeripheral
     {

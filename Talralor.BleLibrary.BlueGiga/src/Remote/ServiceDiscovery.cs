@@ -48,7 +48,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
       CharacteristicDeclaration
     }
 
-    internal ServiceDiscovery(Central central, Peripheral2 peripheral) : base(central, peripheral)
+    internal ServiceDiscovery(Central central, Peripheral peripheral) : base(central, peripheral)
     {
       Services = new List<BlueGigaService>();
       mCharacteristicsSearchState = DeclarationKind.None;

@@ -87,7 +87,7 @@ namespace Talralor.BleLibrary.BlueGiga.Service
         private bool indicating;
         private bool subscribed;
 
-        internal BlueGigaCharacteristic(Peripheral2 peripheral, CharacteristicProperties properties, ushort handle, Uuid uuid)
+        internal BlueGigaCharacteristic(Peripheral peripheral, CharacteristicProperties properties, ushort handle, Uuid uuid)
         {
             TypedPeripheral = peripheral;
             Property = properties;
@@ -97,7 +97,7 @@ namespace Talralor.BleLibrary.BlueGiga.Service
             Log = LogManager.GetLogger($"Talralor.BleLibrary.BlueGiga.Service.Characteristic [{uuid}]");
         }
 
-        internal Peripheral2 TypedPeripheral { get; private set; }
+        internal Peripheral TypedPeripheral { get; private set; }
 
         /// <summary>
         /// Handle of the characteristic value.
@@ -313,7 +313,7 @@ namespace Talralor.BleLibrary.BlueGiga.Service
 
         public byte[] ReadData(int timeout = Constants.ReadDataTimeout, CancellationToken cancellationToken = default(CancellationToken))
         {
-            Peripheral2 peripheral = TypedCharacteristic.TypedPeripheral;
+            Peripheral peripheral = TypedCharacteristic.TypedPeripheral;
             GattReadTask task = new GattReadTask(peripheral.Adapter, peripheral, Handle);
             peripheral.TaskController.Run(task, timeout, cancellationToken);
             value = task.ReadValue;
@@ -322,7 +322,7 @@ namespace Talralor.BleLibrary.BlueGiga.Service
 
         public void WriteData(byte[] data, int timeout = Constants.WriteDataTimeout, CancellationToken cancellationToken = default(CancellationToken))
         {
-            Peripheral2 peripheral = TypedCharacteristic.TypedPeripheral;
+            Peripheral peripheral = TypedCharacteristic.TypedPeripheral;
             peripheral.TaskController.Run(new GattWriteTask(peripheral.Adapter, peripheral, Handle, data, RemoteMode.Secondary), timeout, cancellationToken);
         }
 

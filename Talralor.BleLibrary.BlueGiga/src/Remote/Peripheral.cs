@@ -17,7 +17,7 @@ using Talralor.BleLibrary.BlueGiga.BGAPI.BLE.Events.Connection;
 
 namespace Talralor.BleLibrary.BlueGiga.Remote
 {
-	internal sealed class Peripheral2 : RemoteDeviceBase
+	internal sealed class Peripheral : RemoteDeviceBase
 	{
 		#region Organizational
 
@@ -117,7 +117,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 
 			#region Constructors
 
-				internal Peripheral2(Talralor.BleLibrary.BlueGiga.Local.Central central, Uuid id, BluetoothAddress address, string name, byte bondHandle)
+				internal Peripheral(Talralor.BleLibrary.BlueGiga.Local.Central central, Uuid id, BluetoothAddress address, string name, byte bondHandle)
 					: base(central, id, address, name)
 				{
 					// Initialize variables
