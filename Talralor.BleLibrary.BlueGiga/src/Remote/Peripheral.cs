@@ -313,9 +313,9 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
 							// length and a 23-byte MTU; encryption or bonding later raises the
 							// security level to 2, or 3 when MITM protection is used.
 							SetSecuritySet(new Talralor.BleLibrary.Remote.SecuritySet(1, 1));
-							SetDataLengthSet(new Talralor.BleLibrary.Remote.DataLengthSet(27, 27));
+							SetDataLengthSet(new Talralor.BleLibrary.Remote.DataLengthSet(Constants.DataLengthDefault, Constants.DataLengthDefault));
 							SetPhySet(new Talralor.BleLibrary.Remote.PhySet(Phy.Le1M, Phy.Le1M));
-							SetMtu(23);
+							SetMtu(Constants.AttMtuDefault);
 
 							SetState(State.Connected);
 						}
