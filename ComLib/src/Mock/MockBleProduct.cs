@@ -162,10 +162,10 @@ namespace ComLib.Mock
 
             // Writability is checked for the whole list before anything is written. A single
             // read-only entry therefore rejects the entire call with no changes made.
-            var ntw = parameterList.FirstOrDefault(d => d.Definition.IsWritable == false);
-            if (ntw != null)
+            var notWritable = parameterList.FirstOrDefault(d => d.Definition.IsWritable == false);
+            if (notWritable != null)
             {
-                throw new ArgumentException("Tried to write data point which is not writable: " + ntw);
+                throw new ArgumentException("Tried to write data point which is not writable: " + notWritable);
             }
             
             foreach (IDataPoint p in parameterList)

@@ -28,7 +28,7 @@ namespace ComLib.Mock
         /// <returns>Mockobject</returns>
         public static IBleProduct CreateAutoGAMMock(string bleName, string serialNumber, int deviceNumber, string accessCode = null)
         {
-            var gam1 = new MockBleProduct()
+            var mock = new MockBleProduct()
             {
                 Name = bleName,
                 Uuid = bleName + "_" + serialNumber,
@@ -39,135 +39,135 @@ namespace ComLib.Mock
             };
 
             //Services und Dp's freischalten
-            gam1.EnableDataPoint(DpId.DP_RESET, 0x00);
-            gam1.EnableDataPoint(DpId.DP_FACTORY_RESET, 0x00);
-            gam1.EnableDataPoint(DpId.DP_RTC_TIME, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_FAN, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_SET_FAN, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_MODE, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_CURRENT, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_SENSOR_DEPENDENT, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_AMBIENT_DEPENDENT, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_FAN_OVERRIDE, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_POWER, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_POWER_STEPS, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_FOLLOW_UP_TIME, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_FOLLOW_UP_TIME_STEPS, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_SENSOR_DIST, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_SENSOR_DIST_STEPS, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_SENSOR_SENS, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_SENSOR_SENS_STEPS, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_SENSOR_MOVE, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_AMBIENT_SENS, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_AMBIENT_SENS_STEPS, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_AMBIENT_DARK, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_FILTER_USAGE, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_FILTER_OPERATING, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_FILTER_INSTALLATION, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_FILTER_LIFETIME, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_FILTER_UPTIME, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_FILTER_CHANGE, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ORIENTATION_LIGHT_LED, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ORIENTATION_LIGHT_SET_LED, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ORIENTATION_LIGHT_MODE, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ORIENTATION_LIGHT_SENSOR_DEPENDENT, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ORIENTATION_LIGHT_AMBIENT_DEPENDENT, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ORIENTATION_LIGHT_LED_OVERRIDE, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ORIENTATION_LIGHT_INTENSITY, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ORIENTATION_LIGHT_INTENSITY_STEPS, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ORIENTATION_LIGHT_FOLLOW_UP_TIME, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ORIENTATION_LIGHT_SENSOR_DIST, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ORIENTATION_LIGHT_SENSOR_SENS, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ORIENTATION_LIGHT_SENSOR_DIST_STEPS, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ORIENTATION_LIGHT_SENSOR_SENS_STEPS, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ORIENTATION_LIGHT_SENSOR_MOVE, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ORIENTATION_LIGHT_AMBIENT_SENS, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ORIENTATION_LIGHT_AMBIENT_SENS_STEPS, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ORIENTATION_LIGHT_AMBIENT_DARK, 0x00);
-            gam1.EnableDataPoint(DpId.DP_AMBIENT_LIGHT_STATUS, 0x00);
-            gam1.EnableDataPoint(DpId.DP_SENSOR_DISTANCE_STATUS, 0x00);
-            gam1.EnableDataPoint(DpId.DP_SENSOR_AMPLITUDE_STATUS, 0x00);
-            gam1.EnableDataPoint(DpId.DP_TESTMODE, 0x00);
-            gam1.EnableDataPoint(DpId.DP_DEVICE_SERIES, 0x00);
-            gam1.EnableDataPoint(DpId.DP_DEVICE_VARIANT, 0x00);
-            gam1.EnableDataPoint(DpId.DP_DEVICE_NUMBER, 0x00);
-            gam1.EnableDataPoint(DpId.DP_DEVICE_PRODUCTION_DATE, 0x00);
-            gam1.EnableDataPoint(DpId.DP_DEVICE_SAP_NUMBER, 0x00);
-            gam1.EnableDataPoint(DpId.DP_PCB_SERIAL_NUMBER, 0x00);
-            gam1.EnableDataPoint(DpId.DP_PCB_PRODUCTION_DATE, 0x00);
-            gam1.EnableDataPoint(DpId.DP_PCB_SAP_NUMBER, 0x00);
-            gam1.EnableDataPoint(DpId.DP_FW_RS_VERSION, 0x00);
-            gam1.EnableDataPoint(DpId.DP_FW_TS_VERSION, 0x00);
-            gam1.EnableDataPoint(DpId.DP_HW_RS_VERSION, 0x00);
-            gam1.EnableDataPoint(DpId.DP_BLUETOOTH_ID, 0x00);
-            gam1.EnableDataPoint(DpId.DP_PAIRING_SECRET, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ACCESS_CODE, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ACCESS_REVOCATION, 0x00);
-            gam1.EnableDataPoint(DpId.DP_TEST_STRING, 0x00);
-            gam1.EnableDataPoint(DpId.DP_TEST_1BYTE, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_ERROR_STATUS, 0x00);
-            gam1.EnableDataPoint(DpId.DP_POWER_SUPPLY_ERROR_STATUS, 0x00);
+            mock.EnableDataPoint(DpId.DP_RESET, 0x00);
+            mock.EnableDataPoint(DpId.DP_FACTORY_RESET, 0x00);
+            mock.EnableDataPoint(DpId.DP_RTC_TIME, 0x00);
+            mock.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_FAN, 0x00);
+            mock.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_SET_FAN, 0x00);
+            mock.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_MODE, 0x00);
+            mock.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_CURRENT, 0x00);
+            mock.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_SENSOR_DEPENDENT, 0x00);
+            mock.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_AMBIENT_DEPENDENT, 0x00);
+            mock.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_FAN_OVERRIDE, 0x00);
+            mock.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_POWER, 0x00);
+            mock.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_POWER_STEPS, 0x00);
+            mock.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_FOLLOW_UP_TIME, 0x00);
+            mock.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_FOLLOW_UP_TIME_STEPS, 0x00);
+            mock.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_SENSOR_DIST, 0x00);
+            mock.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_SENSOR_DIST_STEPS, 0x00);
+            mock.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_SENSOR_SENS, 0x00);
+            mock.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_SENSOR_SENS_STEPS, 0x00);
+            mock.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_SENSOR_MOVE, 0x00);
+            mock.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_AMBIENT_SENS, 0x00);
+            mock.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_AMBIENT_SENS_STEPS, 0x00);
+            mock.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_AMBIENT_DARK, 0x00);
+            mock.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_FILTER_USAGE, 0x00);
+            mock.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_FILTER_OPERATING, 0x00);
+            mock.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_FILTER_INSTALLATION, 0x00);
+            mock.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_FILTER_LIFETIME, 0x00);
+            mock.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_FILTER_UPTIME, 0x00);
+            mock.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_FILTER_CHANGE, 0x00);
+            mock.EnableDataPoint(DpId.DP_ORIENTATION_LIGHT_LED, 0x00);
+            mock.EnableDataPoint(DpId.DP_ORIENTATION_LIGHT_SET_LED, 0x00);
+            mock.EnableDataPoint(DpId.DP_ORIENTATION_LIGHT_MODE, 0x00);
+            mock.EnableDataPoint(DpId.DP_ORIENTATION_LIGHT_SENSOR_DEPENDENT, 0x00);
+            mock.EnableDataPoint(DpId.DP_ORIENTATION_LIGHT_AMBIENT_DEPENDENT, 0x00);
+            mock.EnableDataPoint(DpId.DP_ORIENTATION_LIGHT_LED_OVERRIDE, 0x00);
+            mock.EnableDataPoint(DpId.DP_ORIENTATION_LIGHT_INTENSITY, 0x00);
+            mock.EnableDataPoint(DpId.DP_ORIENTATION_LIGHT_INTENSITY_STEPS, 0x00);
+            mock.EnableDataPoint(DpId.DP_ORIENTATION_LIGHT_FOLLOW_UP_TIME, 0x00);
+            mock.EnableDataPoint(DpId.DP_ORIENTATION_LIGHT_SENSOR_DIST, 0x00);
+            mock.EnableDataPoint(DpId.DP_ORIENTATION_LIGHT_SENSOR_SENS, 0x00);
+            mock.EnableDataPoint(DpId.DP_ORIENTATION_LIGHT_SENSOR_DIST_STEPS, 0x00);
+            mock.EnableDataPoint(DpId.DP_ORIENTATION_LIGHT_SENSOR_SENS_STEPS, 0x00);
+            mock.EnableDataPoint(DpId.DP_ORIENTATION_LIGHT_SENSOR_MOVE, 0x00);
+            mock.EnableDataPoint(DpId.DP_ORIENTATION_LIGHT_AMBIENT_SENS, 0x00);
+            mock.EnableDataPoint(DpId.DP_ORIENTATION_LIGHT_AMBIENT_SENS_STEPS, 0x00);
+            mock.EnableDataPoint(DpId.DP_ORIENTATION_LIGHT_AMBIENT_DARK, 0x00);
+            mock.EnableDataPoint(DpId.DP_AMBIENT_LIGHT_STATUS, 0x00);
+            mock.EnableDataPoint(DpId.DP_SENSOR_DISTANCE_STATUS, 0x00);
+            mock.EnableDataPoint(DpId.DP_SENSOR_AMPLITUDE_STATUS, 0x00);
+            mock.EnableDataPoint(DpId.DP_TESTMODE, 0x00);
+            mock.EnableDataPoint(DpId.DP_DEVICE_SERIES, 0x00);
+            mock.EnableDataPoint(DpId.DP_DEVICE_VARIANT, 0x00);
+            mock.EnableDataPoint(DpId.DP_DEVICE_NUMBER, 0x00);
+            mock.EnableDataPoint(DpId.DP_DEVICE_PRODUCTION_DATE, 0x00);
+            mock.EnableDataPoint(DpId.DP_DEVICE_SAP_NUMBER, 0x00);
+            mock.EnableDataPoint(DpId.DP_PCB_SERIAL_NUMBER, 0x00);
+            mock.EnableDataPoint(DpId.DP_PCB_PRODUCTION_DATE, 0x00);
+            mock.EnableDataPoint(DpId.DP_PCB_SAP_NUMBER, 0x00);
+            mock.EnableDataPoint(DpId.DP_FW_RS_VERSION, 0x00);
+            mock.EnableDataPoint(DpId.DP_FW_TS_VERSION, 0x00);
+            mock.EnableDataPoint(DpId.DP_HW_RS_VERSION, 0x00);
+            mock.EnableDataPoint(DpId.DP_BLUETOOTH_ID, 0x00);
+            mock.EnableDataPoint(DpId.DP_PAIRING_SECRET, 0x00);
+            mock.EnableDataPoint(DpId.DP_ACCESS_CODE, 0x00);
+            mock.EnableDataPoint(DpId.DP_ACCESS_REVOCATION, 0x00);
+            mock.EnableDataPoint(DpId.DP_TEST_STRING, 0x00);
+            mock.EnableDataPoint(DpId.DP_TEST_1BYTE, 0x00);
+            mock.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_ERROR_STATUS, 0x00);
+            mock.EnableDataPoint(DpId.DP_POWER_SUPPLY_ERROR_STATUS, 0x00);
         
             //Initialwerte
-            gam1.SetValue(DpId.DP_PCB_SERIAL_NUMBER, serialNumber);
+            mock.SetValue(DpId.DP_PCB_SERIAL_NUMBER, serialNumber);
             // The fan and set-fan start values are equal, so the live and set values agree before
             // any routing is registered.
-            gam1.SetValue(DpId.DP_ODOUR_EXTRACTION_FAN, (byte)50);
-            gam1.SetValue(DpId.DP_ODOUR_EXTRACTION_SET_FAN, (byte)50);
-            gam1.SetValue(DpId.DP_ODOUR_EXTRACTION_POWER, (byte)2);
-            gam1.SetValue(DpId.DP_ODOUR_EXTRACTION_FOLLOW_UP_TIME, (byte)1);
-            gam1.SetValue(DpId.DP_ODOUR_EXTRACTION_SENSOR_DIST, (byte)2);
-            gam1.SetValue(DpId.DP_ODOUR_EXTRACTION_SENSOR_SENS, (byte)2);
-            gam1.SetValue(DpId.DP_ODOUR_EXTRACTION_AMBIENT_DEPENDENT, (byte)1);
-            gam1.SetValue(DpId.DP_ORIENTATION_LIGHT_MODE, (byte)2);
+            mock.SetValue(DpId.DP_ODOUR_EXTRACTION_FAN, (byte)50);
+            mock.SetValue(DpId.DP_ODOUR_EXTRACTION_SET_FAN, (byte)50);
+            mock.SetValue(DpId.DP_ODOUR_EXTRACTION_POWER, (byte)2);
+            mock.SetValue(DpId.DP_ODOUR_EXTRACTION_FOLLOW_UP_TIME, (byte)1);
+            mock.SetValue(DpId.DP_ODOUR_EXTRACTION_SENSOR_DIST, (byte)2);
+            mock.SetValue(DpId.DP_ODOUR_EXTRACTION_SENSOR_SENS, (byte)2);
+            mock.SetValue(DpId.DP_ODOUR_EXTRACTION_AMBIENT_DEPENDENT, (byte)1);
+            mock.SetValue(DpId.DP_ORIENTATION_LIGHT_MODE, (byte)2);
             // The LED and set-LED start values are equal for the same reason as the fan values.
-            gam1.SetValue(DpId.DP_ORIENTATION_LIGHT_LED, (byte)50);
-            gam1.SetValue(DpId.DP_ORIENTATION_LIGHT_SET_LED, (byte)50);
-            gam1.SetValue(DpId.DP_ORIENTATION_LIGHT_INTENSITY, (byte)2);
-            gam1.SetValue(DpId.DP_ORIENTATION_LIGHT_FOLLOW_UP_TIME, (byte)1);
-            gam1.SetValue(DpId.DP_ORIENTATION_LIGHT_SENSOR_DIST, (byte)2);
-            gam1.SetValue(DpId.DP_ORIENTATION_LIGHT_SENSOR_SENS, (byte)2);
-            gam1.SetValue(DpId.DP_ORIENTATION_LIGHT_AMBIENT_DEPENDENT, (byte)1);
+            mock.SetValue(DpId.DP_ORIENTATION_LIGHT_LED, (byte)50);
+            mock.SetValue(DpId.DP_ORIENTATION_LIGHT_SET_LED, (byte)50);
+            mock.SetValue(DpId.DP_ORIENTATION_LIGHT_INTENSITY, (byte)2);
+            mock.SetValue(DpId.DP_ORIENTATION_LIGHT_FOLLOW_UP_TIME, (byte)1);
+            mock.SetValue(DpId.DP_ORIENTATION_LIGHT_SENSOR_DIST, (byte)2);
+            mock.SetValue(DpId.DP_ORIENTATION_LIGHT_SENSOR_SENS, (byte)2);
+            mock.SetValue(DpId.DP_ORIENTATION_LIGHT_AMBIENT_DEPENDENT, (byte)1);
             // Keeps the series datapoint equal to the DeviceSeries property set in the
             // initializer.
-            gam1.SetValue(DpId.DP_DEVICE_SERIES, ProductGAMMockFactory.GAM_SERIES);
-            gam1.SetValue(DpId.DP_DEVICE_VARIANT, (byte)1);
+            mock.SetValue(DpId.DP_DEVICE_SERIES, ProductGAMMockFactory.GAM_SERIES);
+            mock.SetValue(DpId.DP_DEVICE_VARIANT, (byte)1);
             // Holds two ASCII digit characters followed by two zero bytes. This value is separate
             // from the deviceNumber parameter, which is used for the DeviceNumber property and the
             // pairing secret.
-            gam1.SetValue(DpId.DP_DEVICE_NUMBER, new[] { (byte)'2', (byte)'1', (byte)0, (byte)0 });
-            gam1.SetValue(DpId.DP_FW_RS_VERSION, "1");
-            gam1.SetValue(DpId.DP_FW_TS_VERSION, (byte)'I');
+            mock.SetValue(DpId.DP_DEVICE_NUMBER, new[] { (byte)'2', (byte)'1', (byte)0, (byte)0 });
+            mock.SetValue(DpId.DP_FW_RS_VERSION, "1");
+            mock.SetValue(DpId.DP_FW_TS_VERSION, (byte)'I');
             // The pairing secret is "1" followed by the device number written three times. For
             // example, deviceNumber 7 gives "1777". The manual variant uses a leading "0" instead.
-            gam1.SetValue(DpId.DP_PAIRING_SECRET, string.Format("1{0}{1}{2}", deviceNumber, deviceNumber, deviceNumber));
-            gam1.SetValue(DpId.DP_ODOUR_EXTRACTION_FILTER_USAGE, (byte)4);
-            gam1.SetValue(DpId.DP_ODOUR_EXTRACTION_ERROR_STATUS, (byte)1);
-            gam1.SetValue(DpId.DP_POWER_SUPPLY_ERROR_STATUS, (byte)2);
-            gam1.SetValue(DpId.DP_AMBIENT_LIGHT_STATUS, (byte)60);
-            gam1.SetValue(DpId.DP_DEVICE_SAP_NUMBER, "831.497.00.0");
-            gam1.SetValue(DpId.DP_HW_RS_VERSION, "04");
+            mock.SetValue(DpId.DP_PAIRING_SECRET, string.Format("1{0}{1}{2}", deviceNumber, deviceNumber, deviceNumber));
+            mock.SetValue(DpId.DP_ODOUR_EXTRACTION_FILTER_USAGE, (byte)4);
+            mock.SetValue(DpId.DP_ODOUR_EXTRACTION_ERROR_STATUS, (byte)1);
+            mock.SetValue(DpId.DP_POWER_SUPPLY_ERROR_STATUS, (byte)2);
+            mock.SetValue(DpId.DP_AMBIENT_LIGHT_STATUS, (byte)60);
+            mock.SetValue(DpId.DP_DEVICE_SAP_NUMBER, "831.497.00.0");
+            mock.SetValue(DpId.DP_HW_RS_VERSION, "04");
             // A null or empty access code leaves DP_ACCESS_CODE at its default value.
             if (!string.IsNullOrEmpty(accessCode))
             {
-                gam1.SetValue(ComLib.DataPoint.DpId.DP_ACCESS_CODE, accessCode);
+                mock.SetValue(ComLib.DataPoint.DpId.DP_ACCESS_CODE, accessCode);
             }
 
             // Routings zwischen den Datenpunkten einrichten
-            RouteFilterChangeNotifications(gam1);
+            RouteFilterChangeNotifications(mock);
 
             // The routings are registered after the start values are set, so those start values do
             // not trigger the linked updates. If this order is swapped, setting a start value
             // could overwrite a linked one, for example FAN from SET_FAN.
-            RouteFanNotifications(gam1);
+            RouteFanNotifications(mock);
             // Only the auto variant registers light routing. The manual variant enables none of
             // the orientation light datapoints.
-            RouteOrientationLightNotifications(gam1);
-            StartRTCTimeUpdater(gam1);
+            RouteOrientationLightNotifications(mock);
+            StartRTCTimeUpdater(mock);
             //Product events mocken
-            gam1.AddEventStorageStatisticMock(100, 25, 10, 10, 10, 10, 10, 10, 10);
+            mock.AddEventStorageStatisticMock(100, 25, 10, 10, 10, 10, 10, 10, 10);
 
-            return gam1;
+            return mock;
         }
 
 
@@ -181,7 +181,7 @@ namespace ComLib.Mock
         /// <returns>Mockobject</returns>
         public static IBleProduct CreateManualGAMMock(string bleName, string serialNumber, int deviceNumber, string accessCode = null)
         {
-            var gam1 = new MockBleProduct()
+            var mock = new MockBleProduct()
             {
                 Name = bleName,
                 Uuid = bleName + "_" + serialNumber,
@@ -192,79 +192,79 @@ namespace ComLib.Mock
             };
 
             //Services und Dp's freischalten
-            gam1.EnableDataPoint(DpId.DP_RESET, 0x00);
-            gam1.EnableDataPoint(DpId.DP_FACTORY_RESET, 0x00);
+            mock.EnableDataPoint(DpId.DP_RESET, 0x00);
+            mock.EnableDataPoint(DpId.DP_FACTORY_RESET, 0x00);
             // Only the basic fan, power and filter datapoints are enabled here. There are no
             // sensor, ambient-light or orientation light datapoints, because the manual variant
             // has no automatic behaviour.
-            gam1.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_FAN, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_SET_FAN, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_MODE, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_CURRENT, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_POWER, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_POWER_STEPS, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_FILTER_USAGE, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_FILTER_OPERATING, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_FILTER_INSTALLATION, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_FILTER_LIFETIME, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_FILTER_UPTIME, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_FILTER_CHANGE, 0x00);
-            gam1.EnableDataPoint(DpId.DP_AMBIENT_LIGHT_STATUS, 0x00);
-            gam1.EnableDataPoint(DpId.DP_SENSOR_DISTANCE_STATUS, 0x00);
-            gam1.EnableDataPoint(DpId.DP_SENSOR_AMPLITUDE_STATUS, 0x00);
-            gam1.EnableDataPoint(DpId.DP_TESTMODE, 0x00);
-            gam1.EnableDataPoint(DpId.DP_DEVICE_SERIES, 0x00);
-            gam1.EnableDataPoint(DpId.DP_DEVICE_VARIANT, 0x00);
-            gam1.EnableDataPoint(DpId.DP_DEVICE_NUMBER, 0x00);
-            gam1.EnableDataPoint(DpId.DP_DEVICE_PRODUCTION_DATE, 0x00);
-            gam1.EnableDataPoint(DpId.DP_DEVICE_SAP_NUMBER, 0x00);
-            gam1.EnableDataPoint(DpId.DP_PCB_SERIAL_NUMBER, 0x00);
-            gam1.EnableDataPoint(DpId.DP_PCB_PRODUCTION_DATE, 0x00);
-            gam1.EnableDataPoint(DpId.DP_PCB_SAP_NUMBER, 0x00);
-            gam1.EnableDataPoint(DpId.DP_FW_RS_VERSION, 0x00);
-            gam1.EnableDataPoint(DpId.DP_FW_TS_VERSION, 0x00);
-            gam1.EnableDataPoint(DpId.DP_HW_RS_VERSION, 0x00);
-            gam1.EnableDataPoint(DpId.DP_BLUETOOTH_ID, 0x00);
-            gam1.EnableDataPoint(DpId.DP_PAIRING_SECRET, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ACCESS_CODE, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ACCESS_REVOCATION, 0x00);
-            gam1.EnableDataPoint(DpId.DP_TEST_STRING, 0x00);
-            gam1.EnableDataPoint(DpId.DP_TEST_1BYTE, 0x00);
-            gam1.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_ERROR_STATUS, 0x00);
-            gam1.EnableDataPoint(DpId.DP_POWER_SUPPLY_ERROR_STATUS, 0x00);
+            mock.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_FAN, 0x00);
+            mock.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_SET_FAN, 0x00);
+            mock.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_MODE, 0x00);
+            mock.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_CURRENT, 0x00);
+            mock.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_POWER, 0x00);
+            mock.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_POWER_STEPS, 0x00);
+            mock.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_FILTER_USAGE, 0x00);
+            mock.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_FILTER_OPERATING, 0x00);
+            mock.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_FILTER_INSTALLATION, 0x00);
+            mock.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_FILTER_LIFETIME, 0x00);
+            mock.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_FILTER_UPTIME, 0x00);
+            mock.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_FILTER_CHANGE, 0x00);
+            mock.EnableDataPoint(DpId.DP_AMBIENT_LIGHT_STATUS, 0x00);
+            mock.EnableDataPoint(DpId.DP_SENSOR_DISTANCE_STATUS, 0x00);
+            mock.EnableDataPoint(DpId.DP_SENSOR_AMPLITUDE_STATUS, 0x00);
+            mock.EnableDataPoint(DpId.DP_TESTMODE, 0x00);
+            mock.EnableDataPoint(DpId.DP_DEVICE_SERIES, 0x00);
+            mock.EnableDataPoint(DpId.DP_DEVICE_VARIANT, 0x00);
+            mock.EnableDataPoint(DpId.DP_DEVICE_NUMBER, 0x00);
+            mock.EnableDataPoint(DpId.DP_DEVICE_PRODUCTION_DATE, 0x00);
+            mock.EnableDataPoint(DpId.DP_DEVICE_SAP_NUMBER, 0x00);
+            mock.EnableDataPoint(DpId.DP_PCB_SERIAL_NUMBER, 0x00);
+            mock.EnableDataPoint(DpId.DP_PCB_PRODUCTION_DATE, 0x00);
+            mock.EnableDataPoint(DpId.DP_PCB_SAP_NUMBER, 0x00);
+            mock.EnableDataPoint(DpId.DP_FW_RS_VERSION, 0x00);
+            mock.EnableDataPoint(DpId.DP_FW_TS_VERSION, 0x00);
+            mock.EnableDataPoint(DpId.DP_HW_RS_VERSION, 0x00);
+            mock.EnableDataPoint(DpId.DP_BLUETOOTH_ID, 0x00);
+            mock.EnableDataPoint(DpId.DP_PAIRING_SECRET, 0x00);
+            mock.EnableDataPoint(DpId.DP_ACCESS_CODE, 0x00);
+            mock.EnableDataPoint(DpId.DP_ACCESS_REVOCATION, 0x00);
+            mock.EnableDataPoint(DpId.DP_TEST_STRING, 0x00);
+            mock.EnableDataPoint(DpId.DP_TEST_1BYTE, 0x00);
+            mock.EnableDataPoint(DpId.DP_ODOUR_EXTRACTION_ERROR_STATUS, 0x00);
+            mock.EnableDataPoint(DpId.DP_POWER_SUPPLY_ERROR_STATUS, 0x00);
 
             //Initialwerte
-            gam1.SetValue(DpId.DP_PCB_SERIAL_NUMBER, serialNumber);
-            gam1.SetValue(DpId.DP_ODOUR_EXTRACTION_FAN, (byte)50);
-            gam1.SetValue(DpId.DP_ODOUR_EXTRACTION_SET_FAN, (byte)50);
-            gam1.SetValue(DpId.DP_ODOUR_EXTRACTION_POWER, (byte)2);
-            gam1.SetValue(DpId.DP_DEVICE_SERIES, ProductGAMMockFactory.GAM_SERIES);
-            gam1.SetValue(DpId.DP_DEVICE_VARIANT, (byte)0);
-            gam1.SetValue(DpId.DP_DEVICE_NUMBER, new[] { (byte)'4', (byte)'4', (byte)0, (byte)0 });
-            gam1.SetValue(DpId.DP_FW_RS_VERSION, "1");
-            gam1.SetValue(DpId.DP_FW_TS_VERSION, (byte)'I');
+            mock.SetValue(DpId.DP_PCB_SERIAL_NUMBER, serialNumber);
+            mock.SetValue(DpId.DP_ODOUR_EXTRACTION_FAN, (byte)50);
+            mock.SetValue(DpId.DP_ODOUR_EXTRACTION_SET_FAN, (byte)50);
+            mock.SetValue(DpId.DP_ODOUR_EXTRACTION_POWER, (byte)2);
+            mock.SetValue(DpId.DP_DEVICE_SERIES, ProductGAMMockFactory.GAM_SERIES);
+            mock.SetValue(DpId.DP_DEVICE_VARIANT, (byte)0);
+            mock.SetValue(DpId.DP_DEVICE_NUMBER, new[] { (byte)'4', (byte)'4', (byte)0, (byte)0 });
+            mock.SetValue(DpId.DP_FW_RS_VERSION, "1");
+            mock.SetValue(DpId.DP_FW_TS_VERSION, (byte)'I');
             // Same pattern as the auto variant but with a leading "0". For example, deviceNumber 7
             // gives "0777".
-            gam1.SetValue(DpId.DP_PAIRING_SECRET, string.Format("0{0}{1}{2}", deviceNumber, deviceNumber, deviceNumber));
-            gam1.SetValue(DpId.DP_ODOUR_EXTRACTION_FILTER_USAGE, (byte)3);
-            gam1.SetValue(DpId.DP_ODOUR_EXTRACTION_ERROR_STATUS, (byte)1);
-            gam1.SetValue(DpId.DP_POWER_SUPPLY_ERROR_STATUS, (byte)2);
-            gam1.SetValue(DpId.DP_DEVICE_SAP_NUMBER, "831.540.00.0");
-            gam1.SetValue(DpId.DP_HW_RS_VERSION, "04");
+            mock.SetValue(DpId.DP_PAIRING_SECRET, string.Format("0{0}{1}{2}", deviceNumber, deviceNumber, deviceNumber));
+            mock.SetValue(DpId.DP_ODOUR_EXTRACTION_FILTER_USAGE, (byte)3);
+            mock.SetValue(DpId.DP_ODOUR_EXTRACTION_ERROR_STATUS, (byte)1);
+            mock.SetValue(DpId.DP_POWER_SUPPLY_ERROR_STATUS, (byte)2);
+            mock.SetValue(DpId.DP_DEVICE_SAP_NUMBER, "831.540.00.0");
+            mock.SetValue(DpId.DP_HW_RS_VERSION, "04");
             if (!string.IsNullOrEmpty(accessCode))
             {
-                gam1.SetValue(ComLib.DataPoint.DpId.DP_ACCESS_CODE, accessCode);
+                mock.SetValue(ComLib.DataPoint.DpId.DP_ACCESS_CODE, accessCode);
             }
 
             // Routings zwischen den Datenpunkten einrichten
-            RouteFilterChangeNotifications(gam1);
+            RouteFilterChangeNotifications(mock);
             // Fan routing and the filter-change reset behave the same in both variants. There is
             // no light routing here.
-            RouteFanNotifications(gam1);
-            StartRTCTimeUpdater(gam1);
+            RouteFanNotifications(mock);
+            StartRTCTimeUpdater(mock);
             //Product events mocken
-            gam1.AddEventStorageStatisticMock(100, 25, 10, 10, 10, 10, 10, 10, 10);
-            return gam1;
+            mock.AddEventStorageStatisticMock(100, 25, 10, 10, 10, 10, 10, 10, 10);
+            return mock;
         }
 
         /// <summary>
