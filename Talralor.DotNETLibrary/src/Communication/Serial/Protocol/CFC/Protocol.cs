@@ -546,21 +546,21 @@ namespace Talralor.DotNETLibrary.Communication.Serial.Protocol.CFC
         /// <summary>
         /// Returns false, rather than throwing, when either range goes past its array.
         /// </summary>
-        private bool CompareArray(byte[] arr1, int arr1Pos, byte[] arr2, int arr2Pos, int count)
+        private bool CompareArray(byte[] left, int leftPos, byte[] right, int rightPos, int count)
         {
-            // Function to compare count number of bytes of array arr1 starting at arr1Pos with arr2 starting at arr2Pos
-            if (arr1 == null || arr2 == null)
+            // Function to compare count number of bytes of array left starting at leftPos with right starting at rightPos
+            if (left == null || right == null)
                 return false;
 
-            if (arr1.Length - arr1Pos < count)
+            if (left.Length - leftPos < count)
                 return false;
 
-            if (arr2.Length - arr2Pos < count)
+            if (right.Length - rightPos < count)
                 return false;
 
             for (var i = 0; i < count; i++)
             {
-                if (arr1[i + arr1Pos] != arr2[i + arr2Pos])
+                if (left[i + leftPos] != right[i + rightPos])
                     return false;
             }
 
