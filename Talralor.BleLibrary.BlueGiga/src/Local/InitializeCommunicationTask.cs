@@ -104,7 +104,7 @@ namespace Talralor.BleLibrary.BlueGiga.Local
 
         public override string ToString()
         {
-            return string.Format("Initialize communication");
+            return "Initialize communication";
         }
     }
 }

@@ -31,7 +31,7 @@ namespace Talralor.BleLibrary.BlueGiga.Local
 
         public override string ToString()
         {
-            return string.Format("Start scan for devices");
+            return "Start scan for devices";
         }
     }
 }

@@ -27,7 +27,7 @@ namespace Talralor.BleLibrary.BlueGiga.Local
 
         public override string ToString()
         {
-            return string.Format("Stop scan for devices");
+            return "Stop scan for devices";
         }
     }
 }
