@@ -119,7 +119,7 @@ namespace Talralor.Bluetooth.Connectivity.Transport.Hdlc
 
         public TransportHdlc(IConnection connection, string instanceName = null)
         {
-            _log = LogManager.GetLogger("Talralor.Bluetooth.Connectivity.Transport.Hdlc.TransportHdlc" + (object)(instanceName != null ? " (" + instanceName + ")" : string.Empty));
+            _log = LogManager.GetLogger("Talralor.Bluetooth.Connectivity.Transport.Hdlc.TransportHdlc" + (instanceName != null ? " (" + instanceName + ")" : string.Empty));
             Connection = connection;
             // Subscribe only after the protocol exists, so frames that arrive first are not routed
             // here.
@@ -133,9 +133,9 @@ namespace Talralor.Bluetooth.Connectivity.Transport.Hdlc
             // Every outgoing frame uses control field 3; the SAPI alone selects the channel.
             if (frame.Type == FrameType.Softdevice)
             {
-                SapiControlFrame frame1 = new SapiControlFrame((byte)0, (byte)3, frame.Data);
+                SapiControlFrame frame1 = new SapiControlFrame(0, 3, frame.Data);
                 Protocol.TransmitFrame(frame1);
-                EventHelper.TriggerEvent<FrameTransmittedEventArgs>(FrameTransmitted, (object)this, new FrameTransmittedEventArgs(frame));
+                EventHelper.TriggerEvent<FrameTransmittedEventArgs>(FrameTransmitted, this, new FrameTransmittedEventArgs(frame));
             }
             else
             {
@@ -143,9 +143,9 @@ namespace Talralor.Bluetooth.Connectivity.Transport.Hdlc
                 // anything is transmitted.
                 if (frame.Type != FrameType.Tester)
                     throw new Exception("Frame type not supported");
-                SapiControlFrame frame1 = new SapiControlFrame((byte)2, (byte)3, frame.Data);
+                SapiControlFrame frame1 = new SapiControlFrame(2, 3, frame.Data);
                 Protocol.TransmitFrame(frame1);
-                EventHelper.TriggerEvent<FrameTransmittedEventArgs>(FrameTransmitted, (object)this, new FrameTransmittedEventArgs(frame));
+                EventHelper.TriggerEvent<FrameTransmittedEventArgs>(FrameTransmitted, this, new FrameTransmittedEventArgs(frame));
             }
         }
 
@@ -169,9 +169,9 @@ namespace Talralor.Bluetooth.Connectivity.Transport.Hdlc
             {
                 // Subscribe before transmitting so that a report arriving quickly is not missed.
                 Protocol.FrameReceived += eventHandler;
-                Protocol.TransmitFrame(new SapiControlFrame((byte)1, (byte)3, new byte[1]
+                Protocol.TransmitFrame(new SapiControlFrame(1, 3, new byte[1]
                 {
-                    (byte)240
+                    240
                 }));
                 resetEvent.WaitOne(2000);
             }
@@ -189,9 +189,9 @@ namespace Talralor.Bluetooth.Connectivity.Transport.Hdlc
         public void EnterBootloader()
         {
             ThrowIfDisposed();
-            Protocol.TransmitFrame(new SapiControlFrame((byte)1, (byte)3, new byte[1]
+            Protocol.TransmitFrame(new SapiControlFrame(1, 3, new byte[1]
             {
-                (byte)241
+                241
             }));
         }
 
@@ -204,10 +204,10 @@ namespace Talralor.Bluetooth.Connectivity.Transport.Hdlc
                 try
                 {
                     if ((int)e.Frame.Sapi == 0)
-                        EventHelper.TriggerEvent<FrameReceivedEventArgs>(FrameReceived, (object)this, new FrameReceivedEventArgs(new Frame(FrameType.Softdevice, e.Frame.Payload)));
+                        EventHelper.TriggerEvent<FrameReceivedEventArgs>(FrameReceived, this, new FrameReceivedEventArgs(new Frame(FrameType.Softdevice, e.Frame.Payload)));
                     else if ((int)e.Frame.Sapi == 2)
                     {
-                        EventHelper.TriggerEvent<FrameReceivedEventArgs>(FrameReceived, (object)this, new FrameReceivedEventArgs(new Frame(FrameType.Tester, e.Frame.Payload)));
+                        EventHelper.TriggerEvent<FrameReceivedEventArgs>(FrameReceived, this, new FrameReceivedEventArgs(new Frame(FrameType.Tester, e.Frame.Payload)));
                     }
                     else
                     {
@@ -248,7 +248,7 @@ namespace Talralor.Bluetooth.Connectivity.Transport.Hdlc
                         Log.Info((object)("Hardware - " + (object)HardwareInfo));
                         if (ResetInfo != null)
                             Log.Info((object)("Reset - " + (object)ResetInfo));
-                        EventHelper.TriggerEvent<StartupIndicationEventArgs>(StartupIndication, (object)this, new StartupIndicationEventArgs(SoftdeviceInfo, BootloaderInfo, ApplicationInfo, HardwareInfo, ResetInfo));
+                        EventHelper.TriggerEvent<StartupIndicationEventArgs>(StartupIndication, this, new StartupIndicationEventArgs(SoftdeviceInfo, BootloaderInfo, ApplicationInfo, HardwareInfo, ResetInfo));
                     }
                 }
                 catch (Exception ex)
@@ -286,7 +286,7 @@ namespace Talralor.Bluetooth.Connectivity.Transport.Hdlc
                 _disposed = true;
             }
             Dispose(true);
-            GC.SuppressFinalize((object)this);
+            GC.SuppressFinalize(this);
         }
 
         /// <summary>
