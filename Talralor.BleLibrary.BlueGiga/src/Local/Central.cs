@@ -503,12 +503,12 @@ namespace Talralor.BleLibrary.BlueGiga.Local
                 AdvertiseInfoUuid16List partial16 = list.Find(AdvertiseInfoType.Uuid16PartialList) as AdvertiseInfoUuid16List;
                 foreach (Uuid e in uuids)
                 {
-                    if (complete128 != null && complete128.Contains(e) == true) { found = true; }
-                    if (complete32 != null && complete32.Contains(e) == true) { found = true; }
-                    if (complete16 != null && complete16.Contains(e) == true) { found = true; }
-                    if (partial128 != null && partial128.Contains(e) == true) { found = true; }
-                    if (partial32 != null && partial32.Contains(e) == true) { found = true; }
-                    if (partial16 != null && partial16.Contains(e) == true) { found = true; }
+                    if (complete128 != null && complete128.Contains(e)) { found = true; }
+                    if (complete32 != null && complete32.Contains(e)) { found = true; }
+                    if (complete16 != null && complete16.Contains(e)) { found = true; }
+                    if (partial128 != null && partial128.Contains(e)) { found = true; }
+                    if (partial32 != null && partial32.Contains(e)) { found = true; }
+                    if (partial16 != null && partial16.Contains(e)) { found = true; }
 
                     // Break if found
                     if (found == true)
