@@ -365,8 +365,7 @@ namespace Talralor.BleLibrary.BlueGiga.BGAPI {
 
         /// <summary>
         /// Same compare-and-swap subscription pattern as above. The backing field here is named
-        /// after the event rather than in the short style of the others. Any code that raises this
-        /// event must use that field.
+        /// after the event. Any code that raises this event must use that field.
         /// </summary>
         internal event AttClientResponseHandler8 AttClientEvent8 {
             add {
