@@ -1053,6 +1053,7 @@ namespace Talralor.Bluetooth.Connectivity.S132v7
             Result result = this._ResourceCheck(rsp.Payload, ref offset);
             if ((result == Result.NRF_SUCCESS))
             {
+                this._sanity(rsp.Payload, ref offset, 1);
                 handle = BufferAccess.ReadUInt16LittleEndian(rsp.Payload, offset);
                 offset = (offset
                             + 2);
