@@ -45,6 +45,15 @@ namespace Talralor.DotNETLibrary.Tests
         }
 
         [Fact]
+        public void Custom_reflected_crc_applies_the_final_xor_after_the_reflection()
+        {
+            // CRC-8/ROHC, CRC-16/KERMIT and CRC-32/ISO-HDLC with the low bit of their final XOR value flipped.
+            Assert.Equal(0xD1, new Crc.Crc8(0x07, 0xFF, 0x01, true, true).Calculate(Check));
+            Assert.Equal(0x2188, new Crc.Crc16(0x1021, 0x0000, 0x0001, true, true).Calculate(Check));
+            Assert.Equal(0xCBF43927u, new Crc.Crc32(0x04C11DB7, 0xFFFFFFFF, 0xFFFFFFFE, true, true).Calculate(Check));
+        }
+
+        [Fact]
         public void Crc_computed_in_pieces_equals_the_one_shot_value()
         {
             var crc = new Crc.Crc32(Crc32Algorithm.Standard);

@@ -101,8 +101,8 @@ namespace Talralor.DotNETLibrary.Crc
         }
 
         /// <summary>
-        /// A null array throws on data.Length. An empty array yields InitialValue after the final
-        /// XOR and reflection.
+        /// A null array throws on data.Length. An empty array yields InitialValue after the
+        /// reflection and final XOR.
         /// </summary>
         public ushort Calculate(byte[] data) => this.Calculate(data, 0, data.Length);
 
@@ -143,16 +143,16 @@ namespace Talralor.DotNETLibrary.Crc
         }
 
         /// <summary>
-        /// Mutates crcData, so calling Finalize twice on the same state XORs and reflects again and
+        /// Mutates crcData, so calling Finalize twice on the same state reflects and XORs again and
         /// gives a different result.
         /// </summary>
         public ushort Finalize(Crc16Data crcData)
         {
-            crcData.Value ^= this.FinalXorValue;
             if (this.ResultReflected)
             {
                 crcData.Value = ReflectUInt16(crcData.Value);
             }
+            crcData.Value ^= this.FinalXorValue;
             return crcData.Value;
         }
 

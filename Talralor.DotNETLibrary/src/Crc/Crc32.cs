@@ -133,8 +133,8 @@ namespace Talralor.DotNETLibrary.Crc
         }
 
         /// <summary>
-        /// A null array throws on data.Length; an empty array returns the initial value after the
-        /// final XOR and any reflection.
+        /// A null array throws on data.Length; an empty array returns the initial value after any
+        /// reflection and the final XOR.
         /// </summary>
         public uint Calculate(byte[] data) => this.Calculate(data, 0, data.Length);
 
@@ -174,11 +174,11 @@ namespace Talralor.DotNETLibrary.Crc
         /// </summary>
         public uint Finalize(Crc32Data crcData)
         {
-            crcData.Value ^= this.FinalXorValue;
             if (this.ResultReflected)
             {
                 crcData.Value = ReflectUInt32(crcData.Value);
             }
+            crcData.Value ^= this.FinalXorValue;
             return crcData.Value;
         }
 

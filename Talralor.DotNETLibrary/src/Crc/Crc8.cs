@@ -78,8 +78,8 @@ namespace Talralor.DotNETLibrary.Crc
         }
 
         /// <summary>
-        /// A null array throws; an empty array returns InitialValue after the final XOR and
-        /// reflection.
+        /// A null array throws; an empty array returns InitialValue after the reflection and final
+        /// XOR.
         /// </summary>
         public byte Calculate(byte[] data) => this.Calculate(data, 0, data.Length);
 
@@ -119,11 +119,11 @@ namespace Talralor.DotNETLibrary.Crc
         /// </summary>
         public byte Finalize(Crc8Data crcData)
         {
-            crcData.Value ^= this.FinalXorValue;
             if (this.ResultReflected)
             {
                 crcData.Value = ReflectByte(crcData.Value);
             }
+            crcData.Value ^= this.FinalXorValue;
             return crcData.Value;
         }
 
