@@ -631,14 +631,14 @@ namespace Talralor.DotNETLibrary.Communication.Serial.Protocol.CFC
         /// <summary>
         /// Runs only on the control thread. It restores both receiver flags and the sequence
         /// counters to 0, then reports FrameTransmissionFailed for every frame, both sent and
-        /// unsent, before clearing the queues. Frames queued later start again at N(S) 0.
+        /// unsent, before clearing the queues. V(S) is reset under the transmission queue lock
+        /// with the clearing, so frames queued later start again at N(S) 0.
         /// </summary>
         private void ConnectionReset()
         {
             // enable transmission in remote receiver
             remoteReceiverReady = true;
             localReceiverReady = true;
-            vs = 0;
             vr = 0;
 
             // notify frame transmission failed for all frames not yet acknowledged
@@ -659,6 +659,7 @@ namespace Talralor.DotNETLibrary.Communication.Serial.Protocol.CFC
                     EventHelper.TriggerEvent(FrameTransmissionFailed, this, new FrameTransmissionFailedEventArgs<TFrame>(frame.Frame));
                 }
                 transmissionQueue.Clear();
+                vs = 0;
             }
         }
 
