@@ -237,11 +237,12 @@ namespace App.Interfaces
                 foreach (IInterface iface in interfaces)
                     InterfaceList.Add(new InterfaceItem(iface));
 
-                Interface = InterfaceList[0];
+                InterfaceItem indexInterface = InterfaceList[0];
                 foreach (InterfaceItem iface in InterfaceList)
                     if (Service.Configuration.InterfaceIdentifier != null)
                         if (iface.Interface.Identifier == Service.Configuration.InterfaceIdentifier)
-                            Interface = iface;
+                            indexInterface = iface;
+                Interface = indexInterface;
                 InterfaceEnabled = true;
             }
             else
