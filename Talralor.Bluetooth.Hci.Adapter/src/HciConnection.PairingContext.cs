@@ -247,7 +247,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                             // The LESC long term key itself is recorded as the distributed key,
                             // with an all-zero EDIV and Rand. It is never sent over the air; it is
                             // left out of the key send below for LESC.
-                            exchange.Request.DistributedKeys.EncKey = new EncKey(new EncryptionInformation(exchange.LongTermKey, exchange.Request.Method != PairingMethod.Started, true), new MasterIdentification(new byte[2], new byte[8]));
+                            exchange.Request.DistributedKeys.EncKey = new EncKey(new EncryptionInformation(exchange.LongTermKey, exchange.Request.Method != PairingMethod.Idle, true), new MasterIdentification(new byte[2], new byte[8]));
                             // IRK and CSRK are derived from the adapter root keys with fixed
                             // arguments, so every bond gets the same identity and signing keys.
                             byte[] irk = CryptographicToolbox.Function_d1(((HciAdapter) Connection.Adapter).IrKey, new byte[] { 0x00, 0x01 }, new byte[2]);
@@ -313,7 +313,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                             // a random 2-byte EDIV. The same EDIV is sent to the peer so this key
                             // can be derived again later.
                             byte[] ltk = CryptographicToolbox.Function_d1(((HciAdapter) Connection.Adapter).ErKey, ediv, new byte[2]);
-                            legacy.Request.DistributedKeys.EncKey = new EncKey(new EncryptionInformation(ltk, legacy.Request.Method != PairingMethod.Started, false), new MasterIdentification(ediv));
+                            legacy.Request.DistributedKeys.EncKey = new EncKey(new EncryptionInformation(ltk, legacy.Request.Method != PairingMethod.Idle, false), new MasterIdentification(ediv));
                             byte[] irk = CryptographicToolbox.Function_d1(((HciAdapter) Connection.Adapter).IrKey, new byte[] { 0x00, 0x01 }, new byte[2]);
                             legacy.Request.DistributedKeys.IdKey = new IdKey(Connection.Adapter.LocalAddress, new Irk(irk));
                             byte[] csrk = CryptographicToolbox.Function_d1(((HciAdapter) Connection.Adapter).ErKey, ediv, new byte[] { 0x00, 0x01 });
@@ -348,7 +348,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
                     #endregion
 
                     // Waits for the keys the peer distributes, under the same timeout.
-                    keys = Connection.WaitForSecurityKeys(null, request.PeerParameter, request.Method != PairingMethod.Started, lescPair, request.TimeoutSource.Token.WaitHandle, CancellationToken);
+                    keys = Connection.WaitForSecurityKeys(null, request.PeerParameter, request.Method != PairingMethod.Idle, lescPair, request.TimeoutSource.Token.WaitHandle, CancellationToken);
 
                     // The device database is optional; with none present the bond is not stored.
                     Connection.Adapter.DeviceDatabase?.Add(Connection.Address, request.DistributedKeys.EncKey, keys.EncKey, keys.IdKey);
@@ -518,8 +518,8 @@ namespace Talralor.Bluetooth.Hci.Adapter
                     BleEventId.EncryptionChange,
                     Request.TimeoutSource.Token.WaitHandle, Request.Context.CancellationToken);
                 // Security level: 4 if encrypted and authenticated, 2 if encrypted with the
-                // Started method, 1 if not encrypted.
-                ConnectionSecurity security = new ConnectionSecurity(1, encryptionChange.EncryptionEnabled ? Request.Method != PairingMethod.Started ? 4 : 2 : 1);
+                // Idle method, 1 if not encrypted.
+                ConnectionSecurity security = new ConnectionSecurity(1, encryptionChange.EncryptionEnabled ? Request.Method != PairingMethod.Idle ? 4 : 2 : 1);
                 Request.Context.Connection.Log.Info(string.Format("Connection security update (Connection:0x{0:X2} {1})", Request.Context.Connection.Handle, security));
                 Request.Context.Connection.Security = security;
             }
