@@ -885,7 +885,8 @@ namespace Talralor.Bluetooth.Hci.Adapter
                     }
                     else if (waitHandles[index] == disconnectionResponseReceivedResetEvent)
                     {
-                        // Le credit based disconnection response
+                        // Le credit based disconnection response: the channel is closed
+                        this.RemoveChannel(localCid);
                     }
                     else
                     {
