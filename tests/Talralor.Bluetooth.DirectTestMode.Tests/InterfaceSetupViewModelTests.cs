@@ -22,5 +22,18 @@ namespace Talralor.Bluetooth.DirectTestMode.Tests
             Assert.Equal("COM2", viewModel.Interface.Interface.Identifier);
             Assert.Equal("COM2", Service.Configuration.InterfaceIdentifier);
         }
+
+        [Fact]
+        public void Opening_ShowsASavedThreeWire40SettingAsThe40Entry()
+        {
+            Service.Interfaces = new List<IInterface> { new InterfaceComport("COM1") };
+            Service.Configuration = new global::DirectTestMode.Model.Configuration { InterfaceIdentifier = "COM1" };
+            Service.Configuration.InterfaceSettings.Protocol = Protocol.ThreeWire;
+            Service.Configuration.InterfaceSettings.Specification = Specification.Bluetooth40;
+
+            var viewModel = new InterfaceSetupViewModel();
+
+            Assert.Equal("Three-Wire (Bluetooth 4.00)", viewModel.Type.Name);
+        }
     }
 }

@@ -279,7 +279,7 @@ namespace App.Interfaces
                     TypeList.Add(new CommunicationTypeItem("UART HCI (Genesys)", Protocol.Hci, Specification.Bluetooth35));
                     TypeList.Add(new CommunicationTypeItem("UART HCI (Bluetooth 5.00)", Protocol.Hci, Specification.Bluetooth50));
                     TypeList.Add(new CommunicationTypeItem("Three-Wire (Bluetooth 4.00)", Protocol.ThreeWire, Specification.Bluetooth40));
-                    TypeList.Add(new CommunicationTypeItem("Three-Wire (Bluetooth 3.50)", Protocol.ThreeWire, Specification.Bluetooth40));
+                    TypeList.Add(new CommunicationTypeItem("Three-Wire (Bluetooth 3.50)", Protocol.ThreeWire, Specification.Bluetooth35));
                     TypeList.Add(new CommunicationTypeItem("Three-Wire (Bluetooth 5.00)", Protocol.ThreeWire, Specification.Bluetooth50));
                 }
 
