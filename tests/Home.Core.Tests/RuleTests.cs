@@ -164,6 +164,32 @@ namespace Home.Core.Tests
             }
         }
 
+        [Fact]
+        public async Task Sync_DownloadedZipCorrupt_KeepsTheOldData()
+        {
+            using (var host = new AppHost())
+            {
+                var store = Mvx.Resolve<IMvxFileStore>();
+                store.EnsureFolderExists("EndCustomer/DeviceApp/V1");
+                File.WriteAllText(store.NativePath("EndCustomer/DeviceApp/V1/old.txt"), "old");
+                var sync = new Helper.Implementations.SyncHelper(new CorruptZipDownload(), Mvx.Resolve<IRestApiHelper>(), store, Mvx.Resolve<IUnzipHelper>());
+                Assert.True(await sync.Init(AppConfig.AzureBaseUrl, AppConfig.UserName, AppConfig.Password));
+
+                Assert.Equal(DateTime.MinValue, await sync.SyncBackendData("DeviceApp", null, System.Threading.CancellationToken.None, "EndCustomer/DeviceApp"));
+                Assert.True(store.TryReadTextFile("EndCustomer/DeviceApp/V1/old.txt", out var text) && text == "old");
+            }
+        }
+
+        private class CorruptZipDownload : Helper.Interfaces.IDownloadHelper
+        {
+            public Task<TResponse> FetchFileAsync<TResponse>(string urlToDownload, string filePathToDownloadTo, IProgress<Helper.Interfaces.DownloadHelper.ProgressDownloadBytes> progessReporter,
+                System.Threading.CancellationToken cancelationToken, System.Collections.Generic.Dictionary<string, string> headers = null) where TResponse : Helper.Interfaces.DownloadHelper.FileResponse, new()
+            {
+                File.WriteAllBytes(filePathToDownloadTo, Encoding.ASCII.GetBytes("PK\u0003\u0004 not a zip"));
+                return Task.FromResult(new TResponse());
+            }
+        }
+
         private static void WriteZip(IMvxFileStore store, string path, params string[] entries)
         {
             using (var stream = store.OpenWrite(path))

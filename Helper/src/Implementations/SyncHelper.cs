@@ -13,6 +13,7 @@ namespace Helper.Implementations
     public class SyncHelper : ISyncHelper
     {
         private const string ZIP_NAME = "tmp.zip";
+        private const string OLD_DATA_SUFFIX = ".old";
 
         private bool _initSuccess;
         private string _userName;
@@ -112,8 +113,8 @@ namespace Helper.Implementations
                 // download from the zip file
                 if (await downloadFile(downloadUrl, _userName, _password, progress, cancelationToken, destinationFileName: ZIP_NAME))
                 {
-                    // delete old data if asked
-                    deleteOldDataIfAvailable(oldDataFolder);
+                    // move old data aside if asked; it is deleted only once the new data is unzipped
+                    var oldDataBackup = moveOldDataAsideIfAvailable(oldDataFolder);
 
                     // unzip to documents folder
                     if (await unzip(ZIP_NAME, progress))
@@ -121,7 +122,15 @@ namespace Helper.Implementations
                         // The server's timestamp is returned only when both download and unzip
                         // succeed. Callers treat DateTime.MinValue as "nothing synced".
                         dtResult = devResult.DeviceDataCreatedDate;
-                    }                    
+                    }
+                    else if (oldDataBackup != null)
+                    {
+                        // drop what the failed unzip wrote and put the old data back
+                        deleteOldDataIfAvailable(oldDataFolder);
+                        System.IO.Directory.Move(oldDataBackup, _fileStore.NativePath(oldDataFolder));
+                    }
+
+                    deleteOldDataIfAvailable(oldDataBackup);
                 }
             }
             else
@@ -172,6 +181,26 @@ namespace Helper.Implementations
                 }
             }
 
+        }
+
+        private string moveOldDataAsideIfAvailable(string oldDataFolder)
+        {
+            // As deleteOldDataIfAvailable, but the folder is renamed so it can be put back. Returns
+            // its new path, or null when nothing was moved.
+            if (oldDataFolder != null)
+            {
+                var path = _fileStore.NativePath(oldDataFolder);
+
+                if (_fileStore.FolderExists(path))
+                {
+                    var backupPath = path + OLD_DATA_SUFFIX;
+                    deleteOldDataIfAvailable(backupPath);
+                    System.IO.Directory.Move(path, backupPath);
+                    return backupPath;
+                }
+            }
+
+            return null;
         }
 
         /// <summary>
