@@ -152,6 +152,19 @@ namespace Talralor.BleLibrary.BlueGiga.Tests
         }
 
         [Fact]
+        public void TwoCharacteristicsWithOneUuidEachGetTheirOwnConfigurationDescriptor()
+        {
+            dongle.Peripheral.AddService("181A",
+                new GattCharacteristic("2A6E", (byte)(SimulatedPeripheral.Read | SimulatedPeripheral.Notify), new byte[] { 1, 0 }),
+                new GattCharacteristic("2A6E", (byte)(SimulatedPeripheral.Read | SimulatedPeripheral.Notify), new byte[] { 2, 0 }));
+            IPeripheral peripheral = Connect();
+            IService service = peripheral.DiscoverServices(5000).Last();
+            Assert.Equal(2, service.Characteristics.Count());
+            Assert.All(service.Characteristics, c => Assert.True(c.Descriptors.ContainsKey(DescriptorType.ClientCharacteristicConfiguration)));
+            peripheral.Disconnect(2000);
+        }
+
+        [Fact]
         public void PairWithPasskeyBondEncryptAgainAndDeleteTheBond()
         {
             IPeripheral peripheral = Connect();

@@ -237,7 +237,7 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
       else if (mCharacteristicsSearchState == DeclarationKind.CharacteristicDeclaration)
       {
         // After a 0x2803 declaration, the next non-descriptor UUID is the characteristic value,
-        // which is matched by UUID to pick mCharacteristic; descriptors after it attach to that
+        // which is matched by handle to pick mCharacteristic; descriptors after it attach to that
         // characteristic.
         if (uuid.IsSigShortDescriptor() && mCharacteristic != null)
         {
@@ -256,10 +256,11 @@ namespace Talralor.BleLibrary.BlueGiga.Remote
         }
         else
         {
-          // With two characteristics sharing a UUID in one service, the first one always wins.
+          // Matched by value handle, so two characteristics sharing a UUID in one service each
+          // get their own descriptors.
           foreach (ICharacteristic characteristic in Services[mCurrentServiceIndex].Characteristics)
           {
-            if (characteristic.Uuid == uuid) { mCharacteristic = (BlueGigaCharacteristic)characteristic; break; }
+            if (((BlueGigaCharacteristic)characteristic).Handle == args.Handle) { mCharacteristic = (BlueGigaCharacteristic)characteristic; break; }
           }
         }
       }
