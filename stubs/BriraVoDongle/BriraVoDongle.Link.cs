@@ -29,6 +29,7 @@ namespace Stubs.BriraVo
         public GapKdist InitiatorKeys;
         public PeripheralBond NewBond;
         public bool AwaitingTk;
+        public bool AwaitingNc;
         public bool AwaitingCentralLtk;
         public TaskCompletionSource<bool> ParameterRequest;
         public ushort[] RequestedParameters;
@@ -193,7 +194,9 @@ namespace Stubs.BriraVo
 
         // Legacy pairing with a display-only responder (Bluetooth Core, Vol 3, Part H, 2.3.5.1): a
         // central that can type enters the passkey when either side asks for MITM protection; other
-        // centrals pair with just works.
+        // centrals pair with just works. When both sides ask for secure connections and the
+        // peripheral supports them, a central that can display and answer yes or no compares the
+        // number both sides show instead (numeric comparison).
         private void StartPairing(Link l, GapcPairing request)
         {
             if (l.Pairing != null)
@@ -205,8 +208,18 @@ namespace Stubs.BriraVo
             var bond = (byte)request.Auth & (byte)GapAuthBond;
             var mitm = ((byte)request.Auth & GapAuthMitm) != 0 || peripheral.RequireMitm;
             var keyboard = request.Iocap == GapIoCap.GAP_IO_CAP_KB_ONLY || request.Iocap == GapIoCap.GAP_IO_CAP_KB_DISPLAY;
+            var yesNo = request.Iocap == GapIoCap.GAP_IO_CAP_DISPLAY_YES_NO || request.Iocap == GapIoCap.GAP_IO_CAP_KB_DISPLAY;
+            var secureConnections = ((byte)request.Auth & GapAuthSecureConnections) != 0 && peripheral.SecureConnections;
             l.Pairing = request;
             l.InitiatorKeys = request.IkeyDist & GapKdist.GAP_KDIST_ENCKEY;
+            if (mitm && secureConnections && yesNo)
+            {
+                // The peripheral's user confirms the number on its side; the central's answer decides.
+                l.PairingAuth = (byte)(bond | GapAuthMitm | GapAuthSecureConnections);
+                l.AwaitingNc = true;
+                SendBondRequest(l, GapcBond.GAPC_NC_EXCH, new GapcBondReqData(new GapcNc(BitConverter.GetBytes((uint)RandomNumberGenerator.GetInt32(1000000)))));
+                return;
+            }
             l.PairingAuth = (byte)(bond | (mitm && keyboard ? GapAuthMitm : 0));
             if (mitm && keyboard)
             {
@@ -235,6 +248,16 @@ namespace Stubs.BriraVo
                 if (!data.CsrkOrTk.ArrayInst.SequenceEqual(tk))
                 {
                     PairingFailed(l, HostStackErrorCode.SMP_ERROR_REM_CONF_VAL_FAILED);
+                    return;
+                }
+                DistributeKeys(l);
+            }
+            else if (request == GapcBond.GAPC_NC_EXCH && l.AwaitingNc)
+            {
+                l.AwaitingNc = false;
+                if (!accept)
+                {
+                    PairingFailed(l, SmpErrorLocalNumericComparisonFailed);
                     return;
                 }
                 DistributeKeys(l);

@@ -8,7 +8,8 @@
 // - GAPM: reset, device address, device configuration, scan start and cancel (advertising reports and
 //   scan responses of the simulated peripheral), connection start (auto connection establishment).
 // - GAPC: connection confirmation, disconnection, RSSI, parameter update (both ways), data length,
-//   PHY, bonding (legacy pairing, passkey entry, key distribution), encryption with a stored LTK.
+//   PHY, bonding (legacy pairing, passkey entry, numeric comparison, key distribution), encryption
+//   with a stored LTK.
 // - GATTC: MTU exchange, discovery of services, characteristics and descriptors, read, write,
 //   notifications and indications (and their confirmations).
 // - App task: version, TX power (mixer setting), ping.
@@ -34,6 +35,9 @@ namespace Stubs.BriraVo
         private const byte LocalHostTerminated = 0x16;
         private const byte GapAuthBond = 0x01;
         private const byte GapAuthMitm = 0x04;
+        private const byte GapAuthSecureConnections = 0x08;
+        // The local SMP error for a numeric comparison that failed (0xD0 plus SMP reason 0x0C).
+        private const HostStackErrorCode SmpErrorLocalNumericComparisonFailed = (HostStackErrorCode)0xDC;
 
         private readonly SerialLink link;
         private readonly object sync = new object();

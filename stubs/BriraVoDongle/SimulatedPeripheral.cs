@@ -1,8 +1,9 @@
 // Stand-in: the remote BLE peripheral that the BriraVo dongle stand-in reaches over the air. Not part of
 // the project. It advertises (advertising data plus a scan response), accepts one connection, serves its
 // GATT table (GattTable), pairs as a display-only responder that shows its passkey (legacy pairing with
-// passkey entry or just works), distributes its LTK and its IRK with its identity address, keeps the
-// bond, and can advertise under a resolvable private address made from its IRK. On request it also hosts
+// passkey entry or just works; with SecureConnections set it also takes a yes or no, for numeric
+// comparison over secure connections), distributes its LTK and its IRK with its identity address, keeps
+// the bond, and can advertise under a resolvable private address made from its IRK. On request it also hosts
 // the legacy and the secure DFU service of a bootloader (LegacyDfuService.cs, SecureDfuService.cs).
 using System;
 using System.Collections.Generic;
@@ -27,7 +28,7 @@ namespace Stubs.BriraVo
 
         public byte KeySize { get; internal set; }
 
-        /// <summary>The authentication level granted (bond 0x01, MITM 0x04).</summary>
+        /// <summary>The authentication level granted (bond 0x01, MITM 0x04, secure connections 0x08).</summary>
         public byte Auth { get; internal set; }
     }
 
@@ -86,6 +87,12 @@ namespace Stubs.BriraVo
 
         /// <summary>When set, the peripheral asks for MITM protection, so a central with a keyboard enters the passkey.</summary>
         public bool RequireMitm { get; set; } = true;
+
+        /// <summary>
+        /// When set, the peripheral supports secure connections and can show a number and take a yes or
+        /// no, so a central that can do the same pairs by numeric comparison; its own user confirms.
+        /// </summary>
+        public bool SecureConnections { get; set; }
 
         public byte[] AdvertisingData { get; set; }
 

@@ -326,6 +326,20 @@ namespace Talralor.BleLibrary.BriraVo.Tests
         }
 
         [Fact]
+        public void NumericComparisonRejectedByTheUserFailsPairing()
+        {
+            var (dongle, central) = Open();
+            dongle.Peripheral.SecureConnections = true;
+            var peripheral = Connected(central);
+            peripheral.AuthenticationPasskeyDisplay += (s, e) => peripheral.AuthenticationDisplayMatchReply(false);
+
+            Assert.ThrowsAny<BleException>(() => peripheral.Authenticate(true, true, true, IoCapabilities.DisplayYesNo));
+
+            Assert.Null(peripheral.Bond);
+            Assert.Empty(Directory.GetFiles(bondFolder, "*.bond"));
+        }
+
+        [Fact]
         public void EncryptWithABondThePeripheralLostFails()
         {
             var (dongle, central) = Open();

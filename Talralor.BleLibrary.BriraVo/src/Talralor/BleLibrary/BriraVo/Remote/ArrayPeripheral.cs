@@ -178,6 +178,8 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 
         protected abstract void SendPasskey(string passkey);
 
+        protected abstract void SendDisplayMatch(bool match);
+
         protected abstract void SubscribeAdapterDependentEvents();
 
         protected abstract void UnsubscribeAdapterDependentEvents();
@@ -355,12 +357,10 @@ namespace Talralor.BleLibrary.BriraVo.Remote
             SendPasskey(passkey);
         }
 
-        /// <summary>
-        /// The numeric comparison is confirmed by the pairing task as soon as the code is shown.
-        /// </summary>
         public void AuthenticationDisplayMatchReply(bool match)
         {
-            throw new System.NotSupportedException("The numeric comparison is confirmed when it is displayed");
+            ThrowIfDisposed();
+            SendDisplayMatch(match);
         }
 
         protected void OnStateChanged(State state)

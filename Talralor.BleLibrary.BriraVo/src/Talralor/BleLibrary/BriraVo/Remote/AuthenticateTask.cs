@@ -153,16 +153,13 @@ namespace Talralor.BleLibrary.BriraVo.Remote
 								{
 									Log.Debug($"Peripheral numeric code display request (Connection:0x{args.Frame.SourceTask.Instance:X2})");
 									// The numeric comparison value arrives as four little-endian
-									// bytes and is shown unpadded, then echoed back as the
-									// accepted passkey.
+									// bytes and is shown unpadded.
 									uint value = BufferAccess.ReadUInt32LittleEndian(bondRequest.Data.NcData.ArrayInst, 0);
 									string numericDisplayCode = value.ToString();
 									passkeyDialogShown = true;
+									// No confirmation is sent here; the user's answer is sent with
+									// AuthenticationDisplayMatchReply.
 									Connection.DisplayPassword(numericDisplayCode, true);
-									// The confirmation is sent straight after the code is
-									// displayed, so the match is accepted without waiting for the
-									// user.
-									Central.Dongle.TransmitFrame(new Frame(MessageId.GAPC_BOND_CFM, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GAPC, (byte)ConnectionHandle), new GapcBondCfm(bondRequest.Request, 1, new GapcBondCfmData(new GapSecKey(Utilities.GetByteArrayAsUInt128(numericDisplayCode))))));
 									break;
 								}
 							case GapcBond.GAPC_TK_EXCH:

@@ -197,6 +197,19 @@ namespace Talralor.BleLibrary.BriraVo.Remote
                     new GapcBondCfmData(new GapSecKey(Utilities.GetByteArrayAsUInt128(passkey))))));
         }
 
+        protected override void SendDisplayMatch(Boolean match)
+        {
+            // Only the accept flag answers a numeric comparison; the key field is left empty.
+            Central.Dongle.TransmitFrame(new Frame(
+                MessageId.GAPC_BOND_CFM,
+                new TaskId(TaskType.TASK_ID_APP),
+                new TaskId(TaskType.TASK_ID_GAPC, (byte)Connection),
+                new GapcBondCfm(
+                    GapcBond.GAPC_NC_EXCH,
+                    match ? (byte)1 : (byte)0,
+                    new GapcBondCfmData(new GapSecKey(new byte[16])))));
+        }
+
         private void UpdateBond()
         {
             // The bond is looked up by address on every read of Bond and on every bond manager
