@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading;
 using Stubs.BriraVo;
 using Talralor.BleLibrary.BriraVo.Driver;
+using Talralor.BleLibrary.BriraVo.Driver.Ceva;
 using Talralor.BleLibrary.Local;
 using Talralor.BleLibrary.Remote;
 using Talralor.BleLibrary.Service;
@@ -84,6 +85,30 @@ namespace Talralor.BleLibrary.BriraVo.Tests
         private static bool Until(Func<bool> condition)
         {
             return SpinWait.SpinUntil(condition, Wait);
+        }
+
+        // Writes one frame to the host as the dongle's UART would (header, parameters, inverted CRC-16,
+        // COBS between zeros), for a dongle answer the stand-in does not give on its own.
+        private static void ToHost(BriraVoDongle dongle, MessageId id, TaskType source, params byte[] parameters)
+        {
+            var raw = new byte[8 + parameters.Length + 2];
+            raw[0] = (byte)id;
+            raw[1] = (byte)((ushort)id >> 8);
+            raw[2] = (byte)TaskType.TASK_ID_APP;
+            raw[4] = (byte)source;
+            raw[6] = (byte)parameters.Length;
+            parameters.CopyTo(raw, 8);
+            ushort crc = 0xFFFF;
+            for (var i = 0; i < 8 + parameters.Length; i++)
+            {
+                var d = (byte)(crc ^ raw[i]);
+                d = (byte)(d ^ (d << 4));
+                crc = (ushort)((crc >> 8) ^ (d >> 4) ^ (d << 3) ^ (d << 8));
+            }
+            raw[raw.Length - 2] = (byte)~crc;
+            raw[raw.Length - 1] = (byte)(~crc >> 8);
+            var cobs = Talralor.DotNETLibrary.Communication.Serial.Protocol.CFC.Cobs.Encode(raw);
+            dongle.SendRawToHost(new byte[] { 0 }.Concat(cobs).Concat(new byte[] { 0 }).ToArray());
         }
 
         [Fact]
@@ -172,6 +197,25 @@ namespace Talralor.BleLibrary.BriraVo.Tests
             Assert.True(disconnected.Wait(Wait));
             Assert.Equal(State.Disconnected, peripheral.State);
             Assert.False(dongle.Peripheral.IsConnected);
+        }
+
+        [Fact]
+        public void ConnectionCompletingWithAnErrorAfterItsRequestFailsConnect()
+        {
+            var (dongle, central) = Open();
+            var peripheral = central.CreatePeripheral(Discover(central, central.StartScan));
+            owned.Add(peripheral);
+            dongle.Peripheral.Advertising = false;
+            var connect = System.Threading.Tasks.Task.Run(() => peripheral.Connect());
+            Assert.True(Until(() => dongle.Received.Contains(MessageId.GAPM_START_CONNECTION_CMD)));
+
+            // The link is reported and confirmed, then the connection operation ends with an error.
+            ToHost(dongle, MessageId.GAPC_CONNECTION_REQ_IND, TaskType.TASK_ID_GAPC, 0, 0, 24, 0, 0, 0, 0xF4, 1, 0, 1, 1, 0, 0, 0xEE, 0xFF, 0xC0);
+            Assert.True(Until(() => dongle.Received.Contains(MessageId.GAPC_CONNECTION_CFM)));
+            ToHost(dongle, MessageId.GAPM_CMP_EVT, TaskType.TASK_ID_GAPM, (byte)GapmOperationFlags.GAPM_CONNECTION_AUTO, (byte)HostStackErrorCode.GAP_ERR_DISCONNECTED);
+
+            Assert.ThrowsAny<BleException>(() => connect.GetAwaiter().GetResult());
+            Assert.NotEqual(State.Connected, peripheral.State);
         }
 
         [Fact]

@@ -77,7 +77,11 @@ namespace Talralor.BleLibrary.BriraVo.Remote
                             this.Central.Dongle.TransmitFrame(new Frame(MessageId.GAPM_START_CONNECTION_CMD, new TaskId(TaskType.TASK_ID_APP), new TaskId(TaskType.TASK_ID_GAPM), new GapmStartConnectionCmd(new GapmAirOperation(GapmOperationFlags.GAPM_CONNECTION_AUTO, GapmOwnAddrSrc.GAPM_STATIC_ADDR, 0), BleConfiguration.ConnectScanInterval, BleConfiguration.ConnectScanWindow, BleConfiguration.ConnectMinInterval, BleConfiguration.ConnectMaxInterval, BleConfiguration.ConnectSlaveLatency, BleConfiguration.ConnectSupervisionTimeout, BleConfiguration.MinConnectionEventLength, BleConfiguration.MaxConnectionEventLength, 1, new GapBdaddrArray(new GapBdaddr[] { this.Connection.Address.ConvertToBriraVo() }))));
                             break;
                         case GapmOperationFlags.GAPM_CONNECTION_AUTO:
-                            if (cmpEvt.Status != HostStackErrorCode.GAP_ERR_NO_ERROR) base.Completed(Central.ConvertHostStackErrorCode(cmpEvt.Status), null);
+                            if (cmpEvt.Status != HostStackErrorCode.GAP_ERR_NO_ERROR)
+                            {
+                                base.Completed(Central.ConvertHostStackErrorCode(cmpEvt.Status), null);
+                                break;
+                            }
                             this.connectionCompleted = true;
                             // The connection request indication and this completion event can
                             // arrive in either order. Whichever of the two comes second completes
