@@ -117,6 +117,39 @@ namespace Talralor.BleLibrary.Tests
             controller.Dispose();
         }
 
+        /// <summary>Thread-pool timers, with the creating thread held up until a short timer has fired.</summary>
+        private sealed class SlowCreatingAdapter : IAdapter
+        {
+            private readonly IAdapter adapter = new Talralor.BleLibrary.BriraVo.Adapter();
+
+            public Adapter.ITimer CreateTimer(Adapter.TimerCallback timerCallback, object state, int dueTime, int period)
+            {
+                Adapter.ITimer timer = adapter.CreateTimer(timerCallback, state, dueTime, period);
+                Thread.Sleep(dueTime + 200);
+                return timer;
+            }
+
+            public void TriggerEvent<T>(EventHandler<T> eventHandler, object source, T args) => adapter.TriggerEvent(eventHandler, source, args);
+
+            public void TriggerEvent(EventHandler eventHandler, object source) => adapter.TriggerEvent(eventHandler, source);
+
+            public System.Reflection.Assembly GetAdapterAssembly() => adapter.GetAdapterAssembly();
+        }
+
+        private sealed class SilentTask : TaskBase
+        {
+            protected override void Start(CancellationToken cancellationToken = default)
+            {
+            }
+        }
+
+        [Fact]
+        public void TaskBaseTimesOutWhenAShortTimerFiresBeforeStart()
+        {
+            using var cancel = new CancellationTokenSource(3000);
+            Assert.Equal(BleResult.Timeout, new SilentTask().Run(new SlowCreatingAdapter(), out _, 1, cancel.Token));
+        }
+
         [Fact]
         public void KeyManagerRefusesEveryKey()
         {

@@ -55,13 +55,13 @@ namespace Talralor.BleLibrary.Utility {
 
             //run
             try {
+                // The handler is attached before the timer is created, so a very short timeout
+                // firing at once still ends the wait.
+                CompletedInternal += completedHandler;
                 //timer
                 if (timeout != Timeout.Infinite)
                     timer = adapter.CreateTimer(delegate { Completed(BleResult.Timeout, null); }, null, timeout, Timeout.Infinite);
 
-                // The handler is attached after the timer is created, so a very short timeout
-                // firing earlier is missed and only cancellation ends the wait.
-                CompletedInternal += completedHandler;
                 //b: start task
                 Start(cancellationToken);
                 //c: wait for signal
