@@ -156,6 +156,26 @@ namespace Home.Core.Tests
         }
 
         [Fact]
+        public async Task FirmwareUpdate_FileUnreadable_ReportsTheFailure()
+        {
+            using (var host = new AppHost())
+            {
+                await host.ConnectToDashboard();
+                var product = Mvx.Resolve<IWeltaviaDeviceCoreService>().CurrentConnectedDevice.BleProduct;
+                var store = Mvx.Resolve<MvvmCross.Plugins.File.IMvxFileStore>();
+                var path = store.NativePath("fw_1_80.bin");
+                OtaCompletedEventArgs completed = null;
+
+                using (var locked = new System.IO.FileStream(path, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.None)) // the file cannot be read
+                    await Mvx.Resolve<IFirmwareUpdateService>().UpdateDevice(product, new Home.Core.Models.FirmwareUpdate.FirmwareFile(WeltaviaDeviceSeries.GAM, path),
+                        (s, e) => { }, (s, e) => completed = e, System.Threading.CancellationToken.None);
+
+                Assert.NotNull(completed);
+                Assert.False(completed.Success);
+            }
+        }
+
+        [Fact]
         public async Task FirmwareRecovery_NoFirmwareFileAndNoServer_ReportsTheFailureAndEnds()
         {
             using (var host = new AppHost(serverPassword: "another"))

@@ -98,6 +98,9 @@ namespace Home.Core.Services
 
                     if (_fileStore.Exists(path))
                     {
+                        var completionReported = false;
+                        EventHandler<OtaCompletedEventArgs> onCompleted = (s, e) => completionReported = true;
+
                         try
                         {
                             IsUpdateRunning = true;
@@ -109,14 +112,20 @@ namespace Home.Core.Services
                             // repeated updates do not stack subscriptions.
                             product.OtaProgress += OtaProgress;
                             product.OtaCompleted += OtaCompleted;
+                            product.OtaCompleted += onCompleted;
 
                             await product.UpdateAsync(otaFile, otaOptions, cancellationToken);
                         }
                         catch (Exception ex)
                         {
                             // Failures are logged and swallowed; callers learn the result only
-                            // through the OtaCompleted handler.
+                            // through the OtaCompleted handler, which is raised here when the
+                            // update failed before the product reported its completion.
                             this.Log($"Exception occured: \n{ex.Message}");
+                            if (!completionReported)
+                            {
+                                OtaCompleted?.Invoke(product, new OtaCompletedEventArgs(OtaFailure.FileTransfer));
+                            }
                         }
                         finally
                         {
@@ -126,6 +135,7 @@ namespace Home.Core.Services
                             {
                                 product.OtaProgress -= OtaProgress;
                                 product.OtaCompleted -= OtaCompleted;
+                                product.OtaCompleted -= onCompleted;
                             }
                         }
                     }
