@@ -199,23 +199,46 @@ namespace Talralor.BleLibrary.BriraVo.Tests
             Assert.False(dongle.Peripheral.IsConnected);
         }
 
-        [Fact]
-        public void ConnectionCompletingWithAnErrorAfterItsRequestFailsConnect()
+        // Starts a connect that the stand-in cannot finish (the peripheral stops advertising) and reports
+        // and confirms its link from the test; the stand-in then answers nothing on that link.
+        private (IPeripheral Peripheral, System.Threading.Tasks.Task Connect) PlayedConnection(BriraVoDongle dongle, ICentral central)
         {
-            var (dongle, central) = Open();
             var peripheral = central.CreatePeripheral(Discover(central, central.StartScan));
             owned.Add(peripheral);
             dongle.Peripheral.Advertising = false;
             var connect = System.Threading.Tasks.Task.Run(() => peripheral.Connect());
             Assert.True(Until(() => dongle.Received.Contains(MessageId.GAPM_START_CONNECTION_CMD)));
-
-            // The link is reported and confirmed, then the connection operation ends with an error.
             ToHost(dongle, MessageId.GAPC_CONNECTION_REQ_IND, TaskType.TASK_ID_GAPC, 0, 0, 24, 0, 0, 0, 0xF4, 1, 0, 1, 1, 0, 0, 0xEE, 0xFF, 0xC0);
             Assert.True(Until(() => dongle.Received.Contains(MessageId.GAPC_CONNECTION_CFM)));
+            return (peripheral, connect);
+        }
+
+        [Fact]
+        public void ConnectionCompletingWithAnErrorAfterItsRequestFailsConnect()
+        {
+            var (dongle, central) = Open();
+            var (peripheral, connect) = PlayedConnection(dongle, central);
+
             ToHost(dongle, MessageId.GAPM_CMP_EVT, TaskType.TASK_ID_GAPM, (byte)GapmOperationFlags.GAPM_CONNECTION_AUTO, (byte)HostStackErrorCode.GAP_ERR_DISCONNECTED);
 
             Assert.ThrowsAny<BleException>(() => connect.GetAwaiter().GetResult());
             Assert.NotEqual(State.Connected, peripheral.State);
+        }
+
+        [Fact]
+        public void RssiReadRefusedWithOnlyACompletionFailsWithItsStatus()
+        {
+            var (dongle, central) = Open();
+            var (peripheral, connect) = PlayedConnection(dongle, central);
+            ToHost(dongle, MessageId.GAPM_CMP_EVT, TaskType.TASK_ID_GAPM, (byte)GapmOperationFlags.GAPM_CONNECTION_AUTO, (byte)HostStackErrorCode.GAP_ERR_NO_ERROR);
+            connect.GetAwaiter().GetResult();
+            var read = System.Threading.Tasks.Task.Run(() => peripheral.ReadRssi(2000));
+            Assert.True(Until(() => dongle.Received.Contains(MessageId.GAPC_GET_INFO_CMD)));
+
+            ToHost(dongle, MessageId.GAPC_CMP_EVT, TaskType.TASK_ID_GAPC, (byte)GapcOperation.GAPC_GET_CON_RSSI, (byte)HostStackErrorCode.GAP_ERR_NOT_SUPPORTED);
+
+            var failure = Assert.ThrowsAny<BleException>(() => read.GetAwaiter().GetResult());
+            Assert.Equal(BleResult.InvalidParameter, failure.Result);
         }
 
         [Fact]

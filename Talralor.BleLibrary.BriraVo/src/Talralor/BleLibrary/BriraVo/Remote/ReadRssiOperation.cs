@@ -47,6 +47,15 @@ namespace Talralor.BleLibrary.BriraVo.Remote
                     Rssi = newReading.Rssi;
                     base.Completed(BleResult.Success, null);
                     break;
+                case MessageId.GAPC_CMP_EVT:
+                    var complete = e.Frame.ParameterObject as GapcCmpEvt;
+                    if (complete == null)
+                        throw new Exception(string.Format("Unexpected object type for message {0}", e.Frame.Id));
+                    // A success status does not complete the operation; the reading does. A refused
+                    // read comes with no reading, so its status ends the operation.
+                    if (complete.Operation == GapcOperation.GAPC_GET_CON_RSSI && complete.Status != HostStackErrorCode.GAP_ERR_NO_ERROR)
+                        base.Completed(Central.ConvertHostStackErrorCode(complete.Status), null);
+                    break;
             }
         }
 
