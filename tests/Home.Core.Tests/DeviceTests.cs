@@ -94,6 +94,21 @@ namespace Home.Core.Tests
         }
 
         [Fact]
+        public async Task ConnectionStateChanged_SubscribedBeforeAnyConnect_ReportsTheConnect()
+        {
+            using (var host = new AppHost())
+            {
+                var states = new List<ComLib.ConnectionState>();
+                Mvx.Resolve<IWeltaviaDeviceCoreService>().ConnectionStateChanged += (s, e) => { lock (states) states.Add(e.NewState); };
+
+                await host.ConnectToDashboard();
+
+                lock (states)
+                    Assert.Contains(ComLib.ConnectionState.Ready, states);
+            }
+        }
+
+        [Fact]
         public void FanAndLight_WithoutAConnectedDevice_ShowNoAmbientProgressAndCancel()
         {
             using (var host = new AppHost())

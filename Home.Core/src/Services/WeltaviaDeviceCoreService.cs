@@ -22,6 +22,7 @@ namespace Home.Core.Services
         private readonly IMvxMessenger _messenger;
 
         private CancellationTokenSource cancellationTokenSource;
+        private EventHandler<ConnectionStateChangedEventArgs> connectionStateChanged;
 
         public WeltaviaDevice CurrentConnectedDevice { get; private set; }
 
@@ -41,33 +42,18 @@ namespace Home.Core.Services
         }
 
         /// <summary>
-        /// Handlers attach to the product connected at subscription time. A subscriber added while
-        /// nothing is connected is dropped with only a log line, and handlers stay on the old
-        /// product after a reconnect.
+        /// Handlers are kept by the service, whether or not a device is connected, and hear each
+        /// product from the start of its Connect until it is Idle.
         /// </summary>
         public event EventHandler<ConnectionStateChangedEventArgs> ConnectionStateChanged
         {
             add
             {
-                if (CurrentConnectedDevice != null && CurrentConnectedDevice.BleProduct != null)
-                {
-                    CurrentConnectedDevice.BleProduct.ConnectionStateChanged += value;
-                }
-                else
-                {
-                    _log.Debug("Adding ConnectionStateChanged event handler failed, current device or product was null!");
-                }
+                connectionStateChanged += value;
             }
             remove
             {
-                if (CurrentConnectedDevice != null && CurrentConnectedDevice.BleProduct != null)
-                {
-                    CurrentConnectedDevice.BleProduct.ConnectionStateChanged -= value;
-                }
-                else
-                {
-                    _log.Debug("Removing ConnectionStateChanged event handler failed, current device or product was null!");
-                }
+                connectionStateChanged -= value;
             }
         }
 
@@ -88,6 +74,7 @@ namespace Home.Core.Services
                     if (product.ConnectionState != ConnectionState.Ready)
                     {
                         product.ConnectionStateChanged += ProductConnectionStateChanged;
+                        product.ConnectionStateChanged += forwardConnectionStateChanged;
                         // The default token cannot be cancelled, so the connection attempt itself
                         // has no timeout from this method.
                         CancellationToken ct = default(CancellationToken);
@@ -113,9 +100,10 @@ namespace Home.Core.Services
             {
                 if (product != null && weltaviaDevice == null)
                 {
-                    // Detaches the internal state handler only when no device was connected, so
-                    // the Idle case in ProductConnectionStateChanged still fires for a connected product.
+                    // Detaches the state handlers only when no device was connected, so the Idle
+                    // case in ProductConnectionStateChanged still fires for a connected product.
                     product.ConnectionStateChanged -= ProductConnectionStateChanged;
+                    product.ConnectionStateChanged -= forwardConnectionStateChanged;
                 }
             }
 
@@ -272,6 +260,19 @@ namespace Home.Core.Services
                     _log.Debug($"--> {GetType().Name}: Idle");
                     break;
             }
+        }
+
+        /// <summary>
+        /// Hands a product's state changes to this service's subscribers until the product is Idle.
+        /// </summary>
+        private void forwardConnectionStateChanged(object sender, ConnectionStateChangedEventArgs e)
+        {
+            if (e.NewState == ConnectionState.Idle)
+            {
+                ((IBleProduct)sender).ConnectionStateChanged -= forwardConnectionStateChanged;
+            }
+
+            connectionStateChanged?.Invoke(sender, e);
         }
 
         /// <summary>
