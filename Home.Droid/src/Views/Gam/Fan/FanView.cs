@@ -139,9 +139,8 @@ namespace Home.Droid.Views.Gam.Fan
             // Night and hallway bars are both bound to FanSpeed, so moving either one moves the
             // other.
             set.Bind(_hallwayModeProgressBar).For(v => v.Progress).To(vm => vm.DataPoints.FanSpeed);
-            // The cooking bar shows FanSensorSensitivity, while its plus and minus buttons change
-            // FanSpeed.
-            set.Bind(_cookingModeProgressBar).For(v => v.Progress).To(vm => vm.DataPoints.FanSensorSensitivity);
+            // The cooking bar shows FanSpeed, the value its plus and minus buttons change.
+            set.Bind(_cookingModeProgressBar).For(v => v.Progress).To(vm => vm.DataPoints.FanSpeed);
 
             //Onclicks
             set.Bind(_followUpTimeButton).To(vm => vm.SelectTrailingDurationCommand);
@@ -272,8 +271,8 @@ namespace Home.Droid.Views.Gam.Fan
         }
 
         /// <summary>
-        /// The cooking buttons step FanSpeed, the same value as the night buttons, not the
-        /// sensitivity shown on the cooking bar.
+        /// The cooking buttons step FanSpeed, the same value as the night buttons, shown on the
+        /// cooking bar.
         /// </summary>
         private void DecreaseCookingOnClick(object sender, EventArgs e)
         {
