@@ -132,13 +132,9 @@ namespace App.BleOperations
                     {
                         WorkQueue.Log.FatalFormat("Unhandled exception in characteristic: {0}. Exception: {1}", item, exception);
                         WorkQueue.Log.Warn(exception.ToString());
-                        lock (this.Items)
-                        {
-                            this.Items.Remove(item);
-                        }
-                        // The failed item leaves no finish callback, so the worker signals itself
-                        // to look at the queue again.
-                        this._initialized.Set();
+                        // The failed item leaves no finish callback, so it is finished here with
+                        // a failure result: removed from Items, reported and the worker signalled.
+                        this.OnItemFinished(item, BleResult.Exception);
                     }
                 }
                 if (this._exit)
