@@ -452,14 +452,12 @@ namespace Talralor.DotNETLibrary.Communication.Serial.Driver.Comport
                     if (gle != ERROR_IO_PENDING)
                     {
                         pinnedTemp.Free();
-                        Log.Warn(string.Format("WriteFile caused error {0}", gle));
-                        return;
+                        throw new Exception(string.Format("WriteFile caused error {0}", gle));
                     }
 
                     // Wait for write completion
                     if (!writeEvent.WaitOne(500))
                     {
-                        Log.Warn("WriteFile not completed within timeout");
                         // Abort the pending write and wait until the driver has released the
                         // OVERLAPPED structure and the buffer before they go out of scope.
                         uint dwBytesAborted;
@@ -467,7 +465,7 @@ namespace Talralor.DotNETLibrary.Communication.Serial.Driver.Comport
                         GetOverlappedResult(_fileHandle, &waitOverlapped, out dwBytesAborted, true);
                         GC.KeepAlive(writeEvent);
                         pinnedTemp.Free();
-                        return;
+                        throw new Exception("WriteFile not completed within timeout");
                     }
                 }
                 pinnedTemp.Free();
@@ -477,8 +475,7 @@ namespace Talralor.DotNETLibrary.Communication.Serial.Driver.Comport
                 // through writeEvent. The call only collects the byte count.
                 if (!GetOverlappedResult(_fileHandle, &waitOverlapped, out dwBytesWritten, false))
                 {
-                    Log.Warn("GetOverlappedResult failed to get byte count");
-                    return;
+                    throw new Exception("GetOverlappedResult failed to get byte count");
                 }
 
                 if (dwBytesWritten != count)
