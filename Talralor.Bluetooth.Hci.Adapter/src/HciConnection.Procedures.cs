@@ -186,6 +186,7 @@ namespace Talralor.Bluetooth.Hci.Adapter
 
                 var updated = new AutoResetEvent(false);
                 var disconnected = new AutoResetEvent(false);
+                HciErrorCode status = HciErrorCode.Success;
 
                 EventHandler<BleEventReceivedEventArgs> eventReceived = (s, e) =>
                 {
@@ -194,18 +195,10 @@ namespace Talralor.Bluetooth.Hci.Adapter
 
                     if ((completeEvent = e.Event as PhyUpdateEvent) != null && completeEvent.ConnectionHandle == this.Handle)
                     {
-                        // Phy update complete event for this connection
-                        if (completeEvent.Status == HciErrorCode.Success)
-                        {
-                            updated.Set();
-                        }
-                        else
-                        {
-                            // This exception is thrown on the thread that raised the event, not in
-                            // the waiting caller; the caller only sees the timeout after the wait
-                            // expires.
-                            throw new HciStatusException("Unable to update Phys", completeEvent.Status);
-                        }
+                        // Phy update complete event for this connection; a failed status is
+                        // thrown in the waiting caller below.
+                        status = completeEvent.Status;
+                        updated.Set();
                     }
                     else if ((disconnectionComplete = e.Event as DisconnectedEvent) != null && disconnectionComplete.ConnectionHandle == this.Handle)
                     {
@@ -243,6 +236,11 @@ namespace Talralor.Bluetooth.Hci.Adapter
                     }
                     else if (waitHandles[index] == updated)
                     {
+                        if (status != HciErrorCode.Success)
+                        {
+                            throw new HciStatusException("Unable to update Phys", status);
+                        }
+
                         // Phy updated
                         return;
                     }
@@ -1062,10 +1060,11 @@ namespace Talralor.Bluetooth.Hci.Adapter
             {
                 DisconnectedEvent disconnectionCompleteEvent;
                 ConnectedEvent connectionCompleteEvent;
+                ConnectionEvent connectionEvent = e.Event as ConnectionEvent;
 
-                // Matches on the event id only, without the connection handle, so an event of that
-                // id from any connection completes the wait; a different type yields null.
-                if (e.Event.EventId == eventId)
+                // Matches on the event id and type; an event that names a connection must name
+                // this one.
+                if (e.Event.EventId == eventId && e.Event is T && (connectionEvent == null || connectionEvent.ConnectionHandle == this.Handle))
                 {
                     // Event received
                     eventResult = e.Event as T;
