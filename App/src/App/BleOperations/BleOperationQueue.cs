@@ -71,10 +71,9 @@ namespace App.BleOperations {
                         } catch (Exception ex) {
                             Log.FatalFormat("Command execution unexpectedly failed for command {0}: {1}", Current, ex);
                             Log.Warn(ex.ToString());
-                            Current = null;
-                            // Signals again so the worker moves on to the next queued operation
-                            // instead of waiting for a result that will not come.
-                            signal.Set();
+                            // Reported as a failed result, which clears Current and signals the
+                            // worker on to the next queued operation.
+                            OnResult(Current, BleResult.Exception);
                         }
                     }
                 }
